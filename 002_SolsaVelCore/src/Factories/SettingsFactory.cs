@@ -1,0 +1,35 @@
+using SolsaVel.Core.ViewModels.Settings.Items;
+using MvvmCross.Commands;
+
+namespace SolsaVel.Core.Factories
+{
+    /// <summary>
+    /// Each call returns a new item instance; nothing is cached or shared.
+    /// </summary>
+    public class SettingsFactory : ISettingsFactory
+    {
+        public SettingsFactory()
+        {
+
+        }
+
+        public SettingsItemCommand CreateCommand(string title, string subtitle, IMvxAsyncCommand command, bool isEnabled = true)
+        {
+
+            return new SettingsItemCommand(title, subtitle, command, isEnabled);
+        }
+
+        public SettingsItemIconCommand CreateIconCommand(SettingsIcon icon, string title, string subtitle, IMvxAsyncCommand command, bool isEnabled = true)
+        {
+            return new SettingsItemIconCommand(icon, title, subtitle, command, isEnabled);
+        }
+
+        /// <summary>
+        /// Returned as the base type, since a separator carries no title or command.
+        /// </summary>
+        public BaseSettingsItem CreateSeparator()
+        {
+            return new SettingsItemSeparator();
+        }
+    }
+}

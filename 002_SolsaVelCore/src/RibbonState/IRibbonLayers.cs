@@ -1,0 +1,10 @@
+namespace SolsaVel.Core.RibbonState
+{
+    /// <summary>
+    /// Layers ribbon contract.
+    /// </summary>
+    public interface IRibbonLayers : IRibbonViewModel
+    {
+        Task OnShowLayersCommand();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolsaVel.Core.RibbonState;
+
+/// <summary>
+/// Target ribbon contract.
+/// </summary>
+public interface IRibbonTarget : IRibbonViewModel
+{
+    void OnRefresh();
+}

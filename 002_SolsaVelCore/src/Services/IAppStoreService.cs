@@ -1,0 +1,8 @@
+namespace SolsaVel.Core.Services
+{
+    public interface IAppStoreService
+    {
+        Task GoToStorePage();
+        Task GoToStoreReviewPage();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolsaVel.Core.Services
+{
+    public interface IBrowserService
+    {
+        Task OpenBrowser(string url);
+    }
+}

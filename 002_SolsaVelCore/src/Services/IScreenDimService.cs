@@ -1,0 +1,12 @@
+namespace SolsaVel.Core.Services
+{
+    /// <summary>
+    /// Dimming is switched by Disable and Enable. The current state cannot be queried here.
+    /// </summary>
+    public interface IScreenDimService
+    {
+        void Disable();
+
+        void Enable();
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolsaVel.Core.Services.Models.Api
+{
+    /// <summary>
+    /// Granted is zero, so a default value reads as Granted, not None.
+    /// </summary>
+    public enum FreeTrialStatus
+    {
+        Granted, Used, None
+    }
+}

@@ -1,0 +1,12 @@
+namespace SolsaVel.Core.Services
+{
+    /// <summary>
+    /// Cancel is zero, so an unset SaveAction means Cancel.
+    /// </summary>
+    public enum SaveAction
+    {
+        Cancel,
+        Save,
+        ContinueWithoutSaving
+    }
+}

@@ -1,0 +1,14 @@
+using BravaFen.MoasurePath;
+
+namespace SolsaVel.Core.Settings
+{
+    public static class AppApiOptions
+    {
+        public static bool IsAppApiMode = false;
+        /// <summary>
+        /// Nullable: null means no value supplied, distinct from an explicit false.
+        /// </summary>
+        public static bool? AppApiAutoIgnore = null;
+        public static MoasurePathType? AppApiInitialPathType = null;
+    }
+}

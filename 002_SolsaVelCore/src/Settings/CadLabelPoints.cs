@@ -1,0 +1,12 @@
+namespace SolsaVel.Core.Settings
+{
+    public enum CadLabelPoints
+    {
+        /// <summary>
+        /// Three states: None is the zero default, distinct from an explicit On or Off.
+        /// </summary>
+        None,
+        On,
+        Off
+    }
+}

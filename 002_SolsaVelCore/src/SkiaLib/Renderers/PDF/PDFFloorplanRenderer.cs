@@ -1,0 +1,22 @@
+using SolsaVel.Core.GarneRio.Post;
+using SolsaVel.Core.SkiaLib.Floorplan;
+using SolsaVel.Core.SkiaLib.Themeing;
+using SkiaSharp;
+using System.Diagnostics;
+
+namespace SolsaVel.Core.SkiaLib.Renderers.PDF
+{
+    public class PDFFloorplanRenderer : PDFMeasurementPageRenderer
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private FloorPlanRenderer floorPlanRenderer;
+
+        /// <summary>
+        /// Forwards the change. Nothing happens while floorPlanRenderer is null.
+        /// </summary>
+        public void OnFloorPlanChanged(FloorPlanEventArgs e)
+        {
+            floorPlanRenderer?.OnFloorPlanChanged(e);
+        }
+    }
+}

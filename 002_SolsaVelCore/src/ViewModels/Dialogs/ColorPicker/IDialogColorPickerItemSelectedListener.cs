@@ -1,0 +1,11 @@
+using MvvmCross.Commands;
+
+namespace SolsaVel.Core.ViewModels.Dialogs.ColorPicker;
+
+public interface IDialogColorPickerItemSelectedListener
+{
+    /// <summary>
+    /// Async command typed to the chosen SelectableColor.
+    /// </summary>
+    MvxAsyncCommand<SelectableColor> SelectColorCommand { get; }
+}

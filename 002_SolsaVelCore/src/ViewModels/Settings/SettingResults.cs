@@ -1,0 +1,21 @@
+using SolsaVel.Core.Services.Models;
+using MvvmCross.ViewModels;
+
+namespace SolsaVel.Core.ViewModels.Settings
+{
+    /// <summary>
+    /// The protected constructor means only subclasses such as OpenSettingsResult are created and
+    /// handed back from the settings screen.
+    /// </summary>
+    public abstract class SettingsResult
+    {
+        protected SettingsResult () { }
+    }
+
+    public class OpenSettingsResult : SettingsResult
+    {
+        public FileService.MeasurementLoadResult Result { get; set; }
+
+        public OpenSettingsResult () { }
+    }
+}

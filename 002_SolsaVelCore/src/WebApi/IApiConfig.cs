@@ -1,0 +1,13 @@
+using SolsaVel.Core.WebApi.Constants;
+
+namespace SolsaVel.Core.WebApi;
+
+public interface IApiConfig
+{
+    /// <summary>
+    /// Both members are settable, so the config can be changed after creation.
+    /// </summary>
+    string ClientId { get; set; }
+    
+    AuthenticationContext AuthenticationContext { get; set; }
+}

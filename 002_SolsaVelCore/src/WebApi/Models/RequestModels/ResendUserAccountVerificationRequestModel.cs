@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace SolsaVel.Core.WebApi.Models.RequestModels
+{
+    /// <summary>
+    /// Identifies the account by email alone.
+    /// </summary>
+    public class ResendUserAccountVerificationRequestModel
+    {
+        [JsonProperty("email")]
+        public string Email { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Exposes whether a function is a line or an arc.
+/// </summary>
+internal interface IHasKind
+{
+    FunctionKind Kind { get; }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A numbered group of floor sections.
+/// </summary>
+internal interface ISegmentGroup
+{
+    int Index { get; }
+
+    List<FloorSection> Segments { get; }
+}

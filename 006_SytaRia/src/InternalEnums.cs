@@ -1,0 +1,44 @@
+/// <summary>
+/// None is the default so an unset quadrant is distinguishable.
+/// </summary>
+internal enum Quadrant
+{
+    None,
+    First,
+    Second,
+    Third,
+    Fourth
+}
+
+internal enum SnapMode
+{
+    None,
+    Right,
+    Diagonal
+}
+
+/// <summary>
+/// Relation between two segments; None is the default.
+/// </summary>
+internal enum PairRelation
+{
+    None,
+    Parallel,
+    Perpendicular,
+    Collinear,
+    Crossing
+}
+
+internal enum FunctionKind
+{
+    Line,
+    Arc
+}
+
+internal enum AnchorType
+{
+    None2,
+    DoorCorner,
+    WallCorner,
+    Continuation
+}

@@ -1,0 +1,14 @@
+namespace SytaRia.Exceptions;
+
+/// <summary>
+/// Represents an exception that is thrown when a method call is invalid for the
+/// current status of a shape, line or floor plan. if a feature is not supported
+/// by the current status this exception is thrown.
+/// </summary>
+public class MultipleShapesException : Exception
+{
+    /// <summary>
+    /// Fixed message; no constructor takes detail.
+    /// </summary>
+    public override string Message => "Operation cannot be performed on multiple shapes";
+}

@@ -1,0 +1,11 @@
+namespace SytaRia.Logging.Models;
+
+/// <summary>
+/// Verbosity for diagnostics output; None is the default value.
+/// </summary>
+public enum DiagnosticLevel
+{
+    None,
+    Overview,
+    Detailed
+}

@@ -1,0 +1,11 @@
+namespace SytaRia.Model.Enums;
+
+/// <summary>
+/// Which edge serves as reference; Unknown is the default.
+/// </summary>
+public enum ReferenceEdgeMode
+{
+    Unknown,
+    FirstEdge,
+    LongestEdge
+}

@@ -1,0 +1,11 @@
+namespace SytaRia.Model.Tools;
+
+/// <summary>
+/// Snap angle setting for windows; None disables snapping.
+/// </summary>
+public enum SnapWindowConfiguration
+{
+    None,
+    NinetyDegrees,
+    FortyFiveDegrees
+}
