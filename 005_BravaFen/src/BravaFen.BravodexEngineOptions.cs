@@ -466,6 +466,7 @@ namespace BravaFen
             set;
             get;
         } = 0.017453292519943295;
+        public enum ExcessPitchRollOptionEnum { None, DeductNM2, DeductAll }
         public int ExcessPitchRollOption
         {
             set;

@@ -99,7 +99,7 @@ namespace BravaFen
             // Each point is copied before projection, so the projection cannot change the points
             // held in Results.
             List<BravodexPoint> Pts_Cpy = new List<BravodexPoint>();
-            foreach(BravodexPoint mp in Results.AllPoints)
+            foreach(BravodexPoint mp in Results.Points)
             {
                 Pts_Cpy.Add(new BravodexPoint(mp));
             }
@@ -161,7 +161,7 @@ namespace BravaFen
 
             // circlefunc receives Arc_Points through the data argument, and it writes one residual
             // per point. That is why the point count is passed as the number of residuals.
-            MPFitLib.Fitter.Fit(circlefunc, NPoints, NParms, InitialGuess, parInfo, config, Arc_Points, ref result, null);
+            MPFitLib.Fitter.Solve(circlefunc, NPoints, NParms, InitialGuess, parInfo, config, Arc_Points, ref result, null);
 
             //
             //confidence

@@ -80,7 +80,7 @@ namespace BravaFen
 
             if (result.StartPoint.Quat != null && finish.Quat != null)
             {
-                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.ExtraData.ImuBFCorrectQ, true);
+                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.aok.ImuBFCorrectQ, true);
 
                 double[] qRot0 = QuaternionMath.UnitYQuaternion;
                 result.StartPoint.Normal = BravodexPoint.ToWorldPosition(result.StartPoint, fwdDir, qRot0);
@@ -98,7 +98,7 @@ namespace BravaFen
 
             }
 
-            // First and last paths skip FirstLeg entries; if either remaining end is a Wall, no
+            // First and last paths skip LastLeg entries; if either remaining end is a Wall, no
             // choice is offered.
             if (result.SmartCorrectionHasMovedEdge && MergeVal)
             {
@@ -107,7 +107,7 @@ namespace BravaFen
 
                 for (int i = 0; i < result.Paths.Count; i++)
                 {
-                    if (result.Paths[i].PathType != BravodexPath.BravodexPathType.FirstLeg)
+                    if (result.Paths[i].PathType != BravodexPath.BravodexPathType.LastLeg)
                     {
                         first = result.Paths[i];
                         break;
@@ -115,7 +115,7 @@ namespace BravaFen
                 }
                 for (int i = result.Paths.Count - 1; i >= 0; i--)
                 {
-                    if (result.Paths[i].PathType != BravodexPath.BravodexPathType.FirstLeg)
+                    if (result.Paths[i].PathType != BravodexPath.BravodexPathType.LastLeg)
                     {
                         last = result.Paths[i];
                         break;
@@ -173,7 +173,7 @@ namespace BravaFen
                             // these results are very good, we can allow merge to automatically do it's thing
                             if (result.StartPoint.Quat != null && finish.Quat != null)
                             {
-                                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.ExtraData.ImuBFCorrectQ, true);
+                                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.aok.ImuBFCorrectQ, true);
 
                                 double[] qRot0 = new double[] { 0, 0, 1, 0 };
                                 result.StartPoint.Normal = BravodexPoint.ToWorldPosition(result.StartPoint, fwdDir, qRot0);

@@ -82,8 +82,8 @@ namespace BravaFen
                 && int.TryParse(variables[1], out int pointAID)
                 && int.TryParse(variables[2], out int pointBID))
             {
-                BravodexInternalPoint mA = r.heldPoints.Find(a => (a.ID == pointAID));
-                BravodexInternalPoint mB = r.heldPoints.Find(a => (a.ID == pointBID));
+                BravodexInternalPoint mA = r.aoj.Find(a => (a.ID == pointAID));
+                BravodexInternalPoint mB = r.aoj.Find(a => (a.ID == pointBID));
                 if (mA != null && mB != null)
                 {
                     return new BravodexCornerExtrapolationTool(new BravodexPoint(mA), new BravodexPoint(mB), r);
@@ -233,13 +233,13 @@ namespace BravaFen
                     A.BravodexPointType = BravodexPoint.BravodexPointTypeEnum.IgnorePoint;
                     B.BravodexPointType = BravodexPoint.BravodexPointTypeEnum.IgnorePoint;
 
-                    BravodexInternalPoint internalA = result.heldPoints.Find(a => a.ID == A.ID);
+                    BravodexInternalPoint internalA = result.aoj.Find(a => a.ID == A.ID);
                     if (internalA != null)
                     {
                         internalA.IsIgnored = true;
                     }
 
-                    BravodexInternalPoint internalB = result.heldPoints.Find(a => a.ID == B.ID);
+                    BravodexInternalPoint internalB = result.aoj.Find(a => a.ID == B.ID);
                     if (internalB != null)
                     {
                         internalB.IsIgnored = true;
@@ -268,13 +268,13 @@ namespace BravaFen
         /// <summary>
         /// Clears the ignore flag on the held copies of A and B; IDs of null points become 0.
         /// </summary>
-        internal override void RemoveIgnoresForSquareingUp(BravodexResult result)
+        internal void RemoveIgnoresForSquareingUp(BravodexResult result)
         {
             int IDA = PointA != null ? PointA.ID : 0;
             int IDB = PointB != null ? PointB.ID : 0;
 
-            BravodexInternalPoint internalA = result.heldPoints.Find(a => a.ID == IDA);
-            BravodexInternalPoint internalB = result.heldPoints.Find(a => a.ID == IDB);
+            BravodexInternalPoint internalA = result.aoj.Find(a => a.ID == IDA);
+            BravodexInternalPoint internalB = result.aoj.Find(a => a.ID == IDB);
             if (internalA != null) internalA.IsIgnored = false;
             if (internalB != null) internalB.IsIgnored = false;
         }

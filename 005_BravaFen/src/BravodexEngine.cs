@@ -211,7 +211,7 @@ namespace BravaFen
                         RaiseError(e);
                     }
                 }
-            } else if (type == SensorType.ACC)
+            } else if (type == SensorType.ACCEL)
             {
                 // Samples whose type is neither GYRO nor ACC fall through both branches and return
                 // false without ending the stream.
@@ -302,8 +302,8 @@ namespace BravaFen
                         
             JObject jsonAppData = new JObject();
             jsonAppData.Add("MeasurementType", (int)options.MeasurementType);
-            jsonAppData.Add("DevModel", options.DevModel.cei);
-            jsonAppData.Add("DevModelNo", options.DevModel.cek);
+            jsonAppData.Add("DevModel", options.DevModel.IsBravodexOne);
+            jsonAppData.Add("DevModelNo", options.DevModel.IsPro);
             jsonAppData.Add("FlagBravodexStick", options.DevModel.FlagBravodexStick);
             jsonAppData.Add("Version", Version);
             jsonAppData.Add("FilterType", options.FilterType.ToString());
@@ -396,7 +396,7 @@ namespace BravaFen
         private void Init()
         {
             // Only IMPACT turns the alternate mode on; nothing here ever turns it off.
-            if (options.MeasurementType == MeasurementType.IMPACT)
+            if (options.MeasurementType == BravodexModes.Calibration)
                 useAlternateMode = true;
 
             // Both processors receive the engine, so they must be created after options is set and

@@ -79,7 +79,7 @@ namespace BravaFen
             //Relative quarternion
             double[] RelQ1 = new double[] { 1, 0, 0, 0 };
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(point2.XYZ, point1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.mmkResult.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.aok.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
 
             // Both modules are placed with the first module's correction quaternion, so their
@@ -105,8 +105,8 @@ namespace BravaFen
 
             result.ViewVector = new double[] { 0, 0, 1 };
 
-            result.ModuleAtPoint1.TransformByTwoVectors(mm1.mmkResult.ImuBFCorrectQ, point1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(mm1.mmkResult.ImuBFCorrectQ, AfterPlace2);
+            result.ModuleAtPoint1.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, point1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, AfterPlace2);
             //Point of Intersection
             double[] X11 = new double[] { point1.XYZ[0], point1.XYZ[1], point1.XYZ[2] };
             double[] X22 = new double[] { point2.XYZ[0], point2.XYZ[1], point2.XYZ[2] };
@@ -275,7 +275,7 @@ namespace BravaFen
             //Relative quarternion
             double[] RelQ1 = new double[] { 1, 0, 0, 0 };
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(point2.XYZ, point1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.mmkResult.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.aok.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
             double[] AfterPlace = point1.Quat;
             double[] AfterPlace2 = QuaternionMath.Multiply(point2.Quat, RelQ1);
@@ -299,8 +299,8 @@ namespace BravaFen
             result.P2P = QuaternionMath.Norm(Point1_to_Point2_vec_XYZ);
             // The gradient figures are taken from the raw input points, before any rotation below.
             result.GradientResult = new BravodexGradientResult(mm1, point1, point2);
-            result.ModuleAtPoint1.TransformByTwoVectors(mm1.mmkResult.ImuBFCorrectQ, point1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(mm1.mmkResult.ImuBFCorrectQ, AfterPlace2);
+            result.ModuleAtPoint1.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, point1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, AfterPlace2);
             //Point of Intersection
             double[] X11 = new double[] { point1.XYZ[0], point1.XYZ[1], point1.XYZ[2] };
             double[] X22 = new double[] { point2.XYZ[0], point2.XYZ[1], point2.XYZ[2] };
@@ -445,7 +445,7 @@ namespace BravaFen
         internal static BravodexOrientation CreateAngularOrientation(BravodexResult imu, BravodexPoint p1, BravodexPoint p2, double radiusFromCross = 0.3)
         {
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(p2.XYZ, p1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.mmkResult.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.aok.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
             double[] normal1 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p1.Quat, false), upQuat, false);
             double[] normal2 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p2.Quat, false), upQuat, false);
@@ -464,8 +464,8 @@ namespace BravaFen
             // The angle figures are taken from the raw, unrotated points. The values 5 and 0.02
             // are passed as they stand.
             result.AngularResult = new BravodexAngularResult(imu, p1, p2, 5, 0.02d);
-            result.ModuleAtPoint1.TransformByTwoVectors(imu.mmkResult.ImuBFCorrectQ, p1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(imu.mmkResult.ImuBFCorrectQ, p2.Quat);
+            result.ModuleAtPoint1.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p2.Quat);
             //previous X11, X22
             double[] X11 = new double[] { p1.XYZ[0], p1.XYZ[1], p1.XYZ[2] };
             double[] X22 = new double[] { p2.XYZ[0], p2.XYZ[1], p2.XYZ[2] };
@@ -508,7 +508,7 @@ namespace BravaFen
             result.WallVector2 = QuaternionMath.SubtractVectors(result.ModuleAtPoint2.Points2D[7], result.ModuleAtPoint2.Points2D[0]);
 
             //Calculate crossing point between wallvector for bravodex radius
-            double sweepAngle = BravodexAngularResult.getAngleBetweenP1P2(imu, p1, p2);
+            double sweepAngle = BravodexAngularResult.AngularAngle_line2line(imu, p1, p2);
             // A zero or NaN sweep means the walls cannot form an arc, so PIPoint is left null.
             if (sweepAngle != 0 && double.IsNaN(sweepAngle) != true)
             {
@@ -609,7 +609,7 @@ namespace BravaFen
         internal static BravodexOrientation CreateAngularOrientationAlt(BravodexResult imu, BravodexPoint p1, BravodexPoint p2, double radiusFromCross = 0.3)
         {
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(p2.XYZ, p1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.mmkResult.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.aok.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
             double[] normal1 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p1.Quat, false), upQuat, false);
             double[] normal2 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p2.Quat, false), upQuat, false);
@@ -626,8 +626,8 @@ namespace BravaFen
             result.Relative_XYZ_LF = Point1_to_Point2_vec_XYZ;
             result.P2P = QuaternionMath.Norm(Point1_to_Point2_vec_XYZ);
             result.AngularResult = new BravodexAngularResult(imu, p1, p2, 5, 0.02d);
-            result.ModuleAtPoint1.TransformByTwoVectors(imu.mmkResult.ImuBFCorrectQ, p1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(imu.mmkResult.ImuBFCorrectQ, p2.Quat);
+            result.ModuleAtPoint1.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p2.Quat);
             //previous X11, X22
             double[] X11 = new double[] { p1.XYZ[0], p1.XYZ[1], p1.XYZ[2] };
             double[] X22 = new double[] { p2.XYZ[0], p2.XYZ[1], p2.XYZ[2] };
@@ -681,7 +681,7 @@ namespace BravaFen
             result.WallVector2 = QuaternionMath.Cross(alignedNormal2, new double[] { 0, 0, 1 });
 
             //Calculate crossing point between wallvector for bravodex radius
-            double sweepAngle = BravodexAngularResult.getUnAssignedAbsAngle(p1.Quat, p2.Quat);
+            double sweepAngle = BravodexAngularResult.AngularAngle_cossinequation(p1.Quat, p2.Quat);
             if (sweepAngle != 0)
             {
                 result.PIPoint = new BravodexPoint(Geometry.IntersectRayLine(result.Point1.XYZ, result.WallVector1, result.Point2.XYZ, result.WallVector2), BravodexPoint.BravodexPointTypeEnum.Default, 0);

@@ -14,6 +14,8 @@ namespace BravaFen
         /// </summary>
         private const int THE_SERIALISATION_ID = 1500;
 
+        private const string STR_YAW = "8,";
+        private const string STR_SPACE = ",";
         private double m_Yaw;
         private double[] m_translateXYZ;
 

@@ -25,7 +25,7 @@ namespace BravaFen
             //
             // Do warning checks now (because not all the data is available during the result)
             //
-            double[] UpVector = Result.StartQ;
+            double[] UpVector = Result.aoi;
             // Compares the start orientation with the orientation at the last point. A change
             // beyond the level tolerances only raises a warning, and the result has no value
             // fields.
@@ -44,8 +44,8 @@ namespace BravaFen
                     WarningType = BravodexWarning.BravodexWarningType.UnexpectedRotation,
                     LevelDetail = BravodexWarning.BravodexWarningDetail.PointedAtTarget,
                     Level = BravodexWarning.WarningLevel.Warning,
-                    Timestamp = Result.EndInternalPoints.Last().Timestamp,
-                    Step = Result.EndInternalPoints.Count - 1,
+                    Timestamp = Result.aoj.Last().Timestamp,
+                    Step = Result.aoj.Count - 1,
                     FromSpecificResult = true
                 });
             }

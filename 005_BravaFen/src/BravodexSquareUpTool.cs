@@ -165,7 +165,7 @@ namespace BravaFen
             {
                 BravodexPoint lastPoint = lastPath.m_Points.Last<BravodexPoint>();
                 BravodexPoint startPoint = result.StartPoint;
-                _ = result.EndPoint;
+                _ = result.FinishPoint;
                 // Prefer the instance in Points with the start ID, so the coordinates copied are
                 // the ones after rotation and shifting.
                 BravodexPoint matchingPoint = result.Points.Find(point => point.ID == startPoint.ID);

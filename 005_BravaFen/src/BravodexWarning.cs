@@ -170,6 +170,8 @@ namespace BravaFen
         }
 
 
+        public static class BravodexWarningDetail { public const int PointedAtTarget = 4; }
+
         public enum BravodexWarningPeriod
         {
             NA, // Not Applicable

@@ -22,7 +22,7 @@ namespace BravaFen
             foreach (var curr in listPoints)
             {
                 // Only seed, flight, arc and target points are included
-                if (curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.SeedPoint &&
+                if (curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.Default &&
                     curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.FlightPoint &&
                     curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.ArcPoint &&
                     curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.TargetPoint)
@@ -108,7 +108,7 @@ namespace BravaFen
 
             foreach (var curr in listPoints)
             {
-                if (curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.SeedPoint &&
+                if (curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.Default &&
                     curr.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.FlightPoint)
                 {
                     continue;
@@ -232,7 +232,7 @@ namespace BravaFen
             int count = 0;
             foreach (var mp in points)
             {
-                if (mp.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.SeedPoint ||
+                if (mp.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default ||
                     mp.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.FlightPoint)
                 {
                     for (int i = 0; i < 3; i++)

@@ -71,7 +71,8 @@ namespace BravaFen
         IrregularShape = 22,
         Polygon = 23,
         IrregularCurveLength = 24,
-        Trajectory3D = 25
+        Trajectory3D = 25,
+        NotSet = -1
     }
 
     public enum BravodexOrientationView

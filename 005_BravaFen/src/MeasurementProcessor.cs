@@ -144,12 +144,12 @@ namespace BravaFen
 			pauseIndices = new List<int>();
 			facesCalibrated = new bool[6];
 			// Calibration mode waits for a calibration location; normal mode starts uncalibrated.
-			status = ((!engine.useAlternateMode) ? StatusFlag.NoCal : StatusFlag.Waiting_for_valid_calibration_location);
+			status = ((!engine.useAlternateMode) ? StatusFlag.Waiting_for_valid_first_location : StatusFlag.Waiting_for_valid_calibration_location);
 			isStick = true;
 			result = new BravodexResult();
 			result.Mode = engine.options.MeasurementType;
 			result.aok = engine.options.DevModel;
-			result.aom = engine.options.ProjectionMode;
+			result.ProjectionMode = engine.options.ProjectionMode;
 			if (engine.options.FlightPointsEnabled)
 			{
 				pathType = BravodexPath.BravodexPathType.SmoothTrace;
@@ -163,7 +163,7 @@ namespace BravaFen
 
 		public double GetWindowSize()
 		{
-			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.ad.StopNodeDetection)
+			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard)
 			{
 				return filters[0].Order;
 			}
@@ -224,12 +224,12 @@ namespace BravaFen
 					}
 				}
 
-				engine.gyroProcessor.abs(previous);
+				engine.gyroProcessor.ActivateSegment(previous);
 			}
 
 			restartRequested = true;
 			resultChanged = true;
-			engine.gyroProcessor.abq();
+			engine.gyroProcessor.Freeze();
 			result.ResetAutoIgnore();
 			UpdateResult();
 			engine.PublishResult(isStationary, status, result, true, restartRequested, currentTag);
@@ -254,7 +254,7 @@ namespace BravaFen
 		{
 			restartRequested = true;
 			resultChanged = true;
-			engine.gyroProcessor.abq();
+			engine.gyroProcessor.Freeze();
 		}
 
 		public void ConfirmRestart()
@@ -269,7 +269,7 @@ namespace BravaFen
 			{
 				restartRequested = false;
 				resultChanged = true;
-				engine.gyroProcessor.abr();
+				engine.gyroProcessor.Unfreeze();
 			}
 		}
 
@@ -376,7 +376,7 @@ namespace BravaFen
 		internal bool CanStartSegment()
 		{
 			bool result = engine.useAlternateMode;
-			if (status == StatusFlag.NoCal || status == StatusFlag.Waiting_to_restart_moving || status == StatusFlag.Waiting_to_start_moving)
+			if (status == StatusFlag.Waiting_for_valid_first_location || status == StatusFlag.Waiting_to_restart_moving || status == StatusFlag.Waiting_to_start_moving)
 			{
 				result = true;
 			}
@@ -386,7 +386,7 @@ namespace BravaFen
 
 		public double UpdateStationaryState()
 		{
-			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.ad.StopNodeDetection)
+			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard)
 			{
 				return DetectStationaryPoints();
 			}
@@ -396,7 +396,7 @@ namespace BravaFen
 
 		private void InitializeDetection()
 		{
-			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.ad.StopNodeDetection)
+			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard)
 			{
 				filters = Filter.CreateFilters(engine.options, sampleFrequency, 3);
 				if (filters[0].IsEnabled)
@@ -929,16 +929,16 @@ namespace BravaFen
 				{
 					// A null orientation means the gyro data has not reached this time yet;
 					// processing stops here and resumes from lastProcessedIndex next time.
-					SeriesData orientation = engine.gyroProcessor.acm(sample.Timestamp);
+					SeriesData orientation = engine.gyroProcessor.GetStationaryEstimate(sample.Timestamp);
 					if (orientation == null)
 					{
 						break;
 					}
 
 					sample.IsStable = orientation.IsInitialized;
-					sample.AccelBuffers.jx = orientation.Samples;
-					sample.AccelBuffers.jy = QuaternionMath.QuaternionToEuler(orientation.Samples);
-					sample.AccelBuffers.jz = QuaternionMath.QuaternionToMatrix(orientation.Samples);
+					sample.AccelBuffers.Quaternion = orientation.Samples;
+					sample.AccelBuffers.Gravity = QuaternionMath.QuaternionToEuler(orientation.Samples);
+					sample.AccelBuffers.Rotation = QuaternionMath.QuaternionToMatrix(orientation.Samples);
 					sample.HasAccel = false;
 					sample.HasGyro = true;
 					sample.HasMag = true;
@@ -964,7 +964,7 @@ namespace BravaFen
 						}
 					}
 
-					if (sample.IsStick && sample.Status != StatusFlag.NoCal)
+					if (sample.IsStick && sample.Status != StatusFlag.Waiting_for_valid_first_location)
 					{
 						// Samples in a validated pause, or any sample during a restart request,
 						// carry the previous position forward so no drift is integrated.
@@ -974,14 +974,14 @@ namespace BravaFen
 							{
 								for (int i = 0; i < 4; i++)
 								{
-									sample.AccelBuffers.kd[i] = Points[index - 1].AccelBuffers.kd[i];
+									sample.AccelBuffers.Correction[i] = Points[index - 1].AccelBuffers.Correction[i];
 								}
 							}
 							else
 							{
 								for (int j = 0; j < 4; j++)
 								{
-									sample.AccelBuffers.kd[j] = 0.0;
+									sample.AccelBuffers.Correction[j] = 0.0;
 								}
 							}
 						}
@@ -1020,10 +1020,10 @@ namespace BravaFen
 			{
 				if (Count != 0)
 				{
-					Points[Count].AccelBuffers.ka = QuaternionMath.OffsetPosition(Points[Count].Current, Points[Count].AccelBuffers.jz, CumulativeStepLength);
-					Points[Count].AccelBuffers.kb = QuaternionMath.TransformVector(Points[Count].AccelBuffers.ka, Points[Count].AccelBuffers.jz);
-					Points[Count].AccelBuffers.kc = QuaternionMath.IntegrateTrapezium(Points[Count].AccelBuffers.kb, Points[Count - 1].AccelBuffers.kb, Points[Count].SampleInterval, Points[Count - 1].AccelBuffers.kc, engine.options.IntegrationMethod);
-					Points[Count].AccelBuffers.kd = QuaternionMath.IntegrateTrapezium4(Points[Count].AccelBuffers.kc, Points[Count - 1].AccelBuffers.kc, Points[Count].SampleInterval, Points[Count - 1].AccelBuffers.kd, engine.options.IntegrationMethod);
+					Points[Count].AccelBuffers.Offset = QuaternionMath.OffsetPosition(Points[Count].Current, Points[Count].AccelBuffers.Rotation, CumulativeStepLength);
+					Points[Count].AccelBuffers.Scale = QuaternionMath.TransformVector(Points[Count].AccelBuffers.Offset, Points[Count].AccelBuffers.Rotation);
+					Points[Count].AccelBuffers.Bias = QuaternionMath.IntegrateTrapezium(Points[Count].AccelBuffers.Scale, Points[Count - 1].AccelBuffers.Scale, Points[Count].SampleInterval, Points[Count - 1].AccelBuffers.Bias, engine.options.IntegrationMethod);
+					Points[Count].AccelBuffers.Correction = QuaternionMath.IntegrateTrapezium4(Points[Count].AccelBuffers.Bias, Points[Count - 1].AccelBuffers.Bias, Points[Count].SampleInterval, Points[Count - 1].AccelBuffers.Correction, engine.options.IntegrationMethod);
 					Points[Count].HasGyro = false;
 					Points[Count].HasMag = true;
 					Points[Count].HasPressure = true;
@@ -1038,7 +1038,7 @@ namespace BravaFen
 			CurrentMovement.Direction = GetAverage(CurrentMovement.Row, CurrentMovement.Column);
 			CurrentMovement.Weight = QuaternionMath.Norm(CurrentMovement.Direction);
 			bool clearAbfBravodexData = false;
-			if (engine.gyroProcessor.ach(CurrentMovement) == null)
+			if (engine.gyroProcessor.ApplySegmentCorrection(CurrentMovement) == null)
 			{
 				clearAbfBravodexData = true;
 			}
@@ -1114,7 +1114,7 @@ namespace BravaFen
 				{
 					restartConfirmed = false;
 					restartRequested = false;
-					engine.gyroProcessor.abr();
+					engine.gyroProcessor.Unfreeze();
 				}
 
 				break;
@@ -1138,7 +1138,7 @@ namespace BravaFen
 			{
 			case StatusFlag.Waiting_to_start_moving:
 			{
-				status = ((engine.options.MeasurementType == BravodexEngineOptions.pm.Setup) ? StatusFlag.Waiting_for_valid_calibration_location : StatusFlag.Waiting_for_valid_first_location);
+				status = ((engine.options.MeasurementType == BravodexModes.Calibration) ? StatusFlag.Waiting_for_valid_calibration_location : StatusFlag.Waiting_for_valid_pause_location);
 				resultChanged = true;
 				interfaceUpdate = true;
 				// The first location ends a dead-band before motion was detected. If it is longer
@@ -1167,18 +1167,18 @@ namespace BravaFen
 				}
 				else
 				{
-					double[] orientation = engine.gyroProcessor.ace(segments[0]);
+					double[] orientation = engine.gyroProcessor.CreateSegment(segments[0]);
 					double[] euler = QuaternionMath.QuaternionToEuler(orientation);
 					for (int i = segments[0].Row; i <= segments[0].Column; i++)
 					{
 						for (int j = 0; j < 4; j++)
 						{
-							Points[i].AccelBuffers.jx[j] = orientation[j];
+							Points[i].AccelBuffers.Quaternion[j] = orientation[j];
 						}
 
 						for (int j = 0; j < 3; j++)
 						{
-							Points[i].AccelBuffers.jy[j] = euler[j];
+							Points[i].AccelBuffers.Gravity[j] = euler[j];
 						}
 					}
 
@@ -1224,8 +1224,8 @@ namespace BravaFen
 				double[] magPosition;
 				if (anchorSegment != null)
 				{
-					gyroPosition = Points[anchorSegment.Row].GyroBuffers.kd;
-					magPosition = Points[anchorSegment.Row].MagBuffers.kd;
+					gyroPosition = Points[anchorSegment.Row].GyroBuffers.Correction;
+					magPosition = Points[anchorSegment.Row].MagBuffers.Correction;
 					baseIndex = anchorSegment.Row;
 				}
 				else
@@ -1234,42 +1234,42 @@ namespace BravaFen
 					magPosition = new double[4];
 				}
 
-				if (engine.options.MeasurementType != BravodexEngineOptions.pm.Setup)
+				if (engine.options.MeasurementType != BravodexModes.Calibration)
 				{
 					for (int i = baseIndex; i <= newSegment.Column; i++)
 					{
 						for (int j = 0; j < 4; j++)
 						{
-							Points[i].AccelBuffers.kd[j] = Points[baseIndex].AccelBuffers.kd[j];
-							Points[i].GyroBuffers.kd[j] = gyroPosition[j];
-							Points[i].MagBuffers.kd[j] = magPosition[j];
+							Points[i].AccelBuffers.Correction[j] = Points[baseIndex].AccelBuffers.Correction[j];
+							Points[i].GyroBuffers.Correction[j] = gyroPosition[j];
+							Points[i].MagBuffers.Correction[j] = magPosition[j];
 						}
 					}
 				}
 
 				segments.Add(newSegment);
-				engine.gyroProcessor.acf(newSegment);
+				engine.gyroProcessor.CreateSegmentAligned(newSegment);
 				for (int i = newSegment.Row; i <= newSegment.Column; i++)
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						Points[i].MagBuffers.ka[axis] = 0.0;
-						Points[i].MagBuffers.kb[axis] = 0.0;
-						Points[i].MagBuffers.kc[axis] = 0.0;
-						Points[i].AccelBuffers.ka[axis] = 0.0;
-						Points[i].AccelBuffers.kb[axis] = 0.0;
-						Points[i].AccelBuffers.kc[axis] = 0.0;
+						Points[i].MagBuffers.Offset[axis] = 0.0;
+						Points[i].MagBuffers.Scale[axis] = 0.0;
+						Points[i].MagBuffers.Bias[axis] = 0.0;
+						Points[i].AccelBuffers.Offset[axis] = 0.0;
+						Points[i].AccelBuffers.Scale[axis] = 0.0;
+						Points[i].AccelBuffers.Bias[axis] = 0.0;
 						// Reads Points[i - 1], so newSegment.Row must be at least 1. Inside the
 						// pause, velocity and acceleration are zeroed and the position is held
 						// from the preceding sample.
-						Points[i].GyroBuffers.kd[axis] = Points[i - 1].GyroBuffers.kd[axis];
-						Points[i].MagBuffers.kd[axis] = Points[i - 1].MagBuffers.kd[axis];
-						Points[i].AccelBuffers.kd[axis] = Points[i].GyroBuffers.kd[axis];
+						Points[i].GyroBuffers.Correction[axis] = Points[i - 1].GyroBuffers.Correction[axis];
+						Points[i].MagBuffers.Correction[axis] = Points[i - 1].MagBuffers.Correction[axis];
+						Points[i].AccelBuffers.Correction[axis] = Points[i].GyroBuffers.Correction[axis];
 					}
 
-					Points[i].GyroBuffers.kd[3] = Points[i - 1].GyroBuffers.kd[3];
-					Points[i].MagBuffers.kd[3] = Points[i - 1].MagBuffers.kd[3];
-					Points[i].AccelBuffers.kd[3] = Points[i].GyroBuffers.kd[3];
+					Points[i].GyroBuffers.Correction[3] = Points[i - 1].GyroBuffers.Correction[3];
+					Points[i].MagBuffers.Correction[3] = Points[i - 1].MagBuffers.Correction[3];
+					Points[i].AccelBuffers.Correction[3] = Points[i].GyroBuffers.Correction[3];
 				}
 
 				for (int i = newSegment.Column + 1; i < Points.Count; i++)
@@ -1309,11 +1309,11 @@ namespace BravaFen
 			noJerkSamples = (int)Math.Round(engine.options.NoJerkWindow * sampleFrequency);
 			lastProcessedIndex = 0;
 			stationaryCount = 0;
-			status = ((!engine.useAlternateMode) ? StatusFlag.NoCal : StatusFlag.Waiting_for_valid_calibration_location);
+			status = ((!engine.useAlternateMode) ? StatusFlag.Waiting_for_valid_first_location : StatusFlag.Waiting_for_valid_calibration_location);
 			isStick = true;
 			BravodexResult bravodexResult = new BravodexResult();
 			bravodexResult.aok = engine.options.DevModel;
-			bravodexResult.aom = engine.options.ProjectionMode;
+			bravodexResult.ProjectionMode = engine.options.ProjectionMode;
 			bravodexResult.anz = true;
 			bravodexResult.FlagGimbal = true;
 			bravodexResult.aol = result.aol;
@@ -1330,7 +1330,7 @@ namespace BravaFen
 			}
 
 			UpdateStationaryState();
-			engine.gyroProcessor.acn();
+			engine.gyroProcessor.Restart();
 		}
 
 		internal void ComputeSegmentCorrections(IdentifiedItem CurrentMovement, IdentifiedItem NextMovement)
@@ -1347,7 +1347,7 @@ namespace BravaFen
 				rotationWeights = new double[gapLength];
 				for (int i = CurrentMovement.Column + 1; i < NextMovement.Row; i++)
 				{
-					double rotation = QuaternionMath.Norm(engine.gyroProcessor.acj(Points[i].Timestamp));
+					double rotation = QuaternionMath.Norm(engine.gyroProcessor.GetNearestBias(Points[i].Timestamp));
 					rotationTotal += rotation;
 					rotationWeights[i - (CurrentMovement.Column + 1)] = rotation;
 				}
@@ -1363,13 +1363,13 @@ namespace BravaFen
 			{
 				for (int i = CurrentMovement.Column; i <= NextMovement.Column; i++)
 				{
-					double[] orientation = engine.gyroProcessor.ack(Points[i].Timestamp);
+					double[] orientation = engine.gyroProcessor.GetInterpolatedOrientation(Points[i].Timestamp);
 					if (orientation != null)
 					{
-						Points[i].GyroBuffers.jx = orientation;
-						Points[i].GyroBuffers.jy = QuaternionMath.QuaternionToEuler(orientation);
-						Points[i].GyroBuffers.jz = QuaternionMath.QuaternionToMatrix(orientation);
-						Points[i].GyroBuffers.ka = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.jz, NextMovement.Weight);
+						Points[i].GyroBuffers.Quaternion = orientation;
+						Points[i].GyroBuffers.Gravity = QuaternionMath.QuaternionToEuler(orientation);
+						Points[i].GyroBuffers.Rotation = QuaternionMath.QuaternionToMatrix(orientation);
+						Points[i].GyroBuffers.Offset = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.Rotation, NextMovement.Weight);
 					}
 				}
 			}
@@ -1378,25 +1378,25 @@ namespace BravaFen
 				double progress = 0.0;
 				for (int i = CurrentMovement.Column; i <= NextMovement.Column; i++)
 				{
-					double[] orientation = engine.gyroProcessor.ack(Points[i].Timestamp);
+					double[] orientation = engine.gyroProcessor.GetInterpolatedOrientation(Points[i].Timestamp);
 					if (orientation != null)
 					{
-						Points[i].GyroBuffers.jx = orientation;
-						Points[i].GyroBuffers.jy = QuaternionMath.QuaternionToEuler(orientation);
-						Points[i].GyroBuffers.jz = QuaternionMath.QuaternionToMatrix(orientation);
+						Points[i].GyroBuffers.Quaternion = orientation;
+						Points[i].GyroBuffers.Gravity = QuaternionMath.QuaternionToEuler(orientation);
+						Points[i].GyroBuffers.Rotation = QuaternionMath.QuaternionToMatrix(orientation);
 						if (i == CurrentMovement.Column)
 						{
-							Points[i].GyroBuffers.ka = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.jz, CurrentMovement.Weight);
+							Points[i].GyroBuffers.Offset = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.Rotation, CurrentMovement.Weight);
 						}
 						else if (i >= NextMovement.Row)
 						{
-							Points[i].GyroBuffers.ka = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.jz, NextMovement.Weight);
+							Points[i].GyroBuffers.Offset = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.Rotation, NextMovement.Weight);
 						}
 						else
 						{
 							progress += rotationWeights[i - (CurrentMovement.Column + 1)] / rotationTotal;
 							double cumulativeStepLength = CurrentMovement.Weight * (1.0 - progress) + NextMovement.Weight * progress;
-							Points[i].GyroBuffers.ka = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.jz, cumulativeStepLength);
+							Points[i].GyroBuffers.Offset = QuaternionMath.OffsetPosition(Points[i].Current, Points[i].GyroBuffers.Rotation, cumulativeStepLength);
 						}
 					}
 				}
@@ -1407,7 +1407,7 @@ namespace BravaFen
 			{
 				for (int axis = 0; axis < 3; axis++)
 				{
-					sum[axis] += Points[i].GyroBuffers.ka[axis];
+					sum[axis] += Points[i].GyroBuffers.Offset[axis];
 				}
 			}
 
@@ -1436,14 +1436,14 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						Points[i].MagBuffers.ka[axis] = Points[i].GyroBuffers.ka[axis] + accelCorrection[axis];
+						Points[i].MagBuffers.Offset[axis] = Points[i].GyroBuffers.Offset[axis] + accelCorrection[axis];
 						accelCorrection[axis] += accelStep[axis];
 					}
 
 					// Crash warnings skip the first MinDurationFL seconds of the gap. A level-8
 					// error replaces a level-4 warning; an existing warning with a lower detail
 					// level is not replaced by the low threshold.
-					if (QuaternionMath.Norm(Points[i].MagBuffers.ka) > engine.options.CrashImpactLowThreshold && i >= warnStartIndex && pendingWarning == null)
+					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactLowThreshold && i >= warnStartIndex && pendingWarning == null)
 					{
 						pendingWarning = new BravodexWarning
 						{
@@ -1454,7 +1454,7 @@ namespace BravaFen
 						};
 					}
 
-					if (QuaternionMath.Norm(Points[i].MagBuffers.ka) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 3))
+					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 3))
 					{
 						pendingWarning = new BravodexWarning
 						{
@@ -1477,10 +1477,10 @@ namespace BravaFen
 						// reaching the full offset at the end of the gap.
 						double increment = accelOffset[axis] * rotationWeights[i - (CurrentMovement.Column + 1)] / rotationTotal;
 						accelCorrection[axis] += increment;
-						Points[i].MagBuffers.ka[axis] = Points[i].GyroBuffers.ka[axis] + accelCorrection[axis];
+						Points[i].MagBuffers.Offset[axis] = Points[i].GyroBuffers.Offset[axis] + accelCorrection[axis];
 					}
 
-					if (QuaternionMath.Norm(Points[i].MagBuffers.ka) > engine.options.CrashImpactLowThreshold && i >= warnStartIndex && pendingWarning == null)
+					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactLowThreshold && i >= warnStartIndex && pendingWarning == null)
 					{
 						pendingWarning = new BravodexWarning
 						{
@@ -1491,7 +1491,7 @@ namespace BravaFen
 						};
 					}
 
-					if (QuaternionMath.Norm(Points[i].MagBuffers.ka) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 3))
+					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 3))
 					{
 						pendingWarning = new BravodexWarning
 						{
@@ -1508,13 +1508,13 @@ namespace BravaFen
 			{
 				for (int axis = 0; axis < 3; axis++)
 				{
-					Points[i].MagBuffers.ka[axis] = Points[i].GyroBuffers.ka[axis] + accelOffset[axis];
+					Points[i].MagBuffers.Offset[axis] = Points[i].GyroBuffers.Offset[axis] + accelOffset[axis];
 				}
 			}
 
 			for (int i = CurrentMovement.Column + 1; i <= NextMovement.Column; i++)
 			{
-				Points[i].GyroBuffers.kb = QuaternionMath.TransformVector(Points[i].MagBuffers.ka, Points[i].GyroBuffers.jz);
+				Points[i].GyroBuffers.Scale = QuaternionMath.TransformVector(Points[i].MagBuffers.Offset, Points[i].GyroBuffers.Rotation);
 			}
 
 			sum[0] = 0.0;
@@ -1524,7 +1524,7 @@ namespace BravaFen
 			{
 				for (int axis = 0; axis < 3; axis++)
 				{
-					sum[axis] += Points[i].GyroBuffers.kb[axis];
+					sum[axis] += Points[i].GyroBuffers.Scale[axis];
 				}
 			}
 
@@ -1549,23 +1549,23 @@ namespace BravaFen
 			{
 				for (int axis = 0; axis < 3; axis++)
 				{
-					Points[i].MagBuffers.kb[axis] = Points[i].GyroBuffers.kb[axis] + levelCorrection[axis];
+					Points[i].MagBuffers.Scale[axis] = Points[i].GyroBuffers.Scale[axis] + levelCorrection[axis];
 					levelCorrection[axis] += levelStep[axis];
 				}
 
-				Points[i].GyroBuffers.kc = QuaternionMath.IntegrateTrapezium(Points[i].MagBuffers.kb, Points[i - 1].MagBuffers.kb, Points[i].SampleInterval, Points[i - 1].GyroBuffers.kc, engine.options.IntegrationMethod);
+				Points[i].GyroBuffers.Bias = QuaternionMath.IntegrateTrapezium(Points[i].MagBuffers.Scale, Points[i - 1].MagBuffers.Scale, Points[i].SampleInterval, Points[i - 1].GyroBuffers.Bias, engine.options.IntegrationMethod);
 				// Jerk is only measured after the first noJerkSamples of the gap, so the start-up
 				// transient after the pause is excluded.
 				if (i > CurrentMovement.Column + noJerkSamples)
 				{
-					double[] jerk = QuaternionMath.SubtractVectors(Points[i].MagBuffers.kb, Points[i - 1].MagBuffers.kb);
+					double[] jerk = QuaternionMath.SubtractVectors(Points[i].MagBuffers.Scale, Points[i - 1].MagBuffers.Scale);
 					for (int axis = 0; axis < 3; axis++)
 					{
-						Points[i].GyroBuffers.ke[axis] = Math.Abs(jerk[axis] * jerk[axis]);
-						jerkTotal[axis] += Points[i].GyroBuffers.ke[axis];
+						Points[i].GyroBuffers.Residual[axis] = Math.Abs(jerk[axis] * jerk[axis]);
+						jerkTotal[axis] += Points[i].GyroBuffers.Residual[axis];
 					}
 
-					if (QuaternionMath.Norm(Points[i].GyroBuffers.ke) >= engine.options.JerkThreshold)
+					if (QuaternionMath.Norm(Points[i].GyroBuffers.Residual) >= engine.options.JerkThreshold)
 					{
 						hasJerk = true;
 					}
@@ -1576,10 +1576,10 @@ namespace BravaFen
 			{
 				for (int axis = 0; axis < 3; axis++)
 				{
-					Points[i].MagBuffers.kb[axis] = Points[i].GyroBuffers.kb[axis] + levelCorrection[axis];
+					Points[i].MagBuffers.Scale[axis] = Points[i].GyroBuffers.Scale[axis] + levelCorrection[axis];
 				}
 
-				Points[i].GyroBuffers.kc = QuaternionMath.IntegrateTrapezium(Points[i].MagBuffers.kb, Points[i - 1].MagBuffers.kb, Points[i].SampleInterval, Points[i - 1].GyroBuffers.kc, engine.options.IntegrationMethod);
+				Points[i].GyroBuffers.Bias = QuaternionMath.IntegrateTrapezium(Points[i].MagBuffers.Scale, Points[i - 1].MagBuffers.Scale, Points[i].SampleInterval, Points[i - 1].GyroBuffers.Bias, engine.options.IntegrationMethod);
 			}
 
 			// A zero jerk total becomes 1 so the Jerk split cannot divide by zero; the Jerk mode
@@ -1593,7 +1593,7 @@ namespace BravaFen
 			}
 
 			double[] velocityOffset = new double[3];
-			if (engine.options.VErrMode == BravodexEngineOptions.nm.Start)
+			if (engine.options.VErrMode == BravodexEngineOptions.VErrModeEnum.Deadband)
 			{
 				// Start mode takes the velocity offset from the dead-band just before the pause;
 				// other modes use the mean over the whole pause.
@@ -1605,7 +1605,7 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						sum[axis] += Points[i].GyroBuffers.kc[axis];
+						sum[axis] += Points[i].GyroBuffers.Bias[axis];
 					}
 				}
 
@@ -1623,7 +1623,7 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						sum[axis] += Points[i].GyroBuffers.kc[axis];
+						sum[axis] += Points[i].GyroBuffers.Bias[axis];
 					}
 				}
 
@@ -1648,9 +1648,9 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						double increment = velocityOffset[axis] * Points[i].GyroBuffers.ke[axis] / jerkTotal[axis];
+						double increment = velocityOffset[axis] * Points[i].GyroBuffers.Residual[axis] / jerkTotal[axis];
 						velocityCorrection[axis] += increment;
-						Points[i].MagBuffers.kc[axis] = Points[i].GyroBuffers.kc[axis] + velocityCorrection[axis];
+						Points[i].MagBuffers.Bias[axis] = Points[i].GyroBuffers.Bias[axis] + velocityCorrection[axis];
 					}
 				}
 
@@ -1658,13 +1658,13 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						Points[i].MagBuffers.kc[axis] = Points[i].GyroBuffers.kc[axis] + velocityCorrection[axis];
+						Points[i].MagBuffers.Bias[axis] = Points[i].GyroBuffers.Bias[axis] + velocityCorrection[axis];
 					}
 				}
 
 				break;
 			}
-			case BravodexEngineOptions.VHS2ModeEnum.Constant:
+			case BravodexEngineOptions.VHS2ModeEnum.Linear:
 			{
 				double[] velocityStep = QuaternionMath.DivideVector(velocityOffset, gapLength);
 				double[] velocityCorrection = new double[3]
@@ -1677,7 +1677,7 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						Points[i].MagBuffers.kc[axis] = Points[i].GyroBuffers.kc[axis] + velocityCorrection[axis];
+						Points[i].MagBuffers.Bias[axis] = Points[i].GyroBuffers.Bias[axis] + velocityCorrection[axis];
 						velocityCorrection[axis] += velocityStep[axis];
 					}
 				}
@@ -1686,7 +1686,7 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						Points[i].MagBuffers.kc[axis] = Points[i].GyroBuffers.kc[axis] + velocityCorrection[axis];
+						Points[i].MagBuffers.Bias[axis] = Points[i].GyroBuffers.Bias[axis] + velocityCorrection[axis];
 					}
 				}
 
@@ -1699,7 +1699,7 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						accelTotal[axis] += Math.Abs(Points[i].MagBuffers.kb[axis]);
+						accelTotal[axis] += Math.Abs(Points[i].MagBuffers.Scale[axis]);
 					}
 				}
 
@@ -1711,9 +1711,9 @@ namespace BravaFen
 						// Velocity drift is split in proportion to the size of the acceleration,
 						// so quiet samples take little correction. An axis with zero total
 						// acceleration gives NaN here.
-						double increment = velocityOffset[axis] * Math.Abs(Points[i].MagBuffers.kb[axis]) / accelTotal[axis];
+						double increment = velocityOffset[axis] * Math.Abs(Points[i].MagBuffers.Scale[axis]) / accelTotal[axis];
 						velocityCorrection[axis] += increment;
-						Points[i].MagBuffers.kc[axis] = Points[i].GyroBuffers.kc[axis] + velocityCorrection[axis];
+						Points[i].MagBuffers.Bias[axis] = Points[i].GyroBuffers.Bias[axis] + velocityCorrection[axis];
 					}
 				}
 
@@ -1721,7 +1721,7 @@ namespace BravaFen
 				{
 					for (int axis = 0; axis < 3; axis++)
 					{
-						Points[i].MagBuffers.kc[axis] = Points[i].GyroBuffers.kc[axis] + velocityCorrection[axis];
+						Points[i].MagBuffers.Bias[axis] = Points[i].GyroBuffers.Bias[axis] + velocityCorrection[axis];
 					}
 				}
 
@@ -1745,21 +1745,21 @@ namespace BravaFen
 
 			for (int i = CurrentMovement.Column + 1; i < NextMovement.Row; i++)
 			{
-				Points[i].GyroBuffers.kd = QuaternionMath.IntegrateTrapezium4(Points[i].MagBuffers.kc, Points[i - 1].MagBuffers.kc, Points[i].SampleInterval, Points[i - 1].GyroBuffers.kd, engine.options.IntegrationMethod);
+				Points[i].GyroBuffers.Correction = QuaternionMath.IntegrateTrapezium4(Points[i].MagBuffers.Bias, Points[i - 1].MagBuffers.Bias, Points[i].SampleInterval, Points[i - 1].GyroBuffers.Correction, engine.options.IntegrationMethod);
 			}
 
 			double[] up = new double[4] { 0.0, 0.0, 1.0, 0.0 };
-			double[] referenceQuat = Points[segments[0].Column + 1].GyroBuffers.jx;
+			double[] referenceQuat = Points[segments[0].Column + 1].GyroBuffers.Quaternion;
 			double[] boundaryConstraintQuat = (gimbalMode ? QuaternionMath.ConjugateSandwich(referenceQuat) : referenceQuat);
 			for (int i = CurrentMovement.Column + 1; i < NextMovement.Row; i++)
 			{
-				double[] position = QuaternionMath.RotateVector(QuaternionMath.RotateVector(QuaternionMath.RotateVector(BravaFen.Utils.DeviceGeometryExtensions.GetCorrectedVectorBF(engine.options.DevModel, Points[i].GyroBuffers.kd, referenceQuat, Points[i].GyroBuffers.jx, gimbalMode), engine.options.DevModel.ImuBFCorrectQ, true), boundaryConstraintQuat, false), up, false);
+				double[] position = QuaternionMath.RotateVector(QuaternionMath.RotateVector(QuaternionMath.RotateVector(BravaFen.Utils.DeviceGeometryExtensions.GetCorrectedVectorBF(engine.options.DevModel, Points[i].GyroBuffers.Correction, referenceQuat, Points[i].GyroBuffers.Quaternion, gimbalMode), engine.options.DevModel.ImuBFCorrectQ, true), boundaryConstraintQuat, false), up, false);
 				for (int axis = 0; axis < 3; axis++)
 				{
-					Points[i].MagBuffers.kd[axis] = position[axis];
+					Points[i].MagBuffers.Correction[axis] = position[axis];
 				}
 
-				Points[i].MagBuffers.kd[3] = QuaternionMath.Norm(position);
+				Points[i].MagBuffers.Correction[3] = QuaternionMath.Norm(position);
 			}
 
 			// The pause takes the position of the last gap sample. The final pause sample,
@@ -1768,8 +1768,8 @@ namespace BravaFen
 			{
 				for (int j = 0; j < 4; j++)
 				{
-					Points[i].GyroBuffers.kd[j] = Points[NextMovement.Row - 1].GyroBuffers.kd[j];
-					Points[i].MagBuffers.kd[j] = Points[NextMovement.Row - 1].MagBuffers.kd[j];
+					Points[i].GyroBuffers.Correction[j] = Points[NextMovement.Row - 1].GyroBuffers.Correction[j];
+					Points[i].MagBuffers.Correction[j] = Points[NextMovement.Row - 1].MagBuffers.Correction[j];
 				}
 			}
 		}
@@ -1780,11 +1780,11 @@ namespace BravaFen
 			// Only axes whose velocity at the pause start is at least the minimum offset are
 			// searched; the scan runs back from the pause to find the latest large acceleration
 			// step.
-			if (Math.Abs(Points[Md2.Row].GyroBuffers.kc[Index]) >= engine.options.VHS2DiscontinuityMinVOffset)
+			if (Math.Abs(Points[Md2.Row].GyroBuffers.Bias[Index]) >= engine.options.VHS2DiscontinuityMinVOffset)
 			{
 				for (int i = Md2.Row - 1; i > Md1.Column; i--)
 				{
-					if (Math.Abs(Points[i].MagBuffers.kb[Index] - Points[i + 1].MagBuffers.kb[Index]) >= engine.options.VHS2DiscontinuityMinAStep)
+					if (Math.Abs(Points[i].MagBuffers.Scale[Index] - Points[i + 1].MagBuffers.Scale[Index]) >= engine.options.VHS2DiscontinuityMinAStep)
 					{
 						discontinuityIndex = i + 1;
 						break;
@@ -1799,15 +1799,15 @@ namespace BravaFen
 		{
 			for (int i = Md1.Column; i < SwitchOffTime; i++)
 			{
-				Points[i].MagBuffers.kc[Index] = Points[i].GyroBuffers.kc[Index];
+				Points[i].MagBuffers.Bias[Index] = Points[i].GyroBuffers.Bias[Index];
 			}
 
 			// From the step on, velocity is offset by its value at the pause start, so it reaches
 			// zero there. Samples before the step keep their uncorrected velocity.
-			double offset = Points[Md2.Row].GyroBuffers.kc[Index];
+			double offset = Points[Md2.Row].GyroBuffers.Bias[Index];
 			for (int j = SwitchOffTime; j < Md2.Column; j++)
 			{
-				Points[j].MagBuffers.kc[Index] = Points[j].GyroBuffers.kc[Index] - offset;
+				Points[j].MagBuffers.Bias[Index] = Points[j].GyroBuffers.Bias[Index] - offset;
 			}
 		}
 
@@ -1824,46 +1824,46 @@ namespace BravaFen
 			{
 				// Roll is unwrapped so a step across ±π does not inflate the range. Example: 3.1
 				// followed by -3.1 becomes 3.1 followed by about 3.18.
-				double rollStep = Points[i].GyroBuffers.jy[2] - Points[i - 1].GyroBuffers.jy[2];
+				double rollStep = Points[i].GyroBuffers.Gravity[2] - Points[i - 1].GyroBuffers.Gravity[2];
 				if (rollStep > Math.PI)
 				{
-					Points[i].GyroBuffers.jy[2] -= fullTurn;
+					Points[i].GyroBuffers.Gravity[2] -= fullTurn;
 				}
 				else if (rollStep < -Math.PI)
 				{
-					Points[i].GyroBuffers.jy[2] += fullTurn;
+					Points[i].GyroBuffers.Gravity[2] += fullTurn;
 				}
 
-				if (Points[i].GyroBuffers.jy[2] > maxRoll)
+				if (Points[i].GyroBuffers.Gravity[2] > maxRoll)
 				{
-					maxRoll = Points[i].GyroBuffers.jy[2];
+					maxRoll = Points[i].GyroBuffers.Gravity[2];
 				}
 
-				if (Points[i].GyroBuffers.jy[2] < minRoll)
+				if (Points[i].GyroBuffers.Gravity[2] < minRoll)
 				{
-					minRoll = Points[i].GyroBuffers.jy[2];
+					minRoll = Points[i].GyroBuffers.Gravity[2];
 				}
 
-				if (Points[i].GyroBuffers.jy[1] > maxPitch)
+				if (Points[i].GyroBuffers.Gravity[1] > maxPitch)
 				{
-					maxPitch = Points[i].GyroBuffers.jy[1];
+					maxPitch = Points[i].GyroBuffers.Gravity[1];
 				}
 
-				if (Points[i].GyroBuffers.jy[1] < minPitch)
+				if (Points[i].GyroBuffers.Gravity[1] < minPitch)
 				{
-					minPitch = Points[i].GyroBuffers.jy[1];
+					minPitch = Points[i].GyroBuffers.Gravity[1];
 				}
 			}
 
 			double pitchRange = maxPitch - minPitch;
 			double rollRange = maxRoll - minRoll;
-			double pitchChange = Math.Abs(Points[lastSegment.Row].GyroBuffers.jy[1] - Points[startSegment.Column].GyroBuffers.jy[1]);
-			double rollChange = Math.Abs(Points[lastSegment.Row].GyroBuffers.jy[2] - Points[startSegment.Column].GyroBuffers.jy[2]);
+			double pitchChange = Math.Abs(Points[lastSegment.Row].GyroBuffers.Gravity[1] - Points[startSegment.Column].GyroBuffers.Gravity[1]);
+			double rollChange = Math.Abs(Points[lastSegment.Row].GyroBuffers.Gravity[2] - Points[startSegment.Column].GyroBuffers.Gravity[2]);
 			// Beyond the first limit, the net pitch or roll change is deducted, or everything is,
 			// depending on the option, so a deliberate reorientation is not reported as wobble.
 			if (pitchChange > engine.options.ExcessPitchRollLimit0_Rad || rollChange > engine.options.ExcessPitchRollLimit0_Rad)
 			{
-				switch (engine.options.ExcessPitchRollOption)
+				switch ((BravodexEngineOptions.ExcessPitchRollOptionEnum)engine.options.ExcessPitchRollOption)
 				{
 				case BravodexEngineOptions.ExcessPitchRollOptionEnum.DeductNM2:
 					pitchRange -= pitchChange;
@@ -1876,9 +1876,9 @@ namespace BravaFen
 				}
 			}
 
-			double[] levelForward = Points[segments[0].Column].GyroBuffers.jx;
-			double[] quat = Points[lastSegment.Row].GyroBuffers.jx;
-			double[] quatPreHS = Points[lastSegment.Row].AccelBuffers.jx;
+			double[] levelForward = Points[segments[0].Column].GyroBuffers.Quaternion;
+			double[] quat = Points[lastSegment.Row].GyroBuffers.Quaternion;
+			double[] quatPreHS = Points[lastSegment.Row].AccelBuffers.Quaternion;
 			BravodexInternalPoint point = new BravodexInternalPoint();
 			point.ID = lastSegment.Id;
 			point.Tag = currentTag;
@@ -1893,7 +1893,7 @@ namespace BravaFen
 				point.Quat_PreHS = QuaternionMath.ConjugateSandwich(point.Quat_PreHS);
 			}
 
-			BravaFen.Utils.DeviceGeometryExtensions.AssignFrameCoordinates(engine.options.DevModel, point, Points[lastSegment.Row].GyroBuffers.kd, levelForward, point.Quat, gimbalMode);
+			BravaFen.Utils.DeviceGeometryExtensions.AssignFrameCoordinates(engine.options.DevModel, point, Points[lastSegment.Row].GyroBuffers.Correction, levelForward, point.Quat, gimbalMode);
 			// The first pause point also creates a point for the starting location, at the origin.
 			if (measuredPoints.Count == 0)
 			{
@@ -1902,8 +1902,8 @@ namespace BravaFen
 				firstPoint.IsPausePoint = true;
 				firstPoint.MovementTime = 0.0;
 				firstPoint.Timestamp = startSegment.Limit;
-				firstPoint.Quat = Points[startSegment.Column].GyroBuffers.jx;
-				firstPoint.Quat_PreHS = Points[startSegment.Column].AccelBuffers.jx;
+				firstPoint.Quat = Points[startSegment.Column].GyroBuffers.Quaternion;
+				firstPoint.Quat_PreHS = Points[startSegment.Column].AccelBuffers.Quaternion;
 				firstPoint.XYZ_BF = new double[3];
 				firstPoint.XYZ_LF = new double[3];
 				firstPoint.XYZ_RawPreHS = new double[3];
@@ -1918,8 +1918,8 @@ namespace BravaFen
 			}
 
 			int step = measuredPoints.Count;
-			point.XYZ_RawPreHS = BravaFen.Utils.DeviceGeometryExtensions.GetCorrectedVectorBF(engine.options.DevModel, Points[lastSegment.Row].AccelBuffers.kd, Points[segments[0].Column].AccelBuffers.jx, Points[lastSegment.Row].AccelBuffers.jx, gimbalMode);
-			double gyroZIntegral = engine.gyroProcessor.abp();
+			point.XYZ_RawPreHS = BravaFen.Utils.DeviceGeometryExtensions.GetCorrectedVectorBF(engine.options.DevModel, Points[lastSegment.Row].AccelBuffers.Correction, Points[segments[0].Column].AccelBuffers.Quaternion, Points[lastSegment.Row].AccelBuffers.Quaternion, gimbalMode);
+			double gyroZIntegral = engine.gyroProcessor.GetBiasSumZ();
 			point.GyroZIntegral = gyroZIntegral;
 			if (point.MovementTime > engine.options.MaxMoveTimeWarn)
 			{
@@ -1971,7 +1971,7 @@ namespace BravaFen
 				pendingWarning = null;
 			}
 
-			BravodexWarning gyroWarning = engine.gyroProcessor.abo(true);
+			BravodexWarning gyroWarning = engine.gyroProcessor.TakeWarning(true);
 			if (gyroWarning != null)
 			{
 				gyroWarning.PointID = point.ID;
@@ -2036,7 +2036,7 @@ namespace BravaFen
 			{
 				for (int axis = 0; axis < 3; axis++)
 				{
-					velocitySum[axis] += Points[j].MagBuffers.kc[axis];
+					velocitySum[axis] += Points[j].MagBuffers.Bias[axis];
 				}
 
 				sampleCount++;
@@ -2076,7 +2076,7 @@ namespace BravaFen
 				}
 			}
 
-			if (engine.gyroProcessor.abn() > engine.options.MaxBodyZRotationThreshold)
+			if (engine.gyroProcessor.GetMaxAccumulatedAngleDeg() > engine.options.MaxBodyZRotationThreshold)
 			{
 				point.Warnings.Add(new BravodexWarning
 				{
@@ -2106,12 +2106,12 @@ namespace BravaFen
 		internal double SumPathLength(int StartCount, int EndCount)
 		{
 			double total = 0.0;
-			double[] previous = Points[StartCount].MagBuffers.kd;
+			double[] previous = Points[StartCount].MagBuffers.Correction;
 			for (int i = StartCount + 1; i <= EndCount; i++)
 			{
-				double[] difference = QuaternionMath.SubtractVectors(previous, Points[i].MagBuffers.kd);
+				double[] difference = QuaternionMath.SubtractVectors(previous, Points[i].MagBuffers.Correction);
 				total += QuaternionMath.Norm(difference);
-				previous = Points[i].MagBuffers.kd;
+				previous = Points[i].MagBuffers.Correction;
 			}
 
 			return total;
@@ -2130,7 +2130,7 @@ namespace BravaFen
 				isFirst = true;
 			}
 
-			result.aoi = Points[segments[0].Column].GyroBuffers.jx;
+			result.aoi = Points[segments[0].Column].GyroBuffers.Quaternion;
 			result.aoj = measuredPoints;
 			result.FlagFlightPoints = engine.options.FlightPointsEnabled;
 			if (Interface)
@@ -2211,10 +2211,10 @@ namespace BravaFen
 			List<int> indices = null;
 			switch (engine.options.flightPointStepMode)
 			{
-			case BravodexEngineOptions.FlightPointStepMode.BodyFrameEquidistant:
+			case BravodexEngineOptions.FlightPointStepMode.TimeSteps:
 				indices = GetTimeEquidistantIndices(StartPoint, EndPoint);
 				break;
-			case BravodexEngineOptions.FlightPointStepMode.HzFrameEquidistant:
+			case BravodexEngineOptions.FlightPointStepMode.DistanceSteps:
 				indices = GetDistanceEquidistantIndices(StartPoint, EndPoint);
 				break;
 			}
@@ -2223,8 +2223,8 @@ namespace BravaFen
 			{
 				foreach (int item in indices)
 				{
-					double[] quat = Points[item].GyroBuffers.jx;
-					double[] quatPreHS = Points[item].AccelBuffers.jx;
+					double[] quat = Points[item].GyroBuffers.Quaternion;
+					double[] quatPreHS = Points[item].AccelBuffers.Quaternion;
 					BravodexInternalPoint flightPoint = new BravodexInternalPoint();
 					flightPoint.ID = id;
 					flightPoint.Tag = currentTag;
@@ -2239,7 +2239,7 @@ namespace BravaFen
 						flightPoint.Quat_PreHS = QuaternionMath.ConjugateSandwich(flightPoint.Quat_PreHS);
 					}
 
-					BravaFen.Utils.DeviceGeometryExtensions.AssignFrameCoordinates(engine.options.DevModel, flightPoint, Points[item].GyroBuffers.kd, LvlForward, quat, gimbalMode);
+					BravaFen.Utils.DeviceGeometryExtensions.AssignFrameCoordinates(engine.options.DevModel, flightPoint, Points[item].GyroBuffers.Correction, LvlForward, quat, gimbalMode);
 					flightPoint.XYZ_RawPreHS = new double[3];
 					measuredPoints.Add(flightPoint);
 					id++;
@@ -2259,7 +2259,7 @@ namespace BravaFen
 			double previousDistance = 0.0;
 			for (int i = StartPoint + 1; i < EndPoint; i++)
 			{
-				double[] delta = QuaternionMath.SubtractVectors(Points[i].MagBuffers.kd, Points[i - 1].MagBuffers.kd);
+				double[] delta = QuaternionMath.SubtractVectors(Points[i].MagBuffers.Correction, Points[i - 1].MagBuffers.Correction);
 				double item = Math.Sqrt(delta[0] * delta[0] + delta[1] * delta[1] + delta[2] * delta[2]);
 				previousDistance = distance;
 				distance += item;
@@ -2558,7 +2558,7 @@ namespace BravaFen
 			// Twice the dead-band is added because a dead-band is trimmed from both ends of the
 			// location.
 			double duration = 2.0 * Options.DeadBandTime;
-			if (Options.MeasurementType == BravodexEngineOptions.pm.Setup)
+			if (Options.MeasurementType == BravodexModes.Calibration)
 			{
 				return duration + Options.MinDurationCal;
 			}
@@ -2594,7 +2594,7 @@ namespace BravaFen
 					continue;
 				}
 
-				int stability = engine.gyroProcessor.acl(sample.Timestamp);
+				int stability = engine.gyroProcessor.GetStationaryState(sample.Timestamp);
 				if (stability < 0)
 				{
 					break;
@@ -2665,7 +2665,7 @@ namespace BravaFen
 
 						SetStickRange(firstIndex, lastIndex, false);
 						SetStickRange(lastIndex + 1, Points.Count - 1, true);
-						engine.gyroProcessor.acg(Points[firstIndex].Timestamp, Points[lastIndex].Timestamp);
+						engine.gyroProcessor.MarkStationaryRange(Points[firstIndex].Timestamp, Points[lastIndex].Timestamp);
 						interfaceUpdate = true;
 						resultChanged = true;
 					}

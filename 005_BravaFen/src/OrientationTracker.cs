@@ -62,7 +62,7 @@ namespace BravaFen {
 			InitDetector();
 		}
 		public double GetWindowLength() {
-			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.VarianceNormThreshold) {
+			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard) {
 				return filters[0].Order;
 			}
 			return double.NaN;
@@ -155,7 +155,7 @@ namespace BravaFen {
 						var midpoint = OrientationSample.Interpolate(Samples[Samples.Count - 1], sample, (timestamp + Samples[Samples.Count - 1].Timestamp) / 2);
 						AppendSample(midpoint);
 						accepted = PushGyroSample(rates, timestamp, extra);
-					} else if (engine.accelProcessor.ql()) {
+					} else if (engine.accelProcessor.CanStartSegment()) {
 						AppendSample(sample);
 					} else {
 						accepted = false;
@@ -263,7 +263,7 @@ namespace BravaFen {
 			return DetectStationaryTime();
 		}
 		public double DetectStationaryTime() {
-			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.VarianceNormThreshold) {
+			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard) {
 				return DetectTimeDomainStationary();
 			}
 			return DetectFftWindows();
@@ -275,7 +275,7 @@ namespace BravaFen {
 		/// </summary>
 		void InitDetector() {
 
-			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.VarianceNormThreshold) {
+			if (engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard) {
 				filters = Filter.CreateFilters(engine.options, sampleFreq, 3);
 				if (!filters[0].IsEnabled) {
 					int minSamplesPL = (int)Math.Round(engine.options.MinDurationPL / sampleInterval);
@@ -971,7 +971,7 @@ namespace BravaFen {
 			int index = FindSampleIndex(time);
 			// Orientation is returned only when the sample lies far enough behind the newest one
 			// that detection has finished with it; otherwise the result is null.
-			int margin = engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.VarianceNormThreshold ? 5 + filters[0].Order : WindowLength - SlideStep + 4;
+			int margin = engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard ? 5 + filters[0].Order : WindowLength - SlideStep + 4;
 			if (index >= 0 && index < Samples.Count - margin) {
 				if (Samples[index].Timestamp == time) {
 					return QuaternionMath.CloneUnlessNaN(Samples[index].BaseQuat, true);
@@ -997,7 +997,7 @@ namespace BravaFen {
 			int index = FindSampleIndex(time);
 			int state = -1;
 			int margin = 0;
-			margin = engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.VarianceNormThreshold ? filters[0].Order : WindowLength - SlideStep;
+			margin = engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard ? filters[0].Order : WindowLength - SlideStep;
 			try {
 				if (Samples[index].Timestamp == time) {
 					state = Samples[index].StationaryState == StationaryEnum.Stationary ? 1 : 0;
@@ -1013,7 +1013,7 @@ namespace BravaFen {
 		}
 		public SeriesData GetStationaryEstimate(double time) {
 			int index = FindSampleIndex(time);
-			int margin = engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.VarianceNormThreshold ? filters[0].Order : WindowLength - SlideStep;
+			int margin = engine.options.StationaryDetectAlgorithm == BravodexEngineOptions.StationaryDetectAlgorithmEnum.Standard ? filters[0].Order : WindowLength - SlideStep;
 			try {
 				if (Samples[index].Timestamp == time) {
 					return new SeriesData { Samples = QuaternionMath.CloneUnlessNaN(Samples[index].Quat, false), IsInitialized = Samples[index].StationaryState == StationaryEnum.Stationary };

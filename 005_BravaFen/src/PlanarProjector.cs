@@ -210,7 +210,7 @@ namespace BravaFen
 
             // The box is computed under the result lock because the points, including ground
             // positions, are shared with whatever updates the result.
-            lock (Result.ResultLock)
+            lock (Result.Lock_Pose)
             {
                 // In Free3D mode ground positions count toward the box, since the ground grid is
                 // drawn in that view.
@@ -229,7 +229,7 @@ namespace BravaFen
                     // Only these point types, plus targets below, widen the extent; ground grid
                     // points and other types are ignored, so a regenerated grid cannot feed back
                     // into its own size.
-                    if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.StandardPoint
+                    if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default
                         || point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.FlightPoint
                         || point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.ArcPoint)
                     {
@@ -305,7 +305,7 @@ namespace BravaFen
         {
             List<BravodexPoint> measurementPoints = new List<BravodexPoint>();
 
-            lock(Result.ResultLock)
+            lock(Result.Lock_Pose)
             {
                 if(!resultInd.HasValue)
                 {
@@ -370,7 +370,7 @@ namespace BravaFen
             }
 
             Utils.BoundingData projectedBounds;
-            lock (Result.ResultLock)
+            lock (Result.Lock_Pose)
             {
                 // The returned extents are taken from projected coordinates, so they reflect the
                 // current view angles and perspective.
@@ -397,7 +397,7 @@ namespace BravaFen
         {
             List<BravodexPoint> measurementPoints = new List<BravodexPoint>();
 
-            lock (Result.ResultLock)
+            lock (Result.Lock_Pose)
             {
                 if (!resultInd.HasValue)
                 {
@@ -465,7 +465,7 @@ namespace BravaFen
             }
 
             Utils.BoundingData projectedBounds;
-            lock (Result.ResultLock)
+            lock (Result.Lock_Pose)
             {
                 if (Result.ProjectionMode == ProjectionModeEnum.Free3D)
                 {
@@ -545,7 +545,7 @@ namespace BravaFen
             }
             m_pointsToProject = pointsToProject;
 
-            lock(Result.ResultLock)
+            lock(Result.Lock_Pose)
             {
                 switch (m_ProjectionMode)
                 {

@@ -104,7 +104,7 @@ namespace BravaFen.Delaunay {
             }
 
             //ignore
-            if (seed.state == Triangle.TriangleState.Degenerate) {
+            if (seed.state == Triangle.TriangleState.Open) {
                 return contour;
             }
 
@@ -264,7 +264,7 @@ namespace BravaFen.Delaunay {
             // touching the region that are not flat are marked done so the main loop does not
             // trace them again.
             if (current.CachedArea == z) return;
-            if (current.SuperGeometry == true || current.state != Triangle.TriangleState.Normal) return;
+            if (current.SuperGeometry == true || current.state != Triangle.TriangleState.Processing) return;
 
             current.CachedArea = z;
 

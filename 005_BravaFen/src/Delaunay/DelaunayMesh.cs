@@ -204,17 +204,17 @@ internal class DelaunayMesh
             int j = 0;
             triangles.Clear();
             var array = vertex.Triangles.ToArray();
-            Triangle.EdgeRelation es = Triangle.EdgeRelation.EdgeNotFound;
+            Triangle.EdgeRelation es = Triangle.EdgeRelation.None;
             // Each triangle around the start vertex is tried until one reports a segment crossing.
             // NotFound also ends the search, and the segment is then left uncut.
-            while (es == Triangle.EdgeRelation.EdgeNotFound && j < array.Length)
+            while (es == Triangle.EdgeRelation.None && j < array.Length)
             {
                 Triangle item = array[j];
                 (Triangle.EdgeRelation, Edge) tuple = item.FindEdgeCrossing(vertex, vertex2);
                 es = tuple.Item1;
-                if (es != Triangle.EdgeRelation.NotFound)
+                if (es != Triangle.EdgeRelation.Shared)
                 {
-                    if (es == Triangle.EdgeRelation.EdgeFound)
+                    if (es == Triangle.EdgeRelation.Crossing)
                     {
                         item.GroupIndex = i;
                         Edge item2 = tuple.Item2;
@@ -242,16 +242,16 @@ internal class DelaunayMesh
                             item2 = tuple2.Item2;
                         }
                     }
-                    else if (es == Triangle.EdgeRelation.EdgeNotFound)
+                    else if (es == Triangle.EdgeRelation.None)
                     {
                         j++;
                     }
                 }
             }
 
-            if (es != Triangle.EdgeRelation.NotFound)
+            if (es != Triangle.EdgeRelation.Shared)
             {
-                if (es == Triangle.EdgeRelation.EdgeFound)
+                if (es == Triangle.EdgeRelation.Crossing)
                 {
                     (EdgeLoop, EdgeLoop) tuple3 = collisionInfo.SplitAtVertices(vertex, vertex2);
                     EdgeLoop item3 = tuple3.Item1;
@@ -314,7 +314,7 @@ internal class DelaunayMesh
                     continue;
                 }
 
-                TriangleBuffer.buj(Triangles, triangle);
+                Triangles.Add(triangle);
             }
 
             return;
@@ -326,15 +326,15 @@ internal class DelaunayMesh
             // kept only if their centroid lies inside the outline.
             if (item2.SuperGeometry && !item2.HasTwoRealVertices())
             {
-                item2.state = Triangle.TriangleState.Disable;
+                item2.state = Triangle.TriangleState.Empty;
                 continue;
             }
 
             item2.RecalculateCentre();
-            item2.state = ContourCalculator.IsPointInPolygon(boundary, item2.CentrePoint.Flat) ? Triangle.TriangleState.Inline : Triangle.TriangleState.Disable;
-            if (item2.state == Triangle.TriangleState.Inline)
+            item2.state = ContourCalculator.IsPointInPolygon(boundary, item2.CentrePoint.Flat) ? Triangle.TriangleState.Processing : Triangle.TriangleState.Empty;
+            if (item2.state == Triangle.TriangleState.Processing)
             {
-                TriangleBuffer.buj(Triangles, item2);
+                Triangles.Add(item2);
             }
         }
 

@@ -1183,7 +1183,7 @@ namespace BravaFen.Delaunay
             {
                 // Super-geometry and deleted triangles are dropped unless the caller asks to keep
                 // them.
-                neighbours.RemoveWhere(candidate => candidate.SuperGeometry || candidate.state == Triangle.TriangleState.Deleted);
+                neighbours.RemoveWhere(candidate => candidate.SuperGeometry || candidate.state == Triangle.TriangleState.Empty);
             }
 
             return neighbours;
@@ -1204,7 +1204,7 @@ namespace BravaFen.Delaunay
 
             if (excludeInvalid)
             {
-                shared.RemoveWhere(candidate => candidate.SuperGeometry || candidate.state == Triangle.TriangleState.Deleted);
+                shared.RemoveWhere(candidate => candidate.SuperGeometry || candidate.state == Triangle.TriangleState.Empty);
             }
 
             if (shared.Count == 0)

@@ -448,9 +448,9 @@ namespace BravaFen.Utils
                 tools.Add(tool.Describe());
             }
             jObject[StringTable.Lookup(11958)] = JsonConvert.SerializeObject(tools);
-            jObject[StringTable.Lookup(11943)] = result.aom.ToString();
-            jObject[StringTable.Lookup(11901)] = result.aph.ces;
-            jObject[StringTable.Lookup(11879)] = result.aph.cet;
+            jObject[StringTable.Lookup(11943)] = result.ProjectionMode.ToString();
+            jObject[StringTable.Lookup(11901)] = result.aph.EffectiveAzimuth;
+            jObject[StringTable.Lookup(11879)] = result.aph.EffectiveElevation;
             List<string> targets = new List<string>();
             foreach (BravodexPoint targetPoint in result.TargetPoints)
             {
@@ -525,10 +525,10 @@ namespace BravaFen.Utils
             {
                 result.FlagFlightPoints = (bool)json[StringTable.Lookup(12242)];
             }
-            result.aom = (ProjectionModeEnum)Enum.Parse(typeof(ProjectionModeEnum), json[StringTable.Lookup(12255)].ToString(), ignoreCase: true);
-            result.aph.ceu = result.aom;
-            double orbit = result.aph.ces;
-            double elevation = result.aph.cet;
+            result.ProjectionMode = (ProjectionModeEnum)Enum.Parse(typeof(ProjectionModeEnum), json[StringTable.Lookup(12255)].ToString(), ignoreCase: true);
+            result.aph.ProjectionMode = result.ProjectionMode;
+            double orbit = result.aph.EffectiveAzimuth;
+            double elevation = result.aph.EffectiveElevation;
             try
             {
                 if (json.ContainsKey(StringTable.Lookup(12238)) && json.ContainsKey(StringTable.Lookup(12216)))
@@ -597,9 +597,9 @@ namespace BravaFen.Utils
         }
         public static void PopulateLegacyFromJson(this BravodexResult result, JObject json, BravodexModes mode)
         {
-            result.aoq = true;
+            result.UseBodyFrame = true;
             result.Mode = mode;
-            result.aom = ProjectionModeEnum.PlanView;
+            result.ProjectionMode = ProjectionModeEnum.PlanView;
             result.TotalTime = (double)json[StringTable.Lookup(11396)];
             result.anz = (bool)json[StringTable.Lookup(11377)];
             result.aoi = JsonConvert.DeserializeObject<double[]>(json[StringTable.Lookup(11391)].ToString());

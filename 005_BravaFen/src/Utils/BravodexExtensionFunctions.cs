@@ -1,5 +1,4 @@
 using BravaFen;
-using BravaFen.GravityAndElevationModel;
 using BravaFen.Utils;
 using Newtonsoft.Json;
 using System;

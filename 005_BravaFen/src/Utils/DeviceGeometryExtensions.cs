@@ -1,5 +1,4 @@
 using BravaFen;
-using BravaFen.Internal;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,5 @@
+internal struct ByteRange
+{
+    internal int StartByte;
+    internal int EndByte;
+}
