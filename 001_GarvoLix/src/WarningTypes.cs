@@ -37,6 +37,8 @@ namespace GarvoLix
             InvalidSampleTimestamp,
             SaturationAcc,
             SaturationGyr,
+            IndoorGPS,
+            PenBounceError,
         }
     }
 }

@@ -10,7 +10,7 @@ internal static class AnchorBuilder
     {
         Type = CorePoint.CorePointTypeEnum.Anchor,
         XYZ = Vector3.Zero,
-        Normal = VectorExtensions2.WorldNormal
+        Normal = VectorExtensions2.UnitZ
     };
 
     internal static CorePoint CopyPoint(this CorePoint cp) => new(-1)
@@ -76,14 +76,14 @@ internal static class AnchorBuilder
 
             // Parallel normal lines have no intersection, so two readings facing the same way
             // cannot form a door corner.
-            Vector2? intersectionLine = LineIntersections.Intersection(lineR, lineE);
+            Vector2? intersectionLine = LineIntersections.Intersect(lineR, lineE);
 
             if (intersectionLine == null)
                 throw new InvalidOperationException("Cannot intersect functions to get door corner");
 
             // The corner is moved half the edge length along the end reading's normal from the
             // line intersection.
-            float dist = EdgeConverter.LengthLS(edge).Length() / 2;
+            float dist = EdgeConverter.ToDirection2D(edge).Length() / 2;
 
             Vector2 normalEAl = VectorExtensions2.Normalized2D(VectorExtensions2.Intersections(al.EndPoint.Normal));
             Vector2 toCorner = normalEAl * dist;
@@ -132,7 +132,7 @@ internal static class AnchorBuilder
 
     internal static CorePoint EdgeAnchor(Edge e)
     {
-        Vector3 xyz = EdgeConverter.P_M(e);
+        Vector3 xyz = EdgeConverter.Centroid(e);
         Vector3 norm = e.EdgeNormal;
 
         return new(-1)

@@ -9,7 +9,7 @@ internal class CoreEdge
 {
     internal CoreEdge()
     {
-        Id = EdgeConverter.NewEdgeId();
+        Id = EdgeConverter.NextEdgeId();
         EndPoint = new CorePoint();
     }
 
@@ -21,7 +21,7 @@ internal class CoreEdge
     )
     {
         // A null edge type falls back to StraightLine.
-        Id = EdgeConverter.NewEdgeId();
+        Id = EdgeConverter.NextEdgeId();
         if (!edgeType.HasValue)
         {
             EdgeKind = SytaRia.Model.Outputs.Edge.EdgeType.StraightLine;
@@ -51,7 +51,7 @@ internal class CoreEdge
         CoreEdge prevEdge
     )
     {
-        Id = EdgeConverter.NewEdgeId();
+        Id = EdgeConverter.NextEdgeId();
         if (!edgeType.HasValue && prevEdge == null)
         {
             EdgeKind = SytaRia.Model.Outputs.Edge.EdgeType.StraightLine;

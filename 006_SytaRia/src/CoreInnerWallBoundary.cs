@@ -17,7 +17,7 @@ internal class CoreInnerWallBoundary
         }
 
         // A zero-length center line has no direction, so the boundary cannot be offset from it.
-        if (VectorExtensions2.ApproximatelyEquals2D(wall.CenterFunction.Start, wall.CenterFunction.End, null))
+        if (VectorExtensions2.ApproximatelyEquals2D(wall.CenterFunction.StartPoint, wall.CenterFunction.EndPoint, null))
         {
             throw new InvalidOperationException("Cannot create CoreInnerWallBoundary if CoreWall is zero-length");
         }

@@ -12,7 +12,7 @@ internal static class CoreLookupExtensions
 		CoreEdge result = null;
 		if (float.IsFinite(timestamp) && timestamp >= 0f)
 		{
-			result = entries.FindLast((CoreEdge entry) => VectorExtensions.NearlyEqual(entry.EndPoint.Timestamp, timestamp, tolerance));
+			result = entries.FindLast((CoreEdge entry) => NullableComparison.ApproximatelyEqual(entry.EndPoint.Timestamp, timestamp, tolerance));
 		}
 		return result;
 	}

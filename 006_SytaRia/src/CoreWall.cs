@@ -33,7 +33,7 @@ internal class CoreWall : ISortable2
     public CoreWall(Edge edge, RoomData room)
     {
         this.SourceEdge = edge;
-        var function = EdgeConverter.ToLinearFunction(edge);
+        var function = EdgeConverter.ToLine(edge);
         this.LeftBoundary = VectorExtensions2.Quadrant(function.UnitNormal);
         this.RightBoundary = VectorExtensions2.Quadrant(function.UnitDirection);
 
@@ -59,13 +59,13 @@ internal class CoreWall : ISortable2
     public CoreWall(PlanEdge edge)
     {
         this.Id = edge.SortIndex;
-        var endPoint = edge.Nodes[0].Point;
-        var endPoint2 = edge.Nodes[1].Point;
+        var endPoint = edge.Nodes[0].Position;
+        var endPoint2 = edge.Nodes[1].Position;
         this.CenterFunction = new LinearFunction(endPoint, endPoint2);
         this.Sources = new List<RoomData>();
         this.Feature = edge.FeatureType;
-        this.StartPoint = edge.Nodes[0].Point;
-        this.EndPoint = edge.Nodes[1].Point;
+        this.StartPoint = edge.Nodes[0].Position;
+        this.EndPoint = edge.Nodes[1].Position;
         this.Thicknesses = edge.Weights;
     }
 
@@ -376,19 +376,19 @@ internal class CoreWall : ISortable2
         List<Vector2> centerPoints = new List<Vector2> { this.CenterFunction.StartPoint, this.CenterFunction.EndPoint };
         switch (quadrant)
         {
-            case Quadrant.North:
+            case Quadrant.PositiveY:
                 var northPoints = new List<Vector2>();
                 northPoints.AddRange(centerPoints.OrderByDescending(X => X.X));
                 centerPoints = northPoints;
                 break;
 
-            case Quadrant.South:
+            case Quadrant.NegativeY:
                 var southPoints = new List<Vector2>();
                 southPoints.AddRange(centerPoints.OrderBy(X => X.Y));
                 centerPoints = southPoints;
                 break;
 
-            case Quadrant.East:
+            case Quadrant.PositiveX:
                 var eastPoints = new List<Vector2>();
                 eastPoints.AddRange(centerPoints.OrderByDescending(X => X.Y));
                 centerPoints = eastPoints;

@@ -168,7 +168,7 @@ internal class CurvePoints
         }
 
         // A sweep within 0.1 of a full turn, or the door flag, is treated as a complete circle.
-        if (NullableComparison.FEq(360, SweepAngle, 0.1f) || NullableComparison.FEq(-360, SweepAngle, 0.1f) || fixDoorHack)
+        if (NullableComparison.ApproximatelyEqual(360, SweepAngle, 0.1f) || NullableComparison.ApproximatelyEqual(-360, SweepAngle, 0.1f) || fixDoorHack)
         {
             SweepAngle = 360 * MathF.Sign(SweepAngle);
             EndAngle = StartAngle;
@@ -201,7 +201,7 @@ internal class CurvePoints
         
         // The center and samples are rotated back by the conjugate of q3Rot into the caller's
         // frame.
-        var rotorQ = VectorExtensions.Conjugate(q3Rot);
+        var rotorQ = Quaternion.Conjugate(q3Rot);
         Center = VectorExtensions2.RotateBy(Center, rotorQ);
         
         // Interior samples about every 5 degrees, excluding the ends, e.g. a 90 degree sweep gives

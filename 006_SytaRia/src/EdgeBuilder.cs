@@ -26,7 +26,7 @@ internal static class EdgeBuilder
     /// normal into a wall normal for inferred joining walls.
     /// </summary>
     public static Quaternion NormalRotation = new Quaternion(0, 0, -InvSqrt2, InvSqrt2);
-    public static IEdgeFactory Walls = new DefaultWallFactory();
+    public static IEdgeFactory Walls = new WallFactory();
 
     /// <summary>
     /// Degrees; a point joins the current wall only while its XY normal is within 5 degrees of the
@@ -136,7 +136,7 @@ internal static class EdgeBuilder
         if (previouspointwaswallpoint)
         {
             pausePointsWithProcess = pausePoints.Where(a => a.Key.Id >= firstPointId).ToDictionary(i => i.Key, i => i.Value);
-            previouswalltype = EdgeConverter.GetNextUniqueId();
+            previouswalltype = EdgeConverter.NextEdgeId();
         }
         else
         {
@@ -195,7 +195,7 @@ internal static class EdgeBuilder
                   /// First point in new edge is the current point
                   point.Key
                 };
-                previousedgewallfeaturetype = EdgeConverter.PickHighestPriorityType(previousedgewallfeaturetype, point.Key);
+                previousedgewallfeaturetype = EdgeConverter.PickHighestPriorityType(FeatureType.Wall, point.Key);
             }
         }
 
@@ -230,7 +230,7 @@ internal static class EdgeBuilder
         // Id 1 is replaced with a fresh unique id before walls are linked below.
         if (lstWalls.Count > 0 && lstWalls[0].Id == 1)
         {
-            lstWalls[0].Id = EdgeConverter.GetNextUniqueId();
+            lstWalls[0].Id = EdgeConverter.NextEdgeId();
         }
 
         /// Create ignore point edges
@@ -278,7 +278,7 @@ internal static class EdgeBuilder
         {
             throw new ArgumentException("Wall doesn't have any pause points", nameof(w2));
         }
-        int wallid = EdgeConverter.GetNextUniqueId();
+        int wallid = EdgeConverter.NextEdgeId();
         Edge wall = new Edge { Id = wallid, Layer = w1.Layer };
 
         Point p0 = w1.SourcePoints.Last();
@@ -293,7 +293,7 @@ internal static class EdgeBuilder
         }
         else
         {
-            wall.EdgeNormal = VectorExtensions2.RotateBy(p1.Normal, VectorExtensions.Conjugate(NormalRotation));
+            wall.EdgeNormal = VectorExtensions2.RotateBy(p1.Normal, Quaternion.Conjugate(NormalRotation));
         }
         wall.SourcePoints = new List<Point>(2) { p0, p1 };
         wall.Type = Edge.EdgeType.Wall;

@@ -10,7 +10,7 @@ internal static class EdgeNormalExtensions {
   /// returns true.
   /// </summary>
   public static bool AreNormalsInward(this List<Edge> walls, MeasurementDirection direction) {
-    if (direction == MeasurementDirection.Unknown) {
+    if (direction == MeasurementDirection.None) {
       throw new InvalidOperationException("Cannot check inward normals if the MeasurementDirection is unknown");
     }
 
@@ -36,7 +36,7 @@ internal static class EdgeNormalExtensions {
   /// are left unchanged.
   /// </summary>
   public static List<Edge> FlipOutwardNormals(this List<Edge> edges, MeasurementDirection direction) {
-    if (direction == MeasurementDirection.Unknown) {
+    if (direction == MeasurementDirection.None) {
       throw new InvalidOperationException("Cannot check inward normals if the MeasurementDirection is unknown");
     }
 
@@ -58,7 +58,7 @@ internal static class EdgeNormalExtensions {
   }
   
   public static LinearFunction FlipWallNormalIfNeeded(this LinearFunction line, MeasurementDirection direction) {
-    if (direction == MeasurementDirection.Unknown) {
+    if (direction == MeasurementDirection.None) {
       throw new InvalidOperationException("Cannot check inward normals if the MeasurementDirection is unknown");
     }
     

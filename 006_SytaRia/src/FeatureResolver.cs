@@ -92,8 +92,8 @@ class FeatureResolver
                         EdgeFactory.f(edge.Nodes[1], e2.Nodes[1], threshold);
 
         LinearFunction temp = new(e2.Nodes[0].Position, e2.Nodes[1].Position);
-        bool p01eq = LineIntersections.d(edge.Nodes[0].Position, temp, true);
-        bool p02eq = LineIntersections.d(edge.Nodes[1].Position, temp, true);
+        bool p01eq = LineIntersections.IsOnLine(edge.Nodes[0].Position, temp, true);
+        bool p02eq = LineIntersections.IsOnLine(edge.Nodes[1].Position, temp, true);
 
         // The same-endpoint test wins over the on-line test, so overlapping features with
         // different types become a mismatch, never a contradiction.

@@ -48,7 +48,7 @@ internal class FloorPlanBuilder : IDisposable
             var edges = layer.GuideEdges.Where(x => x.Type == Edge.EdgeType.Wall).ToList();
             var direction = layer.Direction;
             // An unknown direction falls back to clockwise so every room has a definite winding.
-            if (direction == MeasurementDirection.Unknown)
+            if (direction == MeasurementDirection.None)
             {
                 direction = MeasurementDirection.Clockwise;
             }
@@ -108,8 +108,8 @@ internal class FloorPlanBuilder : IDisposable
     public FloorPlanBuilder(List<Edge> singleLayerEdges)
     {
         Measurement = new Measurement();
-        var direction = singleLayerEdges.Measurement_Direction();
-        if (direction == MeasurementDirection.Unknown)
+        var direction = EdgeConverter.GetMeasurementDirection(singleLayerEdges);
+        if (direction == MeasurementDirection.None)
         {
             direction = MeasurementDirection.Clockwise;
         }

@@ -137,7 +137,7 @@ internal class FloorPlanComplianceValidator : IFloorPlanStage
     /// <summary>
     /// Each feature is a straight edge from an edge's centroid one normal length along that normal.
     /// </summary>
-    public (List<Vector2> externalPoints, List<Edge> edges, List<Edge> features, List<Edge> nodes) ExtractEdges(FloorPlanBuilder layer)
+    public (List<Vector2> startingVertices, List<Edge> centerLine, List<Edge> innerLine, List<Edge> outerLine) ExtractEdges(FloorPlanBuilder layer)
     {
         List<Edge> edges = layer.Rooms.SelectMany(ls => ls.Edges).ToList();
         List<Edge> features = edges.Select(e => new Edge(

@@ -114,7 +114,7 @@ internal class GesturesTool : ITool
             else if (surroundingEdges.Count == 2 &&
                      IsValidProtrusion(surroundingEdges, FloorPlanSettings.MaximumIntrusionThreshold))
             {
-                var plane = EdgeConverter.MeasurementDirection(edges);
+                var plane = EdgeConverter.GetMeasurementDirection(edges);
 
                 var shape = ShapeClassifier.SurfaceShape(surroundingEdges[0], edge, surroundingEdges[1], plane);
                 // Convex shapes give a positive offset (intrusion) and concave shapes a negative

@@ -8,5 +8,5 @@ internal interface IFloorPlanStage
 {
     void Validate(FloorPlanBuilder layer);
 
-    (List<Vector2> externalPoints, List<Edge> edges, List<Edge> features, List<Edge> nodes) ExtractEdges(FloorPlanBuilder layer);
+    (List<Vector2> startingVertices, List<Edge> centerLine, List<Edge> innerLine, List<Edge> outerLine) ExtractEdges(FloorPlanBuilder layer);
 }

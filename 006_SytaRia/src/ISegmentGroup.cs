@@ -5,5 +5,7 @@ internal interface ISegmentGroup
 {
     int Index { get; }
 
+    System.Numerics.Vector2 Position { get; }
+
     List<FloorSection> Segments { get; }
 }

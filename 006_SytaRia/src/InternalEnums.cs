@@ -4,10 +4,10 @@
 internal enum Quadrant
 {
     None,
-    First,
-    Second,
-    Third,
-    Fourth
+    PositiveX,
+    NegativeX,
+    PositiveY,
+    NegativeY
 }
 
 internal enum SnapMode
@@ -23,10 +23,10 @@ internal enum SnapMode
 internal enum PairRelation
 {
     None,
-    Parallel,
-    Perpendicular,
-    Collinear,
-    Crossing
+    Agreement,
+    Mismatch,
+    Contradiction,
+    Unrelated
 }
 
 internal enum FunctionKind

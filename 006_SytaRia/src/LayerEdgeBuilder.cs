@@ -25,7 +25,7 @@ internal static class LayerEdgeBuilder
             Warning warning = list[i];
             // FindLast picks the latest point within 0.001 of the warning's timestamp when several
             // qualify; a warning with no such point stays unattached.
-            CorePoint corePoint = layer.CorePoints.FindLast((CorePoint point) => VectorExtensions.NearlyEqual(warning.Timestamp, point.Timestamp, 0.001f));
+            CorePoint corePoint = layer.CorePoints.FindLast((CorePoint point) => NullableComparison.ApproximatelyEqual(warning.Timestamp, point.Timestamp, 0.001f));
             if (corePoint != null)
             {
                 if (corePoint.Warnings == null)

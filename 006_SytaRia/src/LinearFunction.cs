@@ -22,7 +22,7 @@ internal class LinearFunction : IHasKind
 
     public FunctionKind Kind
     {
-        get => FunctionKind.Linear;
+        get => FunctionKind.Line;
     }
 
     public Vector2 StartPoint

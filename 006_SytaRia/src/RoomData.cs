@@ -54,6 +54,6 @@ using Exception = System.Exception;
             PrimaryFrame = primaryFrame;
             // Whether the room counts as closed follows only from the edges passed in and is not
             // updated if Edges changes later.
-            IsClosed = edges.IsSplitStart();
+            IsClosed = EdgeConverter.IsMeasurementClosed(edges);
         }
     }

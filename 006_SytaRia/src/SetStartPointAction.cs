@@ -25,8 +25,8 @@ internal class SetStartPointAction : IGestureAction
 
         // Moving an endpoint can change the direction, so the normal is rebuilt on the original
         // side.
-        var direction = EdgeConverter.ToLine(edge).Perpendicular.Normalized2D();
-        direction = direction.OrientLike(edge.EdgeNormal.ProjectXY());
+        var direction = EdgeConverter.ToLine(edge).UnitDirection.Normalized2D();
+        direction = direction.OrientLike(edge.EdgeNormal.Intersections());
         edge.EdgeNormal = direction.ToVector3(0f);
 
         return edge;

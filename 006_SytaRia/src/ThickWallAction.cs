@@ -34,8 +34,8 @@ internal class ThickWallAction : IGestureAction
         edge.EndXyz = EndPoint.ToVector3(0f);
 
         // The old normal decides which side the recomputed perpendicular faces.
-        var direction = EdgeConverter.ToLine(edge).Perpendicular.Normalized2D();
-        direction = direction.OrientLike(edge.EdgeNormal.ProjectXY());
+        var direction = EdgeConverter.ToLine(edge).UnitDirection.Normalized2D();
+        direction = direction.OrientLike(edge.EdgeNormal.Intersections());
         edge.EdgeNormal = direction.ToVector3(0f);
         edge.WallThicknessOffset = Thickness;
         

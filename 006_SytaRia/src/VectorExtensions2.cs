@@ -162,7 +162,7 @@ internal static class VectorExtensions2
         return new(a.X, a.Y, z);
     }
 
-    public static bool ApproximatelyEquals2D(Vector2 a, Vector2 b,
+    public static bool ApproximatelyEquals2D(this Vector2 a, Vector2 b,
         float? epsilon = null)
     {
         var xeq = NullableComparison.ApproximatelyEqual(a.X, b.X, epsilon);

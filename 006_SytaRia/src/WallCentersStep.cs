@@ -53,7 +53,7 @@ internal class WallCentersStep : IFloorPlanStage
             // Walls missing a center function or source edge are skipped here; the center-function
             // check reports them.
             if (edge.CenterFunction is null || edge.SourceEdge is null) continue;
-            var start = edge.CenterFunction.Start;
+            var start = edge.CenterFunction.StartPoint;
             var normal = VectorExtensions2.Intersections(edge.SourceEdge.EdgeNormal);
 
             // A negative cosine means the start point and the normal point more than 90 degrees

@@ -14,7 +14,7 @@ internal class WallFactory : IEdgeFactory
 	/// </summary>
 	public Edge CreateEdge(List<Point> pausePoints, int? id = null, int previousEdgeId = -1, int nextEdgeId = -1, FeatureType featureType = FeatureType.Wall)
 	{
-		var newId = id ?? EdgeConverter.GetNextUniqueId();
+		var newId = id ?? EdgeConverter.NextEdgeId();
 
 		ArgumentNullException.ThrowIfNull(pausePoints, nameof(pausePoints));
 		if (pausePoints.Count == 0)

@@ -192,7 +192,7 @@ internal static class WallUtilities
 		LinearFunction cw2 = w2.CenterFunction;
 		// If either normal line never meets the other wall's line (for example when they are
 		// parallel), the normals are treated as not opposing.
-		var cw1ViolationPoint = LineIntersections.Intersection(LineIntersections.NormalLine(cw1), cw2);
+		var cw1ViolationPoint = LineIntersections.Intersect(LineIntersections.NormalLine(cw1), cw2);
 		if (cw1ViolationPoint == null)
 		{
 			return false;
@@ -200,7 +200,7 @@ internal static class WallUtilities
 
 		bool cw1NormalPointsTowardsCw2 =
 			(cw1ViolationPoint.Value - cw1.MidPoint).CosineSimilarity2D(cw1.UnitDirection) > 0;
-		var cw2ViolationPoint = LineIntersections.Intersection(LineIntersections.NormalLine(cw2), cw1);
+		var cw2ViolationPoint = LineIntersections.Intersect(LineIntersections.NormalLine(cw2), cw1);
 		if (cw2ViolationPoint == null)
 		{
 			return false;

@@ -90,7 +90,7 @@ internal class AddPoint : LayerOperation
 		// layer rotation from its quaternion.
 		if (this.Point != null && this.Layer != null && this.Point.Type != CorePointTypeEnum.Flight)
 		{
-			if (this.Point.Type == CorePointTypeEnum.Start)
+			if (this.Point.Type == CorePointTypeEnum.Origin)
 			{
 				this.Layer.CorePoints.Insert(0, this.Point);
 				this.Layer.Rotation = this.Point.Quat;
@@ -111,7 +111,7 @@ internal class AddPoint : LayerOperation
 				}
 				else
 				{
-					if (this.Layer.CorePoints[0].Type == CorePointTypeEnum.Start)
+					if (this.Layer.CorePoints[0].Type == CorePointTypeEnum.Origin)
 					{
 						this.Layer.LayerEntries.Add(new CoreEdge(this.Point, this.Layer.CorePoints[0], this.EdgeType));
 					}

@@ -173,7 +173,7 @@ public class MeasurementLayer
                 Measurement = Measurement,
                 Layer = this,
             };
-            Measurement.Commands.Execute(command);
+            Measurement.Commands.Enqueue(command);
 
             return true;
         }
@@ -199,7 +199,7 @@ public class MeasurementLayer
                 Point = point,
                 EdgeType = edgeType,
             };
-            Measurement.Commands.Execute(command);
+            Measurement.Commands.Enqueue(command);
 
             return true;
         }
@@ -222,7 +222,7 @@ public class MeasurementLayer
                 Layer = this,
                 Points = flightPoints,
             };
-            Measurement.Commands.Execute(command);
+            Measurement.Commands.Enqueue(command);
 
             return true;
         }
@@ -246,7 +246,7 @@ public class MeasurementLayer
         command.Measurement = warning;
         command.Point = corePoint;
 
-        Measurement.Commands.Execute(command);
+        Measurement.Commands.Enqueue(command);
 
         // Always returns true, even when the layer is not measuring or is complete.
         return true;

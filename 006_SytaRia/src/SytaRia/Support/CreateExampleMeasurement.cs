@@ -27,7 +27,7 @@ namespace SytaRia.Support
                 throw new InvalidDataException("Need at least 2 points");
             }
             Measurement measurement = new Measurement();
-            MeasurementLayer measurementLayer = new MeasurementLayer(measurement, isNewLayer: false, connectedViaLink: false);
+            MeasurementLayer measurementLayer = new MeasurementLayer(measurement, isMeasuring: false, isComplete: false);
             measurement.Layers.Add(measurementLayer);
             int num = 0;
             CoreEdge previous = null;

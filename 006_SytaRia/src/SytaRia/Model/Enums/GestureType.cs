@@ -10,5 +10,7 @@ public enum GestureType
     Window,
     Intrusion,
     Extrusion,
-    Stairs
+    Stairs,
+    Missing,
+    Invisible
 }

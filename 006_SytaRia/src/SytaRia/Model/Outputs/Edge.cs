@@ -1,7 +1,7 @@
 namespace SytaRia.Model.Outputs
 {
     using global::SytaRia.Model.Sortables;
-    using SytaRia.Model.Outputs.Walls;
+    using global::SytaRia.Model.Outputs.Walls;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -33,6 +33,7 @@ namespace SytaRia.Model.Outputs
             Hidden,
             Point,
             IgnorePoint,
+            Gap,
         }
 
         #endregion
@@ -110,9 +111,9 @@ namespace SytaRia.Model.Outputs
         {
             Id = id;
             StartXy = start;
-            StartXyz = start == null ? null : VectorExtensions2.ToXYZ(start.Value, 0f);
+            StartXyz = start == null ? null : VectorExtensions2.ToVector3(start.Value, 0f);
             EndXy = end;
-            EndXyz = VectorExtensions2.ToXYZ(end, 0f);
+            EndXyz = VectorExtensions2.ToVector3(end, 0f);
             Type = type;
         }
 
@@ -124,9 +125,9 @@ namespace SytaRia.Model.Outputs
         {
             Id = EdgeConverter.NextEdgeId();
             StartXy = start;
-            StartXyz = start == null ? null : VectorExtensions2.ToXYZ(start.Value, 0f);
+            StartXyz = start == null ? null : VectorExtensions2.ToVector3(start.Value, 0f);
             EndXy = end;
-            EndXyz = VectorExtensions2.ToXYZ(end, 0f);
+            EndXyz = VectorExtensions2.ToVector3(end, 0f);
             Type = type;
         }
 
@@ -160,10 +161,10 @@ namespace SytaRia.Model.Outputs
         internal void RefreshPlanarCoordinates()
         {
             StartXyz = StartXyz.HasValue ? VectorExtensions2.FlattenZ(StartXyz.Value) : null;
-            StartXy = StartXyz.HasValue ? VectorExtensions2.ProjectXY(StartXyz.Value) : null;
+            StartXy = StartXyz.HasValue ? VectorExtensions2.Intersections(StartXyz.Value) : null;
 
             EndXyz = VectorExtensions2.FlattenZ(EndXyz);
-            EndXy = VectorExtensions2.ProjectXY(EndXyz);
+            EndXy = VectorExtensions2.Intersections(EndXyz);
 
             EdgeNormal = VectorExtensions2.FlattenZ(EdgeNormal);
         }
@@ -424,12 +425,12 @@ namespace SytaRia.Model.Outputs
             if (StartXyz != null && StartXy != null)
             {
                 // Apply the translation vector to both StartXyz and StartXy
-                StartXyz += VectorExtensions2.ToXYZ(translation, 0f);
+                StartXyz += VectorExtensions2.ToVector3(translation, 0f);
                 StartXy += translation;
             }
 
             // Apply the translation vector to both EndXyz and EndXy
-            EndXyz += VectorExtensions2.ToXYZ(translation, 0f);
+            EndXyz += VectorExtensions2.ToVector3(translation, 0f);
             EndXy += translation;
         }
 
@@ -448,22 +449,22 @@ namespace SytaRia.Model.Outputs
             var flag_clipped = VectorExtensions2.ApproximatelyEquals2D(StartXy.Value, EndXy, null);
             if (!flag_clipped)
             {
-                a_xy = VectorExtensions2.Normalized2D(EdgeConverter.GetEdgeDirection(this));
+                a_xy = VectorExtensions2.Normalized2D(EdgeConverter.ToDirection2D(this));
             }
             else
             {
                 if (this.m_linked_points is null || this.m_linked_points.Count != 1) return;
                 var point = m_linked_points.Single();
-                var lineDir = VectorExtensions2.ProjectXY(point.Normal);
+                var lineDir = VectorExtensions2.Intersections(point.Normal);
 
                 // Rotating by identity leaves lineDir unchanged.
-                var projectionQuaternion = QuaternionExtensions.identityRotation;
-                a_xy = VectorExtensions2.RotatePoint(lineDir, Vector2.Zero, projectionQuaternion);
+                var projectionQuaternion = Quaternion.Identity;
+                a_xy = VectorExtensions2.RotateAroundPoint2D(lineDir, Vector2.Zero, projectionQuaternion);
             }
 
             var offset = -(a_xy * distance);
             StartXy = StartXy + offset;
-            StartXyz = VectorExtensions2.ToXYZ(StartXy.Value, 0f);
+            StartXyz = VectorExtensions2.ToVector3(StartXy.Value, 0f);
         }
 
         /// <summary>
@@ -479,21 +480,21 @@ namespace SytaRia.Model.Outputs
             var flag_clipped = VectorExtensions2.ApproximatelyEquals2D(StartXy.Value, EndXy, null);
             if (!flag_clipped)
             {
-                a_xy = VectorExtensions2.Normalized2D(EdgeConverter.GetEdgeDirection(this));
+                a_xy = VectorExtensions2.Normalized2D(EdgeConverter.ToDirection2D(this));
             }
             else
             {
                 if (this.m_linked_points is null || this.m_linked_points.Count != 1) return;
                 var point = m_linked_points.Single();
-                var lineDir = VectorExtensions2.ProjectXY(point.Normal);
+                var lineDir = VectorExtensions2.Intersections(point.Normal);
 
-                var projectionQuaternion = QuaternionExtensions.identityRotation;
-                a_xy = VectorExtensions2.RotatePoint(lineDir, Vector2.Zero, projectionQuaternion);
+                var projectionQuaternion = Quaternion.Identity;
+                a_xy = VectorExtensions2.RotateAroundPoint2D(lineDir, Vector2.Zero, projectionQuaternion);
             }
 
             var offset = a_xy * distance;
             EndXy = EndXy + offset;
-            EndXyz = VectorExtensions2.ToXYZ(EndXy, 0f);
+            EndXyz = VectorExtensions2.ToVector3(EndXy, 0f);
         }
 
         #endregion

@@ -1,6 +1,6 @@
 namespace SytaRia.Model.Outputs
 {
-    using SytaRia.Model.Outputs.Walls;
+    using global::SytaRia.Model.Outputs.Walls;
     using System.Collections.Generic;
 
     /// <summary>

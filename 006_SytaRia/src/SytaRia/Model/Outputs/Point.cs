@@ -63,7 +63,7 @@ namespace SytaRia.Model.Outputs
             // has no position to move.
             p.XYZ = VectorExtensions2.RotateAroundPoint3D(XYZ, pivotPoint, rotation);
             p.Normal = VectorExtensions2.RotateBy(Normal, rotation);
-            p.ProjectedXY = VectorExtensions2.RotatePoint(ProjectedXY, pivotPoint, rotation);
+            p.ProjectedXY = VectorExtensions2.RotateAroundPoint2D(ProjectedXY, pivotPoint, rotation);
 
             return p;
         }

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using GarvoLix.WarningTypes;
+using static GarvoLix.WarningTypes;
 using SytaRia.Model.Core;
 
 namespace SytaRia.Model.Outputs

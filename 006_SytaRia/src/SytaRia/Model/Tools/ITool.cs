@@ -10,5 +10,5 @@ public interface ITool
     string Name { get; }
     int Priority { get; }
     
-    internal (List<Edge> segments, List<Edge> features) Apply(List<Edge> segments, List<Edge> features, MeasurementLayer? layer = null);
+    internal (List<Edge> edges, List<Edge> ignoreEdges) Apply(List<Edge> segments, List<Edge> features, MeasurementLayer? layer = null);
 }

@@ -408,9 +408,9 @@ public class SquareUpTool : ITool
         if (edgeBVertex0Xy is null || edgeAVertex1Xy != edgeBVertex0Xy.Value)
         {
 
-            var irA = EdgeConverter.GetInfiniteRay(edgeA);
-            var irB = EdgeConverter.GetInfiniteRay(edgeB);
-            var intersection = LineIntersections.GetIntersection(
+            var irA = EdgeConverter.ToLine(edgeA);
+            var irB = EdgeConverter.ToLine(edgeB);
+            var intersection = LineIntersections.Intersect(
                 irA, 
                 irB);
             
@@ -432,9 +432,9 @@ public class SquareUpTool : ITool
     /// </summary>
     internal void SnapEndpointsToIntersection(List<Edge> edges)
     {
-        var irStart = EdgeConverter.GetInfiniteRay(edges[0]);
-        var irEnd = EdgeConverter.GetInfiniteRay(edges[^1]);
-        var intersection = LineIntersections.GetIntersection(
+        var irStart = EdgeConverter.ToLine(edges[0]);
+        var irEnd = EdgeConverter.ToLine(edges[^1]);
+        var intersection = LineIntersections.Intersect(
             irStart, 
             irEnd);
         

@@ -93,7 +93,7 @@ namespace SytaRia.Model.Outputs.Walls
             // always returned.
             if (measurementDirection == MeasurementDirection.None) measurementDirection = MeasurementDirection.Clockwise;
             Quaternion toRotate = QuaternionExtensions.QuarterTurnZ;
-            if (measurementDirection == MeasurementDirection.Clockwise) toRotate = VectorExtensions.Conjugate(toRotate);
+            if (measurementDirection == MeasurementDirection.Clockwise) toRotate = Quaternion.Conjugate(toRotate);
             if (!this.StartPoint.HasValue) throw new ArgumentNullException(nameof(this.StartPoint), "wall's start point cannot be null here");
             // A wall whose start and end coincide gives a zero direction, so the normal cannot be
             // defined.

@@ -23,18 +23,18 @@ public class OriginAlignmentTool : ToolBase, ITool
     {
         var origin = layer?.AnchorPoint;
         // Without an anchor of type Origin the edges are returned untouched.
-        if (origin == null || origin.Type != PointType.Origin)
+        if (origin == null || origin.Type != CorePoint.CorePointTypeEnum.Origin)
         {
             Diagnostics.LogDetailed("Skipping layer alignment as no valid origin has been provided");
             return (edges, ignoreEdges);
         }
 
-        var position = origin.XYZ.ProjectXY();
+        var position = origin.XYZ.Intersections();
         var rotation = origin.Quat;
-        Diagnostics.LogDetailed($"Aligning layer (Position: {position:0.00} Rotation: {origin.Normal.ProjectXY():0.00})");
+        Diagnostics.LogDetailed($"Aligning layer (Position: {position:0.00} Rotation: {origin.Normal.Intersections():0.00})");
 
         // The angle is used only for logging; the rotation below applies the full quaternion.
-        var angle = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions.YawAngle(rotation), false));
+        var angle = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(AngleExtensions.GetYaw(rotation), false));
         Diagnostics.LogDetailed($"Rotating layer by {angle} degrees...");
 
         // Each edge is rotated about the coordinate origin first and then translated, so the order
@@ -43,7 +43,7 @@ public class OriginAlignmentTool : ToolBase, ITool
         foreach (var edge in edges)
         {
             EdgeConverter.RotateEdge(edge, Vector2.Zero, origin.Quat);
-            EdgeConverter.TranslateEdge(edge, position);
+            EdgeConverter.TranslateEdge(edge, position.ToVector3());
         }
 
         return (edges, ignoreEdges);

@@ -6,7 +6,6 @@ using SytaRia.Logging;
 using SytaRia.Model.Core;
 using SytaRia.Model.Outputs;
 using SytaRia.Model.Sortables;
-using SytaRia.Model.Tools.Snap;
 
 namespace SytaRia.Model.Tools.Alignment
 {
@@ -50,7 +49,7 @@ namespace SytaRia.Model.Tools.Alignment
 
                     // Only the horizontal part of the anchor normal is kept, so the reference
                     // vector lives in the XY plane.
-                    var referenceVector = VectorExtensions2.ProjectXY(layer.AnchorPoint.Normal);
+                    var referenceVector = VectorExtensions2.Intersections(layer.AnchorPoint.Normal);
 
                     Diagnostics.LogDetailed($"Setting layer reference vector: {referenceVector:0.00}");
 
@@ -63,10 +62,10 @@ namespace SytaRia.Model.Tools.Alignment
                     layer.AlignAnchorTo(snapPoint);
                     layer.AlignmentStatus = MeasurementLayer.AlignmentStatusEnum.Aligned;
                     // For debugging only
-                    float expectedAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(VectorExtensions2.ProjectXY(snapPoint.Normal), VectorExtensions2.UnitX2D), false));
+                    float expectedAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(VectorExtensions2.Intersections(snapPoint.Normal), VectorExtensions2.UnitX2D), false));
                     // The first lead edge normal is negated because it faces the opposite way to
                     // the snap point normal once aligned; the two angles should then agree.
-                    float rotationAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(-VectorExtensions2.ProjectXY(layer.LeadEdges[0].EdgeNormal), VectorExtensions2.UnitX2D), false));
+                    float rotationAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(-VectorExtensions2.Intersections(layer.LeadEdges[0].EdgeNormal), VectorExtensions2.UnitX2D), false));
                     // A wrap-around difference such as 359.9° against 0.1° shows as 359.8° here,
                     // not 0.2°.
                     float errDeg = MathF.Abs(expectedAngleDeg - rotationAngleDeg);
@@ -141,7 +140,7 @@ namespace SytaRia.Model.Tools.Alignment
 
             if (anchor.Position == Anchor.AnchorPosition.SnapToMidPointSurface)
             {
-                snapPoint.XYZ = EdgeConverter.getMidPointSurface(edge);
+                snapPoint.XYZ = EdgeConverter.Centroid(edge);
             }
             else
             {
@@ -162,7 +161,7 @@ namespace SytaRia.Model.Tools.Alignment
             // along-edge offset of 4; for an edge of length 6 the half length is 3, so the result
             // is 3 + 1 = 4.
             var d1 = EdgeConverter.ShortestDistanceToP1(edge, anchorPoint);
-            var midpoint = EdgeConverter.getMidPointSurface(edge);
+            var midpoint = EdgeConverter.Centroid(edge);
             var distToMidpoint = (anchorPoint - midpoint).Length();
             // A small rounding error can make the value under the root slightly negative, which
             // yields NaN; a NaN offset fails both comparisons and the edge is never chosen.

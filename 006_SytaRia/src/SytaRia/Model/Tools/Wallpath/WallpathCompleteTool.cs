@@ -1,10 +1,10 @@
 namespace SytaRia.Model.Tools.Wallpath;
 
-using SytaRia.Logging;
-using SytaRia.Model.Inputs;
-using SytaRia.Model.Outputs;
-using SytaRia.Model.Outputs.Walls;
-using SytaRia.Settings;
+using global::SytaRia.Logging;
+using global::SytaRia.Model.Inputs;
+using global::SytaRia.Model.Outputs;
+using global::SytaRia.Model.Outputs.Walls;
+using global::SytaRia.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,10 +66,10 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
             layer.IsComplete = true;
             var supposed = intersect.Value;
 
-            firstEdge.XYZ_0 = supposed.ToVector3();
-            firstEdge.XY_0 = supposed;
-            lastEdge.XYZ_1 = supposed.ToVector3();
-            lastEdge.XY_1 = supposed;
+            firstEdge.StartXyz = supposed.ToVector3();
+            firstEdge.StartXy = supposed;
+            lastEdge.EndXyz = supposed.ToVector3();
+            lastEdge.EndXy = supposed;
         }
     }
 
@@ -129,14 +129,14 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
             var edgesFuture = collectionEdges.Where((e, index) => index >= i2).ToList();
             foreach (var futureEdge in edgesFuture)
             {
-                EdgeConverter.RotateEdge(futureEdge, edge.XY_0!.Value, angular_ds);
+                EdgeConverter.RotateEdge(futureEdge, edge.StartXy!.Value, angular_ds);
             }
 
             // Ignore edges are matched to the walls by time: only those whose first point was
             // recorded after this edge's last point follow its rotation.
             foreach (var ignoreEdge in collectionIgnoreEdges.Where(e => e.SourcePoints[0].Timestamp > timestamp))
             {
-                EdgeConverter.RotateEdge(ignoreEdge, edge.XY_0!.Value, angular_ds);
+                EdgeConverter.RotateEdge(ignoreEdge, edge.StartXy!.Value, angular_ds);
             }
 
             i2++;
@@ -158,7 +158,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         // The gap between the terminal backward and forward edges is what remains after the yaw
         // correction. Only its component along the normal of l is corrected, so the walls are not
         // stretched along their own length.
-        var correction = EdgeConverter.Position(f) - EdgeConverter.Position(l);
+        var correction = EdgeConverter.Centroid(f) - EdgeConverter.Centroid(l);
         var correctionDisplacement = -correction.ProjectOnto(l.EdgeNormal).Intersections();
         Diagnostics.LogDetailed($"Total Correction: {correction}");
         Diagnostics.LogDetailed($"Displacement correction (perpendicular): {correctionDisplacement}");
@@ -179,10 +179,10 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         // Shift the backward edges by the full displacement
         foreach (var e in backwards)
         {
-            e.XY_0 = e.XY_0 + correctionDisplacement;
-            e.XYZ_0 = e.XY_0.Value.ToVector3();
-            e.XY_1 = e.XY_1 + correctionDisplacement;
-            e.XYZ_1 = e.XY_1.ToVector3();
+            e.StartXy = e.StartXy + correctionDisplacement;
+            e.StartXyz = e.StartXy.Value.ToVector3();
+            e.EndXy = e.EndXy + correctionDisplacement;
+            e.EndXyz = e.EndXy.ToVector3();
         }
 
 
@@ -196,22 +196,22 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
             // example, lengths 2 and 2 give total_b 4: the first edge moves by 1.0 at its end and
             // 0.5 at its start, and the second by 0.5 at its end and 0 at its start.
             var totalDisplacement = scale * correctionDisplacement;
-            current.XY_1 = current.XY_1 + totalDisplacement;
-            current.XYZ_1 = current.XY_1.ToVector3();
+            current.EndXy = current.EndXy + totalDisplacement;
+            current.EndXyz = current.EndXy.ToVector3();
 
             var rollingSEDgeLength = sEdges[current.Id];
             // The scale reaches 0 at the far end of the span, so the last in-between edge leaves
             // its start point in place and the rest of the loop does not move.
             scale = 1f - rollingSEDgeLength / total_b;
             totalDisplacement = scale * correctionDisplacement;
-            current.XY_0 = current.XY_0 + totalDisplacement;
-            current.XYZ_0 = current.XY_0.Value.ToVector3();
+            current.StartXy = current.StartXy + totalDisplacement;
+            current.StartXyz = current.StartXy.Value.ToVector3();
             current = current.Previous;
         }
 
 
         // Check final displacement vector is zero along the joining wall.
-        correction = EdgeConverter.Position(fS) - EdgeConverter.Position(l);
+        correction = EdgeConverter.Centroid(fS) - EdgeConverter.Centroid(l);
         correctionDisplacement = -correction.ProjectOnto(l.EdgeNormal).Intersections();
         Diagnostics.LogDetailed($"Total Correction: {correction}");
         Diagnostics.LogDetailed($"Displacement correction (perpendicular): {correctionDisplacement}");
@@ -219,11 +219,11 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         // Create join wall
         var median = new Edge
         {
-            Id = EdgeConverter.MakeEdgeId(),
-            XYZ_0 = fS.XYZ_0,
-            XY_0 = fS.XY_0,
-            XYZ_1 = l.XYZ_1,
-            XY_1 = l.XY_1,
+            Id = EdgeConverter.NextEdgeId(),
+            StartXyz = fS.StartXyz,
+            StartXy = fS.StartXy,
+            EndXyz = l.EndXyz,
+            EndXy = l.EndXy,
             Type = Edge.EdgeType.Wall,
             Next = l.Next,
             Previous = fS.Previous,
@@ -265,10 +265,10 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
             var edgeLine = EdgeConverter.ToLine(edge);
             var neighboringEdgeFinish = EdgeConverter.ToLine(CircularListExtensions.NextItem(collectionEdges, i));
 
-            edge.XY_0 = LineIntersections.Intersect(neighboringEdgeStart, edgeLine) ?? edge.XY_0;
-            edge.XYZ_0 = edge.XY_0?.ToVector3();
-            edge.XY_1 = LineIntersections.Intersect(edgeLine, neighboringEdgeFinish) ?? edge.XY_1;
-            edge.XYZ_1 = edge.XY_1.ToVector3();
+            edge.StartXy = LineIntersections.Intersect(neighboringEdgeStart, edgeLine) ?? edge.StartXy;
+            edge.StartXyz = edge.StartXy?.ToVector3();
+            edge.EndXy = LineIntersections.Intersect(edgeLine, neighboringEdgeFinish) ?? edge.EndXy;
+            edge.EndXyz = edge.EndXy.ToVector3();
         }
     }
 
@@ -287,14 +287,14 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         }
 
 
-        Vector3 mediumNormal = LineIntersections.MidLine(intersects).UnitDirection.ToVector3();
+        Vector3 mediumNormal = LineIntersections.FindCenterFunction(intersects).UnitDirection.ToVector3();
 
         var median = new List<Edge>();
 
         median.Add(new Edge
         {
-            Id = EdgeConverter.MakeEdgeId(),
-            XYZ_0 = collectionIgnoreEdges[collectionIgnoreEdges.Count - 1].XYZ_0,
+            Id = EdgeConverter.NextEdgeId(),
+            StartXyz = collectionIgnoreEdges[collectionIgnoreEdges.Count - 1].StartXyz,
             EdgeNormal = mediumNormal
         });
 
@@ -336,7 +336,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
             }
 
             // Project each point onto the wall and record where the feature type changes
-            var start = edge.XY_0!.Value;
+            var start = edge.StartXy!.Value;
             var crossings = new List<(Vector2 Position, FeatureType Type, Point? Source)>();
             var line = EdgeConverter.ToLine(edge);
 
@@ -353,16 +353,16 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
                     continue;
                 }
 
-                var t = SegmentGeometry.LineParameter(crossing.Value, edge.XY_0.Value, edge.XY_1);
+                var t = SegmentGeometry.LineParameter(crossing.Value, edge.StartXy.Value, edge.EndXy);
                 // Crossings past either end are clamped to 1% or 99% of the wall's length, so that
                 // no split falls outside the edge or exactly on its ends.
                 if (t < 0f)
                 {
-                    crossing = edge.XY_0.Value + 0.01f * (edge.XY_1 - edge.XY_0.Value);
+                    crossing = edge.StartXy.Value + 0.01f * (edge.EndXy - edge.StartXy.Value);
                 }
                 else if (t > 1f)
                 {
-                    crossing = edge.XY_0.Value + 0.99f * (edge.XY_1 - edge.XY_0.Value);
+                    crossing = edge.StartXy.Value + 0.99f * (edge.EndXy - edge.StartXy.Value);
                 }
 
                 // A leading plain-wall segment is added when the first feature does not begin
@@ -377,7 +377,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
             }
 
             // The closing entry at the wall's end forces the last open segment to be emitted.
-            crossings.Add((edge.XY_1, FeatureType.Wall, null));
+            crossings.Add((edge.EndXy, FeatureType.Wall, null));
 
             Vector2? segmentStart = null;
             FeatureType? segmentType = null;
@@ -403,7 +403,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
                         points.Add(entry.Source.Value);
                     }
 
-                    var split = new Edge(EdgeConverter.MakeEdgeId(), segmentStart, entry.Position, Edge.EdgeType.Wall)
+                    var split = new Edge(EdgeConverter.NextEdgeId(), segmentStart, entry.Position, Edge.EdgeType.Wall)
                     {
                         EdgeNormal = edge.EdgeNormal,
                         WallFeature = segmentType,
@@ -423,7 +423,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
 
             // Clamping and repeated positions can produce segments with no length; these are
             // dropped.
-            var zeroLength = newEdges.Where(e => e.XY_0!.Value.ApproximatelyEquals2D(e.XY_1)).ToList();
+            var zeroLength = newEdges.Where(e => e.StartXy!.Value.ApproximatelyEquals2D(e.EndXy)).ToList();
             if (zeroLength.Count != 0)
             {
                 Diagnostics.LogDetailed($"Removing {zeroLength.Count} zero-length sustitutions.");
@@ -489,8 +489,8 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
     internal static bool IsCornerAngle(Edge e0, Edge e1)
     {
         bool hasOverlap = false;
-        var n0 = (e0.XY_1 - e0.XY_0!.Value).Normalized2D();
-        var n1 = (e1.XY_1 - e1.XY_0!.Value).Normalized2D();
+        var n0 = (e0.EndXy - e0.StartXy!.Value).Normalized2D();
+        var n1 = (e1.EndXy - e1.StartXy!.Value).Normalized2D();
         var dot = Vector2.Dot(n0, n1);
         if (dot > 1f)
         {
@@ -517,8 +517,8 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
     internal static bool AreEdgesOverlapping(Edge e0, Edge e1, float maxAngleDegrees, double distanceThreshold = double.MaxValue)
     {
         bool hasOverlap = false;
-        var n0 = (e0.XY_1 - e0.XY_0!.Value).Normalized2D();
-        var n1 = (e1.XY_1 - e1.XY_0!.Value).Normalized2D();
+        var n0 = (e0.EndXy - e0.StartXy!.Value).Normalized2D();
+        var n1 = (e1.EndXy - e1.StartXy!.Value).Normalized2D();
         var dot = Vector2.Dot(n0, n1);
         // The dot product is clamped because floating-point rounding can push it just outside
         // [-1,1], where Acos returns NaN.
@@ -538,7 +538,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         {
             // Compares the offset between the path's start and end along the first edge's normal,
             // which is how far apart the two walls lie side to side.
-            var alongDisp = (e1.XYZ_1 - e0.XYZ_0!.Value).FlattenZ().ProjectOnto(e0.EdgeNormal);
+            var alongDisp = (e1.EndXyz - e0.StartXyz!.Value).FlattenZ().ProjectOnto(e0.EdgeNormal);
 
             if (alongDisp.Length() < distanceThreshold)
             {

@@ -190,8 +190,8 @@ public class WallpathIntersectsTool : ITool
                 inferredWall.EdgeNormal = VectorExtensions2.RotateBy(sideWall1.EdgeNormal, rotation);
             }
             
-            var sideWall1Formula = EdgeConverter.ToLinearFunction(sideWall1);
-            var sideWall2Formula = EdgeConverter.ToLinearFunction(sideWall2);
+            var sideWall1Formula = EdgeConverter.ToLine(sideWall1);
+            var sideWall2Formula = EdgeConverter.ToLine(sideWall2);
 
             Vector2 sideXY = Vector2.Zero;
             Point p1 = inferredWall.SourcePoints[0];
@@ -246,7 +246,7 @@ public class WallpathIntersectsTool : ITool
                 {
                     var newWall = new Edge
                     {
-                        Id = EdgeConverter.GenerateId(),
+                        Id = EdgeConverter.NextEdgeId(),
                         Type = Edge.EdgeType.Wall,
                         StartXyz = sideWall1.StartXyz,
                         StartXy = sideWall1.StartXy,
@@ -272,7 +272,7 @@ public class WallpathIntersectsTool : ITool
                 {
                     var newWall = new Edge
                     {
-                        Id = EdgeConverter.GenerateId(),
+                        Id = EdgeConverter.NextEdgeId(),
                         Type = Edge.EdgeType.Wall,
                         
                         StartXyz = VectorExtensions2.ToVector3(nextPointsIntersection.Value, 0),
@@ -299,7 +299,7 @@ public class WallpathIntersectsTool : ITool
                 if (distBevore > distAfter + 0.01f) {
                     // insert a wall between sideWall2 and its successor
                     var newWall = new Edge {
-                        Id = EdgeConverter.GenerateId(),
+                        Id = EdgeConverter.NextEdgeId(),
                         Type = Edge.EdgeType.Wall,
                         StartXyz = VectorExtensions2.ToVector3(prevPointsIntersection.Value, 0),
                         StartXy = prevPointsIntersection,
@@ -324,7 +324,7 @@ public class WallpathIntersectsTool : ITool
                 }
                 else if (distAfter > distBevore + 0.01f && sideWall2.Next == null) {
                     var newWall = new Edge {
-                        Id = EdgeConverter.GenerateId(),
+                        Id = EdgeConverter.NextEdgeId(),
                         Type = Edge.EdgeType.Wall,
                         
                         StartXyz = sideWall2.EndXyz,
@@ -361,7 +361,7 @@ public class WallpathIntersectsTool : ITool
     /// </summary>
     internal static bool AllNormalsMatch(List<Edge> edges, MeasurementDirection layerDirection)
     {
-        if (layerDirection == MeasurementDirection.Undefined) return false;
+        if (layerDirection == MeasurementDirection.None) return false;
         foreach (Edge edge in edges) {
             if (!EdgeGeometry(EdgeConverter.GetSide(edge), layerDirection)) return false;
         }
@@ -372,7 +372,7 @@ public class WallpathIntersectsTool : ITool
     {
         // Each convex edge counts as a vote for anticlockwise and each concave edge for clockwise.
         // Inferred walls do not vote. A tie with at least one vote gives clockwise.
-        if (layerDirection == MeasurementDirection.Undefined) {
+        if (layerDirection == MeasurementDirection.None) {
             var numClockwises = 0;
             var numAntiClockwises = 0;
             foreach (Edge edge in edges) {
@@ -392,7 +392,7 @@ public class WallpathIntersectsTool : ITool
             }
         }
 
-        if (layerDirection == MeasurementDirection.Undefined) {
+        if (layerDirection == MeasurementDirection.None) {
             Diagnostics.LogDetailed("We don't know what the Measurement direction is, so we won't test wall normals now.");
             return;
         }
