@@ -51,15 +51,16 @@ void Delete(Account a)
     foreach (var m in d.Modules.Where(m => m.OwnerId == a.Id)) Release(m);
 }
 void Release(Module m) { m.OwnerId = null; m.Password = null; m.Released = m.Updated = DateTime.UtcNow; }
-// Any nine-digit serial is a module the maker built; its MAC and calibration follow from the serial.
+// A serial of a family the app knows is a module the maker built: nine digits (IUserDeviceService: "Nine digit serial number"), or
+// "M2" (ASCII of Bravodex Two's SKU id 4D32 in BluetoothConstants) and letters/digits up to the 16-character serial field; MAC and calibration follow from the serial.
 Module Lookup(string serial)
 {
     var m = d.Modules.FirstOrDefault(m => m.Serial == serial);
-    if (m != null || serial?.Length != 9 || !serial.All(char.IsAsciiDigit)) return m;
-    var n = int.Parse(serial);
-    var r = new Random(n);
+    if (m != null || !System.Text.RegularExpressions.Regex.IsMatch(serial ?? "", @"^(\d{9}|M2[0-9A-Z]{1,14})$")) return m;
+    var h = SHA256.HashData(System.Text.Encoding.ASCII.GetBytes(serial));
+    var r = new Random(BitConverter.ToInt32(h));
     double[][] Cal(double noise) => Enumerable.Range(0, 48).Select(_ => Enumerable.Range(0, 12).Select(k => (k < 9 && k % 4 == 0 ? 1 : 0) + (r.NextDouble() - 0.5) * noise).ToArray()).ToArray();
-    m = new Module { Id = ++d.Ids, Serial = serial, Mac = string.Join(":", BitConverter.GetBytes((long)n).Take(6).Reverse().Select(x => x.ToString("X2"))), Created = DateTime.UtcNow, Updated = DateTime.UtcNow, CalId = ++d.Ids, Accel = Cal(0.02), Gyro = Cal(0.01) };
+    m = new Module { Id = ++d.Ids, Serial = serial, Mac = string.Join(":", h.Take(6).Select(x => x.ToString("X2"))), Created = DateTime.UtcNow, Updated = DateTime.UtcNow, CalId = ++d.Ids, Accel = Cal(0.02), Gyro = Cal(0.01) };
     d.Modules.Add(m);
     return m;
 }
@@ -248,6 +249,7 @@ app.MapPost("/SupportTickets", async (HttpRequest r) =>
     if (string.IsNullOrWhiteSpace(text)) return Err(400, "EmptyRequestText");
     lock (d) { d.Tickets.Add((text, files)); return Results.Json(new { ticketId = d.Tickets.Count }); }
 });
+_ = DnsStandIn.Serve(new(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, int.TryParse(app.Configuration["dns-port"] ?? app.Configuration["SOLSAVEL_DNS_PORT"], out var dnsPort) ? dnsPort : 5053)), app.Lifetime.ApplicationStopping);
 app.Run();
 
 class Db

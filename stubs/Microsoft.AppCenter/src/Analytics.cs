@@ -1,0 +1,10 @@
+// Stands in for Microsoft.AppCenter.Analytics: accepts events and sends nothing.
+using System.Collections.Generic;
+
+namespace Microsoft.AppCenter.Analytics
+{
+    public static class Analytics
+    {
+        public static void TrackEvent(string name, IDictionary<string, string> properties = null) { }
+    }
+}
