@@ -5,7 +5,7 @@ namespace SolsaVel.Core
     /// it from history. They are static readonly rather than const, so the text is read at run time
     /// instead of being copied into calling code.
     /// </summary>
-    public static class AnalyticsConstants
+    public static partial class AnalyticsConstants
     {
         public static readonly string Background_Edit_Add_Image_Requested = "Add Image Requested";
 

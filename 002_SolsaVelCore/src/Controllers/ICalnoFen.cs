@@ -12,24 +12,24 @@ namespace SolsaVel.Core.Controllers
         /// CurrentModule is a method returning one module, and CurrentModules is a separate list
         /// property.
         /// </summary>
-        MoasureModule CurrentModule();
+        BravodexModule CurrentModule();
         event EventHandler DidChange;
-        List<MoasureModule> CurrentModules { get; }
+        List<BravodexModule> CurrentModules { get; }
 
-        Task<bool> DeregisterModule(MoasureModule module, CancellationToken token);
-        bool HasMoasureModule();
+        Task<bool> DeregisterModule(BravodexModule module, CancellationToken token);
+        bool HasBravodexModule();
         /// <summary>
         /// Registration needs the BLE Guid together with the serial number, module password and
         /// name.
         /// </summary>
         Task<ModuleRegistrationReponse> RegisterModule(Guid bleGuid, string serialNumber, string modulePassword, string moduleName, CancellationToken token);
-        MoasureModule SelectDeviceWithName(string name);
+        BravodexModule SelectDeviceWithName(string name);
         void SetModuleFirmwareVersion(string moduleName, FirmwareVersion version);
         /// <summary>
         /// VerifyExistingModule takes a registered module, while VerifyModule takes only a serial
         /// number. Both return ModuleValidationStatus.
         /// </summary>
-        Task<ModuleValidationStatus> VerifyExistingModule(MoasureModule module, CancellationToken token);
+        Task<ModuleValidationStatus> VerifyExistingModule(BravodexModule module, CancellationToken token);
         Task<ModuleValidationStatus> VerifyModule(string serialNumber, CancellationToken token);
         /// <summary>
         /// Synchronous and takes no arguments, so it works on the state the controller already

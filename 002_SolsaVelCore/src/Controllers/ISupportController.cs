@@ -8,5 +8,5 @@ public interface ISupportController
     /// Attachments are pairs of a name and base64 text, so binary files must be base64-encoded
     /// before the call.
     /// </summary>
-    Task<bool> SendSupportRequest(SupportCategory category, string message, List<(string name, string base64Data)> attachments, CancellationToken cancellationToken);
+    Task<bool> SendSupportRequest(SupportCategory category, string message, List<(string path, string type)> attachments, CancellationToken cancellationToken);
 }

@@ -25,7 +25,7 @@ public class SupportController : ISupportController
     /// it asks the user whether to fall back to e-mail with the same category, message and
     /// attachments.
     /// </summary>
-    public async Task<bool> SendSupportRequest(SupportCategory category, string message, List<(string serialNumber, string logFileName)> attachments, CancellationToken cancellationToken)
+    public async Task<bool> SendSupportRequest(SupportCategory category, string message, List<(string path, string type)> attachments, CancellationToken cancellationToken)
     {
         var sentSuccessfully = false;
 

@@ -1,10 +1,9 @@
 using System;
 using System.Globalization;
 using SolsaVel.Core.Strings;
-using BravaFen.Utility;
 using MvvmCross.Converters;
 using BravaFen;
-using BravaFen.BravodexPath;
+using static BravaFen.BravodexPath;
 
 namespace SolsaVel.Core.Converters
 {

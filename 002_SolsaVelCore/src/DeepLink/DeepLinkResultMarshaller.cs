@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Helpers;
 using SolsaVel.Core.Settings;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.DeepLink
 {

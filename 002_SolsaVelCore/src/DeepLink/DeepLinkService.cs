@@ -12,6 +12,7 @@ using MvvmCross;
 using Newtonsoft.Json.Linq;
 
 using System.Diagnostics;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.DeepLink
 {

@@ -1,6 +1,7 @@
 using SolsaVel.Core.DeepLink.Models;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.GarneRio.Post;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.DeepLink
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.GarneRio.Models;
-using SolsaVel.Core.Serialisation;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Models.Export;
 using SolsaVel.Core.Settings;

@@ -8,6 +8,7 @@ using SkiaSharp;
 using System.Collections.Generic;
 using System.IO;
 using System.Numerics;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.Extensions
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using SolsaVel.Core.Api.Services;
 using SolsaVel.Core.Api.Models;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.ViewModels.Measurement;

@@ -11,48 +11,48 @@ namespace SolsaVel.Core.Extensions;
 /// </summary>
 public static class MoasureLibExtensions
 {
-    public static bool IsIgnorePoint(this MoasurePoint point)
+    public static bool IsIgnorePoint(this BravodexPoint point)
     {
-        return point?.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.MoasurePointType_EntityPointIgnore;
+        return point?.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IgnorePoint;
     }
 
-    public static bool IsDefaultPoint(this MoasurePoint point)
+    public static bool IsDefaultPoint(this BravodexPoint point)
     {
-        return point?.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.MoasurePointType_Default;
+        return point?.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default;
     }
 
-    public static bool IsDefaultPointOrWallPoint(this MoasurePoint point)
+    public static bool IsDefaultPointOrWallPoint(this BravodexPoint point)
     {
-        switch (point?.MoasurePointType)
+        switch (point?.BravodexPointType)
         {
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_Default:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_WallPoint:
+            case BravodexPoint.BravodexPointTypeEnum.Default:
+            case BravodexPoint.BravodexPointTypeEnum.WallPoint:
                 return true;
         }
         return false;
     }
 
-    public static bool IsFlightPoint(this MoasurePoint point)
+    public static bool IsFlightPoint(this BravodexPoint point)
     {
-        return point?.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.MoasurePointType_FlightPathPoint;
+        return point?.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.FlightPoint;
     }
 
-    public static bool IsWallPoint(this MoasurePoint point)
+    public static bool IsWallPoint(this BravodexPoint point)
     {
-        return point?.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.MoasurePointType_WallPoint;
+        return point?.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.WallPoint;
     }
 
-    public static bool IsArcPoint(this MoasurePoint point)
+    public static bool IsArcPoint(this BravodexPoint point)
     {
-        return point?.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.MoasurePointType_ArcPoints;
+        return point?.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.ArcPoint;
     }
 
-    public static bool IsArcOrCenterPoint(this MoasurePoint point)
+    public static bool IsArcOrCenterPoint(this BravodexPoint point)
     {
-        switch(point?.MoasurePointType)
+        switch(point?.BravodexPointType)
         {
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_ArcPoints:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_ArcPointsCenter:
+            case BravodexPoint.BravodexPointTypeEnum.ArcPoint:
+            case BravodexPoint.BravodexPointTypeEnum.CentrePoint:
                 return true;
         }
         return false;
@@ -61,60 +61,60 @@ public static class MoasureLibExtensions
     /// <summary>
     /// Wall points count as extrapolated whatever their IsExtrapolated flag says.
     /// </summary>
-    public static bool IsExtrapolatedPoint(this MoasurePoint point)
+    public static bool IsExtrapolatedPoint(this BravodexPoint point)
     {
-        return point?.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.MoasurePointType_WallPoint || point?.IsExtrapolated == true;
+        return point?.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.WallPoint || point?.IsExtrapolated == true;
     }
 
     /// <summary>
     /// True only for non-wall points flagged as extrapolated; a null point gives false.
     /// </summary>
-    public static bool IsExtrapolatedPointUnextrapolateable(this MoasurePoint point)
+    public static bool IsExtrapolatedPointUnextrapolateable(this BravodexPoint point)
     {
-        return (point?.MoasurePointType != MoasurePoint.MoasurePointTypeEnum.MoasurePointType_WallPoint) && point?.IsExtrapolated == true;
+        return (point?.BravodexPointType != BravodexPoint.BravodexPointTypeEnum.WallPoint) && point?.IsExtrapolated == true;
     }
 
-    public static bool IsFlightOrDefaultPoint(this MoasurePoint point)
+    public static bool IsFlightOrDefaultPoint(this BravodexPoint point)
     {
-        switch (point?.MoasurePointType)
+        switch (point?.BravodexPointType)
         {
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_Default:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_FlightPathPoint:
+            case BravodexPoint.BravodexPointTypeEnum.Default:
+            case BravodexPoint.BravodexPointTypeEnum.FlightPoint:
             return true;
         }
         return false;
     }
 
-    public static bool IsIgnoreOrDefaultPoint(this MoasurePoint point)
+    public static bool IsIgnoreOrDefaultPoint(this BravodexPoint point)
     {
-        switch(point?.MoasurePointType)
+        switch(point?.BravodexPointType)
         {
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_Default:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_EntityPointIgnore:
+            case BravodexPoint.BravodexPointTypeEnum.Default:
+            case BravodexPoint.BravodexPointTypeEnum.IgnorePoint:
                 return true;
         }
         return false;
     }
 
-    public static bool IsIgnoreOrDefaultOrWallPoint(this MoasurePoint point)
+    public static bool IsIgnoreOrDefaultOrWallPoint(this BravodexPoint point)
     {
-        switch (point?.MoasurePointType)
+        switch (point?.BravodexPointType)
         {
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_Default:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_EntityPointIgnore:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_WallPoint:
+            case BravodexPoint.BravodexPointTypeEnum.Default:
+            case BravodexPoint.BravodexPointTypeEnum.IgnorePoint:
+            case BravodexPoint.BravodexPointTypeEnum.WallPoint:
                 return true;
         }
         return false;
     }
 
-    public static bool IsFlightDefaultOrIgnorePoint(this MoasurePoint point)
+    public static bool IsFlightDefaultOrIgnorePoint(this BravodexPoint point)
     {
-        switch (point?.MoasurePointType)
+        switch (point?.BravodexPointType)
         {
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_Default:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_FlightPathPoint:
-            case MoasurePoint.MoasurePointTypeEnum.MoasurePointType_EntityPointIgnore:
+            case BravodexPoint.BravodexPointTypeEnum.Default:
+            case BravodexPoint.BravodexPointTypeEnum.FlightPoint:
+            case BravodexPoint.BravodexPointTypeEnum.IgnorePoint:
                 return true;
         }
         return false;
@@ -125,13 +125,13 @@ public static class MoasureLibExtensions
     /// while section and tape paths accept default points only when forPathSelection is set and no
     /// points otherwise.
     /// </summary>
-    public static bool IsEdgePoint(this MoasurePoint point, MoasurePath.MoasurePathType pathType, bool forPathSelection = false)
+    public static bool IsEdgePoint(this BravodexPoint point, BravodexPath.BravodexPathType pathType, bool forPathSelection = false)
     {
         return pathType switch {
-            MoasurePath.MoasurePathType.MoasurePathType_ArcPath or MoasurePath.MoasurePathType.MoasurePathType_TrueArcPath => point.IsArcPoint(),
-            MoasurePath.MoasurePathType.MoasurePathType_CrossPath or MoasurePath.MoasurePathType.MoasurePathType_ManualPath => point.IsFlightOrDefaultPoint(),
-            MoasurePath.MoasurePathType.MoasurePathType_WallPath => point.IsWallPoint(),
-            MoasurePath.MoasurePathType.MoasurePathType_SectionPath or MoasurePath.MoasurePathType.MoasurePathType_Tape => point.IsDefaultPoint() && forPathSelection,
+            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.MoasurePathType_TrueArcPath => point.IsArcPoint(),
+            BravodexPath.BravodexPathType.MoasurePathType_CrossPath or BravodexPath.BravodexPathType.MoasurePathType_ManualPath => point.IsFlightOrDefaultPoint(),
+            BravodexPath.BravodexPathType.Wall => point.IsWallPoint(),
+            BravodexPath.BravodexPathType.MoasurePathType_SectionPath or BravodexPath.BravodexPathType.MoasurePathType_Tape => point.IsDefaultPoint() && forPathSelection,
             _ => point.IsDefaultPoint(),
         };
     }
@@ -141,12 +141,12 @@ public static class MoasureLibExtensions
     /// Tape falls to the default case, so its default points end edges without needing
     /// forPathSelection.
     /// </summary>
-    public static bool IsEdgeEndPoint(this MoasurePoint point, MoasurePath.MoasurePathType pathType)
+    public static bool IsEdgeEndPoint(this BravodexPoint point, BravodexPath.BravodexPathType pathType)
     {
         return pathType switch {
-            MoasurePath.MoasurePathType.MoasurePathType_ArcPath or MoasurePath.MoasurePathType.MoasurePathType_TrueArcPath => point.IsArcPoint(),
-            MoasurePath.MoasurePathType.MoasurePathType_WallPath => point.IsWallPoint(),
-            MoasurePath.MoasurePathType.MoasurePathType_SectionPath => false,
+            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.MoasurePathType_TrueArcPath => point.IsArcPoint(),
+            BravodexPath.BravodexPathType.Wall => point.IsWallPoint(),
+            BravodexPath.BravodexPathType.MoasurePathType_SectionPath => false,
             _ => point.IsDefaultPoint(),
         };
     }
@@ -157,11 +157,11 @@ public static class MoasureLibExtensions
     /// is found it returns the first point, or null for an empty list. currentIndex must be below
     /// Count. A null entry is returned as is, because it fails both type checks.
     /// </summary>
-    public static MoasurePoint EdgeStartPoint(this List<MoasurePoint> points, int currentIndex)
+    public static BravodexPoint EdgeStartPoint(this List<BravodexPoint> points, int currentIndex)
     {
         for (int i = currentIndex; i >= 0; i--)
         {
-            MoasurePoint mp = points[i];
+            BravodexPoint mp = points[i];
             if (!mp.IsArcPoint() && !mp.IsFlightPoint())
                 return mp;
         }
@@ -174,11 +174,11 @@ public static class MoasureLibExtensions
     /// when empty. A negative currentIndex throws, while one at or past Count returns the last
     /// point.
     /// </summary>
-    public static MoasurePoint EdgeEndPoint(this List<MoasurePoint> points, int currentIndex)
+    public static BravodexPoint EdgeEndPoint(this List<BravodexPoint> points, int currentIndex)
     {
         for (int i = currentIndex; i < points.Count; i++)
         {
-            MoasurePoint mp = points[i];
+            BravodexPoint mp = points[i];
             if (!mp.IsArcPoint() && !mp.IsFlightPoint())
                 return mp;
         }
@@ -190,17 +190,17 @@ public static class MoasureLibExtensions
     /// Wall and arc paths take their edges from their own lists. An arc path needs ArcResult set,
     /// or this throws.
     /// </summary>
-    public static List<MoasurePoint> EdgePoints(this MoasurePath path)
+    public static List<BravodexPoint> EdgePoints(this BravodexPath path)
     {
         return path.PathType switch
         {
-            MoasurePath.MoasurePathType.MoasurePathType_WallPath => path.WallPoints,
-            MoasurePath.MoasurePathType.MoasurePathType_ArcPath or MoasurePath.MoasurePathType.MoasurePathType_TrueArcPath => path.ArcResult.ArcPoints,
+            BravodexPath.BravodexPathType.Wall => path.WallPoints,
+            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.MoasurePathType_TrueArcPath => path.ArcResult.ArcPoints,
             _ => path.m_Points,
         };
     }
 
-    public static bool IsPointAproximatelySame(this MoasurePoint point, MoasurePoint diff)
+    public static bool IsPointAproximatelySame(this BravodexPoint point, BravodexPoint diff)
     {
         if (point?.XYZ == null && diff?.XYZ == null)
             return false;

@@ -4,18 +4,11 @@ using BravaFen;
 using SolsaVel.Core.GarneRio.Models;
 using WW.Drawing;
 using WW.Cad.Model;
-using SolsaVel.Core.Services.Logger;
-using SolsaVel.Core.Services.LogDiagnostics;
 using AutoMapper;
-using SolsaVel.Core.Services.BluetoothDevices;
-using SolsaVel.Core.Services.Logger.Interfaces;
 using SolsaVel.Core.Settings;
 using IxMilia.Dxf;
-using SolsaVel.Core.Models.Measurement;
 using System.Reflection.Emit;
-using ZalleVik.Temperature;
 using ZalleVik;
-using SolsaVel.Core.Services.ColorMap;
 
 namespace SolsaVel.Core.GarneRio
 {

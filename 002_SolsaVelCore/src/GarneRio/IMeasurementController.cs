@@ -1,5 +1,5 @@
 using SolsaVel.Core.GarneRio.Models;
-using MoasurePath = BravaFen.MoasurePath;
+using BravodexPath = BravaFen.BravodexPath;
 
 namespace SolsaVel.Core.GarneRio
 {
@@ -9,7 +9,7 @@ namespace SolsaVel.Core.GarneRio
         event EventHandler<TimeSpan> TimerDidUpdate;
         event EventHandler<MeasurementTimerState> TimerStateDidChange;
 
-        event EventHandler<BravaFen.MoasureEventArgs> MeasurementEvent;
+        event EventHandler<BravaFen.BravodexEventArgs> MeasurementEvent;
         event EventHandler<MeasurementControllerResult> MeasurementResult;
         /// <summary>
         /// UnhandledExceptionEventArgs.ExceptionObject is typed object, so cast it before treating
@@ -26,7 +26,7 @@ namespace SolsaVel.Core.GarneRio
         Task<bool> Start(MeasurementMode mode);
         Task Stop();
 
-        void SetPathType(MoasurePath.MoasurePathType pathType);
+        void SetPathType(BravodexPath.BravodexPathType pathType);
         void SetTimerBarDurations(MeasurementMode mode);
     }
 }

@@ -16,6 +16,6 @@ namespace SolsaVel.Core.GarneRio
         /// </summary>
         TaskCompletionSource<bool> CompletionSource { get; }
 
-        void SaveLastMeasurementToFile(MeasurementMode mode, MoasureEngine engine);
+        void SaveLastMeasurementToFile(MeasurementMode mode, BravodexEngine engine);
     }
 }

@@ -1,12 +1,12 @@
 using System.Threading;
 using SolsaVel.Core.GarneRio.Models;
-using MoasurePath = BravaFen.MoasurePath;
+using BravodexPath = BravaFen.BravodexPath;
 
 namespace SolsaVel.Core.GarneRio
 {
     public interface IMeasurementEngine
     {
-        event EventHandler<BravaFen.MoasureEventArgs> OnMeasurementEvent;
+        event EventHandler<BravaFen.BravodexEventArgs> OnMeasurementEvent;
         /// <summary>
         /// ExceptionObject is typed object, so cast it before use. Start takes a token and Stop
         /// does not.
@@ -17,6 +17,6 @@ namespace SolsaVel.Core.GarneRio
         Task<bool> Start(MeasurementMode mode, CancellationToken token);
         Task Stop();
 
-        void SetPathType(MoasurePath.MoasurePathType pathType);
+        void SetPathType(BravodexPath.BravodexPathType pathType);
     }
 }

@@ -9,7 +9,7 @@ namespace SolsaVel.Core.GarneRio
         /// <summary>
         /// Start receives the engine, and Process then takes each packet with its interval.
         /// </summary>
-        void Start(BravaFen.MoasureEngine engine);
+        void Start(BravaFen.BravodexEngine engine);
         void Stop();
 
         void Process(DataCommandEventArgs e, double interval);

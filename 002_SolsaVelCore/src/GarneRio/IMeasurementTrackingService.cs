@@ -14,6 +14,6 @@ namespace SolsaVel.Core.GarneRio
         void AppendSettings(StringBuilder sb);
         Task TrackResult(MeasurementResult result);
 
-        bool RequestSupportTipRequired(List<BravaFen.MoasureWarning> consolidatedWarnings);
+        bool RequestSupportTipRequired(List<BravaFen.BravodexWarning> consolidatedWarnings);
     }
 }

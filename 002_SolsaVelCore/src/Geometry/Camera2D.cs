@@ -98,7 +98,7 @@ public class Camera2D : Camera
         vectorResult *= ScaleFactor;
         vectorResult /= 2; // unit view space is -1 to 1 so 2 wide
 
-        Apply(Matrix4x4.CreateTranslation(XYZ(vectorResult))); // unit view space.
+        Apply(Matrix4x4.CreateTranslation(vectorResult.XYZ())); // unit view space.
     }
 
     public override void SetRotation(float radians)
@@ -126,9 +126,9 @@ public class Camera2D : Camera
         vectorResult /= 2; // unit view space is -1 to 1 so 2 wide
 
         // inversePivot  X and Y incase its in screen space
-        var inversePivot = Matrix4x4.CreateTranslation(XYZ(vectorResult));
+        var inversePivot = Matrix4x4.CreateTranslation(vectorResult.XYZ());
         var rotation = Matrix4x4.CreateRotationZ(-radians);
-        var pivotb = Matrix4x4.CreateTranslation(-XYZ(vectorResult));
+        var pivotb = Matrix4x4.CreateTranslation(-vectorResult.XYZ());
         // Moves the pivot to the origin, rotates, then moves it back, so the point under the pivot
         // stays put.
         var view = inversePivot * rotation * pivotb;
@@ -151,11 +151,11 @@ public class Camera2D : Camera
         vectorResult *= ScaleFactor;
         vectorResult /= 2; // unit view space is -1 to 1 so 2 wide
 
-        var inversePivot = Matrix4x4.CreateTranslation(XYZ(vectorResult));
+        var inversePivot = Matrix4x4.CreateTranslation(vectorResult.XYZ());
         // Uniform, Z included. Above 1 the view grows. A scale of 0 makes V singular, and
         // Decompose in CalculateMeterUnitProjectedLength can then fail.
         var zoom = Matrix4x4.CreateScale(scale, scale, scale);
-        var pivotB = Matrix4x4.CreateTranslation(-XYZ(vectorResult));
+        var pivotB = Matrix4x4.CreateTranslation(-vectorResult.XYZ());
         var view = inversePivot * zoom * pivotB;
 
         Apply(view);

@@ -25,7 +25,7 @@ public class CameraBackgroundEdit : Camera2D
         // Divided by CanvasBounds.Min() and turned by ScreenRotation only, so RotationDelta is
         // left out. Example: (50, 0) over 500 gives (0.1, 0).
         vectorCopy /= CanvasBounds.Min();
-        vectorCopy = Rotate(vectorCopy, ScreenRotation);
+        vectorCopy = vectorCopy.Rotate(ScreenRotation);
         var move = SKMatrix.CreateTranslation(vectorCopy.X, vectorCopy.Y);
         DidChange?.Invoke(this, move);
     }
@@ -43,7 +43,7 @@ public class CameraBackgroundEdit : Camera2D
 
         vectorResult /= CanvasBounds.Min();
 
-        vectorResult = Rotate(vectorResult, ScreenRotation);
+        vectorResult = vectorResult.Rotate(ScreenRotation);
 
         var inversePivot = SKMatrix.CreateTranslation(vectorResult.X, vectorResult.Y);
         var zoom = SKMatrix.CreateScale(scale, scale);

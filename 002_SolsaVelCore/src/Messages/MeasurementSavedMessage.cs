@@ -8,8 +8,8 @@ namespace SolsaVel.Core.Messages
     /// </summary>
     public class MeasurementSavedMessage : MvxMessage
     {
-        public FileService.MeasurementEntry Measurement { get; private set; }
-        public MeasurementSavedMessage(object sender, FileService.MeasurementEntry measurement) : base(sender)
+        public Services.Models.FileService.MeasurementEntry Measurement { get; private set; }
+        public MeasurementSavedMessage(object sender, Services.Models.FileService.MeasurementEntry measurement) : base(sender)
         {
             Measurement = measurement;
         }

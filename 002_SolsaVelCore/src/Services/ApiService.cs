@@ -30,7 +30,7 @@ namespace SolsaVel.Core.Services
         public ApiService(IHttpClientFactory clientFactory)
         {
             _clientFactory = clientFactory;
-            BaseUri = new Uri(_productionUrl);
+            BaseUri = new Uri(Environment.GetEnvironmentVariable("SOLSAVEL_API_URL") ?? _productionUrl);
         }
         public async Task<ApiResponse<ResponseT>> MakeRequestAsync<RequestT, ResponseT>(RequestT request, CancellationToken cancellationToken)
             where RequestT : class

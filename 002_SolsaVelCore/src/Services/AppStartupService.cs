@@ -12,7 +12,7 @@ using SolsaVel.Core.Tracking;
 using SolsaVel.Core.ViewModels;
 using SolsaVel.Core.ViewModels.AppStartup;
 using SolsaVel.Core.ViewModels.Measurement;
-using SolsaVel.Core.ViewModels.MoasureDevice;
+using SolsaVel.Core.ViewModels.BravodexDevice;
 using SolsaVel.Core.ViewModels.OnBoarding;
 using MvvmCross;
 using MvvmCross.Base;
@@ -214,7 +214,7 @@ namespace SolsaVel.Core.Services
             {
                 case OnBoardingSettings.Stage.HaveYouUsed:
                 {
-                    return _navigationService.Navigate<OnBoardingHaveUsedMoasureViewModel>();
+                    return _navigationService.Navigate<OnBoardingHaveUsedBravodexViewModel>();
                 }
 
                 case OnBoardingSettings.Stage.MoasureOne:
@@ -222,7 +222,7 @@ namespace SolsaVel.Core.Services
                     if (_deviceController.CurrentModule() is { })
                         OnBoardingSettings.OnBoardingStage = OnBoardingSettings.Stage.Permissions;
                     else
-                        return _navigationService.Navigate<OnBoardingMoasureOneViewModel>();
+                        return _navigationService.Navigate<OnBoardingBravodexOneViewModel>();
                     goto case OnBoardingSettings.Stage.Permissions;
                 }
 
@@ -245,7 +245,7 @@ namespace SolsaVel.Core.Services
                     return Task.Run(async () =>
                     {
                         var firmware = await _bluetoothFirmwareStatusService.GetCurrentFirmwareVersionAsync(CancellationToken.None);
-                        var showTurnOnMethodScreen = firmware >= FirmwareVersion.RotateSupportEnabled && firmware.Sku == BluetoothConstants.MoasureSku.MoasureOne;
+                        var showTurnOnMethodScreen = firmware >= FirmwareVersion.RotateSupportEnabled && firmware.Sku == BluetoothConstants.BravodexSku.BravodexOne;
 
                         if (showTurnOnMethodScreen)
                         {

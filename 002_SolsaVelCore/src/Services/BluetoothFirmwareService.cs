@@ -1,7 +1,6 @@
 using SolsaVel.Core.Api;
 using SolsaVel.Core.Api.Models;
 using SolsaVel.Core.Api.Requests;
-using SolsaVel.Core.Api.Responses;
 using SolsaVel.Core.Bluetooth.CharacteristicHandlers;
 using SolsaVel.Core.Bluetooth.Models;
 using SolsaVel.Core.Bluetooth.Services;
@@ -10,7 +9,6 @@ using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.Messages;
 using SolsaVel.Core.Repositories.Interfaces;
-using SolsaVel.Core.Resources;
 using SolsaVel.Core.Services.Models.Exceptions;
 using SolsaVel.Core.Services.Models.Firmware;
 using SolsaVel.Core.Services.Models.UserFeatures;
@@ -103,7 +101,7 @@ namespace SolsaVel.Core.Services
         /// <summary>
         /// This treats a battery voltage above 4.4 as a sign of USB power.
         /// </summary>
-        public bool IsPluggedInViaUsb => BluetoothConstants.BatteryLevel > _pluggedInBatteryThreshold;
+        public bool IsPluggedInViaUsb => BluetoothConstants.CurrentBattery?.Voltage > _pluggedInBatteryThreshold;
 
         public Action<int> NotifyProgressUpdated { get; set; }
 
@@ -184,7 +182,7 @@ namespace SolsaVel.Core.Services
         {
             if (!_isConnected) return;
 
-            await _bluetoothService.Disconnect();
+            await _bluetoothService.Cancel();
         }
 
         public async Task<FirmwareVersion> GetCurrentFirmwareVersionAsync(bool forceRecheck = false)
@@ -203,13 +201,13 @@ namespace SolsaVel.Core.Services
             else
             {
                 await Task.FromResult(0);
-                return BluetoothConstants.FirmwareVersion;
+                return _bravodexModule?.LastKnownFirmwareVersion;
             }
         }
 
         public async Task<FirmwareVersion> GetLatestFirmwareVersionAsync()
         {
-            var versions = await _firmwareVersionRepository.GetAvailableFirmwareVersionsAsync();
+            var versions = await _firmwareVersionRepository.GetAvailableFirmwareVersionsAsync(CancellationToken.None);
             var latest = versions.OrderByDescending(x => x.Name).First();
             return latest;
         }
@@ -520,7 +518,7 @@ namespace SolsaVel.Core.Services
                 var firmwareDataCharacteristic = await _bluetoothCharacteristicService.GetBravodexCharacteristic(_bluetoothService.Device, BravodexCharacteristic.FirmwareData) as FirmwareDataCharacteristicHandler;
                 var success = await firmwareDataCharacteristic.WriteAsync(firmwareData);
 
-                if (!success)
+                if (success != BaseCharacteristicHandler.SUCCESS_CODE)
                 {
                     Logger.Singleton.Error($"{nameof(BluetoothFirmwareService)}.{nameof(SendFirmwareDataAsync)}", "Failed to send firmware data.");
                     throw new SendFirmwareDataException();
@@ -535,7 +533,7 @@ namespace SolsaVel.Core.Services
                 var commandCharacteristic = await _bluetoothCharacteristicService.GetBravodexCharacteristic(_bluetoothService.Device, BravodexCharacteristic.Command) as CommandCharacteristicHandler;
                 var success = await commandCharacteristic.WriteAsync(commandData);
 
-                if (!success) throw new SendCommandException();
+                if (success != BaseCharacteristicHandler.SUCCESS_CODE) throw new SendCommandException();
             });
         }
 
@@ -1042,7 +1040,7 @@ namespace SolsaVel.Core.Services
             _measurementInProgress = measurementInProgress;
 
             // Without the feature, the module is reported as up to date and no dialog is shown.
-            bool hasFeatureAccess = await _userFeatureService.CheckUserFeatureAccessAsync(FeatureKey.FirmwareUpdate);
+            bool hasFeatureAccess = await _userFeatureService.CheckUserFeatureAccessAsync(FeatureKey.FirmwareUpdate, CancellationToken.None);
             if (hasFeatureAccess)
             {
                 _bravodexModule = bravodexModule;

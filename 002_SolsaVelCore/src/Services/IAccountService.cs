@@ -10,12 +10,12 @@ namespace SolsaVel.Core.Services
         Guid AnonymousId { get; }
 
         UserModel CurrentUser { get; }
-        List<MoasureModule> CurrentModules { get; }
-        List<MoasureFeature> CurrentFeatures { get; }
+        List<BravodexModule> CurrentModules { get; }
+        List<BravodexFeature> CurrentFeatures { get; }
         /// <summary>
         /// Kept as a separate list from CurrentFeatures.
         /// </summary>
-        List<MoasureFeature> CurrentModuleFeatures { get; }
+        List<BravodexFeature> CurrentModuleFeatures { get; }
         bool ModuleRecentlySelected { get; set; }
         string LogoName { get; }
 
@@ -31,7 +31,7 @@ namespace SolsaVel.Core.Services
         /// </summary>
         Task GetUserFeatures(CancellationToken token);
         Task GetCurrentModuleFeatures(CancellationToken token);
-        Task GetModuleFeatures(MoasureModule module, CancellationToken token);
+        Task GetModuleFeatures(BravodexModule module, CancellationToken token);
 
         Task<bool> ResendVerificationEmail(string email, CancellationToken token);
         Task<bool> ResetPassword(string email, CancellationToken token);
@@ -42,11 +42,11 @@ namespace SolsaVel.Core.Services
         Task<bool> RequestSubscription(string feature, CancellationToken token);
 
         /// <summary>
-        /// Only deregistration returns a wrapped BaseMoasureResponse instead of a plain status.
+        /// Only deregistration returns a wrapped BaseBravodexResponse instead of a plain status.
         /// </summary>
-        Task<BaseMoasureResponse<PostDeregisterModuleResponse>> DeregisterModule(MoasureModule module, CancellationToken token);
+        Task<BaseBravodexResponse<PostDeregisterModuleResponse>> DeregisterModule(BravodexModule module, CancellationToken token);
 
-        Task<ModuleValidationStatus> VerifyExistingModule(MoasureModule module, CancellationToken token);
+        Task<ModuleValidationStatus> VerifyExistingModule(BravodexModule module, CancellationToken token);
         Task<ModuleValidationStatus> VerifyModule(string serialNumber, CancellationToken token);
         /// <summary>
         /// Borrowed modules also need the module password, and the raw validation response comes
@@ -65,8 +65,8 @@ namespace SolsaVel.Core.Services
         /// <summary>
         /// Modules are selected by name rather than by serial number.
         /// </summary>
-        MoasureModule SelectDeviceWithName(string name);
-        bool HasMoasureModule();
-        MoasureModule CurrentModule();
+        BravodexModule SelectDeviceWithName(string name);
+        bool HasBravodexModule();
+        BravodexModule CurrentModule();
     }
 }

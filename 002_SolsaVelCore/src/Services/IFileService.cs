@@ -93,15 +93,9 @@ namespace SolsaVel.Core.Services
 
         Task<int> GetRestoreFilesCount();
 
-        /// <summary>
-        /// Successes and failures are counted separately, so a partial restore can be reported.
-        /// </summary>
-        Task<(int successCount, int failCount)> RestoreFiles();
+        Task<(int measurements, int groupings)> RestoreFiles();
 
-        /// <summary>
-        /// Returns a success count and a fail count, as RestoreFiles does.
-        /// </summary>
-        Task<(int successCount, int failCount)> DeleteArchivedFiles();
+        Task<(int measurements, int groupings)> DeleteArchivedFiles();
 
         /// <summary>
         /// Save the result as a temporary file that can be BLE transfered across

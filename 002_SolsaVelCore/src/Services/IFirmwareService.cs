@@ -15,7 +15,7 @@ namespace SolsaVel.Core.Services {
 
 		bool IsPluggedInViaUsb { get; }
 
-		Task InitializeAsync(MoasureModule moasureModule);
+		Task InitializeAsync(BravodexModule moasureModule);
 
 		Task ConnectToModuleAsync(int? timeout = null);
 
@@ -44,9 +44,9 @@ namespace SolsaVel.Core.Services {
 		/// measurementInProgress lets the check take account of a running measurement; it defaults
 		/// to false.
 		/// </summary>
-		Task<ModuleFirmwareStatus> CheckModuleFirmwareStatusAsync(MoasureModule moasureModule, bool measurementInProgress = false);
+		Task<ModuleFirmwareStatus> CheckModuleFirmwareStatusAsync(BravodexModule moasureModule, bool measurementInProgress = false);
 
-		Task<ModuleFirmwareStatus> GetModuleFirmwareStatusAsync(MoasureModule moasureModule);
+		Task<ModuleFirmwareStatus> GetModuleFirmwareStatusAsync(BravodexModule moasureModule);
 
 		Task<bool> GetModuleNeedsRepairingAsync(int moduleId, FirmwareVersion currentFirmwareVersion);
 

@@ -1,7 +1,6 @@
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.ViewModels.Measurement;
-using SolsaVel.Core.ViewModels.Models;
 using SkiaSharp;
 
 namespace SolsaVel.Core.Services

@@ -4,13 +4,13 @@ namespace SolsaVel.Core.Services
     {
         bool IsActive { get; set; }
 
-        (bool success, Exception exception) TryRemoveSecureStorageValue(string key);
+        (bool success, Exception error) TryRemoveSecureStorageValue(string key);
 
         /// <summary>
         /// Failures come back in the returned Exception, so callers must check it as well as the
         /// value.
         /// </summary>
-        Task<(T value, Exception exception)> TryGetSecureStorageValue<T>(string key);
+        Task<(T value, Exception error)> TryGetSecureStorageValue<T>(string key);
 
         Task<Exception> TrySetSecureStorageValue<T>(string key, T value);
     }

@@ -13,6 +13,6 @@ namespace SolsaVel.Core.Services
         /// <param name="message">The Details text</param>
         /// <param name="attachments">(logType, path) tuple enumeratable of paths to the files over 2MB - the method checks their size itself.</param>
         /// <returns></returns>
-        Task<bool> SendSupportRequest(ViewModels.Settings.SupportCategory category, string message, List<(string logType, string path)> attachments, CancellationToken cancellationToken);
+        Task<bool> SendSupportRequest(ViewModels.Settings.SupportCategory category, string message, List<(string path, string type)> attachments, CancellationToken cancellationToken);
     }
 }

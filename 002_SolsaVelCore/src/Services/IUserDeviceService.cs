@@ -48,7 +48,7 @@ namespace SolsaVel.Core.Services
         /// Returns the API device response with the status, so callers get both from a single
         /// request.
         /// </summary>
-        Task<(ModuleValidationStatus, GetBravodexDeviceResponseModel)> VerifyModule(string serialNumber, System.Threading.CancellationToken token);
+        Task<(ModuleValidationStatus Status, GetBravodexDeviceResponseModel Device)> VerifyModule(string serialNumber, System.Threading.CancellationToken token);
 
         Task RefreshModulesFromCloud(System.Threading.CancellationToken token);
 

@@ -1,8 +1,6 @@
 using SolsaVel.Core.Api.Models;
-using SolsaVel.Core.Api.Services;
 using SolsaVel.Core.Database;
 using SolsaVel.Core.Database.Models;
-using static SolsaVel.Core.Services.FirmwareService;
 
 namespace SolsaVel.Core.Services
 {

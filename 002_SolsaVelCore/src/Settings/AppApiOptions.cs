@@ -1,4 +1,4 @@
-using BravaFen.MoasurePath;
+using static BravaFen.BravodexPath;
 
 namespace SolsaVel.Core.Settings
 {
@@ -9,6 +9,6 @@ namespace SolsaVel.Core.Settings
         /// Nullable: null means no value supplied, distinct from an explicit false.
         /// </summary>
         public static bool? AppApiAutoIgnore = null;
-        public static MoasurePathType? AppApiInitialPathType = null;
+        public static BravodexPathType? AppApiInitialPathType = null;
     }
 }

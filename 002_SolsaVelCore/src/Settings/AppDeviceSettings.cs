@@ -3,7 +3,7 @@ using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Models.Locale;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
-using SolsaVel.Core.Strings.Localisation;
+using static SolsaVel.Core.Strings.Localisation;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.ViewModels.Measurement;
 

@@ -3,7 +3,6 @@ using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Models.Coach;
-using SolsaVel.Core.Settings.Models;
 using SolsaVel.Core.Tracking;
 
 namespace SolsaVel.Core.Settings;

@@ -21,6 +21,8 @@ namespace SolsaVel.Core.Settings
     /// </summary>
     public static class MeasurementModeOptionSettings
     {
+        private static T GetPreference<T>(ref T? v, string key, T def) where T : struct => SettingsExtensions.GetPreference(ref v, key, def);
+        private static bool SetPreference<T>(ref T? v, string key, T value) where T : struct => SettingsExtensions.SetPreference(ref v, key, value);
         // Distance (Project to) options
         public const int DistanceProjectionPlan = 0;
         public const int DistanceProjectionGradient = 1;
@@ -112,7 +114,7 @@ namespace SolsaVel.Core.Settings
         private static readonly int _deviceSleepTimerDefault = DeviceSleepTimerOneMinute;
 
         // Path defaults
-        private static readonly MoasurePath.MoasurePathType _defaultStartPathType = MoasurePath.MoasurePathType.LineMeasurement;
+        private static readonly BravodexPath.BravodexPathType _defaultStartPathType = BravodexPath.BravodexPathType.LineMeasurement;
 
         // Elevation calculation for traced paths
         private static readonly TracePathElevationEnum _tracePathElevationDefault = MeasurementModeOptionSettings.TracePathElevationEnum.LinearHeight;
@@ -171,17 +173,17 @@ namespace SolsaVel.Core.Settings
 
         // Does this user have the Moasure Stick?
         private static bool? _useMoasureStick = null;
-        public static bool UseMoasureStick
+        public static bool UseBravodexStick
         {
-            get => GetPreference(ref _useMoasureStick, nameof(UseMoasureStick), _useMoasureStickDefault);
-            set => SetPreference(ref _useMoasureStick, nameof(UseMoasureStick), value);
+            get => GetPreference(ref _useMoasureStick, nameof(UseBravodexStick), _useMoasureStickDefault);
+            set => SetPreference(ref _useMoasureStick, nameof(UseBravodexStick), value);
         }
 
         private static bool? _showMoasureCoachDuringMeasurement = null;
-        public static bool ShowMoasureCoachDuringMeasurement
+        public static bool ShowBravodexCoachDuringMeasurement
         {
-            get => GetPreference(ref _showMoasureCoachDuringMeasurement, nameof(ShowMoasureCoachDuringMeasurement), _showMoasureCoachDuringMeasurementDefault);
-            set => SetPreference(ref _showMoasureCoachDuringMeasurement, nameof(ShowMoasureCoachDuringMeasurement), value);
+            get => GetPreference(ref _showMoasureCoachDuringMeasurement, nameof(ShowBravodexCoachDuringMeasurement), _showMoasureCoachDuringMeasurementDefault);
+            set => SetPreference(ref _showMoasureCoachDuringMeasurement, nameof(ShowBravodexCoachDuringMeasurement), value);
         }
 
         // Has this user moasured more than once?
@@ -360,7 +362,7 @@ namespace SolsaVel.Core.Settings
                 if (_defaultPathTypeOption == null)
                 {
                     string PreferenceName = nameof(DefaultPathTypeOption);
-                    // The fallback string is a MoasurePathType name, so parsing succeeds only if
+                    // The fallback string is a BravodexPathType name, so parsing succeeds only if
                     // PathTypeOption has a member with that name. Otherwise the underlying value
                     // of the path type is cast across. Enum.TryParse also accepts numeric strings,
                     // including values no member defines.
@@ -383,8 +385,8 @@ namespace SolsaVel.Core.Settings
             }
         }
 
-        private static MoasurePath.MoasurePathType? _defaultPathType;
-        public static MoasurePath.MoasurePathType DefaultPathType
+        private static BravodexPath.BravodexPathType? _defaultPathType;
+        public static BravodexPath.BravodexPathType DefaultPathType
         {
             get
             {
@@ -401,13 +403,13 @@ namespace SolsaVel.Core.Settings
                     {
                         string PreferenceName = nameof(DefaultPathType);
                         var pref = Preferences.Get(PreferenceName, _defaultStartPathType.ToString());
-                        if (Enum.TryParse(pref, out MoasurePath.MoasurePathType pathType))
+                        if (Enum.TryParse(pref, out BravodexPath.BravodexPathType pathType))
                             _defaultPathType = pathType;
                         else
                             _defaultPathType = _defaultStartPathType;
                     }
 
-                    return (MoasurePath.MoasurePathType)_defaultPathType;
+                    return (BravodexPath.BravodexPathType)_defaultPathType;
                 }
             }
             set
@@ -421,12 +423,12 @@ namespace SolsaVel.Core.Settings
         }
 
         // Last Used Path Type
-        private static MoasurePath.MoasurePathType? _lastUsedPathType;
+        private static BravodexPath.BravodexPathType? _lastUsedPathType;
         /// <summary>
         /// Stored separately from DefaultPathType, so DefaultPathType can return it when the option
         /// is LastUsed.
         /// </summary>
-        public static MoasurePath.MoasurePathType LastUsedPathType
+        public static BravodexPath.BravodexPathType LastUsedPathType
         {
             get
             {
@@ -434,14 +436,14 @@ namespace SolsaVel.Core.Settings
                 {
                     string PreferenceName = nameof(LastUsedPathType);
                     var pref = Preferences.Get(PreferenceName, _defaultStartPathType.ToString());
-                    if (Enum.TryParse(pref, out MoasurePath.MoasurePathType pathType))
+                    if (Enum.TryParse(pref, out BravodexPath.BravodexPathType pathType))
                         _lastUsedPathType = pathType;
                     else
                         // if we didn't have a valid previously used last used type setting then use default - kind of a backup
                         _lastUsedPathType = _defaultPathType;
                 }
 
-                return (MoasurePath.MoasurePathType)_lastUsedPathType;
+                return (BravodexPath.BravodexPathType)_lastUsedPathType;
             }
             set
             {
@@ -633,7 +635,7 @@ namespace SolsaVel.Core.Settings
             _timerBarDuration = null;
 
             // Any setting added to this class needs a matching line in both lists above and below.
-            Preferences.Remove(nameof(UseMoasureStick));
+            Preferences.Remove(nameof(UseBravodexStick));
             Preferences.Remove(nameof(MMO_Auto_Square_Strength_Low));
             Preferences.Remove(nameof(MMO_Auto_Square_Strength_Medium));
             Preferences.Remove(nameof(MMO_Auto_Square_Strength_High));
@@ -670,7 +672,7 @@ namespace SolsaVel.Core.Settings
         /// </summary>
         public static void AppendSettings(StringBuilder sb)
         {
-            sb.AppendLine($"{nameof(UseMoasureStick)}: {UseMoasureStick}");
+            sb.AppendLine($"{nameof(UseBravodexStick)}: {UseBravodexStick}");
             sb.AppendLine($"{nameof(DefaultPathType)}: {DefaultPathType}");
             sb.AppendLine($"{nameof(MMO_Trace_Flight_Point_Resolution)}: {GetTraceFlightPointsResolutionAnalyticsValue()}");
             sb.AppendLine($"{nameof(MMO_Trace_Flight_Point_Elevation)}: {MMO_Trace_Flight_Point_Elevation}");

@@ -11,9 +11,9 @@ namespace SolsaVel.Core.SkiaLib
 	public class AngleRenderer : SingleLayerSkiaRenderer
 	{
 		private List<string> _errorLines = new();
-		private MoasureOrientation _orientation;
-		private MoasureOrientationView _orientationView;
-		private MoasureAngularResult _angleResult;
+		private BravodexOrientation _orientation;
+		private BravodexOrientationView _orientationView;
+		private BravodexAngularResult _angleResult;
 
 		private Vector2 _point1;
 		private Vector2 _point2;
@@ -40,21 +40,21 @@ namespace SolsaVel.Core.SkiaLib
 		{
 			base.DoDrawingDataChanged();
 
-			_angleResult = SpecificResult as MoasureAngularResult;
+			_angleResult = SpecificResult as BravodexAngularResult;
 			if(_angleResult is not null)
 			{
 				switch (Mode)
 				{
 					case MeasurementMode.AngleBetweenLines:
-						_orientationView = MoasureOrientationView.PerpendicularZ;
+						_orientationView = BravodexOrientationView.PerpendicularZ;
 						break;
 
 					default:
-						_orientationView = MoasureOrientationView.PerpendicularX;
+						_orientationView = BravodexOrientationView.PerpendicularX;
 						break;
 				}
 
-				_orientation = Result.GetMoasureOrientation(Result.StartPoint, Result.FinishPoint, _orientationView);
+				_orientation = Result.GetBravodexOrientation(Result.StartPoint, Result.FinishPoint, _orientationView);
 				if (_orientation is not null)
 				{
 					// Points
@@ -248,7 +248,7 @@ namespace SolsaVel.Core.SkiaLib
 
 		private void RenderOverlay(SKCanvas canvas)
 		{
-			MoasureAngularResult angularResult = SpecificResult as MoasureAngularResult;
+			BravodexAngularResult angularResult = SpecificResult as BravodexAngularResult;
 
 			if (!Theme.RenderText || angularResult is null || ValidAngle())
 			{
@@ -335,7 +335,7 @@ namespace SolsaVel.Core.SkiaLib
 		/// </summary>
 		private bool ValidAngle()
 		{
-			MoasureAngularResult angularResult = SpecificResult as MoasureAngularResult;
+			BravodexAngularResult angularResult = SpecificResult as BravodexAngularResult;
 
 			if (angularResult is not null)
 			{
@@ -389,14 +389,14 @@ namespace SolsaVel.Core.SkiaLib
 		}
 
 
-		protected void DrawMoasures(SkiaLibUtils.DrawMode mode, MoasureOrientation orientation, Vector2 start, Vector2 end, SKCanvas canvas, float moduleScale, float pointSize)
+		protected void DrawMoasures(SkiaLibUtils.DrawMode mode, BravodexOrientation orientation, Vector2 start, Vector2 end, SKCanvas canvas, float moduleScale, float pointSize)
 		{
 			if (!AppDeviceSettings.ShowModulesInMeasurements || !Theme.RenderModules)
 			{
 				return;
 			}
 
-			MoasureModulePoints modulePoints = orientation.ModuleAtPoint1;
+			BravodexModulePoints modulePoints = orientation.ModuleAtPoint1;
 			if (modulePoints is not null && modulePoints.Points2D is not null)
 			{
 				DrawModule(mode, canvas, start, modulePoints, orientation, moduleScale, pointSize);
@@ -413,7 +413,7 @@ namespace SolsaVel.Core.SkiaLib
 		/// Draws one device model projected at pos. Only the faces that touch the front-most corner
 		/// are drawn, along with the edges and points on them.
 		/// </summary>
-		private void DrawModule(SkiaLibUtils.DrawMode mode, SKCanvas canvas, Vector2 pos, MoasureModulePoints modulePoints, MoasureOrientation orientation, float moduleScale, float pointSize)
+		private void DrawModule(SkiaLibUtils.DrawMode mode, SKCanvas canvas, Vector2 pos, BravodexModulePoints modulePoints, BravodexOrientation orientation, float moduleScale, float pointSize)
 		{
 			if (!AppDeviceSettings.ShowModulesInMeasurements || !Theme.RenderModules)
 			{

@@ -11,7 +11,6 @@ using SolsaVel.Core.Converters;
 using SolsaVel.Core.Extensions;
 using BravaFen;
 using BravaFen.Delaunay;
-using BravaFen.Services;
 using SolsaVel.Core.GarneRio.Models;
 using SkiaSharp;
 using System;

@@ -3,7 +3,6 @@ using SolsaVel.Core.Utilities;
 using BravaFen;
 using SkiaSharp;
 using System;
-using BravaFen.MeasurementCalculations;
 using Point = BravaFen.Point;
 using System.Numerics;
 

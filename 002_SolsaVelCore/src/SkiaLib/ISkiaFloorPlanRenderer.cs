@@ -4,6 +4,7 @@ using SolsaVel.Core.Services.Models.FileService;
 using SolsaVel.Core.SkiaLib.Floorplan;
 using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.SkiaLib;
 

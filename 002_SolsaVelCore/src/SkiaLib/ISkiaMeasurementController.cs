@@ -3,6 +3,7 @@ using System.Numerics;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.GarneRio.Post;
 using BravaFen;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.SkiaLib;
 

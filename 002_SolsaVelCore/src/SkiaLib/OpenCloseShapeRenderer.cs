@@ -6,7 +6,6 @@ using SolsaVel.Core.Services.Models.Coach.FeedbackItems;
 using SolsaVel.Core.SkiaLib.Camera;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
-using SolsaVel.Core.SkiaLib.State;
 using SolsaVel.Core.SkiaLib.Renderers.State;
 using SolsaVel.Core.SkiaLib.Themeing;
 using SolsaVel.Core.Strings;

@@ -1,7 +1,6 @@
 using SolsaVel.Core.Geometry;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib.Themeing;
-using SolsaVel.Core.UTM;
 using SolsaVel.Core.ViewModels.Export.PDFPages;
 using BravaFen;
 using BravaFen.Delaunay;
@@ -21,7 +20,7 @@ public class PDFMeasurementPageRenderer : PDFPageRenderer, IExportMeasurementWra
     private float SurfaceArea { get; set; }
     private Volume SurfaceVolume { get; set; }
 
-    public override Camera ActiveCamera => (MeasurementRenderer as ISkiaCameraRenderer)?.Camera?.ActiveCamera;
+    public override Geometry.Camera ActiveCamera => (MeasurementRenderer as ISkiaCameraRenderer)?.Camera?.ActiveCamera;
 
     public PDFMeasurementPageRenderer(ISkiaRenderer measurementRenderer,
                                        SkiaTheme theme) : base(theme)

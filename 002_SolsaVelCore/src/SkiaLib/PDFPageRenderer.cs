@@ -29,7 +29,7 @@ public class PDFPageRenderer : SkiaRenderer
     /// <summary>
     /// For the PDF page renderer, the <see cref="ActiveCamera"/> want to be base/default camera as we want the grid to not move unlike the live measurement screen which uses an active column to move the grid.
     /// </summary>
-    public virtual Camera ActiveCamera { get; } = null;
+    public virtual Geometry.Camera ActiveCamera { get; } = null;
 
     public PDFPageRenderer(SkiaTheme theme) : base(theme)
     {

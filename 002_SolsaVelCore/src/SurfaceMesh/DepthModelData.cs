@@ -82,7 +82,7 @@ public class DepthModelData : GLModelData
         }
     }
 
-    private void ProcessPerimeter(List<Delaunay.Edge> perimeter, ref int vertexCount)
+    private void ProcessPerimeter(List<BravaFen.Delaunay.Edge> perimeter, ref int vertexCount)
     {
         foreach (var edge in perimeter)
         {

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Geometry;
 using SolsaVel.Core.Logging;
-using SolsaVel.Core.GarneRio.Helpers;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.Utilities;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
-using SolsaVel.Core.GarneRio.Helpers;
 using SolsaVel.Core.Settings;
 
 namespace SolsaVel.Core.SurfaceMesh;

@@ -193,7 +193,7 @@ namespace SolsaVel.Core.SurfaceMesh
             {
                 // The error is wrapped in model data so the view can show it through Error.
                 // Failures while doing so are logged, not rethrown.
-                SetModelData(MoasureResultGLModelData.Create(error));
+                SetModelData(BravodexResultGLModelData.Create(error));
             }
             catch (Exception e)
             {

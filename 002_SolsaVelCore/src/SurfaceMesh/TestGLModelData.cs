@@ -23,7 +23,7 @@ namespace SolsaVel.Core.SurfaceMesh
                 // Data is semicolon-separated x;y;z triples. A count that isn't a multiple of 3
                 // throws here, and the exception is stored in Error.
                 var yeahy = Data.Split(';');
-                var bounds = new List<MoasurePoint>();
+                var bounds = new List<BravodexPoint>();
                 for (var x = 0; x < yeahy.Length; x += 3)
                 {
                     // Text that fails to parse becomes 0. TryParse uses the current culture for
@@ -31,12 +31,12 @@ namespace SolsaVel.Core.SurfaceMesh
                     double.TryParse(yeahy[x], out var a);
                     double.TryParse(yeahy[x + 1], out var b);
                     double.TryParse(yeahy[x + 2], out var c);
-                    bounds.Add(new MoasurePoint(new[] { a, b, c }, MoasurePoint.MoasurePointTypeEnum.None));
+                    bounds.Add(new BravodexPoint(new[] { a, b, c }, BravodexPoint.BravodexPointTypeEnum.None));
                 }
 
                 Logger.Singleton.Info(nameof(TestGLModelData), $"Processed Point data in {stopWatch.ElapsedMilliseconds}ms");
                 stopWatch.Restart();
-                var points = new MoasureSurface(bounds);
+                var points = new BravodexSurface(bounds);
                 Logger.Singleton.Info(nameof(TestGLModelData), $"Triangulated Point data in {stopWatch.ElapsedMilliseconds}ms");
                 stopWatch.Restart();
                 
@@ -45,7 +45,7 @@ namespace SolsaVel.Core.SurfaceMesh
                 Size = new Vector2(points.SurfaceBounds.Range.X, points.SurfaceBounds.Range.Y).Length();
                 Center = points.SurfaceBounds.Center;
                 Vertices = points.TrianglePoints.Select(x => x).ToArray();
-                Build(SurfaceModel.RenderMode.Normal, new List<MoasureSurface> { points });
+                Build(SurfaceModel.RenderMode.Normal, new List<BravodexSurface> { points });
                 Logger.Singleton.Info(nameof(TestGLModelData), $"Processed Normals in {stopWatch.ElapsedMilliseconds}ms");
                 stopWatch.Stop();
             }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Numerics;
 using BravaFen;
 using BravaFen.Delaunay;
-using Triangulation = SolsaVel.Core.Geometry.Triangulation;
 
 namespace SolsaVel.Core.SurfaceMesh
 {

@@ -58,23 +58,23 @@ namespace SolsaVel.Core.Utilities
         public static bool ShowTip(BravodexWarning tip, bool inProgress=false)
         {
             if (tip.Level != BravodexWarning.WarningLevel.Tip) { return true; }
-            if (!AppDeviceSettings.ShowTips) { return false; }
+            if (!CoachSettings.ShowTips) { return false; }
             // While a measurement is in progress, only the change-path-type tip may appear.
             if (inProgress && tip.WarningType != BravodexWarning.BravodexWarningType.CHANGE_PATH_TYPE) { return false; }
             switch (tip.WarningType)
             {
                 case BravodexWarning.BravodexWarningType.USE_SUPPORT:
-                    return AppDeviceSettings.ShowTipSupport;
+                    return CoachSettings.ShowTipSupport;
                 case BravodexWarning.BravodexWarningType.TAKE_CARE:
-                    return AppDeviceSettings.ShowTipSmallError;
+                    return CoachSettings.ShowTipSmallError;
                 case BravodexWarning.BravodexWarningType.SQUARE_UP:
-                    return AppDeviceSettings.ShowTipSquareUp;
+                    return CoachSettings.ShowTipSquareUp;
                 case BravodexWarning.BravodexWarningType.ROTATE:
-                    return AppDeviceSettings.ShowTipRotate;
+                    return CoachSettings.ShowTipRotate;
                 case BravodexWarning.BravodexWarningType.POOR_ACCURACY:
-                    return AppDeviceSettings.ShowTipVeryLargeError;
+                    return CoachSettings.ShowTipVeryLargeError;
                 case BravodexWarning.BravodexWarningType.CHANGE_PATH_TYPE:
-                    return AppDeviceSettings.ShowTipChangePathType;
+                    return CoachSettings.ShowTipChangePathType;
                 default:
                     return true;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Numerics;
 using System.Net.Http.Json;
-using BravaFen.Models;
 using System.Net.Http;
 using Newtonsoft.Json;
 

@@ -3,7 +3,6 @@ using SkiaSharp;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
-using BravaFen.Models;
 using SolsaVel.Core.SkiaLib.Camera;
 using SolsaVel.Core.Geometry;
 

@@ -22,6 +22,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
+using SolsaVel.Core.ViewModels.PointOfInterest;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.ViewModels
 {
@@ -142,7 +144,7 @@ namespace SolsaVel.Core.ViewModels
         /// AngleBetweenLines maps to AngleSurfaces, and every other mode maps to AngleLines.
         /// </summary>
         public MeasurementToggleOption CurrentAnglesLinesMode =>
-            Mode == MeasurementMode.AngleBetweenLines ? MeasurementToggleOption.AngleSurfaces : MeasurementToggleOption.AngleLines;
+            Mode == MeasurementMode.AngleBetweenLines ? MeasurementToggleOption.AnglesSurfaces : MeasurementToggleOption.AnglesLines;
 
         public MeasurementToggleOption CurrentArcCircleMode => 
             Mode == MeasurementMode.Circle ? MeasurementToggleOption.CircleArc : MeasurementToggleOption.ArcCircle;

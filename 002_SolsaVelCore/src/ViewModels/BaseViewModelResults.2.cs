@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SolsaVel.Utils;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;

@@ -17,7 +17,6 @@ using MvvmCross.Droid.Support.V7.AppCompat;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 
-using SolsaVel.Utils;
 using SolsaVel.Core.Logging;
 
 namespace SolsaVel.Core.ViewModels

@@ -1,4 +1,3 @@
-using SolsaVel.Core.WebApi.Constants;
 
 namespace SolsaVel.Core.WebApi;
 

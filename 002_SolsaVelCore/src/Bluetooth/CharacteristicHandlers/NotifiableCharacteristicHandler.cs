@@ -36,7 +36,7 @@ namespace SolsaVel.Core.Bluetooth.CharacteristicHandlers
             base.Dispose();
         }
 
-        public async Task StartUpdatesAsync(CancellationToken token)
+        public async Task StartUpdatesAsync(CancellationToken token = default)
         {
             // Verbose logging is reset on every start, stop and dispose, so callers must re-enable
             // it after starting.
@@ -58,7 +58,7 @@ namespace SolsaVel.Core.Bluetooth.CharacteristicHandlers
 
         }
 
-        public async Task StopUpdatesAsync(CancellationToken token)
+        public async Task StopUpdatesAsync(CancellationToken token = default)
         {
             VerboseLoggingEnabled = false;
             if (_characteristic != null)

@@ -46,11 +46,11 @@ namespace SolsaVel.Core.Bluetooth.Models
                     // Samples are spaced by the caller's period from the packet timestamp; the acc
                     // and gyro entries of one step share it.
                     acc_tmpSample.timestamp = Timestamp + i * period;
-                    acc_tmpSample.type = BravaFen.SensorType.Acc;
+                    acc_tmpSample.type = BravaFen.SensorType.ACCEL;
                     acc_tmpSample.data = new double[3];
 
                     gyr_tmpSample.timestamp = acc_tmpSample.timestamp;
-                    gyr_tmpSample.type = BravaFen.SensorType.Gyr;
+                    gyr_tmpSample.type = BravaFen.SensorType.GYRO;
                     gyr_tmpSample.data = new double[3];
 
                     try

@@ -45,7 +45,7 @@ namespace SolsaVel.Core.Bluetooth.Models
 
                     acc_tmpSample.timestamp = Timestamp + i * period;
                     gyr_tmpSample.timestamp = acc_tmpSample.timestamp;
-                    acc_tmpSample.type = BravaFen.SensorType.Acc;
+                    acc_tmpSample.type = BravaFen.SensorType.ACCEL;
                     acc_tmpSample.data = new double[3];
                     // DataFormatHelpers decides the byte order within each pair and how the scale
                     // is applied.
@@ -53,7 +53,7 @@ namespace SolsaVel.Core.Bluetooth.Models
                     acc_tmpSample.data[1] = DataFormatHelpers.MakeDoubleFromInt16(Data[offset + 4], Data[offset + 5], 0.0002663350321970275);
                     acc_tmpSample.data[2] = DataFormatHelpers.MakeDoubleFromInt16(Data[offset + 8], Data[offset + 9], 0.0002663350321970275);
 
-                    gyr_tmpSample.type = BravaFen.SensorType.Gyr;
+                    gyr_tmpSample.type = BravaFen.SensorType.GYRO;
                     gyr_tmpSample.data = new double[3];
                     gyr_tmpSample.data[0] = DataFormatHelpers.MakeDoubleFromInt16(Data[offset + 2], Data[offset + 3], 0.0011978514969328898);
                     gyr_tmpSample.data[1] = DataFormatHelpers.MakeDoubleFromInt16(Data[offset + 6], Data[offset + 7], 0.0011978514969328898);

@@ -77,7 +77,7 @@ namespace SolsaVel.Core.Bluetooth.Models
 
                     tmpAccSample.timestamp = Timestamp + i * _samplePeriod;
                     tmpGyrSample.timestamp = tmpAccSample.timestamp;
-                    tmpGyrSample.type = SensorType.Gyr;
+                    tmpGyrSample.type = SensorType.ACCEL;
                     tmpGyrSample.data = new double[3];
                     // Each pair is passed as (offset + 1, offset), the same high-then-low order
                     // the battery decoding uses.
@@ -85,7 +85,7 @@ namespace SolsaVel.Core.Bluetooth.Models
                     tmpGyrSample.data[1] = DataFormatHelpers.MakeDoubleFromInt16_NaN_on_8000(Data[offset + 3], Data[offset + 2], accRange) / _dynScaleAcc;
                     tmpGyrSample.data[2] = DataFormatHelpers.MakeDoubleFromInt16_NaN_on_8000(Data[offset + 5], Data[offset + 4], accRange) / _dynScaleAcc;
 
-                    tmpAccSample.type = SensorType.Acc;
+                    tmpAccSample.type = SensorType.GYRO;
                     tmpAccSample.data = new double[3];
                     tmpAccSample.data[0] = DataFormatHelpers.MakeDoubleFromInt16_NaN_on_8000(Data[offset + 7], Data[offset + 6], gyrRange) / _dynScaleGyr;
                     tmpAccSample.data[1] = DataFormatHelpers.MakeDoubleFromInt16_NaN_on_8000(Data[offset + 9], Data[offset + 8], gyrRange) / _dynScaleGyr;

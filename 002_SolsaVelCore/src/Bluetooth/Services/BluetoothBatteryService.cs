@@ -58,9 +58,9 @@ namespace SolsaVel.Core.Bluetooth.Services
             _attachCompletionSource = new TaskCompletionSource<bool>();
             _connectCancellationSource = new CancellationTokenSource();
             _ = Task.Run(async () => await BluetoothTask.Run(
-                                            cancellationToken: _connectCancellationSource.Token,
-                                            caller: nameof(BluetoothBatteryService) + "." + nameof(Attach),
-                                            action: async () =>
+                                            token: _connectCancellationSource.Token,
+                                            callingFunction: nameof(BluetoothBatteryService) + "." + nameof(Attach),
+                                            task: async () =>
                                             {
                                                 var token = _connectCancellationSource?.Token ?? CancellationToken.None;
                                                 token.ThrowIfCancellationRequested();
@@ -78,13 +78,13 @@ namespace SolsaVel.Core.Bluetooth.Services
                                                 // the start.
                                                 StartTimer(batteryLevel);
                                             },
-                                            exception: e =>
+                                            onError: e =>
                                             {
                                                 // A failed attach leaves no timer or handler behind.
                                                 StopTimer();
                                                 _batteryHandler = null;
                                             },
-                                            finalized: succeeded =>
+                                            continueWith: succeeded =>
                                             {
                                                 // Records the attach outcome and releases any
                                                 // readers waiting for it.
@@ -333,9 +333,9 @@ namespace SolsaVel.Core.Bluetooth.Services
                 using (var combinedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(_fetchCancellationSource.Token, token))
                 {
                     await BluetoothTask.Run(
-                        cancellationToken: combinedTokenSource.Token,
-                        caller: nameof(BluetoothBatteryService) + "." + nameof(GetCurrentBatteryLevelAsync),
-                        action: async () =>
+                        token: combinedTokenSource.Token,
+                        callingFunction: nameof(BluetoothBatteryService) + "." + nameof(GetCurrentBatteryLevelAsync),
+                        task: async () =>
                         {
                             combinedTokenSource.Token.ThrowIfCancellationRequested();
                             // The handler may be cleared by Detach. A null handler gives a null

@@ -34,6 +34,18 @@ namespace SolsaVel.Core.Bluetooth.Services
             BravodexTwo = 2,
         }
         
+        /// <summary>
+        /// Runs a Bluetooth task in BluetoothTask's queue and rethrows what it failed with;
+        /// onCompleted runs after it either way.
+        /// </summary>
+        public static async Task LockAwait(string caller, Func<Task> task, Action onCompleted = null)
+        {
+            Exception failure = null;
+            await BluetoothTask.Run(System.Threading.CancellationToken.None, caller, task, e => failure = e, continueWith: _ => onCompleted?.Invoke());
+            if (failure != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(failure);
+        }
+
         public static bool HasConnectedToABleDevice { get; set; }
         public static bool HasLostConnectionToAnyBleDevice { get; set; }
         public static bool HasLostConnectionToLastConnectedBleDevice { get; set; }

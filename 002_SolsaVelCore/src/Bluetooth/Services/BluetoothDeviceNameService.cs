@@ -11,7 +11,7 @@ namespace SolsaVel.Core.Bluetooth.Services
     /// </summary>
     public abstract class BluetoothDeviceNameService : IBluetoothNativeDeviceService
     {
-        protected abstract string NativeName(IDevice device);
+        public abstract string NativeName(IDevice device);
 
         public string GetDeviceName(IDevice device)
         {

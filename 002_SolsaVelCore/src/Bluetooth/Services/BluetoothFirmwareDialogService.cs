@@ -54,13 +54,13 @@ namespace SolsaVel.Core.Bluetooth.Services
             var repairText = Localisation.Firmware_Dialog_NeedsRepair_PrimaryCTA;
             
             await _dialogService.ShowOptionsAsync(repairTitle, repairMessage,
-                primaryAction: (repairText, async () =>
+                actionOne: (repairText, async () =>
                 {
                     // The same share text is used by the update dialog's details button.
                     var detailsText = string.Format(Localisation.Firmware_Share_Desktop_Text, Localisation.Firmware_Share_Desktop_Windows_Url, Localisation.Firmware_Share_Desktop_Mac_Url);
                     await _shareService.ShareText(Localisation.Firmware_Share_Desktop_Title, Localisation.Firmware_Share_Desktop_Body, detailsText);
                 }),
-                primaryStyle: ButtonStyle.Positive,
+                styleOne: ButtonStyle.Positive,
                 icon: DialogIcon.Error);
 
             return true;
@@ -101,27 +101,27 @@ namespace SolsaVel.Core.Bluetooth.Services
             // The primary button only pauses reminders for a week. Updating happens on desktop
             // through the shared links.
             await _dialogService.ShowOptionsAsync(updateTitle, updateMessage,
-                primaryAction: (updateIgnoreForWeek, () =>
+                actionOne: (updateIgnoreForWeek, () =>
                     {
                         SetModuleFirmwareRemindMe(_firmwareStatusService.Module);
                         return Task.CompletedTask;
                     }
                 ),
-                primaryStyle: ButtonStyle.Neutral,
+                styleOne: ButtonStyle.Neutral,
                 icon: DialogIcon.None,
-                secondaryAction: (updateSkip, () =>
+                actionTwo: (updateSkip, () =>
                     {
                         SetModuleFirmwareSkip(_firmwareStatusService.Module, _firmwareStatusService.LatestVersion);
                         return Task.CompletedTask;
                     }
                 ),
-                secondaryStyle: ButtonStyle.Neutral,
-                tertiaryAction: (updateDetails, async () =>
+                styleTwo: ButtonStyle.Neutral,
+                actionThree: (updateDetails, async () =>
                 {
                     var detailsText = string.Format(Localisation.Firmware_Share_Desktop_Text, Localisation.Firmware_Share_Desktop_Windows_Url, Localisation.Firmware_Share_Desktop_Mac_Url);
                     await _shareService.ShareText(Localisation.Firmware_Share_Desktop_Title, Localisation.Firmware_Share_Desktop_Body, detailsText);
                 }),
-                tertiaryStyle: ButtonStyle.Positive,
+                styleThree: ButtonStyle.Positive,
                 null,
                 Orientation.Vertical,
                 false,

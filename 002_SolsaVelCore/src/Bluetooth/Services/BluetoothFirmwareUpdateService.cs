@@ -130,14 +130,14 @@ namespace SolsaVel.Core.Bluetooth.Services
                                                 var serialNumberHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.SerialNumber, _cancellationTokenSource.Token);
                                                 _serialNumberHandler = serialNumberHandler as SerialNumberCharacteristicHandler;
                                             },
-                                            exceptionAction: (Exception e) =>
+                                            onError: (Exception e) =>
                                             {
                                                 _firmwareDataHandler = null;
                                                 _firmwareStatusHandler = null;
                                                 _commandHandler = null;
                                                 _serialNumberHandler = null;
                                             },
-                                            attachCompletedAction: (bool succeeded) =>
+                                            continueWith: (bool succeeded) =>
                                             {
                                                 Logger.Singleton.Info("BluetoothFirmwareUpdateService", $"Attached ({succeeded})");
 
@@ -733,10 +733,10 @@ namespace SolsaVel.Core.Bluetooth.Services
                                         var serialNumberResult = _serialNumberHandler?.ReadUntrimmedAsync(token);
                                         serialNumber = await serialNumberResult;
                                     },
-                                    exceptionAction: null,
-                                    invokeLast: null,
-                                    connectionFailedAction: null,
-                                    attachCompletedAction: null);
+                                    onError: null,
+                                    onCancelled: null,
+                                    onConnectionFailed: null,
+                                    continueWith: null);
 
             if (token.IsCancellationRequested)
                 return "";
@@ -776,10 +776,10 @@ namespace SolsaVel.Core.Bluetooth.Services
                                             throw new SendFirmwareDataException();
                                         }
                                     },
-                                    exceptionAction: null,
-                                    invokeLast: null,
-                                    connectionFailedAction: null,
-                                    attachCompletedAction: null);
+                                    onError: null,
+                                    onCancelled: null,
+                                    onConnectionFailed: null,
+                                    continueWith: null);
         }
 
         private async Task SendCommandAsync(byte[] commandData, CancellationToken token)
@@ -797,7 +797,7 @@ namespace SolsaVel.Core.Bluetooth.Services
 
             await BluetoothTask.Run(token,
                                     $"BluetoothFirmwareUpdateService.SendCommandAsync",
-                                    action: async () =>
+                                    task: async () =>
                                     {
                                         token.ThrowIfCancellationRequested();
 

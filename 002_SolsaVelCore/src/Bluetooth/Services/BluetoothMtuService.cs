@@ -47,7 +47,7 @@ public class BluetoothMtuService : BaseBluetoothCharacteristicService, IBluetoot
 				_analyticsService.Track(AnalyticsConstants.SystemEvents.DeviceMtu, (AnalyticsConstants.Properties.MtuValue, mtu));
 			},
 
-			setCompletionSource: (bool succeeded) =>
+			continueWith: (bool succeeded) =>
 			{
 				_attachCompletionSource.TrySetResult(succeeded);
 			});

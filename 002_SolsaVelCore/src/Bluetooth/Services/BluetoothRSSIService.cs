@@ -70,13 +70,13 @@ public class BluetoothRSSIService : BaseBluetoothCharacteristicService, IBluetoo
 				return Task.CompletedTask;
 			},
 
-			setupException: (Exception e) =>
+			onError: (Exception e) =>
 			{
 				StopTimer();
 				_device = null;
 			},
 
-			setCompletionSource: (bool succeeded) =>
+			continueWith: (bool succeeded) =>
 			{
 				_attached = succeeded;
 				_attachCompletionSource.TrySetResult(succeeded);

@@ -11,6 +11,6 @@ namespace SolsaVel.Core.Bluetooth.Services
     /// </summary>
     public interface IBluetoothCharacteristicService
     {
-        Task<BaseCharacteristicHandler> GetMoasureCharacteristic(IDevice device, MoasureCharacteristic type, CancellationToken cancellationToken = default);
+        Task<BaseCharacteristicHandler> GetBravodexCharacteristic(IDevice device, BravodexCharacteristic type, CancellationToken cancellationToken = default);
     }
 }

@@ -8,5 +8,6 @@ namespace SolsaVel.Core.Bluetooth.Services
         /// Takes the Plugin.BLE device wrapper, not a Guid or an address.
         /// </summary>
         string GetDeviceName(IDevice device);
+        string NativeName(IDevice device);
     }
 }

@@ -13,7 +13,9 @@ namespace SolsaVel.Core.Bluetooth.Services
         // Properties
         IDevice Device { get; }
 
-        MoasureModule Module { get; }
+        BravodexModule Module { get; }
+
+        bool WillInstantlyConnect { get; }
         
         // Methods
         Task<bool> ShouldPromptTurnOnMethodDialog();

@@ -10,7 +10,7 @@ namespace SolsaVel.Core.Bluetooth.Services
         /// There are two overloads: one is driven by engine events and one by the timer colour
         /// state.
         /// </summary>
-        Task Update(MoasureEventArgs args, CancellationToken token);
+        Task Update(BravodexEventArgs args, CancellationToken token);
         Task Update(MeasurementTimerState timerState, CancellationToken token);
     }
 }

@@ -60,7 +60,7 @@ public class LEDControlService : BaseBluetoothCharacteristicService, ILEDControl
             {
                 _handler = null;
             },
-            succeeded:
+            continueWith:
             (succeeded) =>
             {
                 // Set before the result is published so resumed Set calls already see the attach
@@ -207,7 +207,7 @@ public class LEDControlService : BaseBluetoothCharacteristicService, ILEDControl
                 Logger.Singleton.Info(nameof(LEDControlService) + ".ProcessLEDState", $"Setting LED to {QueuedLEDState?.Color} {(QueuedLEDState?.Flashing ?? false ? "Flashing" : "")}");
                 await (_handler?.SendLED(QueuedLEDState?.Color ?? CharacteristicLED.RED, QueuedLEDState?.Flashing ?? false, token) ?? Task.CompletedTask);
             },
-            succeeded: (_) => QueuedLEDState = null);
+            continueWith: (_) => QueuedLEDState = null);
         }
         catch (OperationCanceledException)
         {

@@ -2,7 +2,7 @@ using SolsaVel.Core.Database.Models;
 
 namespace SolsaVel.Core.Database.Data
 {
-    public interface IMoasureDatabase
+    public interface IBravodexDatabase
     {
         Task Initialize();
         Task<List<Measurement>> GetAllMeasurementsAsync();

@@ -6,6 +6,7 @@ using SolsaVel.Core.Settings;
 using BravaFen;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.DeepLink.Exporters
 {

@@ -53,7 +53,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
             {
                 Measurement = measurement,
                 FloorPlan = new FloorPlanEventArgs(floorPlan),
-                Format = ExportFormat.FloorPlan | (IsDWG ? ExportFormat.CAD_DWG : ExportFormat.CAD_DXF),
+                Format = ExportFormat.Floorplan | (IsDWG ? ExportFormat.DWG : ExportFormat.DXF_NEW),
                 MeasurementName = measurement.Name
             };
 

@@ -1,6 +1,7 @@
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.GarneRio.Post;
 using Newtonsoft.Json.Linq;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.DeepLink.Exporters;
 

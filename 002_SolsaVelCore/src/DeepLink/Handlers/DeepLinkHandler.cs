@@ -4,7 +4,6 @@ using SolsaVel.Core.Controllers;
 using SolsaVel.Core.DeepLink.Models;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.ViewModels;
-using SolsaVel.Core.ViewModels.Launch;
 using SolsaVel.Core.ViewModels.Measurement;
 using MvvmCross;
 using MvvmCross.Navigation;

@@ -2,18 +2,6 @@ using MvvmCross.Plugin.Messenger;
 
 namespace SolsaVel.Core.DeepLink.Models
 {
-    public enum DeepLinkState
-    {
-        Error = 0,
-        DeepLinkStarted = 1,
-        DeviceResolved = 2,
-        DeviceConnected = 3,
-        DeepLinkMeasureComplete = 4,
-        LeftMvvmCross = 5,
-        MfileStarted = 6,
-        MzipStarted = 7
-    }
-
     /// <summary>
     /// This is published through the MvvmCross messenger and carries a progress state together with
     /// the deep link query it belongs to.

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Services.Models.Target;
 using SolsaVel.Core.Settings;
-using BravaFen.BravodexPath;
+using static BravaFen.BravodexPath;
 using Newtonsoft.Json;
 
 namespace SolsaVel.Core.DeepLink.Models;

@@ -27,7 +27,7 @@ public class MeasurementResult : MeasurementResultLayer
 
     public MeasurementModeOptionSettings.VolumeProjectionEnum VolumeProjectionSelection { get; set; }
 
-    public FileService.FloorplanInformation FloorplanInformation { get; set; }
+    public Services.Models.FileService.FloorplanInformation FloorplanInformation { get; set; }
 
     public MeasurementResult() => Id = MeasurementUtilities.GenerateMeasurementId();
 

@@ -1,4 +1,5 @@
 using SolsaVel.Core.GarneRio.Models;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.GarneRio.Post
 {

@@ -4,7 +4,6 @@ using BravaFen;
 using SytaRia.Model;
 using SytaRia.Model.EventArgs;
 using SytaRia.Model.Inputs;
-using SytaRia.Model.Results;
 using Layer = SytaRia.Model.Inputs.InputLayer;
 using LoggingEventArgs = SytaRia.Model.EventArgs.LoggingEventArgs;
 using Diagnostics = SytaRia.Logging.Diagnostics;

@@ -1,6 +1,5 @@
 using SytaRia.Model;
 using SytaRia.Model.Inputs;
-using SolsaVel.Core.Models.Enums;
 using SolsaVel.Core.SkiaLib;
 using BravaFen;
 

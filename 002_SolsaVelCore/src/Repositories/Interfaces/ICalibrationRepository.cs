@@ -7,6 +7,6 @@ namespace SolsaVel.Core.Repositories.Interfaces
         /// <summary>
         /// Lookup needs both the device's serial number and its MAC address.
         /// </summary>
-        Task<Calibration> GetCalibrationAsync(string serialNumber, string macAddress, CancellationToken token);
+        Task<Services.Models.Firmware.Calibration> GetCalibrationAsync(string serialNumber, string macAddress, CancellationToken token = default);
     }
 }

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SolsaVel.Core.Models.FileIOModels;
 using SolsaVel.Core.GarneRio;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Mvvm;
 using SolsaVel.Core.Repositories;
 using SolsaVel.Core.Repositories.Interfaces;
 using SolsaVel.Core.Services;
-using SolsaVel.Core.Services.Logger;
 using SolsaVel.Core.Services.Models;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.Tracking;
@@ -237,7 +235,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
             // The selection is cleared even when a cross-section cannot be shown.
             DoClearRibbonSelection();
             if (CanShowCrossSection)
-                await (ViewModel?.OnShowCrossSectionCommand(force: false) ?? Task.CompletedTask);
+                await (ViewModel?.OnShowCrossSectionCommand(viaFab: false) ?? Task.CompletedTask);
         }
     }
 }

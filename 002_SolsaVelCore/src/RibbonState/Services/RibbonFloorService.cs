@@ -5,8 +5,6 @@ using Microsoft.Maui.Graphics;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.GarneRio.Post;
-using SolsaVel.Core.RibbonState.UIModels.Ribbon;
-using SolsaVel.Core.RibbonState.UIModels.Ribbon.Contexts;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SkiaLib.Floorplan;
 using SolsaVel.Core.Strings;

@@ -27,6 +27,11 @@ namespace SolsaVel.Core.Services.Essentials
 
         public bool IsActive { get; set; }
 
+        public FallbackSecureStorageHandler(IEncryptionService encryptionService)
+        {
+            _encryptionService = encryptionService;
+        }
+
         public (bool success, Exception error) TryRemoveSecureStorageValue(string key)
         {
             try

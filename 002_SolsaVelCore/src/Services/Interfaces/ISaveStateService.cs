@@ -1,6 +1,5 @@
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Services.Models.SaveState;
-using SolsaVel.Core.Utility;
 
 namespace SolsaVel.Core.Services.Interfaces
 {

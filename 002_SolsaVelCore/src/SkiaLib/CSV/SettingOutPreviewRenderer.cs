@@ -8,7 +8,6 @@ using SolsaVel.Core.Geometry;
 using SolsaVel.Core.Services.Models.Target;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib.Camera;
-using SolsaVel.Core.SkiaLib.Number;
 using SolsaVel.Core.SkiaLib.Themeing;
 using SolsaVel.Core.Strings;
 using SolsaVel.Core.Utilities;

@@ -5,7 +5,6 @@ using SytaRia.Model.Outputs;
 using SytaRia.Model.Outputs.Walls;
 using SolsaVel.Core.Services.Models.FileService;
 using SolsaVel.Core.SkiaLib.Camera;
-using SolsaVel.Core.SkiaLib.Interfaces;
 using SolsaVel.Core.SkiaLib.Themeing;
 using SolsaVel.Core.Utilities;
 using SkiaSharp;

@@ -1,5 +1,4 @@
 using SolsaVel.Core.Geometry;
-using SolsaVel.Core.SkiaLib.Camera.Interfaces;
 using SolsaVel.Core.SkiaLib.Camera;
 using SolsaVel.Core.SkiaLib.Themeing;
 using SolsaVel.Core.Utilities;

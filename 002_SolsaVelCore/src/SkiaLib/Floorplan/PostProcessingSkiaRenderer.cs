@@ -17,6 +17,7 @@ using SytaRia.Model.Outputs.Walls;
 using MvvmCross;
 using MvvmCross.Base;
 using SkiaSharp;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.SkiaLib.Floorplan
 {

@@ -4,7 +4,6 @@ using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.Services.Models.FileService;
 using SolsaVel.Core.SkiaLib.Camera;
 using SolsaVel.Core.SkiaLib.Themeing;
-using SolsaVel.Core.SkiaLib.Utilities;
 using SolsaVel.Core.Utilities;
 using SytaRia.Model.Outputs;
 using SytaRia.Model.Outputs.Walls;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.SkiaLib.Camera;

@@ -1,5 +1,6 @@
-namespace SolsaVel.Core.Tracking.AnalyticsConstants
+namespace SolsaVel.Core
 {
+public static partial class AnalyticsConstants {
     /// <summary>
     /// Event names used when a measurement was started through the app API. These strings are sent
     /// as-is, so changing one creates a new event name in the analytics service.
@@ -13,4 +14,5 @@ namespace SolsaVel.Core.Tracking.AnalyticsConstants
         public static readonly string AppApiFailedMeasurementEvent = "App Api Failed Measurement";
         public static readonly string AppApiMeasurementWarningEvent = "App Api Measurement Warning";
     }
+}
 }

@@ -1,4 +1,6 @@
-namespace SolsaVel.Core.Tracking.AnalyticsConstants;
+namespace SolsaVel.Core;
+
+public static partial class AnalyticsConstants {
 
 /// <summary>
 /// Property keys attached to analytics events. The string, not the member name, is the key the
@@ -185,4 +187,5 @@ public static class Properties
     public static readonly string GridProperty = "Grid";
     public static readonly string Method = "Method";
     public static readonly string Destination = "Destination";
+}
 }

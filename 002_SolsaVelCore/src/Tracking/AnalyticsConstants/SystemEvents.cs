@@ -1,4 +1,6 @@
-namespace SolsaVel.Core.Tracking.AnalyticsConstants;
+namespace SolsaVel.Core;
+
+public static partial class AnalyticsConstants {
 
 /// <summary>
 /// Names of analytics events. As with the property keys, the text identifies the event, and
@@ -48,4 +50,5 @@ public static class SystemEvents
     public static readonly string CompassUnsupported = "Compass Unsupported";
     public static readonly string CompassFailure = "Compass Failure";
     public static readonly string CompassStarted = "Compass Started";
+}
 }

@@ -1,4 +1,6 @@
-namespace SolsaVel.Core.Tracking.AnalyticsConstants;
+namespace SolsaVel.Core;
+
+public static partial class AnalyticsConstants {
 
 /// <summary>
 /// Names of analytics events tied to screens, menus and edits. The sent text is what reports group
@@ -207,4 +209,5 @@ public static class UserEvents
     public static readonly string OpenedAreaCalculator = "Opened Area Calculator";
     public static readonly string OpenedAreaCalculatorDialog = "Opened Area Calculator Dialog";
     public static readonly string MovedLayer = "Moved Layer";
+}
 }

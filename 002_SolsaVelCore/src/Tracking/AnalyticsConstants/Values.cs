@@ -1,4 +1,6 @@
-namespace SolsaVel.Core.Tracking.AnalyticsConstants;
+namespace SolsaVel.Core;
+
+public static partial class AnalyticsConstants {
 
 /// <summary>
 /// Values sent for properties, not keys or event names. Most are words with spaces, and each is
@@ -37,4 +39,5 @@ public static class Values
     public static readonly string SubtractedLayers = "SubtractedLayers";
     public static readonly string AddedLayers = "AddedLayers";
 
+}
 }

@@ -126,7 +126,7 @@ namespace SolsaVel.Core.ViewModels.Account
                 StopListeningForReturnResults();
 
                 // If the user select to retry then we want to try sending the email again
-                bool shouldRetry = message.GetResult(true);
+                bool shouldRetry = message.GetResult<bool>(true);
                 if (shouldRetry)
                     await ProcessResetPasswordRequest();
             }

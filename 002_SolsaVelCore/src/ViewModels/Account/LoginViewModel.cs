@@ -184,7 +184,7 @@ namespace SolsaVel.Core.ViewModels.Account
 				// Listening stops before retrying, so a later result from another screen cannot
 				// start a second attempt.
 				StopListeningForReturnResults();
-				if (message.GetResult(true))
+				if (message.GetResult<bool>(true))
 				{
 					// Retry the attempt now connection is available
 					if (IsLoginMode)
@@ -284,7 +284,7 @@ namespace SolsaVel.Core.ViewModels.Account
 			{
 				if (success)
 				{
-					AnalyticsService.Track(AnalyticsConstants.UserEvents.LoggedInEvent, new() { new(AnalyticsConstants.Properties.EmailProperty, Email) });
+					AnalyticsService.Track(AnalyticsConstants.UserEvents.LoggedInEvent, (AnalyticsConstants.Properties.EmailProperty, Email));
 					// Startup not complete means this is a first run. Onboarding starts instead of
 					// returning to the previous screen.
 					if (_appStartupService.Complete)
@@ -380,7 +380,7 @@ namespace SolsaVel.Core.ViewModels.Account
 			{
 				if (success)
 				{
-					AnalyticsService?.Track(AnalyticsConstants.UserEvents.CreatedAccountEvent, new() { new(AnalyticsConstants.Properties.EmailProperty, cleanedEmail) });
+					AnalyticsService?.Track(AnalyticsConstants.UserEvents.CreatedAccountEvent, (AnalyticsConstants.Properties.EmailProperty, cleanedEmail));
 					// Switching to login mode keeps the email and password already entered.
 					SetLoginMode(true);
 					string dialogBody = string.Format(Localisation.Register_Success_Dialog_Body, Email);

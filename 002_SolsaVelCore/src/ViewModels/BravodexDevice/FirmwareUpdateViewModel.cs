@@ -67,7 +67,7 @@ public class FirmwareUpdateViewModel : BaseViewModel<BravodexModule>
     private bool _hasStarted = false;
     private bool _hasFinished = false;
 
-    private Calibration _latestCalibration;
+    private Services.Models.Firmware.Calibration _latestCalibration;
     private BravodexModule _bravodexModule;
 
     private bool _isRecovering = false;

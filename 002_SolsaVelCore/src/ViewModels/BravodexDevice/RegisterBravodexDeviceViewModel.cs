@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 using System.Timers;
 using SolsaVel.Core.Bluetooth.Services;
-using SolsaVel.Core.Container;
 using SolsaVel.Core.Controllers;
 using SolsaVel.Core.Controls;
 using SolsaVel.Core.Converters;

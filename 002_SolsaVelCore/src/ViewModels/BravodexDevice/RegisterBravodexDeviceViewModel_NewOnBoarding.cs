@@ -5,9 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using SolsaVel.Core.Bluetooth.Services;
 using SolsaVel.Core.Converters;
-using SolsaVel.Core.Enums;
 using SolsaVel.Core.Logging;
-using SolsaVel.Core.Resources;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Strings;
 using SolsaVel.Core.ViewModels.BravodexDevice.Models;
@@ -252,7 +250,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                     Logger.Singleton.Trace(nameof(RegisterBravodexDeviceViewModel), $"Cancelling scan as Bluetooth gone");
 
                     IsScanning = false;
-                    ScanningHintText = Localisation.Add_Moausre_Device_Scanning_No_Bluetooth;
+                    ScanningHintText = Localisation.Add_Landetec_Device_Scanning_No_Bluetooth;
                     _cancellationTokenSource.Cancel();
                     await _dialogService.ShowOkAsync(Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Title,
                         Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Body, null);
@@ -290,8 +288,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 
                     IsScanning = false;
                     ScanningHintText = isAndroid
-                        ? Localisation.Add_Moausre_Device_Scanning_No_Location_Permission
-                        : Localisation.Add_Moausre_Device_Scanning_No_Bluetooth_Permission;
+                        ? Localisation.Add_Bravodex_Device_Scanning_No_Location_Permission
+                        : Localisation.Add_Bravodex_Device_Scanning_No_Bluetooth_Permission;
 
                     var title = isAndroid ? Localisation.Add_Bravodex_Device_No_Location_Permission_Dialog_Title
                         : Localisation.Add_Bravodex_Device_No_Bluetooth_Permission_Dialog_Title;
@@ -321,7 +319,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                     Logger.Singleton.Warn(nameof(RegisterBravodexDeviceViewModel), $"No bluetooth active. Current state is {currentState.ToString()}");
 
                     IsScanning = false;
-                    ScanningHintText = Localisation.Add_Moausre_Device_Scanning_No_Bluetooth;
+                    ScanningHintText = Localisation.Add_Landetec_Device_Scanning_No_Bluetooth;
 
                     await _dialogService.ShowOkAsync(Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Title,
                         Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Body, null);

@@ -51,7 +51,7 @@ namespace SolsaVel.Core.ViewModels.Export
 
         private PdfExporter _pdfExporter;
 
-        private MoasureObservableCollection<PreviewPage> _previewPages = new MoasureObservableCollection<PreviewPage>();
+        private BravodexObservableCollection<PreviewPage> _previewPages = new BravodexObservableCollection<PreviewPage>();
         /// <summary>
         /// Keyed by position in Parameter. Null measurements get no entry.
         /// </summary>
@@ -89,7 +89,7 @@ namespace SolsaVel.Core.ViewModels.Export
             set => SetProperty(ref _title, value);
         }
 
-        public MoasureObservableCollection<PreviewPage> PreviewPages
+        public BravodexObservableCollection<PreviewPage> PreviewPages
         {
             get => _previewPages;
             set => SetProperty(ref _previewPages, value);

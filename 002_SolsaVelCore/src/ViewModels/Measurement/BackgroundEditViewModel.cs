@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Geometry;
 using SolsaVel.Core.Logging;
-using SolsaVel.Core.Resources;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Essentials;
 using SolsaVel.Core.SkiaLib;

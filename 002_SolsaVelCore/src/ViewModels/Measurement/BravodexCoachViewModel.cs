@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
-using SolsaVel.Core.GarneRio.Extensions;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Interfaces;
 using SolsaVel.Core.Services.Models.Coach;

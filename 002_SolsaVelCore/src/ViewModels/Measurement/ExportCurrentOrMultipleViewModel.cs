@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SolsaVel.Core.Logging;
-using SolsaVel.Core.Resources;
 using SolsaVel.Core.Strings;
 using SolsaVel.Core.ViewModels.BravodexDevice;
 using MvvmCross.Commands;

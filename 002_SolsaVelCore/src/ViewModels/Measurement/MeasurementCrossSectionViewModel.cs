@@ -5,18 +5,13 @@ using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.SkiaLib;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
-using SolsaVel.Core.ViewModels.Generic;
 using SolsaVel.Core.ViewModels.Measurement.Models;
-using SolsaVel.Core.GarneRio.Services;
 using SkiaSharp;
 using System.Linq.Expressions;
 using SolsaVel.Core.Settings;
-using SolsaVel.Core.Interfaces;
 using Newtonsoft.Json;
 using SolsaVel.Core.Tracking;
-using BravaFen.Serializables;
 using SolsaVel.Core.GarneRio;
-using SolsaVel.Core.ViewModels.General;
 
 namespace SolsaVel.Core.ViewModels.Measurement
 {

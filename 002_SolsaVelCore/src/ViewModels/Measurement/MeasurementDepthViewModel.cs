@@ -1,4 +1,3 @@
-using SolsaVel.Core.Database.Extensions;
 using SolsaVel.Core.Database.Models;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Logging;

@@ -16,9 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Channels;
 using System.Threading.Tasks;
-using SolsaVel.Core.Database.Extensions;
 
-using SolsaVel.Core.ViewModels.Measurement.Save;
 
 namespace SolsaVel.Core.ViewModels.Measurement
 {

@@ -4,7 +4,6 @@ using SolsaVel.Core.Database;
 using SolsaVel.Core.Database.Models;
 using SolsaVel.Core.Database.TableModels;
 using SolsaVel.Core.Extensions;
-using SolsaVel.Core.Lang;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.Messages;
 using SolsaVel.Core.Models;

@@ -33,10 +33,8 @@ using Microsoft.Maui.ApplicationModel;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using Serialization.NET;
 using SkiaScene;
 using SkiaSharp;
-using IDispatcher = Microsoft.Maui.Dispatching.IDispatcher;
 
 namespace SolsaVel.Core.ViewModels.Measurement
 {
@@ -380,45 +378,6 @@ namespace SolsaVel.Core.ViewModels.Measurement
 
             RaisePropertyChanged(() => Redraw);
             RaisePropertyChanged(() => EmptyResultsHintText);
-        }
-
-        private async void OnDeepLinkMessage(DeepLinkMessage message)
-        {
-            switch (message.LinkTypeEnum)
-            {
-                // Both of these are handed out to MeasurementModeVM as they are basically the same thing; navigating to a page
-                // where a measurement is to be made.
-                case DeepLinkTypeEnum.MeasureRoom:
-                case DeepLinkTypeEnum.MeasureFloorplan:
-                    if (message.LinkObject != null)
-                    {
-                        // On success the method returns early and skips Initialize. A null link
-                        // object, or a load failure after the error dialog, falls through to a
-                        // fresh Initialize.
-                        try
-                        {
-                            var deepLinkResult = await _fileService.LoadDeepLinkResult(message.LinkObject);
-                            LoadMeasurement(deepLinkResult, true);
-                            SubscribeToFinishButton();
-                            return;
-                        } catch (Exception e)
-                        {
-                            "failed to import stream".LogSilently();
-                            // messaging service popup for failed stream
-                            await _dialogService.ShowOkAsync(Localisation.App_Api_Failed_Stream_Title,
-                                Localisation.App_Api_Failed_Stream_Body,
-                                DialogIcon.None,
-                                Orientation.Vertical, false);
-                            // go back home
-                            Logger.Singleton.Error(nameof(MeasurementModeViewModel), $"Error getting stream for deeplink: {e.Message}");
-                        }
-                    }
-                    await Initialize();
-                    SubscribeToFinishButton();
-                    break;
-                default:
-                    break;
-            }
         }
 
         private async Task OnFinishDeepLinkMeasurement()

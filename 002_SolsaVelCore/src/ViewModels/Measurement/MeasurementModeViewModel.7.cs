@@ -7,70 +7,32 @@ using System.Threading.Tasks;
 using SolsaVel.Core.Api.Models;
 using SolsaVel.Core.Controllers;
 using SolsaVel.Core.DeepLink.Models;
-using SolsaVel.Core.FileHandling;
-using SolsaVel.Core.GenericMessenger;
-using SolsaVel.Core.GenericMessenger.Messages;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.GarneRio.Models;
-using SolsaVel.Core.ScenesSharpKit.ThreeDimensions;
-using SolsaVel.Core.ScenesSharpKit.ThreeDimensions.Geometry;
 using SolsaVel.Core.Services;
-using SolsaVel.Core.Services.Models.DataUpload;
-using SolsaVel.Core.Services.Models.Purchases;
-using SolsaVel.Core.Services.Models.Rendering;
-using SolsaVel.Core.Services.Models.Svg;
 using SolsaVel.Core.Services.Models.Target;
-using SolsaVel.Core.Services.Units;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.Strings;
 using SolsaVel.Core.Tracking;
 using SolsaVel.Core.ViewModels.Dialogs;
-using SolsaVel.Core.ViewModels.Measurement.TargetModeViewModels;
 using MvvmCross.ViewModels;
 using SkiaSharp;
-using SolsaVel.Core.ScenesSharpKit.ThreeDimensions.Implementations;
-using SolsaVel.Core.GarneRio.Helpers;
 using BravaFen;
 using MvvmCross;
 using MvvmCross.Commands;
 using CancellationToken = System.Threading.CancellationToken;
-using MetricLengthUnit = SolsaVel.Core.Services.Units.MetricLengthUnit;
-using IndividualPartitionsTypeMode = SolsaVel.Core.BravaFen.IndividualPartitionsTypeMode;
-using BravodexMeasurement = SolsaVel.Core.GarneRio.Measurement;
-using SolsaVel.Core.ScenesSharpKit.ThreeDimensions.Serialisation;
 using IList = System.Collections.IList;
 using OneSignalSDK.DotNet.Core.Models;
-using Color = SolsaVel.Core.DrawR.Units.Color;
-using SolsaVel.Core.Roof3D.Models;
 using SolsaVel.Core.Exceptions;
 using MvvmCross.Binding.Extensions;
 using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
-using SolsaVel.Core.Measurement.Enums;
-using ResultReofUnder = SolsaVel.Core.GarneRio.Models.ResultReofUnder;
-using EasyDataGrouper = SolsaVel.Core.GarneRio.ResultGenerator.EasyDataGrouper;
-using ResultEave = SolsaVel.Core.GarneRio.Models.ResultEave;
-using ResultAreaGrouping = SolsaVel.Core.GarneRio.Models.ResultAreaGrouping;
-using SolsaVel.Core.Api.Enums;
-using SolsaVel.Core.Services.Exceptions;
-using SolsaVel.Core.Services.Models.Pair;
 using SolsaVel.Core.Settings;
-using SolsaVel.Core.Measurement.Services.Models;
-using SolsaVel.Core.Services.Models.IAP;
 using System.Reflection.Metadata;
-using SolsaVel.Core.Api.Helper;
-using SolsaVel.Core.DrawR.Edges;
-using SolsaVel.Core.Measurement.Services;
 using SolsaVel.Core.RibbonState;
-using SolsaVel.Core.ScenesSharpKit.ThreeDimensions.SceneBuilding;
-using SolsaVel.Core.ScenesSharpKit.ThreeDimensions.Scenes;
-using SolsaVel.Core.SkiaLib.Geometry.Plane;
-using Path = SolsaVel.Core.SkiaLib.Geometry.Path;
-using Point = SolsaVel.Core.SkiaLib.Geometry.Point;
 using WW.Cad.Drawing.Autocad;
 using WW.Cad.IO;
 using WW.Drawing.Svg;
-using SolsaVel.Core.Utility;
 
 namespace SolsaVel.Core.ViewModels.Measurement {
     public partial class MeasurementModeViewModel : BaseSkiaViewModel,
@@ -177,7 +139,7 @@ namespace SolsaVel.Core.ViewModels.Measurement {
             await FinishEditModeConfirm(wasSetStart);
         }
 
-        public async Task BeginEdit(bool viaFab = false) {
+        public async Task OnShowCrossSectionCommand(bool viaFab = false) {
             AnalyticsService.Track(AnalyticsConstants.UserEvents.OpenedCrossSectionEvent, 
                 (AnalyticsConstants.Properties.ViaFab, viaFab),
                 (AnalyticsConstants.Properties.MeasurementIdProperty, CurrentDrawingData?.Measurement?.Id), 

@@ -24,11 +24,7 @@ using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SurfaceMesh;
 using SolsaVel.Core.Tracking;
-using SolsaVel.Core.ViewModels.MainMenu;
 using SolsaVel.Core.ViewModels.Measurement.Models;
-using SolsaVel.Core.ViewModels.Misc;
-using SolsaVel.Core.ViewModels.Results;
-using SolsaVel.Core.ViewModels.Results.Models;
 using SolsaVel.Core.ViewModels.Settings;
 using SolsaVel.Core.Messages;
 using SolsaVel.Core.RibbonState;
@@ -40,15 +36,10 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SolsaVel.Core.GarneRio.Rerender;
 using SolsaVel.Core.ViewModels.Measurement.SettingOut;
-using SolsaVel.Core.ViewModels.Measurement.Models.ScreenElementFeature;
-using SolsaVel.Core.ViewModels.Measurement.Models.ScreenElement;
 using BravaFen;
-using SolsaVel.Core.ViewModels.Measurement.Layers.Models;
-using SolsaVel.Core.ViewModels.Widgets.Notifications;
 using SolsaVel.Core.RibbonState.Services;
-using SolsaVel.Core.ViewModels.TasksManager.Models;
+using SolsaVel.Core.ViewModels.PointOfInterest;
 
 #endregion
 

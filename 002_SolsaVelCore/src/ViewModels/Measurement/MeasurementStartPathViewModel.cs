@@ -2,10 +2,9 @@
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.Tracking;
-using SolsaVel.Core.ViewModels.Dialog;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
-using BravaFen.BravodexPath;
+using static BravaFen.BravodexPath;
 using System;
 using System.Threading.Tasks;
 using static SolsaVel.Core.Strings.Localisation;

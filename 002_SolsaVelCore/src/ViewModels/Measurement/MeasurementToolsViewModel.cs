@@ -217,7 +217,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             Tools.Clear();
             Title = Strings.Localisation.tools_tools;
 
-            if (MeasurementHasTool<MoasureSquareUpTool>())
+            if (MeasurementHasTool<BravodexSquareUpTool>())
             {
                 // Maps the stored angle back to a slider position: the first strength not below
                 // the angle wins, so 0 gives 0, 7 gives 2 (10), and anything above 15 gives 3.
@@ -238,8 +238,8 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 autoSquare = true;
             }
 
-            var completeTitle = (MeasurementHasTool<MoasureCompleteTool>() ? Localisation.Tools_Title_Complete_Undo : Localisation.Tools_Title_Complete);
-            var completeSubtitle = (MeasurementHasTool<MoasureCompleteTool>() ? Localisation.Tools_Subtitle_Complete_Undo : Localisation.Tools_Subtitle_Complete);
+            var completeTitle = (MeasurementHasTool<BravodexCompleteTool>() ? Localisation.Tools_Title_Complete_Undo : Localisation.Tools_Title_Complete);
+            var completeSubtitle = (MeasurementHasTool<BravodexCompleteTool>() ? Localisation.Tools_Subtitle_Complete_Undo : Localisation.Tools_Subtitle_Complete);
             var squareUpTitle = Localisation.tools_squareup;
             var squareUpSubtitle = Localisation.Tools_Subtitle_Square_Up;
             var squareUpStrengthTitle = Localisation.Tools_Title_Square_Up_Strength;
@@ -310,14 +310,14 @@ namespace SolsaVel.Core.ViewModels.Measurement
         {
             if (SquareUpHasChanged)
             {
-                var hasTool = MeasurementHasTool<MoasureSquareUpTool>();
+                var hasTool = MeasurementHasTool<BravodexSquareUpTool>();
 
                 // Strength 0 means Off, so an existing square-up tool is removed and nothing is
                 // added.
                 if (SquareUpStrength == 0 && hasTool)
                 {
                     Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Removing Square Up Tool from Layer '{Layer?.Name}'");
-                    Layer?.Result?.RemoveToolsOfType(typeof(MoasureSquareUpTool));
+                    Layer?.Result?.RemoveToolsOfType(typeof(BravodexSquareUpTool));
                     Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Removed Square Up Tool from Layer '{Layer?.Name}'");
                 }
                 else if (SquareUpStrength > 0)
@@ -334,7 +334,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     else
                     {
                         Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Adding Square Up Tool with angle {angle} for Layer '{Layer?.Name}'");
-                        Layer?.Result?.AddTool(new MoasureSquareUpTool(angle));
+                        Layer?.Result?.AddTool(new BravodexSquareUpTool(angle));
                         Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Added Square Up Tool with angle {angle} for Layer '{Layer?.Name}'");
                     }
                 }
@@ -354,7 +354,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             // Only edges from 2 up to two below the count of default points qualify. With 6
             // default points, edges 2, 3 and 4 qualify. The edge spans Points[edge-1] to
             // Points[edge].
-            if (Layer != null && SelectedEdge > 1 && SelectedEdge < (Layer?.Result?.Points?.Count(x => x.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.Default) - 1))
+            if (Layer != null && SelectedEdge > 1 && SelectedEdge < (Layer?.Result?.Points?.Count(x => x.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default) - 1))
             {
                 return true;
             }
@@ -362,7 +362,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             return false;
         }
 
-        private MoasurePoint GetSelectedPoint()
+        private BravodexPoint GetSelectedPoint()
         {
             // A value of -1 means nothing is selected. An index outside Points also yields null
             // rather than throwing.
@@ -383,7 +383,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
         {
             var selectedPoint = GetSelectedPoint();
 
-            return selectedPoint != null && (selectedPoint.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.Default || selectedPoint.MoasurePointType == MoasurePoint.MoasurePointTypeEnum.Ignore);
+            return selectedPoint != null && (selectedPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default || selectedPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Ignore);
         }
 
         private bool IsCurrentPointAPathStartFinishPoint()
@@ -411,7 +411,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     return false;
                 }
 
-                return path.PathType == MoasurePath.MoasurePathType.NullPath;
+                return path.PathType == BravodexPath.BravodexPathType.NullPath;
             }
 
             return false;
@@ -433,7 +433,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     var endPoint = Layer.Result.Points[SelectedEdge];
 
                     Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Adding Extrapolate Corner between Point ID {startPoint.ID} and Point ID {endPoint.ID} in layer {Layer.Name}");
-                    Layer.Result.AddTool(new MoasureCornerExtrapolationTool(startPoint, endPoint, Layer.Result));
+                    Layer.Result.AddTool(new BravodexCornerExtrapolationTool(startPoint, endPoint, Layer.Result));
                     Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Added Extrapolate Corner between Point ID {startPoint.ID} and Point ID {endPoint.ID} in layer {Layer.Name}");
 
                     // Clears the selection so that later checks do not reuse the edge index from
@@ -473,10 +473,10 @@ namespace SolsaVel.Core.ViewModels.Measurement
         {
             if (CanCompleteOrUndo)
             {
-                if (MeasurementHasTool<MoasureCompleteTool>())
+                if (MeasurementHasTool<BravodexCompleteTool>())
                 {
                     Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Removing Complete Tool from layer {Layer.Name}");
-                    Layer?.Result?.RemoveToolsOfType(typeof(MoasureCompleteTool));
+                    Layer?.Result?.RemoveToolsOfType(typeof(BravodexCompleteTool));
                     Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Removed Complete Tool from layer {Layer.Name}");
                 }
                 else
@@ -502,13 +502,13 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     if (lastLeg)
                     {
                         Logger.Singleton.Info("MeasurementModeViewModel", $"Adding Complete Tool (LastLeg) to layer {Layer.Name}");
-                        Layer?.Result?.AddTool(new MoasureCompleteTool(MoasureCompleteTool.CompleteModeEnum.LastLeg));
+                        Layer?.Result?.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.LastLeg));
                         Logger.Singleton.Info("MeasurementModeViewModel", $"Added Complete Tool (LastLeg) to layer {Layer.Name}");
                     }
                     else
                     {
                         Logger.Singleton.Info("MeasurementModeViewModel", $"Adding Complete Tool (Join SF) to layer {Layer.Name}");
-                        Layer?.Result?.AddTool(new MoasureCompleteTool(MoasureCompleteTool.CompleteModeEnum.JoinStartFinish));
+                        Layer?.Result?.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.JoinStartFinish));
                         Logger.Singleton.Info("MeasurementModeViewModel", $"Added Complete Tool (Join SF) to layer {Layer.Name}");
                     }
                 }
@@ -689,14 +689,14 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Resetting layer {Layer.Name}");
                 // A snap tool is checked before the reset so that it can be restored after it. The
                 // reset keeps only snapping and drops every other tool and ignore.
-                var hasSnapTool = Layer?.Result?.HasToolOfType(typeof(MoasureSnapXYTool)) == true;
+                var hasSnapTool = Layer?.Result?.HasToolOfType(typeof(BravodexSnapXYTool)) == true;
 
                 Layer?.Result?.ResetToolsAndIgnore();
                 Layer?.Result?.ResetStartFinishDatumPoints();
 
                 if (hasSnapTool)
                 {
-                    Layer?.Result?.AddTool(new MoasureSnapXYTool());
+                    Layer?.Result?.AddTool(new BravodexSnapXYTool());
                 }
                 Logger.Singleton.Info(nameof(MeasurementToolsViewModel), $"Reset layer {Layer.Name}");
 

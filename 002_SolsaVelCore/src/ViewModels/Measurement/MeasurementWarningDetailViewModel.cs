@@ -1,7 +1,6 @@
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Messages;
 using SolsaVel.Core.Models;
-using SolsaVel.Core.Navigation.NavigationParameters;
 using SolsaVel.Core.Services.Models.Coach.FeedbackItems;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib;

@@ -3,7 +3,7 @@ using SolsaVel.Core.Tracking;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using System.Threading.Tasks;
-using static SolsaVel.Core.Tracking.AnalyticsConstants;
+using static SolsaVel.Core.AnalyticsConstants;
 
 namespace SolsaVel.Core.ViewModels.Measurement
 {

@@ -1,6 +1,5 @@
 using SolsaVel.Core.Api.Models;
 using SolsaVel.Core.Controllers;
-using SolsaVel.Core.Device.DAL;
 using SolsaVel.Core.Helpers;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Settings;

@@ -2,7 +2,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 
-using SolsaVel.Core.Analytics;
 using SolsaVel.Core.Controllers;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Settings;

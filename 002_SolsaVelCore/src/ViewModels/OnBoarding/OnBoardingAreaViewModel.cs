@@ -90,9 +90,9 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         /// The scene is rotated after the base reset, by 1.0 radian (about 57.3 degrees), so the
         /// example is not drawn axis-aligned.
         /// </summary>
-        protected override void Reset(int width, int height, SkiaDrawingEventArgs args)
+        protected override void Reset(int width, int height)
         {
-            base.Reset(width, height, args);
+            base.Reset(width, height);
             SkiaScene.RotateByRadiansDelta(SkiaSharp.SKPoint.Empty, 1.0f);
         }
 

@@ -10,7 +10,6 @@ using Plugin.BLE.Abstractions.EventArgs;
 using SolsaVel.Core.Api.Models;
 using SolsaVel.Core.Bluetooth;
 using SolsaVel.Core.Bluetooth.CharacteristicHandlers;
-using SolsaVel.Core.Bluetooth.Exceptions;
 using SolsaVel.Core.Bluetooth.Models;
 using SolsaVel.Core.Bluetooth.Services;
 using SolsaVel.Core.Controllers;

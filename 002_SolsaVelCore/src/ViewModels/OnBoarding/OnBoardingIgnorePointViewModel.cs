@@ -79,9 +79,9 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         /// <summary>
         /// Rotates the fresh scene by -0.34906584 radians, which is -20 degrees.
         /// </summary>
-        protected override void Reset(int width, int height, SkiaDrawingEventArgs args)
+        protected override void Reset(int width, int height)
         {
-            base.Reset(width, height, args);
+            base.Reset(width, height);
             SkiaScene.RotateByRadiansDelta(SkiaSharp.SKPoint.Empty, -0.34906584f);
         }
 

@@ -2,12 +2,13 @@
 
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 using FFImageLoading;
 using FFImageLoading.Cache;
 using FFImageLoading.Work;
-
 using SolsaVel.Core.Audio;
+
 using SolsaVel.Core.GarneRio;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Services;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SolsaVel.Core.Bluetooth.Services;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Logging;
-using SolsaVel.Core.Models.Navigation.Parameters;
 using SolsaVel.Core.GarneRio;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Strings;
@@ -48,7 +47,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         private bool _didSkip;
 
         private MeasurementResult _lastMeasurementResult;
-        private List<MoasureWarning> _lastWarnings;
+        private List<BravodexWarning> _lastWarnings;
 
         protected override string AnalyticsPageClosedId => nameof(OnBoardingMeasurementPracticeViewModel);
 
@@ -131,8 +130,8 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
 
         public MeasurementTimerDurations TimerDurations => _measurementController.Durations;
 
-        private MoasureEventArgs _moasureEvent;
-        public MoasureEventArgs MoasureEvent
+        private BravodexEventArgs _moasureEvent;
+        public BravodexEventArgs MoasureEvent
         {
             get => _moasureEvent;
             set => SetProperty(ref _moasureEvent, value);
@@ -866,7 +865,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             {
                 // The path type is set only after Start succeeds. A failed start leaves it
                 // untouched and goes to an error that retries by reconnecting.
-                _measurementController.SetPathType(MoasurePath.MoasurePathType.Target);
+                _measurementController.SetPathType(BravodexPath.BravodexPathType.Target);
                 State = OnBoardingPracticeState.Practice_WaitingForStartPosition;
             }
             else
@@ -983,8 +982,8 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             // warning set a flag, and then type becomes false, which grades Ok instead of Bad. For
             // example, an error Speed plus an info Impact gives Bad with the speed text, and an
             // info Impact alone gives Ok with the impact text.
-            var errorWarnings = _lastWarnings?.Where(x => x.Level == MoasureWarning.WarningLevel.Error).ToList();
-            var infoWarnings = _lastWarnings?.Where(x => x.Level == MoasureWarning.WarningLevel.Info).ToList();
+            var errorWarnings = _lastWarnings?.Where(x => x.Level == BravodexWarning.WarningLevel.Error).ToList();
+            var infoWarnings = _lastWarnings?.Where(x => x.Level == BravodexWarning.WarningLevel.Info).ToList();
 
             var type = true;
 
@@ -994,32 +993,32 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             var dithering = false;
             var rotation = false;
 
-            void ParseWarnings(List<MoasureWarning> list)
+            void ParseWarnings(List<BravodexWarning> list)
             {
                 foreach (var warning in list)
                 {
                     switch (warning.WarningType)
                     {
-                        case MoasureWarning.MoasureWarningType.Timing:
+                        case BravodexWarning.BravodexWarningType.Timing:
                             time = true;
                             break;
 
-                        case MoasureWarning.MoasureWarningType.Impact:
+                        case BravodexWarning.BravodexWarningType.Impact:
                             impact = true;
                             break;
 
-                        case MoasureWarning.MoasureWarningType.DitheringSpeed:
-                        case MoasureWarning.MoasureWarningType.DitheringAccuical:
+                        case BravodexWarning.BravodexWarningType.DitheringSpeed:
+                        case BravodexWarning.BravodexWarningType.DitheringAccuical:
                             dithering = true;
                             break;
 
-                        case MoasureWarning.MoasureWarningType.PathSpeed:
+                        case BravodexWarning.BravodexWarningType.PathSpeed:
                             speed = true;
                             break;
 
-                        case MoasureWarning.MoasureWarningType.PointRotation:
-                        case MoasureWarning.MoasureWarningType.PathRotationEmpty:
-                        case MoasureWarning.MoasureWarningType.PathRotationMixed:
+                        case BravodexWarning.BravodexWarningType.PointRotation:
+                        case BravodexWarning.BravodexWarningType.PathRotationEmpty:
+                        case BravodexWarning.BravodexWarningType.PathRotationMixed:
                             rotation = true;
                             break;
                     }
@@ -1094,7 +1093,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             }
         }
 
-        private async void OnMeasurementEvent(object sender, MoasureEventArgs e)
+        private async void OnMeasurementEvent(object sender, BravodexEventArgs e)
         {
             MoasureEvent = e;
 

@@ -7,7 +7,7 @@ using SolsaVel.Core.ViewModels.Measurement;
 using MvvmCross.Navigation;
 using MvvmCross.Presenters.Hints;
 using MvvmCross.ViewModels;
-using BravaFen.BravodexPath;
+using static BravaFen.BravodexPath;
 
 using SkiaSharp;
 using System;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using SolsaVel.Core.Bluetooth.Models;
 using SolsaVel.Core.Controllers;
-using SolsaVel.Core.Resources.Media;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.Strings;

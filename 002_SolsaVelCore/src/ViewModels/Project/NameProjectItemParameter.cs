@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using SolsaVel.Core.ViewModels.Measurement;
 
 namespace SolsaVel.Core.ViewModels.Project
 {

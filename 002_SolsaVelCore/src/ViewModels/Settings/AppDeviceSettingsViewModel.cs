@@ -372,66 +372,66 @@ namespace SolsaVel.Core.ViewModels.Settings
                 new SettingsItemSwitch(SettingsPosition.None,
                                                      toggleTipsTitle,
                                                      toggleTipsSubtitle,
-                                                     () => AppDeviceSettings.ShowTips,
+                                                     () => CoachSettings.ShowTips,
                                                      ToggleAllTipsCommand),
 
                 new SettingsItemSwitch(SettingsPosition.None,
                                                      toggleTipSupportTitle,
                                                      string.Empty,
-                                                     () => AppDeviceSettings.ShowTipSupport,
+                                                     () => CoachSettings.ShowTipSupport,
                                                      ToggleTipSupportCommand,
-                                                     AppDeviceSettings.ShowTips,
+                                                     CoachSettings.ShowTips,
                                                      2)
-                    .WithEnabledFunction(() => AppDeviceSettings.ShowTips),
+                    .WithEnabledFunction(() => CoachSettings.ShowTips),
 
                 new SettingsItemSwitch(SettingsPosition.None,
                                                      toggleTipSquareUpTitle,
                                                      string.Empty,
-                                                     () => AppDeviceSettings.ShowTipSquareUp,
+                                                     () => CoachSettings.ShowTipSquareUp,
                                                      ToggleTipSquareUpCommand,
-                                                     AppDeviceSettings.ShowTips,
+                                                     CoachSettings.ShowTips,
                                                      2)
-                    .WithEnabledFunction(() => AppDeviceSettings.ShowTips),
+                    .WithEnabledFunction(() => CoachSettings.ShowTips),
 
                 new SettingsItemSwitch(SettingsPosition.None,
                                                      toggleTipSmallErrorTitle,
                                                      string.Empty,
-                                                     () => AppDeviceSettings.ShowTipSmallError,
+                                                     () => CoachSettings.ShowTipSmallError,
                                                      ToggleTipSmallErrorCommand,
-                                                     AppDeviceSettings.ShowTips,
-                                                     2).WithEnabledFunction(() => AppDeviceSettings.ShowTips),
+                                                     CoachSettings.ShowTips,
+                                                     2).WithEnabledFunction(() => CoachSettings.ShowTips),
 
                 new SettingsItemSwitch(SettingsPosition.None,
                                                      toggleTipRotateTitle,
                                                      string.Empty,
-                                                     () => AppDeviceSettings.ShowTipRotate,
+                                                     () => CoachSettings.ShowTipRotate,
                                                      ToggleTipRotateCommand,
-                                                     AppDeviceSettings.ShowTips,
-                                                     2).WithEnabledFunction(() => AppDeviceSettings.ShowTips),
+                                                     CoachSettings.ShowTips,
+                                                     2).WithEnabledFunction(() => CoachSettings.ShowTips),
 
                 new SettingsItemSwitch(SettingsPosition.None,
                                                      toggleTipVeryLargeErrorTitle,
                                                      string.Empty,
-                                                     () => AppDeviceSettings.ShowTipVeryLargeError,
+                                                     () => CoachSettings.ShowTipVeryLargeError,
                                                      ToggleTipVeryLargeErrorCommand,
-                                                     AppDeviceSettings.ShowTips,
-                                                     2).WithEnabledFunction(() => AppDeviceSettings.ShowTips),
+                                                     CoachSettings.ShowTips,
+                                                     2).WithEnabledFunction(() => CoachSettings.ShowTips),
 
                 new SettingsItemSwitch(SettingsPosition.None,
                                                      toggleTipIncreaseAccuracyTitle,
                                                      string.Empty,
-                                                     () => AppDeviceSettings.ShowTipIncAccuracy,
+                                                     () => CoachSettings.ShowTipIncAccuracy,
                                                      ToggleTipIncreaseAccuracyCommand,
-                                                     AppDeviceSettings.ShowTips,
-                                                     2).WithEnabledFunction(() => AppDeviceSettings.ShowTips),
+                                                     CoachSettings.ShowTips,
+                                                     2).WithEnabledFunction(() => CoachSettings.ShowTips),
 
                 new SettingsItemSwitch(SettingsPosition.BottomFull,
                                                      toggleTipChangePathTypeTitle,
                                                      string.Empty,
-                                                     () => AppDeviceSettings.ShowTipChangePathType,
+                                                     () => CoachSettings.ShowTipChangePathType,
                                                      ToggleTipChangePathTypeCommand,
-                                                     AppDeviceSettings.ShowTips,
-                                                     2).WithEnabledFunction(() => AppDeviceSettings.ShowTips),
+                                                     CoachSettings.ShowTips,
+                                                     2).WithEnabledFunction(() => CoachSettings.ShowTips),
 
                 new SettingsItemSeparator(),
             };
@@ -614,7 +614,7 @@ namespace SolsaVel.Core.ViewModels.Settings
         /// </summary>
         private void OnToggleAllTipsCommand()
         {
-            AppDeviceSettings.ShowTips = !AppDeviceSettings.ShowTips;
+            CoachSettings.ShowTips = !CoachSettings.ShowTips;
             ReloadSettings();
             RaisePropertyChanged(() => Settings);
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
@@ -626,49 +626,49 @@ namespace SolsaVel.Core.ViewModels.Settings
         /// </summary>
         private void OnToggleTipRotateCommand()
         {
-            AppDeviceSettings.ShowTipRotate = !AppDeviceSettings.ShowTipRotate;
+            CoachSettings.ShowTipRotate = !CoachSettings.ShowTipRotate;
             ReloadSettings();
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
         }
 
         private void OnToggleTipSmallErrorCommand()
         {
-            AppDeviceSettings.ShowTipSmallError = !AppDeviceSettings.ShowTipSmallError;
+            CoachSettings.ShowTipSmallError = !CoachSettings.ShowTipSmallError;
             ReloadSettings();
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
         }
 
         private void OnToggleTipSquareUpCommand()
         {
-            AppDeviceSettings.ShowTipSquareUp = !AppDeviceSettings.ShowTipSquareUp;
+            CoachSettings.ShowTipSquareUp = !CoachSettings.ShowTipSquareUp;
             ReloadSettings();
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
         }
 
         private void OnToggleTipSupportCommand()
         {
-            AppDeviceSettings.ShowTipSupport = !AppDeviceSettings.ShowTipSupport;
+            CoachSettings.ShowTipSupport = !CoachSettings.ShowTipSupport;
             ReloadSettings();
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
         }
 
         private void OnToggleTipIncAccuracyCommand()
         {
-            AppDeviceSettings.ShowTipIncAccuracy = !AppDeviceSettings.ShowTipIncAccuracy;
+            CoachSettings.ShowTipIncAccuracy = !CoachSettings.ShowTipIncAccuracy;
             ReloadSettings();
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
         }
 
         private void OnToggleTipChangePathTypeCommand()
         {
-            AppDeviceSettings.ShowTipChangePathType = !AppDeviceSettings.ShowTipChangePathType;
+            CoachSettings.ShowTipChangePathType = !CoachSettings.ShowTipChangePathType;
             ReloadSettings();
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
         }
 
         private void OnToggleTipVeryLargeErrorCommand()
         {
-            AppDeviceSettings.ShowTipVeryLargeError = !AppDeviceSettings.ShowTipVeryLargeError;
+            CoachSettings.ShowTipVeryLargeError = !CoachSettings.ShowTipVeryLargeError;
             ReloadSettings();
             _messengerService.Publish(new MeasurementTipSettingsChangedMessage(this));
         }

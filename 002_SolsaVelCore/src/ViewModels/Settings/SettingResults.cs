@@ -14,7 +14,7 @@ namespace SolsaVel.Core.ViewModels.Settings
 
     public class OpenSettingsResult : SettingsResult
     {
-        public FileService.MeasurementLoadResult Result { get; set; }
+        public Services.Models.FileService.MeasurementLoadResult Result { get; set; }
 
         public OpenSettingsResult () { }
     }

@@ -202,7 +202,7 @@ namespace SolsaVel.Core.ViewModels.Settings
 
         Task OnMeasuringUnits() => NavigationService.Navigate<MeasuringUnitsViewModel>();
         Task OnMeasuringOptions() => NavigationService.Navigate<MeasuringOptionsViewModel>();
-        Task OnDisplayOptions() => NavigationService.Navigate<DisplaySettingsViewModel>();
+        Task OnDisplayOptions() => NavigationService.Navigate<AppDeviceSettingsViewModel>();
         Task OnDeviceAccountManagement() => NavigationService.Navigate<AccountAndDeviceManagementViewModel>();
         Task OnEmailSupport() => NavigationService.Navigate<SupportEmailViewModel>();
         Task OnViewTellAFriend() => NavigationService.Navigate<TellAFriendViewModel>();
@@ -219,7 +219,7 @@ namespace SolsaVel.Core.ViewModels.Settings
             {
                 StopListeningForReturnResults();
 
-                if (message.GetResult(true))
+                if (message.GetResult<bool>(true))
                 {
                     // The new logo path is the editor's destination path. It is null if the result
                     // carries no parameters.

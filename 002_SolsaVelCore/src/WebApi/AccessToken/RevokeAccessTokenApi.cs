@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using SolsaVel.Core.Services;
-using SolsaVel.Core.WebApi.Events;
 using SolsaVel.Core.WebApi.Models.Result;
 using SolsaVel.Core.WebApi.Request;
 using MvvmCross.Plugin.Messenger;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SolsaVel.Core.WebApi.AccessToken;
-using SolsaVel.Core.WebApi.Events;
 using SolsaVel.Core.WebApi.Models.RequestModels;
 using SolsaVel.Core.WebApi.Models.ResponseModels;
 using SolsaVel.Core.WebApi.Models.Result;

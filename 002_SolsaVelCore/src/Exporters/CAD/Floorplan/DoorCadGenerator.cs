@@ -1,5 +1,4 @@
 using System.Numerics;
-using SolsaVel.Core.Exporters.CAD.Extensions;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.Settings;

@@ -1,5 +1,4 @@
 using System.Numerics;
-using SolsaVel.Core.Exporters.CAD.Extensions;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Services.Models.FileService;
 using SolsaVel.Core.Settings;
@@ -21,6 +20,7 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan;
 public abstract class FloorDetailCadGenerator : IFloorDetailCadGenerator
 {
     protected short LineWeight { get; } = 0;
+    protected EntityColor DefaultColor { get; } = EntityColor.CreateFromRgb(0x0D, 0xD7, 0xB5);
     private ZalleVik.UnitLinear? _unit = null;
     /// <summary>
     /// Resolved once per instance from the export setting, falling back to the first listed linear

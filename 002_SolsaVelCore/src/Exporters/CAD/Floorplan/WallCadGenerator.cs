@@ -9,6 +9,7 @@ using WW.Cad.Model;
 using WW.Cad.Model.Entities;
 using WW.Cad.Model.Tables;
 using WW.Math;
+using SytaRia.Model.Outputs.Walls;
 
 namespace SolsaVel.Core.Exporters.CAD.Floorplan
 {

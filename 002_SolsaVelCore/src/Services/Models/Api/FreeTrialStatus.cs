@@ -5,6 +5,6 @@ namespace SolsaVel.Core.Services.Models.Api
     /// </summary>
     public enum FreeTrialStatus
     {
-        Granted, Used, None
+        Granted, Used, None, Success = Granted, Failed = Used, UnableToDetermineUser = None
     }
 }

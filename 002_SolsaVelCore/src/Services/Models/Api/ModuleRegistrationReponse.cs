@@ -1,4 +1,3 @@
-using Bravodex.Lib.Serialization.Serializers.Models;
 using SolsaVel.Core.Api.Models;
 
 namespace SolsaVel.Core.Services.Models.Api

@@ -1,10 +1,10 @@
 using System.Numerics;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.GarneRio.Post;
-using SolsaVel.Core.GarneRio.Services;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib;
 using BravaFen;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.Services.Models.Export
 {

@@ -30,7 +30,7 @@ namespace SolsaVel.Core.Services.Models.Firmware
 
         public string FirmwareImagePath { get; set; }
 
-        public BluetoothConstants.MoasureSku Sku { get; set; }
+        public BluetoothConstants.BravodexSku Sku { get; set; }
 
         /// <summary>
         /// Equality goes through Equals by name, so any instance named "Unknown" or "N/A" counts as
@@ -53,11 +53,11 @@ namespace SolsaVel.Core.Services.Models.Firmware
         }
 
         /// <summary>
-        /// Sku defaults to MoasureOne when not given.
+        /// Sku defaults to BravodexOne when not given.
         /// </summary>
         public FirmwareVersion(
             string name,
-            BluetoothConstants.MoasureSku sku = BluetoothConstants.MoasureSku.MoasureOne,
+            BluetoothConstants.BravodexSku sku = BluetoothConstants.BravodexSku.BravodexOne,
             string firmwareImagePath = default)
         {
             // An empty name is rejected as well as null.

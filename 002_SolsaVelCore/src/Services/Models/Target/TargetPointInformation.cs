@@ -11,9 +11,9 @@ namespace SolsaVel.Core.Services.Models.Target
         /// </summary>
         public Target TargetInformation;
 
-        public MoasurePoint TargetMoasurePoint;
+        public BravodexPoint TargetBravodexPoint;
 
-        public MoasurePoint HitMoasurePoint;
+        public BravodexPoint HitBravodexPoint;
 
         public bool? Status;
 
@@ -25,15 +25,15 @@ namespace SolsaVel.Core.Services.Models.Target
         public TargetPointInformation(Target target)
         {
             TargetInformation = target;
-            // Status and HitMoasurePoint stay unset.
-            TargetMoasurePoint = MoasurePoint.CreateTargetPoint(new double[] { target.X, target.Y }, target.Radius);
+            // Status and HitBravodexPoint stay unset.
+            TargetBravodexPoint = BravodexPoint.CreateTargetPoint(new double[] { target.X, target.Y }, target.Radius);
 
         }
 
         public TargetPointInformation(SerialisableTargetPoint target)
         {
             TargetInformation = target.TargetInformation;
-            TargetMoasurePoint = MoasurePoint.ImportTargetPoint(target.PointJson);
+            TargetBravodexPoint = BravodexPoint.ImportTargetPoint(target.PointJson);
             Status = target.Status;
         }
 
@@ -61,7 +61,7 @@ namespace SolsaVel.Core.Services.Models.Target
         {
             // Shares the Target reference rather than copying it.
             TargetInformation = target.TargetInformation;
-            PointJson = target.TargetMoasurePoint.ExportTargetPoint();
+            PointJson = target.TargetBravodexPoint.ExportTargetPoint();
             Status = target.Status;
         }
     }

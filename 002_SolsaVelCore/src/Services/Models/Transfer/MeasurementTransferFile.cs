@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using BravaFen;
 using SolsaVel.Core.Helpers;
-using SolsaVel.Core.Measurements;
 using SolsaVel.Core.Services.Models.Target;
+using SolsaVel.Core.Services.Models.FileService;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib;
 using WW.Math;
 using WW.Math.Geometry;
 using static SolsaVel.Core.Settings.MeasurementModeOptionSettings;
-using Layer = SolsaVel.Core.Services.Models.Layers.Layer;
 using MvvmCross;
 using SytaRia.Model;
 
@@ -35,7 +34,7 @@ namespace SolsaVel.Core.Services.Models.Transfer
     /// <summary>
     /// Per-layer settings. Visible defaults to true, so a layer with no stored value is shown.
     /// </summary>
-    public class MoasureMeasurementFileLayer
+    public class BravodexMeasurementFileLayer
     {
         public string Name { get; set; }
 
@@ -55,11 +54,11 @@ namespace SolsaVel.Core.Services.Models.Transfer
     /// <summary>
     /// Saved measurement with optional background, view state, projection and target results.
     /// </summary>
-    public class MoasureMeasurementFile
+    public class BravodexMeasurementFile
     {
         public string Name { get; set; }
 
-        public MoasureModes Mode { get; set; }
+        public BravodexModes Mode { get; set; }
 
         public string Result { get; set; }
 
@@ -69,22 +68,22 @@ namespace SolsaVel.Core.Services.Models.Transfer
         
         public VolumeProjectionEnum? VolumeProjectionSelection { get; set; }
         
-        public MoasureMeasurementFileLayer BaseLayer { get; set; }
+        public BravodexMeasurementFileLayer BaseLayer { get; set; }
         
         /// <summary>
         /// Starts empty rather than null, so callers can add sub-layers straight away.
         /// </summary>
-        public List<MoasureMeasurementFileLayer> SubLayers { get; set; } = new List<MoasureMeasurementFileLayer>();
+        public List<BravodexMeasurementFileLayer> SubLayers { get; set; } = new List<BravodexMeasurementFileLayer>();
 
         public List<SerialisableTargetPoint> TargetsStatus { get; set; }
         
         /// <summary>
         /// Parameterless so serialisers can create an instance and then set properties.
         /// </summary>
-        public MoasureMeasurementFile()
+        public BravodexMeasurementFile()
         { }
         
-        public MoasureMeasurementFile(string name, MoasureModes mode, string result, BackgroundImage backgroundInformation = null, ViewInformation viewInfomation = null, VolumeProjectionEnum? volumeProjectionSelection = null, List<TargetPointInformation> targetStatus = null)
+        public BravodexMeasurementFile(string name, BravodexModes mode, string result, BackgroundImage backgroundInformation = null, ViewInformation viewInfomation = null, VolumeProjectionEnum? volumeProjectionSelection = null, List<TargetPointInformation> targetStatus = null)
         {
             Name = name;
             Mode = mode;
@@ -99,7 +98,7 @@ namespace SolsaVel.Core.Services.Models.Transfer
         /// Only the first serialised result is kept. BaseLayer, VolumeProjectionSelection and
         /// TargetsStatus are left unset, and a null saveInformation leaves all of them null.
         /// </summary>
-        public MoasureMeasurementFile(string name, MoasureModes mode, MeasurementSaveInformation saveInformation)
+        public BravodexMeasurementFile(string name, BravodexModes mode, MeasurementSaveInformation saveInformation)
         {
             Name = name;
             Mode = mode;

@@ -4,7 +4,6 @@ using SolsaVel.Core.Geometry;
 using SolsaVel.Core.SkiaLib.Camera;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 using SolsaVel.Core.SkiaLib.Themeing;
-using SolsaVel.Core.SkiaLib.Utilities;
 using SolsaVel.Core.Utilities;
 using BravaFen;
 using SytaRia.Model.Outputs.Walls;
@@ -97,7 +96,7 @@ public class AddRoomGuideDecoration : RendererDecoration
         animator?.Animate(
             TimeSpan.FromSeconds(1),
             EasingFunction.EaseInOut,
-            onUpdate: args =>
+            onAnimate: args =>
             {
                 _ringRadius = args.Progress;
                 _ringAlpha = 1f - _ringRadius;

@@ -3,6 +3,7 @@ using SolsaVel.Core.SkiaLib.Floorplan;
 using SolsaVel.Core.SkiaLib.Themeing;
 using SkiaSharp;
 using System.Diagnostics;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.SkiaLib.Renderers.PDF
 {

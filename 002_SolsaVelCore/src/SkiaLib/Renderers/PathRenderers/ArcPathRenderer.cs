@@ -29,7 +29,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             _colorController = colorController;
         }
 
-        public override void AppendRiseAndGroundLines(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, MoasurePath path)
+        public override void AppendRiseAndGroundLines(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, BravodexPath path)
         {
             if (path.ArcResult == null) return;
 
@@ -39,7 +39,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             SKPoint point = skPath.LastPoint;
 
             _groundPath.ResetBezierCache();
-            foreach (MoasurePoint source in path.ArcResult.ArcPoints)
+            foreach (BravodexPoint source in path.ArcResult.ArcPoints)
             {
                 Vector2 projection1 = ProjectionController.GetProjection(source, camera);
                 Vector2 projection2 = ProjectionController.GetProjection(source, camera, showGround: true);
@@ -62,7 +62,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             _groundPath.BuildBezier(smooth: true);
             _groundPath.AppendTo(skPath, layer);
         }
-        public override void RenderEdges(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, MoasurePath path)
+        public override void RenderEdges(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path)
         {
             Process(path, camera, layer.LayerIndex, onFinish: () =>
             {
@@ -70,7 +70,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 _edgePath.Render(theme, layer, canvas, color);
             });
         }
-        public override void AppendEdges(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, MoasurePath path, MoasurePoint pendingIgnorePoint)
+        public override void AppendEdges(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, BravodexPath path, BravodexPoint pendingIgnorePoint)
         {
             // The whole path is skipped when the pending ignore point is one of its pause points.
             // A null pause list does not skip.
@@ -80,7 +80,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 _edgePath.AppendTo(skPath, layer);
             });
         }
-        public void RenderSingleEdge(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, MoasureEdge edge)
+        public void RenderSingleEdge(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, BravodexEdge edge)
         {
             // A null edge gives layer -1, and Process then returns without drawing.
             Process(edge?.Path, camera, edge?.Layer ?? -1, onFinish: () =>
@@ -90,7 +90,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             });
         }
 
-        private void Process(MoasurePath path, SkiaCamera camera, int layerIndex, Action onFinish)
+        private void Process(BravodexPath path, SkiaCamera camera, int layerIndex, Action onFinish)
         {
             if (path?.ArcResult?.ArcPoints?.Any() != true) return;
             // Treated as perspective during a transition or when no projection mode is set. This
@@ -103,7 +103,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             // Must follow ResetBezierCache, which sets BezierDistance to zero.
             _edgePath.BezierDistance = path.GetPathLength(isPerspective, reQualify: false);
 
-            foreach (MoasurePoint source in path.ArcResult.ArcPoints)
+            foreach (BravodexPoint source in path.ArcResult.ArcPoints)
             {
                 Vector2 projection = ProjectionController.GetProjection(source, camera, layerIndex: layerIndex);
                 
@@ -119,10 +119,10 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             onFinish?.Invoke();
         }
 
-        public override void RenderNodes(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, MoasurePath path)
+        public override void RenderNodes(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path)
         {
             // Null entries pass this filter and are handed to RenderNode.
-            foreach (MoasurePoint point in path.m_Points.Where(point => point?.IsIgnoreOrDefaultPoint() ?? true))
+            foreach (BravodexPoint point in path.m_Points.Where(point => point?.IsIgnoreOrDefaultPoint() ?? true))
                 RenderNode(theme, camera, layer, path, canvas, point, theme.PointPaint);
 
             if (path.ArcResult?.CentrePoint != null)
@@ -130,7 +130,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             return;
         }
 
-        public void RenderRadiiEdge(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, MoasurePath path, MoasureEdge edge)
+        public void RenderRadiiEdge(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path, BravodexEdge edge)
             => RenderEdge(theme, camera, layer, path, canvas, edge, theme.DashedLineThinPaint);
     }
 }

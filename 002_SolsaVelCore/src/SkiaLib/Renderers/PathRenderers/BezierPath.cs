@@ -21,7 +21,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly IEdgeLabelController _edgeLabelController;
         private readonly List<float[]> _bezierCache;
-        private readonly List<MoasurePoint> _bezierPoints;
+        private readonly List<BravodexPoint> _bezierPoints;
 
         private readonly SKPath _skPath;
         /// <summary>
@@ -37,7 +37,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             _edgeLabelController = edgeLabelController;
 
             _bezierCache = new List<float[]>();
-            _bezierPoints = new List<MoasurePoint>();
+            _bezierPoints = new List<BravodexPoint>();
 
             _skPath = new SKPath();
             _bezierLength = 0;
@@ -105,7 +105,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             _min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             _max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
         }
-        public void AddPointToBezierCache(MoasurePoint point, Vector2 vector)
+        public void AddPointToBezierCache(BravodexPoint point, Vector2 vector)
         {
             // Bounds use world coordinates from the source point, while the curve uses the
             // projected vector.

@@ -20,9 +20,9 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             : base(projectionController, colorController, edgeLabelController, visibilityController)
         {
         }
-        public override void AppendRiseAndGroundLines(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, MoasurePath path)
+        public override void AppendRiseAndGroundLines(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, BravodexPath path)
         {
-            foreach (MoasurePoint point in path.m_PointsPause)
+            foreach (BravodexPoint point in path.m_PointsPause)
             {
                 // Draws the rise line, then returns the pen to where it was. For default points,
                 // the ground line then continues to this ground point, so the ground trace links
@@ -39,14 +39,14 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                     skPath.LineTo(groundProjection.X, groundProjection.Y); // draw ground
             }
         }
-        public override void RenderEdges(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, MoasurePath path)
+        public override void RenderEdges(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path)
         {
             _lastPoint = null;
             // Null entries pass this filter.
-            IEnumerable<MoasurePoint> defaultPoints = path.m_PointsPause.Where(point => point?.IsDefaultPoint() ?? true);
-            foreach (MoasurePoint point in defaultPoints)
+            IEnumerable<BravodexPoint> defaultPoints = path.m_PointsPause.Where(point => point?.IsDefaultPoint() ?? true);
+            foreach (BravodexPoint point in defaultPoints)
             {
-                MoasureEdge edge = AddEdgeToPoint(point, layer.LayerIndex, path);
+                BravodexEdge edge = AddEdgeToPoint(point, layer.LayerIndex, path);
                 if (edge == null) continue;
 
                 RenderEdge(theme, camera, layer, path, canvas, edge, theme.LinePaint);
@@ -55,11 +55,11 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             }
         }
 
-        public override void AppendEdges(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, MoasurePath path, MoasurePoint pendingIgnorePoint)
+        public override void AppendEdges(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, BravodexPath path, BravodexPoint pendingIgnorePoint)
         {
             _lastPoint = null;
-            IEnumerable<MoasurePoint> defaultPoints = path.m_PointsPause.Where(point => point?.IsDefaultPoint() ?? true);
-            foreach (MoasurePoint point in defaultPoints)
+            IEnumerable<BravodexPoint> defaultPoints = path.m_PointsPause.Where(point => point?.IsDefaultPoint() ?? true);
+            foreach (BravodexPoint point in defaultPoints)
             {
                 // Stops before the pending ignore point, so neither it nor any later point is
                 // drawn.
@@ -78,9 +78,9 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             return;
         }
 
-        public override void RenderNodes(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, MoasurePath path)
+        public override void RenderNodes(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path)
         {
-            foreach (MoasurePoint point in path.m_Points.Where(point => point?.IsIgnoreOrDefaultPoint() ?? true))
+            foreach (BravodexPoint point in path.m_Points.Where(point => point?.IsIgnoreOrDefaultPoint() ?? true))
             {
                 RenderNode(theme, camera, layer, path, canvas, point, theme.PointPaint);
             }

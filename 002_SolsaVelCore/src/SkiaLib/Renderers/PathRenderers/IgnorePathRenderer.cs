@@ -24,12 +24,12 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             : base(projectionController, colorController, edgeLabelController, visibiltyController)
             => _shouldRenderEdges = shouldRenderEdges;
 
-        public override void AppendRiseAndGroundLines(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, MoasurePath path)
+        public override void AppendRiseAndGroundLines(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, BravodexPath path)
         {
             // The callback is read on every call, so the choice can change between frames.
             if (_shouldRenderEdges())
             {
-                foreach (MoasurePoint point in path.m_PointsPause)
+                foreach (BravodexPoint point in path.m_PointsPause)
                 {
                     Vector2 projection = ProjectionController.GetProjection(point, camera);
                     Vector2 groundProjection = ProjectionController.GetProjection(point, camera, showGround: true);
@@ -46,22 +46,22 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 skPath.MoveTo(vector.X, vector.Y);
             }
         }
-        public override void RenderEdges(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, MoasurePath path)
+        public override void RenderEdges(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path)
         {
             if (!_shouldRenderEdges()) return;
 
             _lastPoint = null;
-            IEnumerable<MoasurePoint> defaultPoints = path.m_PointsPause.Where(point => point?.IsDefaultPoint() ?? true);
-            foreach (MoasurePoint point in defaultPoints)
+            IEnumerable<BravodexPoint> defaultPoints = path.m_PointsPause.Where(point => point?.IsDefaultPoint() ?? true);
+            foreach (BravodexPoint point in defaultPoints)
             {
-                MoasureEdge edge = AddEdgeToPoint(point, layer.LayerIndex, path);
+                BravodexEdge edge = AddEdgeToPoint(point, layer.LayerIndex, path);
                 if (edge == null) continue;
 
                 RenderEdge(theme, camera, layer, path, canvas, edge, theme.DottedLineThickPaint);
                 if (point.ID == RenderTo) break; // render till point ID
             }
         }
-        public override void AppendEdges(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, MoasurePath path, MoasurePoint pendingIgnorePoint)
+        public override void AppendEdges(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, BravodexPath path, BravodexPoint pendingIgnorePoint)
         {
             // Moves the pen to the last point without drawing, so the next path starts from it.
             // Skipped when that point is the pending ignore point.
@@ -70,9 +70,9 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             skPath.MoveTo(vector.X, vector.Y);
             return;
         }
-        public override void RenderNodes(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, MoasurePath path)
+        public override void RenderNodes(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path)
         {
-            foreach (MoasurePoint point in path.m_Points.Where(point => point?.IsIgnoreOrDefaultPoint() ?? true))
+            foreach (BravodexPoint point in path.m_Points.Where(point => point?.IsIgnoreOrDefaultPoint() ?? true))
             {
                 // The first point is drawn only for the first path in its layer. A path not found
                 // in the layer (-1) also skips it.

@@ -1,4 +1,3 @@
-using SolsaVel.Core.SkiaLib.Layers;
 using BravaFen;
 using SkiaSharp;
 

@@ -1,11 +1,9 @@
-using SolsaVel.Core.GarneRio.Models.Settings;
 using SolsaVel.Core.SkiaLib.Camera;
 using BravaFen;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using SolsaVel.Core.SkiaLib.Layers;
 
 namespace SolsaVel.Core.SkiaLib.Renderers.State;
 

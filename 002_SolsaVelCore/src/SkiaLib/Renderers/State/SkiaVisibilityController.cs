@@ -107,7 +107,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.State
         /// Null endpoints are ignored. Projection uses the camera passed in here, not the one from
         /// the constructor.
         /// </summary>
-        public void CheckEdge(MoasurePoint from, MoasurePoint to, IProjectionController projectionController, SkiaCamera camera)
+        public void CheckEdge(BravodexPoint from, BravodexPoint to, IProjectionController projectionController, SkiaCamera camera)
         {
             if (from == null || to == null) return;
 

@@ -7,10 +7,10 @@ using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SkiaLib.Floorplan;
 using SytaRia.Model.Outputs;
 using SytaRia.Model.Outputs.Walls;
-using ZalleVik.Distance;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using SkiaSharp;
+using SytaRia.Model.EventArgs;
 using Wall = SytaRia.Model.Outputs.Walls.Wall;
 
 namespace SolsaVel.Core.ViewModels.Measurement.Internal;

@@ -24,7 +24,6 @@ using SolsaVel.Core.Services.Interfaces;
 using SolsaVel.Core.SkiaLib.Themeing;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.ViewModels.Measurement.Layers;
-using SolsaVel.Core.ViewModels.Menu;
 using MvvmCross.ViewModels;
 using Color = Microsoft.Maui.Graphics.Color;
 using SolsaVel.Core.Controls;

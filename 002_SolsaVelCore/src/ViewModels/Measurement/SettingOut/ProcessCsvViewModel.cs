@@ -7,7 +7,6 @@ using SolsaVel.Core.Models;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Models.Target;
 using SolsaVel.Core.Settings;
-using SolsaVel.Core.Sound;
 using SolsaVel.Core.Strings;
 using SolsaVel.Core.Tracking;
 using SolsaVel.Core.ViewModels;

@@ -7,7 +7,6 @@ using SolsaVel.Core.Models;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Interfaces;
 using SolsaVel.Core.Services.Models.Target;
-using SolsaVel.Core.Services.Navigation;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SkiaLib.CSV;

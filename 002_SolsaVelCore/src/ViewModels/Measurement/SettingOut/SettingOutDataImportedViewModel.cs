@@ -7,8 +7,6 @@ using SolsaVel.Core.Strings;
 using CanvasDoubleTapCommand = MvvmCross.Commands.IMvxCommand;
 using CanvasDrawCommand = MvvmCross.Commands.IMvxCommand<System.Tuple<SkiaSharp.SKCanvas, SkiaSharp.SKImageInfo>>;
 using CanvasResizeCommand = MvvmCross.Commands.IMvxCommand<System.Tuple<int, int>>;
-using SolsaVel.Core.ViewModels.Measurement.Model;
-using SolsaVel.Core.ViewModels.Measurement.AutomaticTrimble;
 using SolsaVel.Core.Models;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SkiaLib.CSV;

@@ -1,4 +1,4 @@
-namespace SolsaVel.Core.ViewModels.MoasureDevice.Models
+namespace SolsaVel.Core.ViewModels.BravodexDevice.Models
 {
     /// <summary>
     /// Connecting is 0, so a default-initialized state starts as Connecting.

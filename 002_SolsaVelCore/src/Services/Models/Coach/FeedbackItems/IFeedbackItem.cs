@@ -1,4 +1,3 @@
-using SolsaVel.Core.Utility;
 
 namespace SolsaVel.Core.Services.Models.Coach.FeedbackItems
 {

@@ -1,5 +1,9 @@
 using SolsaVel.Core.Services.Models.Coach;
 using SolsaVel.Core.Services.Models.Coach.FeedbackItems;
+using BravaFen;
+using SkiaSharp;
+using SolsaVel.Core.SkiaLib.Camera;
+using SolsaVel.Core.SkiaLib.Themeing;
 
 namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 

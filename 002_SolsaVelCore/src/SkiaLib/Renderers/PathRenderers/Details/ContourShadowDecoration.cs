@@ -1,6 +1,9 @@
 using System.Numerics;
 using SolsaVel.Core.Geometry;
 using SolsaVel.Core.Utilities;
+using SkiaSharp;
+using SolsaVel.Core.SkiaLib.Camera;
+using SolsaVel.Core.SkiaLib.Themeing;
 
 namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 

@@ -1,5 +1,9 @@
 #nullable enable
 using SolsaVel.Core.SkiaLib.Themeing;
+using BravaFen;
+using SkiaSharp;
+using SolsaVel.Core.SkiaLib.Camera;
+using System.Numerics;
 
 namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 

@@ -5,6 +5,8 @@ using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib.Renderers.State;
 using SolsaVel.Core.SkiaLib.Themeing;
 using SolsaVel.Core.Utilities;
+using SkiaSharp;
+using SolsaVel.Core.SkiaLib.Camera;
 
 namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 

@@ -1,3 +1,7 @@
+using SkiaSharp;
+using SolsaVel.Core.SkiaLib.Camera;
+using SolsaVel.Core.SkiaLib.Themeing;
+
 namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 
 /// <summary>

@@ -1,4 +1,9 @@
 #nullable enable
+using BravaFen;
+using SkiaSharp;
+using SolsaVel.Core.SkiaLib.Camera;
+using SolsaVel.Core.SkiaLib.Themeing;
+
 namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 
 /// <summary>

@@ -15,7 +15,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 /// </summary>
 public class ScaleMarkerDecoration(
     bool isFloorplan = false,
-    Func<Alignment> getAlignment = null,
+    Func<ScaleMarkerDecoration.Alignment> getAlignment = null,
     Func<bool> scaledGridSupport = null) : RendererDecoration
 {
     public enum Alignment

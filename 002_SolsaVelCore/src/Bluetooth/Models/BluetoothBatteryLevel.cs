@@ -1,0 +1,12 @@
+namespace SolsaVel.Core.Bluetooth.Models
+{
+    public enum BluetoothBatteryLevel
+    {
+        Unknown,
+        Critical,
+        _25,
+        _50,
+        _75,
+        Full,
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolsaVel.Core.Bluetooth.Models
+{
+    public enum DataTransferRate
+    {
+        Unknown,
+        Low,
+        High,
+    }
+}

@@ -1,0 +1,1 @@
+namespace SolsaVel.Core.SkiaLib; public class DistanceRenderer { }

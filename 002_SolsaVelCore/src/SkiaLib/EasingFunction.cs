@@ -1,0 +1,8 @@
+namespace SolsaVel.Core.SkiaLib
+{
+    public enum EasingFunction
+    {
+        Linear,
+        EaseInOut
+    }
+}

@@ -1,0 +1,1 @@
+namespace SolsaVel.Core.SkiaLib.OnBoardingTutorials; public class OnBoardingPathsSkiaRenderer { }

@@ -1,0 +1,3 @@
+namespace SolsaVel.Core.ViewModels.Export.PDFPages;
+
+public class MainPreviewPage(int pageNumber) : PreviewPage(pageNumber, free3D: false);
