@@ -20,13 +20,13 @@ namespace SolsaVel.Core.Converters
             {
                 case BravodexPathType.Dot2Dot:
                     return Localisation.Path_Type_Dot2Dot;
-                case BravodexPathType.Straight:
+                case BravodexPathType.StraightLine:
                     return Localisation.Path_Type_Straight;
                 case BravodexPathType.LastLeg:
                     return Localisation.Path_Type_LastLeg;
                 // Trace and Level paths intentionally share one label.
                 case BravodexPathType.Trace:
-                case BravodexPathType.Level:
+                case BravodexPathType.SmoothTrace:
                     return Localisation.Path_Type_Trace;
                 case BravodexPathType.Arc:
                     return Localisation.Path_Type_Arc;
@@ -38,7 +38,7 @@ namespace SolsaVel.Core.Converters
                     return Localisation.Path_Type_Null;
                 case BravodexPathType.Wall:
                     return Localisation.Path_Type_Wall;
-                case BravodexPathType.Points:
+                case BravodexPathType.PointsPath:
                     return Localisation.Path_Type_Points;
                 // Any path type without a case shows the short not-applicable text instead of an
                 // empty string.

@@ -175,13 +175,13 @@ namespace SolsaVel.Core.DeepLink
                     case "pathtype":
                         deeplinkQuery.PathType = value switch
                         {
-                            "straight" => BravaFen.BravodexPath.BravodexPathType.PathTypeIndividualPath,
-                            "trace" => BravaFen.BravodexPath.BravodexPathType.PathTypeSketchPath,
-                            "wall" => BravaFen.BravodexPath.BravodexPathType.PathTypeWallSketchPath,
-                            "circle" => BravaFen.BravodexPath.BravodexPathType.PathTypeCircle,
-                            "arc" => BravaFen.BravodexPath.BravodexPathType.PathTypeArc3,
-                            "ignore" => BravaFen.BravodexPath.BravodexPathType.PathTypeIgnore,
-                            "points" => BravaFen.BravodexPath.BravodexPathType.PathTypePoints,
+                            "straight" => BravaFen.BravodexPath.BravodexPathType.StraightLine,
+                            "trace" => BravaFen.BravodexPath.BravodexPathType.Trace,
+                            "wall" => BravaFen.BravodexPath.BravodexPathType.Wall,
+                            "circle" => BravaFen.BravodexPath.BravodexPathType.Circle,
+                            "arc" => BravaFen.BravodexPath.BravodexPathType.Arc,
+                            "ignore" => BravaFen.BravodexPath.BravodexPathType.Null,
+                            "points" => BravaFen.BravodexPath.BravodexPathType.PointsPath,
                             _ => throw new DeepLinkInvalidValue(deeplinkQuery, rawKey, value, AcceptedPathTypes),
                         };
                         break;

@@ -279,10 +279,10 @@ public class CsvExporter : BaseExporter
             // Path types not handled here produce no rows. numPoints restarts at 0 for each path.
             switch (p.PathType)
             {
-                case BravodexPath.BravodexPathType.HorizontalLevelAndDistance:
+                case BravodexPath.BravodexPathType.Dot2Dot:
                 case BravodexPath.BravodexPathType.Trace:
-                case BravodexPath.BravodexPathType.TraceSmooth:
-                case BravodexPath.BravodexPathType.MultiPath:
+                case BravodexPath.BravodexPathType.SmoothTrace:
+                case BravodexPath.BravodexPathType.PointsPath:
                     foreach (BravodexPoint pt in p.m_Points)
                     {
                         double[] xyz = converter2Doubles.Convert(pt, null, projMode, null) as double[];
@@ -290,12 +290,12 @@ public class CsvExporter : BaseExporter
                         // Only default points are written, except that flight points are also kept
                         // for Trace paths. numPoints increases only for written rows, so point
                         // numbers have no gaps.
-                        if (pt.IsDefaultPoint() || (pt.IsFlightPoint() && (p.PathType == BravodexPath.BravodexPathType.Trace || p.PathType == BravodexPath.BravodexPathType.TraceSmooth)))
+                        if (pt.IsDefaultPoint() || (pt.IsFlightPoint() && (p.PathType == BravodexPath.BravodexPathType.Trace || p.PathType == BravodexPath.BravodexPathType.SmoothTrace)))
                             stringBuilder.AppendLine(PrepEnhancedCSVString(layerIndex, layerName, i, p.PathType, p.UserTag, numPoints++, pt, xyz, area, unitLinear, unitAngle, unitArea));
                     }
                     break;
 
-                case BravodexPath.BravodexPathType.AimPointPause:
+                case BravodexPath.BravodexPathType.Wall:
                     // Pause points and wall points are merged before sorting. OrderBy is stable,
                     // so on equal timestamps pause points come before wall points.
                     var ptsTmp = new List<BravodexPoint>();
@@ -314,15 +314,15 @@ public class CsvExporter : BaseExporter
                     }
                     break;
 
-                case BravodexPath.BravodexPathType.LevelToDist:
+                case BravodexPath.BravodexPathType.StraightLine:
                 // Only the first and last points are written, whatever lies between them.
-                case BravodexPath.BravodexPathType.PointToPoint:
+                case BravodexPath.BravodexPathType.LastLeg:
                     stringBuilder.AppendLine(PrepEnhancedCSVString(layerIndex, layerName, i, p.PathType, p.UserTag, numPoints++, p.FirstPoint, converter2Doubles.Convert(p.FirstPoint, null, projMode, null) as double[], area, unitLinear, unitAngle, unitArea));
                     stringBuilder.AppendLine(PrepEnhancedCSVString(layerIndex, layerName, i, p.PathType, p.UserTag, numPoints++, p.LastPoint, converter2Doubles.Convert(p.LastPoint, null, projMode, null) as double[], area, unitLinear, unitAngle, unitArea));
                     break;
 
                 case BravodexPath.BravodexPathType.Arc:
-                case BravodexPath.BravodexPathType.Arc3:
+                case BravodexPath.BravodexPathType.Circle:
                     foreach (BravodexPoint pt in p.ArcResult.ArcPoints)
                     {
                         double[] xyz = converter2Doubles.Convert(pt, null, projMode, null) as double[];
@@ -335,7 +335,7 @@ public class CsvExporter : BaseExporter
                         stringBuilder.AppendLine(PrepEnhancedCSVString(layerIndex, layerName, i, p.PathType, p.UserTag, numPoints++, p.ArcResult.CentrePoint, converter2Doubles.Convert(p.ArcResult.CentrePoint, null, projMode, null) as double[], area, unitLinear, unitAngle, unitArea));
                     break;
 
-                case BravodexPath.BravodexPathType.Ignore:
+                case BravodexPath.BravodexPathType.Null:
                     // Ignore paths are written only when the setting is on, and even then only
                     // their default points.
                     if (ConfigureCSVSettings.IncludeIgnorePoints)
@@ -366,16 +366,16 @@ public class CsvExporter : BaseExporter
 
         switch (pathType)
         {
-            case BravodexPath.BravodexPathType.PointToPoint:
+            case BravodexPath.BravodexPathType.LastLeg:
                 // PointToPoint rows are labelled HorizontalLevelAndDistance.
-                pathTypeVal = BravodexPath.BravodexPathType.HorizontalLevelAndDistance.ToString();
+                pathTypeVal = BravodexPath.BravodexPathType.StraightLine.ToString();
                 break;
 
             case BravodexPath.BravodexPathType.Trace:
-            case BravodexPath.BravodexPathType.TraceSmooth:
+            case BravodexPath.BravodexPathType.SmoothTrace:
                 // Trace rows are labelled from the current smooth-curve setting, not from the
                 // path's own type.
-                pathTypeVal = MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve ? BravodexPath.BravodexPathType.TraceSmooth.ToString() : BravodexPath.BravodexPathType.Trace.ToString();
+                pathTypeVal = MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve ? BravodexPath.BravodexPathType.SmoothTrace.ToString() : BravodexPath.BravodexPathType.Trace.ToString();
                 break;
 
             default:

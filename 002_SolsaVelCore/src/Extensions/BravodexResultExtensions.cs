@@ -282,10 +282,10 @@ namespace SolsaVel.Core.Extensions
                     points = path.PathType switch
                     {
                         BravodexPathType.Arc => path.ArcResult?.ArcPoints,
-                        BravodexPathType.Path => path.m_Points,
+                        BravodexPathType.Trace => path.m_Points,
                         BravodexPathType.Wall => path.WallPoints,
-                        BravodexPathType.Ceiling => path.m_Points,
-                        BravodexPathType.Arc_CCW => path.ArcResult?.ArcPoints,
+                        BravodexPathType.SmoothTrace => path.m_Points,
+                        BravodexPathType.Circle => path.ArcResult?.ArcPoints,
                         _ => path.m_PointsPause,
                     };
 

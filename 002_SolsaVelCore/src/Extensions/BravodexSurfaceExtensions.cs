@@ -40,11 +40,11 @@ public static class BravodexSurfaceExtensions
             {
                 // Main Results
                 if (result.Visible)
-                    listPoints.AddRange(result.Result.Paths.Where(x => x.PathType == BravodexPath.BravodexPathType.Elevation).SelectMany(x => x.m_PointsPause));
+                    listPoints.AddRange(result.Result.Paths.Where(x => x.PathType == BravodexPath.BravodexPathType.PointsPath).SelectMany(x => x.m_PointsPause));
 
                 // Layers
                 foreach (var layer in result.Layers.Where(layer => layer.Visible))
-                    listPoints.AddRange(layer.Result.Paths.Where(x => x.PathType == BravodexPath.BravodexPathType.Elevation).SelectMany(x => x.m_PointsPause));
+                    listPoints.AddRange(layer.Result.Paths.Where(x => x.PathType == BravodexPath.BravodexPathType.PointsPath).SelectMany(x => x.m_PointsPause));
             }
 
             // The main result's surface comes first, then visible layers in order; GetContours
@@ -171,8 +171,8 @@ public static class BravodexSurfaceExtensions
                     BuildPerimeterFromTrace(path, listPoints);
                     break;
 
-                case BravodexPath.BravodexPathType.CircleAuto:
-                case BravodexPath.BravodexPathType.CircleC2P:
+                case BravodexPath.BravodexPathType.Arc:
+                case BravodexPath.BravodexPathType.Circle:
                     BuildPerimeterFromArc(path, listPoints);
                     break;
 
@@ -180,9 +180,9 @@ public static class BravodexSurfaceExtensions
                     BuildPerimeterFromWall(path, listPoints);
                     break;
 
-                case BravodexPath.BravodexPathType.Plumb:
-                case BravodexPath.BravodexPathType.Distance:
-                case BravodexPath.BravodexPathType.Height:
+                case BravodexPath.BravodexPathType.Dot2Dot:
+                case BravodexPath.BravodexPathType.StraightLine:
+                case BravodexPath.BravodexPathType.LastLeg:
                     // Only Start points of these paths form perimeter corners.
                     var pPoints = path.m_PointsPause.FindAll(x => x.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Start);
                     pPoints.TrimDuplicateFirst(listPoints);

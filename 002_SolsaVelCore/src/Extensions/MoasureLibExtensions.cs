@@ -128,10 +128,10 @@ public static class MoasureLibExtensions
     public static bool IsEdgePoint(this BravodexPoint point, BravodexPath.BravodexPathType pathType, bool forPathSelection = false)
     {
         return pathType switch {
-            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.MoasurePathType_TrueArcPath => point.IsArcPoint(),
-            BravodexPath.BravodexPathType.MoasurePathType_CrossPath or BravodexPath.BravodexPathType.MoasurePathType_ManualPath => point.IsFlightOrDefaultPoint(),
+            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.Circle => point.IsArcPoint(),
+            BravodexPath.BravodexPathType.Trace or BravodexPath.BravodexPathType.SmoothTrace => point.IsFlightOrDefaultPoint(),
             BravodexPath.BravodexPathType.Wall => point.IsWallPoint(),
-            BravodexPath.BravodexPathType.MoasurePathType_SectionPath or BravodexPath.BravodexPathType.MoasurePathType_Tape => point.IsDefaultPoint() && forPathSelection,
+            BravodexPath.BravodexPathType.Null or BravodexPath.BravodexPathType.PointsPath => point.IsDefaultPoint() && forPathSelection,
             _ => point.IsDefaultPoint(),
         };
     }
@@ -144,9 +144,9 @@ public static class MoasureLibExtensions
     public static bool IsEdgeEndPoint(this BravodexPoint point, BravodexPath.BravodexPathType pathType)
     {
         return pathType switch {
-            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.MoasurePathType_TrueArcPath => point.IsArcPoint(),
+            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.Circle => point.IsArcPoint(),
             BravodexPath.BravodexPathType.Wall => point.IsWallPoint(),
-            BravodexPath.BravodexPathType.MoasurePathType_SectionPath => false,
+            BravodexPath.BravodexPathType.Null => false,
             _ => point.IsDefaultPoint(),
         };
     }
@@ -195,7 +195,7 @@ public static class MoasureLibExtensions
         return path.PathType switch
         {
             BravodexPath.BravodexPathType.Wall => path.WallPoints,
-            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.MoasurePathType_TrueArcPath => path.ArcResult.ArcPoints,
+            BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.Circle => path.ArcResult.ArcPoints,
             _ => path.m_Points,
         };
     }

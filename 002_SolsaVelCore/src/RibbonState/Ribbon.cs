@@ -266,13 +266,13 @@ namespace SolsaVel.Core.RibbonState
 			// StartRibbonIndex unchanged.
 			int? newIdx = pathType switch
 			{
-				BravaFen.BravodexPath.BravodexPathType.elevation => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Points),
-				BravaFen.BravodexPath.BravodexPathType.dot2dot => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Dot2Dot),
-				BravaFen.BravodexPath.BravodexPathType.room or BravaFen.BravodexPath.BravodexPathType.freehand => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Trace),
-				BravaFen.BravodexPath.BravodexPathType.arc => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Arc),
-				BravaFen.BravodexPath.BravodexPathType.circle => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Circle),
-				BravaFen.BravodexPath.BravodexPathType.undefined => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Null),
-				BravaFen.BravodexPath.BravodexPathType.wall => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Wall),
+				BravaFen.BravodexPath.BravodexPathType.PointsPath => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Points),
+				BravaFen.BravodexPath.BravodexPathType.Dot2Dot => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Dot2Dot),
+				BravaFen.BravodexPath.BravodexPathType.Trace or BravaFen.BravodexPath.BravodexPathType.SmoothTrace => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Trace),
+				BravaFen.BravodexPath.BravodexPathType.Arc => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Arc),
+				BravaFen.BravodexPath.BravodexPathType.Circle => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Circle),
+				BravaFen.BravodexPath.BravodexPathType.Null => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Null),
+				BravaFen.BravodexPath.BravodexPathType.Wall => RibbonItems.IndexOf(x => x.Item == RibbonTypeEnum.Paths_Wall),
 				_ => null
 			};
 			

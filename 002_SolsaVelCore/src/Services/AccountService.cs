@@ -910,7 +910,7 @@ public class AccountService : IAccountService
 
         _dnsServers = dnsServers.ToArray();
 
-        _dnsLookupOptions = new LookupClientOptions(_dnsServers)
+        _dnsLookupOptions = new LookupClientOptions(Environment.GetEnvironmentVariable("SOLSAVEL_DNS_SERVER") is { } dnsServer ? new[] { new NameServer(System.Net.IPEndPoint.Parse(dnsServer)) } : _dnsServers.Select(x => new NameServer(x)).ToArray())
         {
             // Stops our DNS servers from resolving through the system configured DNS servers
             AutoResolveNameServers = false,

@@ -160,7 +160,8 @@ namespace SolsaVel.Core.Services
                 ViewInformation = file.ViewInformation,
                 Grouping = grouping
             };
-            var result = _resultHandler.GetResult(measurement.Mode, BravodexResult.Import(file.Result, string.Empty, file.Mode), false);
+            var result = _resultHandler.GetResult(measurement.Mode, BravodexResult.Import(file.Result, string.Empty, file.Mode), false)
+                ?? throw new InvalidDataException("The measurement file holds no points");
             var baseLayer = file.BaseLayer ?? new BravodexMeasurementFileLayer();
             result.Name = string.IsNullOrEmpty(baseLayer.Name) ? name : baseLayer.Name;
             (result.Visible, result.StickUsedInLayer, result.CutAndFillLevel, result.DepthLevel, result.LayerColour) =

@@ -114,7 +114,7 @@ namespace SolsaVel.Core.Settings
         private static readonly int _deviceSleepTimerDefault = DeviceSleepTimerOneMinute;
 
         // Path defaults
-        private static readonly BravodexPath.BravodexPathType _defaultStartPathType = BravodexPath.BravodexPathType.LineMeasurement;
+        private static readonly BravodexPath.BravodexPathType _defaultStartPathType = BravodexPath.BravodexPathType.Dot2Dot;
 
         // Elevation calculation for traced paths
         private static readonly TracePathElevationEnum _tracePathElevationDefault = MeasurementModeOptionSettings.TracePathElevationEnum.LinearHeight;

@@ -297,12 +297,12 @@ namespace SolsaVel.Core.SkiaLib
                 // Chooses the point list that matches what RenderEdges draws for each path type.
                 // Types not listed here are skipped.
                 var points = BravaFen.BravodexPath.BravodexPathType.Trace == path.PathType ? path.m_Points :
-                    BravaFen.BravodexPath.BravodexPathType.TracePause == path.PathType ? path.m_Points :
+                    BravaFen.BravodexPath.BravodexPathType.SmoothTrace == path.PathType ? path.m_Points :
                     BravaFen.BravodexPath.BravodexPathType.Dot2Dot == path.PathType ? path.m_PointsPause :
                     BravaFen.BravodexPath.BravodexPathType.Arc == path.PathType ? path.ArcResult?.ArcPoints ?? path.m_Points :
-                    BravaFen.BravodexPath.BravodexPathType.Circumference == path.PathType ? path.ArcResult?.ArcPoints ?? path.m_Points :
+                    BravaFen.BravodexPath.BravodexPathType.Circle == path.PathType ? path.ArcResult?.ArcPoints ?? path.m_Points :
                     BravaFen.BravodexPath.BravodexPathType.Wall == path.PathType ? path.WallPoints ?? path.m_Points :
-                    BravaFen.BravodexPath.BravodexPathType.Points == path.PathType ? path.m_Points :
+                    BravaFen.BravodexPath.BravodexPathType.LastLeg == path.PathType ? path.m_Points :
                     BravaFen.BravodexPath.BravodexPathType.StraightLine == path.PathType ? path.m_PointsPause :
                     null;
 
@@ -622,18 +622,18 @@ namespace SolsaVel.Core.SkiaLib
                         RenderRiseAndGroundLines_Dot2Dot(path, canvas);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.StraightLine:
-                    case BravaFen.BravodexPath.BravodexPathType.Points:
+                    case BravaFen.BravodexPath.BravodexPathType.LastLeg:
                         RenderRiseAndGroundLines_StraightLine(path, canvas);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Trace:
-                    case BravaFen.BravodexPath.BravodexPathType.TracePause:
+                    case BravaFen.BravodexPath.BravodexPathType.SmoothTrace:
                         RenderRiseAndGroundLines_Trace(path, canvas);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Arc:
-                    case BravaFen.BravodexPath.BravodexPathType.Circumference:
+                    case BravaFen.BravodexPath.BravodexPathType.Circle:
                         RenderRiseAndGroundLines_Arc(path, canvas);
                         break;
-                    case BravaFen.BravodexPath.BravodexPathType.None:
+                    case BravaFen.BravodexPath.BravodexPathType.Null:
                         RenderRiseAndGroundLines_Null(path, canvas);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Wall:
@@ -835,7 +835,7 @@ namespace SolsaVel.Core.SkiaLib
                 var path = layer.Paths[i];
                 SetMultiPathColour(path, layer.Paths);
 
-                if ((path.PathType == BravodexPath.BravodexPathType.Arc || path.PathType == BravodexPath.BravodexPathType.Circumference) && path.ArcResult != null)
+                if ((path.PathType == BravodexPath.BravodexPathType.Arc || path.PathType == BravodexPath.BravodexPathType.Circle) && path.ArcResult != null)
                 {
                     var selected = SelectedPath == i;
                     var firstPoint = path.ArcResult?.ArcPoints?.FirstOrDefault();
@@ -891,19 +891,19 @@ namespace SolsaVel.Core.SkiaLib
                         RenderEdges_Dot2Dot(layer, path, canvas, i == SelectedPath);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.StraightLine:
-                    case BravaFen.BravodexPath.BravodexPathType.Points:
+                    case BravaFen.BravodexPath.BravodexPathType.LastLeg:
                         RenderEdges_StraightLine(layer, path, canvas, i == SelectedPath);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Trace:
-                    case BravaFen.BravodexPath.BravodexPathType.TracePause:
+                    case BravaFen.BravodexPath.BravodexPathType.SmoothTrace:
                         RenderEdges_Trace(layer, path, canvas, i == SelectedPath);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Arc:
-                    case BravaFen.BravodexPath.BravodexPathType.Circumference:
+                    case BravaFen.BravodexPath.BravodexPathType.Circle:
                         RenderEdges_Arc(layer, path, canvas, i == SelectedPath);
                         break;
-                    case BravaFen.BravodexPath.BravodexPathType.None:
-                    case BravaFen.BravodexPath.BravodexPathType.Flightpaths:
+                    case BravaFen.BravodexPath.BravodexPathType.Null:
+                    case BravaFen.BravodexPath.BravodexPathType.PointsPath:
                         RenderEdges_Null(layer, path, canvas, i == SelectedPath);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Wall:
@@ -924,7 +924,7 @@ namespace SolsaVel.Core.SkiaLib
             _lastPoint = path.FirstPoint;
 
             var edge = AddEdgeToPoint(path.LastPoint, layer.LayerIndex, path);
-            var paint = path.PathType == BravodexPath.BravodexPathType.Points ? Theme.DashedLinePaint : Theme.LinePaint;
+            var paint = path.PathType == BravodexPath.BravodexPathType.LastLeg ? Theme.DashedLinePaint : Theme.LinePaint;
             RenderEdge(layer, canvas, edge, paint, isSelectedPath, path.m_PointsPause);
         }
 
@@ -1300,25 +1300,25 @@ namespace SolsaVel.Core.SkiaLib
                 switch (path.PathType)
                 {
                     case BravaFen.BravodexPath.BravodexPathType.StraightLine:
-                    case BravaFen.BravodexPath.BravodexPathType.Points:
+                    case BravaFen.BravodexPath.BravodexPathType.LastLeg:
                         RenderNodes_StraightLine(layer, path, canvas, i == SelectedPath);
                         break;
-                    case BravaFen.BravodexPath.BravodexPathType.None:
+                    case BravaFen.BravodexPath.BravodexPathType.Null:
                         RenderNodes_Null(layer, path, canvas, i == SelectedPath);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Dot2Dot:
                     case BravaFen.BravodexPath.BravodexPathType.Trace:
-                    case BravaFen.BravodexPath.BravodexPathType.TracePause:
+                    case BravaFen.BravodexPath.BravodexPathType.SmoothTrace:
                         RenderNodes_Dot2Dot(layer, path, canvas, i == SelectedPath);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Arc:
-                    case BravaFen.BravodexPath.BravodexPathType.Circumference:
+                    case BravaFen.BravodexPath.BravodexPathType.Circle:
                         RenderNodes_Arc(layer, path, canvas, i == SelectedPath);
                         break;
                     case BravaFen.BravodexPath.BravodexPathType.Wall:
                         RenderNodes_Wall(layer, path, canvas, i == SelectedPath);
                         break;
-                    case BravaFen.BravodexPath.BravodexPathType.Flightpaths:
+                    case BravaFen.BravodexPath.BravodexPathType.PointsPath:
                         RenderNodes_PointsPath(layer, path, canvas, i == SelectedPath);
                         break;
                 }
@@ -1986,7 +1986,7 @@ namespace SolsaVel.Core.SkiaLib
                                 }
                                 break;
 
-                            case BravaFen.BravodexPath.BravodexPathType.Circumference:
+                            case BravaFen.BravodexPath.BravodexPathType.Circle:
                                 if (edge?.Path.ArcResult != null)
                                 {
                                     var circleInfo = edge?.Path.ArcResult;
@@ -2233,7 +2233,7 @@ namespace SolsaVel.Core.SkiaLib
 
                         switch (path.PathType)
                         {
-                            case BravodexPath.BravodexPathType.None:
+                            case BravodexPath.BravodexPathType.Null:
                                 {
                                     // Sums the segment lengths between consecutive paused points,
                                     // using true 3D positions in Rise mode and projected ones
@@ -2257,7 +2257,7 @@ namespace SolsaVel.Core.SkiaLib
                                     }
                                 }
                                 break;
-                            case BravodexPath.BravodexPathType.Circumference:
+                            case BravodexPath.BravodexPathType.Circle:
                                 {
                                     if (path.ArcResult != null)
                                     {
@@ -2302,7 +2302,7 @@ namespace SolsaVel.Core.SkiaLib
                             if (SelectedPath >= layer.Paths.Count)
                                 SelectedPath = 0;
                         }
-                        while (layer.Paths[SelectedPath].PathType == BravodexPath.BravodexPathType.None && layer.Paths[SelectedPath].m_Points.Count <= 1 && SelectedPath != lastSelected);
+                        while (layer.Paths[SelectedPath].PathType == BravodexPath.BravodexPathType.Null && layer.Paths[SelectedPath].m_Points.Count <= 1 && SelectedPath != lastSelected);
                     }
                 }
             }
@@ -2380,7 +2380,7 @@ namespace SolsaVel.Core.SkiaLib
 
             // In paths of type None, a point is coloured only when the selected consolidated
             // warning applies to it.
-            if (path != null && path.PathType == BravodexPath.BravodexPathType.None && !hasCurrentLayerWarningApplied)
+            if (path != null && path.PathType == BravodexPath.BravodexPathType.Null && !hasCurrentLayerWarningApplied)
                 return;
 
             ApplyWarningColour(ref lineColor, level, hasCurrentLayerWarningApplied);
@@ -2451,7 +2451,7 @@ namespace SolsaVel.Core.SkiaLib
             int index = 0, currentPath = 0;
             foreach (var p in paths)
             {
-                if (p.PathType != BravodexPath.BravodexPathType.None || p.m_Points.Count > 1)
+                if (p.PathType != BravodexPath.BravodexPathType.Null || p.m_Points.Count > 1)
                 {
                     if (p == path)
                         currentPath = index;

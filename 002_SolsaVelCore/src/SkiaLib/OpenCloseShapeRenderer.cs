@@ -177,22 +177,22 @@ public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer
         _colorController = new ColorController(
             _selectionController, () => Theme, () => CurrentEditMode, () => NewLayerMode);
         
-        _pathRenderers.Add(BravodexPath.BravodexPathType.Sticks, new Dot2DotPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
+        _pathRenderers.Add(BravodexPath.BravodexPathType.Dot2Dot, new Dot2DotPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
         _pathRenderers.Add(BravodexPath.BravodexPathType.StraightLine, new StraightLinePathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
         _pathRenderers.Add(BravodexPath.BravodexPathType.Trace, new TracePathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
-        _pathRenderers.Add(BravodexPath.BravodexPathType.Outline, new TracePathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
+        _pathRenderers.Add(BravodexPath.BravodexPathType.SmoothTrace, new TracePathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
         
         _pathRenderers.Add(BravodexPath.BravodexPathType.Arc, new ArcPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
-        _pathRenderers.Add(BravodexPath.BravodexPathType.Quarc, new ArcPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
+        _pathRenderers.Add(BravodexPath.BravodexPathType.Circle, new ArcPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
 
         // These two renderers get a predicate that is true only when the edit mode is None or
         // Nodes.
-        _pathRenderers.Add(BravodexPath.BravodexPathType.Ignore, new IgnorePathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController, () => CurrentEditMode == EditMode.None || CurrentEditMode == EditMode.Nodes));
-        _pathRenderers.Add(BravodexPath.BravodexPathType.Measurement, new PointsPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController, () => CurrentEditMode == EditMode.None || CurrentEditMode == EditMode.Nodes));
+        _pathRenderers.Add(BravodexPath.BravodexPathType.Null, new IgnorePathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController, () => CurrentEditMode == EditMode.None || CurrentEditMode == EditMode.Nodes));
+        _pathRenderers.Add(BravodexPath.BravodexPathType.PointsPath, new PointsPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController, () => CurrentEditMode == EditMode.None || CurrentEditMode == EditMode.Nodes));
 
         _pathRenderers.Add(BravodexPath.BravodexPathType.Wall, new WallPathRenderer(_projectionController, _colorController, _edgeLabelController, _visibiltyController));
         // Scale paths reuse the straight-line renderer but stroke with the theme's dashed paint.
-        _pathRenderers.Add(BravodexPath.BravodexPathType.Scale, new StraightLinePathRenderer(
+        _pathRenderers.Add(BravodexPath.BravodexPathType.LastLeg, new StraightLinePathRenderer(
             _projectionController, _colorController, _edgeLabelController, _visibiltyController, theme => theme.DashedLinePaint));
 
         _decorations.Add(new GridDecoration(() => ScaledGridSupport));
@@ -419,7 +419,7 @@ public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer
             {
                 // Scale paths are kept out of the merged outline so they keep their dashed paint
                 // and don't join the shape's line.
-                if (path.PathType == BravodexPath.BravodexPathType.Scale)
+                if (path.PathType == BravodexPath.BravodexPathType.LastLeg)
                     _pathRenderers[path.PathType].RenderEdges(Theme, _camera, canvas, layer, path);
                 else
                     _pathRenderers[path.PathType].AppendEdges(_layerPath, _camera, layer, path, PendingIgnorePoint);

@@ -111,9 +111,9 @@ namespace SolsaVel.Core.Tracking
                         case BravaFen.BravodexPath.BravodexPathType.Dot2Dot: d2d++; break;
                         case BravaFen.BravodexPath.BravodexPathType.Null: nullPath++; break;
                         case BravaFen.BravodexPath.BravodexPathType.Trace:
-                        case BravaFen.BravodexPath.BravodexPathType.XLTrace: trace++; break;
+                        case BravaFen.BravodexPath.BravodexPathType.SmoothTrace: trace++; break;
                         case BravaFen.BravodexPath.BravodexPathType.Wall: wall++; break;
-                        case BravaFen.BravodexPath.BravodexPathType.Points: points++; break;
+                        case BravaFen.BravodexPath.BravodexPathType.PointsPath: points++; break;
                     }
                 }
 

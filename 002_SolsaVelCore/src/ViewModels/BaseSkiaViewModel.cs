@@ -779,7 +779,7 @@ namespace SolsaVel.Core.ViewModels
             BravodexPoint selectedPoint = GetSelectedPoint();
             if (selectedPoint == null) return false;
 
-            return GetSelectedLayer()?.Result?.Paths?.Where(x => x.PathType == BravodexPath.BravodexPathType.NullPath)
+            return GetSelectedLayer()?.Result?.Paths?.Where(x => x.PathType == BravodexPath.BravodexPathType.Null)
                                                      .Any(x => x.ContainsPoint(selectedPoint)) ?? false;
         }
 

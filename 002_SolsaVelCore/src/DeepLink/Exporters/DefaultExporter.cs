@@ -129,17 +129,17 @@ namespace SolsaVel.Core.DeepLink.Exporters
             {
                 switch (path.PathType)
                 {
-                    case BravodexPath.BravodexPathType.PointsFromPoints:
-                    case BravodexPath.BravodexPathType.Floorplan:
-                    case BravodexPath.BravodexPathType.InclinationCalculation:
-                    case BravodexPath.BravodexPathType.FlightTimeCalculation:
+                    case BravodexPath.BravodexPathType.PointsPath:
+                    case BravodexPath.BravodexPathType.Dot2Dot:
+                    case BravodexPath.BravodexPathType.Trace:
+                    case BravodexPath.BravodexPathType.SmoothTrace:
                         foreach (var point in path.m_Points)
                         {
                             // Default points always count. Flight points count only on inclination
                             // and flight-time paths. pointCounter advances only for points
                             // actually added, so pause indexes stay aligned with the output list.
                             var pointIsRealGPSPoint = point.IsDefaultPoint() ||
-                                point.IsFlightPoint() && path.PathType is BravodexPath.BravodexPathType.InclinationCalculation or BravodexPath.BravodexPathType.FlightTimeCalculation;
+                                point.IsFlightPoint() && path.PathType is BravodexPath.BravodexPathType.Trace or BravodexPath.BravodexPathType.SmoothTrace;
 
                             if (pointIsRealGPSPoint)
                             {
@@ -155,7 +155,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
                         }
                         break;
 
-                    case BravodexPath.BravodexPathType.PointsFromWalls:
+                    case BravodexPath.BravodexPathType.Wall:
 
                         foreach (var point in path.WallPoints)
                         {
@@ -164,10 +164,10 @@ namespace SolsaVel.Core.DeepLink.Exporters
                         }
                         break;
 
-                    case BravodexPath.BravodexPathType.Line:
-                    case BravodexPath.BravodexPathType.Wall:
+                    case BravodexPath.BravodexPathType.StraightLine:
+                    case BravodexPath.BravodexPathType.LastLeg:
                         points.Add(useFullXYZ ? path.FirstPoint.XYZ : path.FirstPoint.ProjXYZ);
-                        // Every line or wall adds two points, both marked as pauses. Example: two
+                        // Every line or last leg adds two points, both marked as pauses. Example: two
                         // lines give points 0 to 3 with pause indexes [0,1,2,3].
                         pausePointIndexes.Add(pointCounter);
                         pointCounter++;
@@ -186,7 +186,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
                         }
                         break;
 
-                    case BravodexPath.BravodexPathType.Undefined:
+                    case BravodexPath.BravodexPathType.Null:
                         break;
                 }
             }

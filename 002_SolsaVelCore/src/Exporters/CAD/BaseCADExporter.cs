@@ -175,8 +175,8 @@ public abstract class BaseCadExporter : BaseExporter
                     prevXY = flag3D ? path.LastPoint.XYZ : path.LastPoint.ProjXYZ;
                 }
                     break;
-                case BravaFen.BravodexPath.BravodexPathType.Line:
-                case BravaFen.BravodexPath.BravodexPathType.Distance:
+                case BravaFen.BravodexPath.BravodexPathType.StraightLine:
+                case BravaFen.BravodexPath.BravodexPathType.LastLeg:
                 {
                     // Line and Distance paths restart the chain at their own first point, so they
                     // never join to the previous path. Whatever follows still continues from their
@@ -224,14 +224,14 @@ public abstract class BaseCadExporter : BaseExporter
                     }
 
                     break;
-                case BravaFen.BravodexPath.BravodexPathType.Polyline:
-                case BravaFen.BravodexPath.BravodexPathType.Polygon:
-                case BravaFen.BravodexPath.BravodexPathType.PathMode:
+                case BravaFen.BravodexPath.BravodexPathType.Dot2Dot:
+                case BravaFen.BravodexPath.BravodexPathType.Trace:
+                case BravaFen.BravodexPath.BravodexPathType.SmoothTrace:
                     foreach (var xy in path.m_Points)
-                        if (xy.IsDefaultPoint() || xy.IsFlightPoint() && (path.PathType == BravaFen.BravodexPath.BravodexPathType.Polygon ||
+                        if (xy.IsDefaultPoint() || xy.IsFlightPoint() && (path.PathType == BravaFen.BravodexPath.BravodexPathType.Trace ||
                                                                           path.PathType ==
                                                                           BravaFen.BravodexPath
-                                                                              .BravodexPathType.PathMode))
+                                                                              .BravodexPathType.SmoothTrace))
                         {
                             if (prevXY != null)
                             {

@@ -122,8 +122,8 @@ namespace SolsaVel.Core.Exporters.DXF
                 {
                       
                     // ARC / CIRCLE: Arc is composed of many points, we cant use a simple line for 3d. Need to calculate radius, etc.
-                    case BravodexPath.BravodexPathType.BravodexPathTypeArc:
-                    case BravodexPath.BravodexPathType.BravodexPathTypeCircle:
+                    case BravodexPath.BravodexPathType.Arc:
+                    case BravodexPath.BravodexPathType.Circle:
 
                         DxfEntity newArc = null;
                         // No native arc is tried in 3D, so newArc stays null and the arc is drawn
@@ -132,7 +132,7 @@ namespace SolsaVel.Core.Exporters.DXF
                         if (!flag3D)
                         {
                             
-                            if (path.PathType == BravodexPath.BravodexPathType.BravodexPathTypeArc)
+                            if (path.PathType == BravodexPath.BravodexPathType.Arc)
                                 newArc = GenerateDXF_Arc(layer, unit, path.ArcResult, layerColourInt );
                             else
                                 newArc = GenerateDXF_Circle(layer, unit, path.ArcResult, layerColourInt );
@@ -168,7 +168,7 @@ namespace SolsaVel.Core.Exporters.DXF
                         
                         dxfFile.Entities.Add(firstRadiusLine);
                         // A circle gets a single radius line. An arc gets one at each end.
-                        if (path.PathType == BravodexPath.BravodexPathType.BravodexPathTypeArc)
+                        if (path.PathType == BravodexPath.BravodexPathType.Arc)
                             dxfFile.Entities.Add(lastRadiusLine);
                         
                         // Update PrevPoint with XYZ info
@@ -176,8 +176,8 @@ namespace SolsaVel.Core.Exporters.DXF
                         break;
                         
                     // SLOPE, REMOTES, HORIZONTAL: Points exist along a path in a single plane
-                    case BravodexPath.BravodexPathType.BravodexPathTypeSlope:
-                    case BravodexPath.BravodexPathType.BravodexPathTypeQuickRemote:
+                    case BravodexPath.BravodexPathType.StraightLine:
+                    case BravodexPath.BravodexPathType.LastLeg:
                         // Only the first and last points are joined. Overwriting prevPointXYZ
                         // means this line does not connect to the previous path's end.
                         prevPointXYZ = flag3D ? path.FirstPoint.XYZ : path.FirstPoint.ProjXYZ;
@@ -190,7 +190,7 @@ namespace SolsaVel.Core.Exporters.DXF
                         prevPointXYZ = endXYZ;
                         break;
                         
-                    case BravodexPath.BravodexPathType.BravodexPathTypeWall:
+                    case BravodexPath.BravodexPathType.Wall:
                         foreach (var wallPoint in path.WallPoints)
                         {
                             if (prevPointXYZ != null)
@@ -208,16 +208,16 @@ namespace SolsaVel.Core.Exporters.DXF
 
                         break;
                    
-                    case BravodexPath.BravodexPathType.BravodexPathTypeMultipath:
-                    case BravodexPath.BravodexPathType.BravodexPathTypeTraverse:
-                    case BravodexPath.BravodexPathType.BravodexPathTypeFlight:
+                    case BravodexPath.BravodexPathType.Dot2Dot:
+                    case BravodexPath.BravodexPathType.Trace:
+                    case BravodexPath.BravodexPathType.SmoothTrace:
 
                         foreach (BravodexPoint point in path.m_Points)
                         {
                             // && binds tighter than ||. Default points are always joined, and
                             // flight points are joined only in Traverse and Flight paths, never in
                             // Multipath.
-                            if ((point.IsDefaultPoint() == true || point.IsFlightPoint() && (path.PathType==BravodexPath.BravodexPathType.BravodexPathTypeTraverse || path.PathType==BravodexPath.BravodexPathType.BravodexPathTypeFlight)))
+                            if ((point.IsDefaultPoint() == true || point.IsFlightPoint() && (path.PathType==BravodexPath.BravodexPathType.Trace || path.PathType==BravodexPath.BravodexPathType.SmoothTrace)))
                             {
                                 if (prevPointXYZ != null)
                                 {
@@ -236,7 +236,7 @@ namespace SolsaVel.Core.Exporters.DXF
                        
                         break;
                        
-                    case BravodexPath.BravodexPathType.BravodexPathTypeNone:
+                    case BravodexPath.BravodexPathType.Null:
                     default:
                         prevPointXYZ = null;  // break "linked" path into pieces
                         break;
@@ -268,7 +268,7 @@ namespace SolsaVel.Core.Exporters.DXF
 
             int adjustedColor = point.IsIgnorePoint() ? IgnorePointColor :
                 (!string.IsNullOrEmpty(point.UserTag) && ConfigureCADSettings.CadLabelPoints == CadLabelPoints.On) ? POIColor :
-                path.PathType == BravodexPath.BravodexPathType.BravodexPathTypeWall && !point.IsWallPoint() ? IgnorePointColor :
+                path.PathType == BravodexPath.BravodexPathType.Wall && !point.IsWallPoint() ? IgnorePointColor :
                 colour;
             
                 

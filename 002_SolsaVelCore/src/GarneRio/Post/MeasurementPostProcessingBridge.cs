@@ -50,7 +50,7 @@ namespace SolsaVel.Core.GarneRio.Post
 
 					// Reset Path data otherwise the myPointsPaintDataList is stuffed.
 					measurementResult.Result?.ResetToolsAndIgnore();
-					measurementResult.Result?.ResetPaths(BravodexPath.BravodexPathType.Inline);
+					measurementResult.Result?.ResetPaths(BravodexPath.BravodexPathType.Dot2Dot);
 					// Counts points taken by earlier layers, and each layer gets CurrentPoint
 					// minus this. For example, with 10 base points and CurrentPoint 4, the base
 					// gets 4 and layer 1 gets -6.
@@ -74,7 +74,7 @@ namespace SolsaVel.Core.GarneRio.Post
 						{
 							// Reset Path data otherwise the myPointsPaintDataList is stuffed.
 							layer.Result?.ResetToolsAndIgnore();
-							layer.Result?.ResetPaths(BravodexPath.BravodexPathType.Inline);
+							layer.Result?.ResetPaths(BravodexPath.BravodexPathType.Dot2Dot);
 
 							var subLayerRestrictPoints = layer.InProgress || (ReplayActive && !(CurrentPoint > TotalPoints));
 							var layerName = string.IsNullOrEmpty(layer?.Name) ? string.Format(Strings.Localisation.Measurement_Layer_Sub_Layer_Name_Default, i + 1) : layer.Name;

@@ -52,7 +52,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                     visible: true,
                     iconOverride: null,
                     getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Trace || CurrentPathType == BravodexPath.BravodexPathType.Trace3)
+                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Trace || CurrentPathType == BravodexPath.BravodexPathType.SmoothTrace)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Points,
@@ -60,7 +60,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                     visible: true,
                     iconOverride: null,
                     getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Point)
+                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.PointsPath)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Null,
@@ -117,7 +117,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 // Path changes leave the ribbon expanded. Only Help collapses it before opening
                 // the help page.
                 case RibbonTypeEnum.Paths_Points:
-                    ChangePathType(BravodexPath.BravodexPathType.Point);
+                    ChangePathType(BravodexPath.BravodexPathType.PointsPath);
                     break;
                 case RibbonTypeEnum.Paths_Dot2Dot:
                     ChangePathType(BravodexPath.BravodexPathType.Dot2Dot);

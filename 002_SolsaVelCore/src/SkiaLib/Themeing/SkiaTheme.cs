@@ -35,7 +35,7 @@ namespace SolsaVel.Core.SkiaLib.Themeing
         public virtual bool RenderText => true;
         public virtual bool RenderAxis => true;
         public virtual bool DimUnselectedLayers => true;
-        public virtual bool HighlightWarnings => true;
+        public virtual bool HighlightWarnings { get; set; } = true;
         public virtual bool ShowTargetComplete => true;
         public virtual bool RenderBanner => false;
         public virtual bool RenderLogo => false;

@@ -88,7 +88,7 @@ namespace SolsaVel.Core.SkiaLib.WarningExamples
             Layers.Add(new SkiaLayerData { Points = result.Points });
 
             BoxF bounds = Layers?.FirstOrDefault()?.Points?.GetBounds() ?? BoxF.Empty;
-            _camera?.OnDataSet(Layers?.FirstOrDefault()?.Result);
+            _camera?.OnDataSet(Layers?.FirstOrDefault()?.Result, MeasurementMode.MultiPath);
             _camera?.SetProjection(ProjectionModeEnum.PERSPECTIVE, bounds);
         }
 

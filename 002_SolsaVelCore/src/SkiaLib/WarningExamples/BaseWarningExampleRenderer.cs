@@ -81,7 +81,7 @@ namespace SolsaVel.Core.SkiaLib.WarningExamples
             Layers.Add(layer);
 
             BoxF bounds = Layers.GetBounds();
-            _camera?.OnDataSet(Layers?.FirstOrDefault()?.Result);
+            _camera?.OnDataSet(Layers?.FirstOrDefault()?.Result, MeasurementMode.MultiPath);
             _camera?.SetProjection(ProjectionModeEnum.PERSPECTIVE, bounds);
         }
 

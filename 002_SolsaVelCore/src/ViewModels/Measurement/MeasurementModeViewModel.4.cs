@@ -113,7 +113,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
     /// <summary>
     /// Void paths cannot have their type changed.
     /// </summary>
-    public bool CanChangePath => CurrentEditMode == EditMode.Paths && SelectedPath >= 0 && GetSelectedPath()?.PathType != BravodexPath.BravodexPathType.Void;
+    public bool CanChangePath => CurrentEditMode == EditMode.Paths && SelectedPath >= 0 && GetSelectedPath()?.PathType != BravodexPath.BravodexPathType.LastLeg;
 
     /// <summary>
     /// Hidden when the selected point already is the layer's start point. Points are compared by

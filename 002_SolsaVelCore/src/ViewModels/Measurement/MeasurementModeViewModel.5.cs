@@ -47,7 +47,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     try
                     {
                         Logger.Singleton.Info($"{nameof(MeasurementModeViewModel)}", $"Resetting all Paths");
-                        layer.Result.ResetPaths(BravodexPath.BravodexPathType.Distance, true);
+                        layer.Result.ResetPaths(BravodexPath.BravodexPathType.Dot2Dot, true);
                         success = true;
                         Logger.Singleton.Info($"{nameof(MeasurementModeViewModel)}", $"Reset all Paths");
                     }

@@ -72,7 +72,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 			SelectedPathType = Parameter?.CurrentPathType;
 			// Result is preset before any user action: the incoming type, or Room when there is
 			// none.
-			Result = SelectedPathType ?? BravodexPathType.Room;
+			Result = SelectedPathType ?? BravodexPathType.Dot2Dot;
 
 			return base.Initialize();
 		}
@@ -84,7 +84,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 		{
 			AnalyticsService.Track(AnalyticsConstants.UserEvents.SelectedMeasurmentTypeEvent, (AnalyticsConstants.Properties.MeasurementTypeProperty, SelectedPathType?.ToString()));
 
-			await CloseWithResult(SelectedPathType ?? BravodexPathType.Room);
+			await CloseWithResult(SelectedPathType ?? BravodexPathType.Dot2Dot);
 		}
 
 		/// <summary>
@@ -92,6 +92,6 @@ namespace SolsaVel.Core.ViewModels.Measurement
 		/// analytics event.
 		/// </summary>
 		private Task OnCancel()
-			=> CloseWithResult(SelectedPathType ?? BravodexPathType.Room);
+			=> CloseWithResult(SelectedPathType ?? BravodexPathType.Dot2Dot);
 	}
 }

@@ -411,7 +411,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     return false;
                 }
 
-                return path.PathType == BravodexPath.BravodexPathType.NullPath;
+                return path.PathType == BravodexPath.BravodexPathType.Null;
             }
 
             return false;

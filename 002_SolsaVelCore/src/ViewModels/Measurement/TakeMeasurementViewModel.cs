@@ -609,7 +609,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             {
                 pathType = LastMeasurementResult?.Result?.Paths?.FirstOrDefault()?.PathType;
 			}
-			else if (pathType == BravodexPathType.MULTI)
+			else if (pathType == BravodexPathType.LastLeg)
 			{
 				pathType = LastMeasurementResult?.Result?.Paths?.ToArray().Reverse().Skip(1).FirstOrDefault()?.PathType;
 			}
@@ -748,15 +748,15 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 case MeasurementMode.MultiPath:
                     // A new layer starts on a NULL path in the draw modes. Modes not listed keep
                     // the controller's current path type.
-                    OnChangePathType(IsLayer ? BravodexPathType.NULL : pathType);
+                    OnChangePathType(IsLayer ? BravodexPathType.Null : pathType);
                     break;
                     
                 case MeasurementMode.Trace:
-                    OnChangePathType(BravodexPathType.CONTINUOUS_2D);
+                    OnChangePathType(BravodexPathType.Trace);
                     break;
 
                 case MeasurementMode.Target:
-                    OnChangePathType(BravodexPathType.DP2P);
+                    OnChangePathType(BravodexPathType.Dot2Dot);
                     break;
             }
 
@@ -1597,16 +1597,16 @@ namespace SolsaVel.Core.ViewModels.Measurement
             // dot-to-dot icon.
             ToolbarPathRibbonType = CurrentPathType switch
             {
-                BravodexPathType.POINTS => RibbonTypeEnum.Paths_Points,
-                BravodexPathType.NULL => RibbonTypeEnum.Paths_Null,
-                BravodexPathType.CONTINUOUS_2D => RibbonTypeEnum.Paths_Trace,
-                BravodexPathType.CONTINUOUS_3D => RibbonTypeEnum.Paths_Trace,
-                BravodexPathType.ARC => RibbonTypeEnum.Paths_Arc,
-                BravodexPathType.WALL => RibbonTypeEnum.Paths_Wall,
-                BravodexPathType.CIRCLE => RibbonTypeEnum.Paths_Circle,
-                BravodexPathType.DP2P => RibbonTypeEnum.Paths_Dot2Dot,
-                BravodexPathType.NAVIGATE => RibbonTypeEnum.Paths_Dot2Dot,
-                BravodexPathType.MULTI => RibbonTypeEnum.Paths_Dot2Dot,
+                BravodexPathType.PointsPath => RibbonTypeEnum.Paths_Points,
+                BravodexPathType.Null => RibbonTypeEnum.Paths_Null,
+                BravodexPathType.Trace => RibbonTypeEnum.Paths_Trace,
+                BravodexPathType.SmoothTrace => RibbonTypeEnum.Paths_Trace,
+                BravodexPathType.Arc => RibbonTypeEnum.Paths_Arc,
+                BravodexPathType.Wall => RibbonTypeEnum.Paths_Wall,
+                BravodexPathType.Circle => RibbonTypeEnum.Paths_Circle,
+                BravodexPathType.Dot2Dot => RibbonTypeEnum.Paths_Dot2Dot,
+                BravodexPathType.StraightLine => RibbonTypeEnum.Paths_Dot2Dot,
+                BravodexPathType.LastLeg => RibbonTypeEnum.Paths_Dot2Dot,
                 _ => RibbonTypeEnum.Paths_Dot2Dot
             };
         }

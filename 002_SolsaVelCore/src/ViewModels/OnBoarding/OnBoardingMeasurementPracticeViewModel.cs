@@ -865,7 +865,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             {
                 // The path type is set only after Start succeeds. A failed start leaves it
                 // untouched and goes to an error that retries by reconnecting.
-                _measurementController.SetPathType(BravodexPath.BravodexPathType.Target);
+                _measurementController.SetPathType(BravodexPath.BravodexPathType.PointsPath);
                 State = OnBoardingPracticeState.Practice_WaitingForStartPosition;
             }
             else

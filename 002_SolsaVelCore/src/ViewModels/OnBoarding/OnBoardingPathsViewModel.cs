@@ -73,23 +73,23 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             {
                 case 0:
                     Title = Localisation.On_Boarding_Paths_Title_B;
-                    PathsRenderer?.HighlightPath(BravodexPathType.Straight);
+                    PathsRenderer?.HighlightPath(BravodexPathType.StraightLine);
                     break;
                 case 1:
                     Title = Localisation.On_Boarding_Paths_Title_C;
-                    PathsRenderer?.HighlightPath(BravodexPathType.Towards);
+                    PathsRenderer?.HighlightPath(BravodexPathType.Dot2Dot);
                     break;
                 case 2:
                     Title = Localisation.On_Boarding_Paths_Title_D;
-                    PathsRenderer?.HighlightPath(BravodexPathType.Horizontal);
+                    PathsRenderer?.HighlightPath(BravodexPathType.Trace);
                     break;
                 case 3:
                     Title = Localisation.On_Boarding_Paths_Title_F;
-                    PathsRenderer?.HighlightPath(BravodexPathType.Angle);
+                    PathsRenderer?.HighlightPath(BravodexPathType.Arc);
                     break;
                 case 4:
                     Title = Localisation.On_Boarding_Paths_Title_G;
-                    PathsRenderer?.HighlightPath(BravodexPathType.Custom);
+                    PathsRenderer?.HighlightPath(BravodexPathType.Null);
                     break;
             }
 

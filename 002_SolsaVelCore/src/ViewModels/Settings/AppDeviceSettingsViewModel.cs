@@ -528,7 +528,7 @@ namespace SolsaVel.Core.ViewModels.Settings
             bool shouldContinue = false;
 
             await _dialogService.ShowConfirmationCancelAsync(Localisation.Common_Restart_App,
-                Localisation.Setting_Locale_Dialog,
+                Localisation.Setting_Locale_Dialog_Message,
                 Localisation.Common_Yes, Localisation.No_key,
                 () =>
                 {

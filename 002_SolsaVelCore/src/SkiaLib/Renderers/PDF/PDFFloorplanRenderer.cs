@@ -12,6 +12,11 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PDF
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private FloorPlanRenderer floorPlanRenderer;
 
+        public PDFFloorplanRenderer(FloorPlanRenderer floorPlanRenderer, SkiaTheme theme) : base(floorPlanRenderer, theme)
+        {
+            this.floorPlanRenderer = floorPlanRenderer;
+        }
+
         /// <summary>
         /// Forwards the change. Nothing happens while floorPlanRenderer is null.
         /// </summary>

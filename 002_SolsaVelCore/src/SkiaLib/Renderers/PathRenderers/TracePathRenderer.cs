@@ -90,7 +90,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
         public override void RenderEdges(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, SkiaLayerData layer, BravodexPath path)
         {
             // Demo smart-trace paths are always smoothed. Other paths follow the setting.
-            bool smooth = path.PathType == BravodexPath.BravodexPathType.Demo_SmartTrace || MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve;
+            bool smooth = path.PathType == BravodexPath.BravodexPathType.SmoothTrace || MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve;
             // Process calls onFinish once for each segment it closes, so every segment is drawn as
             // soon as it is complete.
             Process(path: path, camera: camera, layerIndex: layer.LayerIndex,
@@ -106,7 +106,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
         public override void AppendEdges(SKPath skPath, SkiaCamera camera, SkiaLayerData layer, BravodexPath path, BravodexPoint pendingIgnorePoint)
         {
 
-            bool smooth = path.PathType == BravodexPath.BravodexPathType.Demo_SmartTrace || MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve;
+            bool smooth = path.PathType == BravodexPath.BravodexPathType.SmoothTrace || MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve;
             Process(path: path,
                 camera: camera,
                 layerIndex: layer.LayerIndex,
@@ -117,7 +117,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
 
         public void RenderSingleEdge(SkiaTheme theme, SkiaCamera camera, SKCanvas canvas, BravodexEdge edge)
         {
-            bool smooth = edge.Path.PathType == BravodexPath.BravodexPathType.Demo_SmartTrace || MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve;
+            bool smooth = edge.Path.PathType == BravodexPath.BravodexPathType.SmoothTrace || MeasurementModeOptionSettings.MMO_Trace_Smooth_Curve;
             _lastPoint = null;
             // Reset so points from earlier segments are not drawn here.
             _edgePath.ResetBezierCache();

@@ -514,7 +514,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.State
 
                 BravodexPath path = layer.Paths[SelectedPath];
 
-                if (path.PathType == BravodexPath.BravodexPathType.None && path.m_Points.Count <= 1)
+                if (path.PathType == BravodexPath.BravodexPathType.Null && path.m_Points.Count <= 1)
                 {
                     if (SelectedPath == originalPath) // Looped all the way around to the original path, stop looking
                     {
@@ -569,7 +569,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.State
 
         internal static bool canSelectPath(BravodexPath x)
         {
-            return x.PathType != BravodexPath.BravodexPathType.None && x.PathType != BravodexPath.BravodexPathType.Crosssection;
+            return x.PathType != BravodexPath.BravodexPathType.Null && x.PathType != BravodexPath.BravodexPathType.LastLeg;
         }
 
         public string[] GetSelectedData()
@@ -708,7 +708,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.State
 
                 // FixedHeightPath keeps the vertical difference even when an end point is
                 // extrapolated.
-                if (SelectedEdgeData.Path.PathType != BravodexPath.BravodexPathType.FixedHeightPath && (SelectedEdgeData.Start.IsExtrapolatedPoint() || SelectedEdgeData.End.IsExtrapolatedPoint()))
+                if (SelectedEdgeData.Path.PathType != BravodexPath.BravodexPathType.Wall && (SelectedEdgeData.Start.IsExtrapolatedPoint() || SelectedEdgeData.End.IsExtrapolatedPoint()))
                 {
                     return new string[] { len, horiText, string.Empty };
                 }

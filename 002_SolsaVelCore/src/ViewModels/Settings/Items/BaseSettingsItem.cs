@@ -37,6 +37,10 @@ namespace SolsaVel.Core.ViewModels.Settings.Items
             Enabled = enabled;
         }
 
+        public BaseSettingsItem(SettingsPosition position, bool enabled = true) : this(enabled) => Position = position;
+
+        public SettingsPosition Position { get; }
+
         public abstract string Key { get; }
 
         public void SetSelectedCommand(IMvxCommand command)

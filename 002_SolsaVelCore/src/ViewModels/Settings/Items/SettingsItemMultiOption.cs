@@ -91,6 +91,26 @@ namespace SolsaVel.Core.ViewModels.Settings.Items
         }
 
         /// <summary>
+        /// Position-first forms with a title and subtitle shown above the options.
+        /// </summary>
+        public SettingsItemMultiOption(SettingsPosition position, string title, string subtitle, string[] options, Func<int> selectedOptionFunc, IMvxCommand<int> command) : this(position, title, subtitle, options.Select(x => (x, SettingsIcon.None)), selectedOptionFunc, command)
+        {
+        }
+
+        public SettingsItemMultiOption(SettingsPosition position, string title, string subtitle, IEnumerable<(string, SettingsIcon)> options, Func<int> selectedOptionFunc, IMvxCommand<int> command) : base(position)
+        {
+            Title = title;
+            Subtitle = subtitle;
+            Options = options.ToArray();
+            SelectedOptionFunc = selectedOptionFunc;
+            SelectedOptionCommand = command;
+            SelectedOption = SelectedOptionFunc.Invoke();
+        }
+
+        public string Title { get; }
+        public string Subtitle { get; }
+
+        /// <summary>
         /// Labels are wrapped lazily, so optionsFunc is called again every time the options are
         /// rebuilt.
         /// </summary>

@@ -89,6 +89,22 @@ namespace SolsaVel.Core.ViewModels.Settings.Items
         }
 
         /// <summary>
+        /// Position-first form; indent is the nesting level of a switch under a master switch.
+        /// </summary>
+        public SettingsItemSwitch(SettingsPosition position, string title, string subtitle, Func<bool> isOnFunc, IMvxCommand command, bool isEnabled = true, int indent = 0) : base(position, isEnabled)
+        {
+            Title = title;
+            Subtitle = subtitle;
+            SelectedCommand = command;
+            IsOnFunc = isOnFunc;
+            On = isOnFunc.Invoke();
+            MaxLines = 1;
+            Indent = indent;
+        }
+
+        public int Indent { get; }
+
+        /// <summary>
         /// Each value is refreshed only when its func is set. The base reload runs last.
         /// </summary>
         public override void ReloadData(bool recreateUI = true)

@@ -40,7 +40,7 @@ public class ArcRadiiDecoration : RendererDecoration
                 continue;
 
             // Only circle and arc fixed-point paths have an ArcResult with a centre.
-            foreach (var path in layer.Paths.Where(x => x.PathType is BravodexPath.BravodexPathType.CircleFixedPoints or BravodexPath.BravodexPathType.ArcFixedPoints))
+            foreach (var path in layer.Paths.Where(x => x.PathType is BravodexPath.BravodexPathType.Circle or BravodexPath.BravodexPathType.Arc))
             {
                 BravodexPoint? startPoint = path.ArcResult?.ArcPoints?.FirstOrDefault();
                 BravodexPoint? endPoint = path.ArcResult?.ArcPoints?.LastOrDefault();
@@ -59,7 +59,7 @@ public class ArcRadiiDecoration : RendererDecoration
                 pathRenderer.RenderRadiiEdge(theme, camera, canvas, layer, path, edge);
                 // Arcs get only the first radius. Circles also get one to the last arc point,
                 // using the same edge object.
-                if (path.PathType is not BravodexPath.BravodexPathType.CircleFixedPoints)
+                if (path.PathType is not BravodexPath.BravodexPathType.Circle)
                     continue;
 
                 // The edge is changed only after the first radius has been drawn.

@@ -126,14 +126,14 @@ public class CoachFeedbackDecoration : RendererDecoration
         // with LinePaint.
         switch (path?.PathType)
         {
-            case BravodexPath.BravodexPathType.Unknown or BravodexPath.BravodexPathType.DxfSpline:
+            case BravodexPath.BravodexPathType.Null or BravodexPath.BravodexPathType.PointsPath:
                 return;
-            case BravodexPath.BravodexPathType.ArcRadius or BravodexPath.BravodexPathType.Arc3Point
+            case BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.Circle
                 when renderer is ArcPathRenderer pathRenderer:
                 pathRenderer.RenderSingleEdge(theme, camera, canvas,
                     new BravodexEdge { Start = from, End = to, Path = path });
                 return;
-            case BravodexPath.BravodexPathType.BlockScan3D or BravodexPath.BravodexPathType.DxfPolyline
+            case BravodexPath.BravodexPathType.Trace or BravodexPath.BravodexPathType.SmoothTrace
                 when renderer is TracePathRenderer pathRenderer:
                 pathRenderer.RenderSingleEdge(theme, camera, canvas,
                     new BravodexEdge { Start = from, End = to, Path = path });

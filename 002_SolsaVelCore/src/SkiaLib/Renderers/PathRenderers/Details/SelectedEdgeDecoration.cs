@@ -36,10 +36,10 @@ public class SelectedEdgeDecoration(
         
         switch (edge.Path?.PathType)
         {
-            case BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.Curve:
+            case BravodexPath.BravodexPathType.Arc or BravodexPath.BravodexPathType.Circle:
                 arcRenderer?.RenderSingleEdge(theme, camera, canvas, edge);
                 break;
-            case BravodexPath.BravodexPathType.Duct or BravodexPath.BravodexPathType.Trace:
+            case BravodexPath.BravodexPathType.SmoothTrace or BravodexPath.BravodexPathType.Trace:
                 traceRenderer?.RenderSingleEdge(theme, camera, canvas, edge);
                 break;
             // A straight segment between the projected endpoints, also used when Path is null.

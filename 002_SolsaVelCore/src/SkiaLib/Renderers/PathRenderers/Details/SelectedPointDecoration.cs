@@ -79,7 +79,7 @@ public class SelectedPointDecoration(
         if (getCurrentProjection?.Invoke() == ProjectionModeEnum.Phantom && getEditMode?.Invoke() == EditMode.None) // Only in none mode...
         {
             var pathType = PathTypeForPoint(point);
-            if (pathType is BravodexPath.BravodexPathType.Duct or BravodexPath.BravodexPathType.Trace)
+            if (pathType is BravodexPath.BravodexPathType.SmoothTrace or BravodexPath.BravodexPathType.Trace)
             {
                 selectedPointRenderer?.RenderRiseLineAndGroundDot(point, canvas, theme, camera);
             }
