@@ -16,13 +16,13 @@ namespace SolsaVel.Core.Converters
             {
                 switch (projectionMode)
                 {
-                    case ProjectionModeEnum.MeasurementHeight:
+                    case ProjectionModeEnum.BestFitPlane:
                         // Builds a new three-element array from the projected X and Y and the
                         // unprojected Z height.
                         return new[] { value.ProjXYZ[0], value.ProjXYZ[1], value.XYZ[2] };
                     case ProjectionModeEnum.PlanView:
                         return value.ProjXYZ;
-                    case ProjectionModeEnum.ThreeD:
+                    case ProjectionModeEnum.Free3D:
                         return value.XYZ;
                     default:
                         break;

@@ -27,7 +27,7 @@ namespace SolsaVel.Core.Converters
             {
                 // Plan projection shows only the plan length. Other modes also pass the given
                 // length and the Z value.
-                if (value.ProjectionMode == ProjectionModeEnum.PLAN)
+                if (value.ProjectionMode == ProjectionModeEnum.PlanView)
                     return SkiaLibUtils.GetLengthText(lengthAndZ.Length, useDm, useInches, pointIndex);
                 
                 return SkiaLibUtils.GetLengthText(lengthAndZ.Length, length, lengthAndZ.Z, useDm, useInches, pointIndex);

@@ -14,7 +14,7 @@ public class BravodexWarningToLevelFormatConverter : MvxValueConverter<BravodexW
         // label, always inside the same format string.
         return value.Level switch
         {
-            BravodexWarning.WarningLevel.Critical => string.Format(Localisation.Warning_Detail_Level_Format, Localisation.WarningLevel3),
+            BravodexWarning.WarningLevel.Tip => string.Format(Localisation.Warning_Detail_Level_Format, Localisation.WarningLevel3),
             BravodexWarning.WarningLevel.Error => string.Format(Localisation.Warning_Detail_Level_Format, Localisation.WarningLevel2),
             BravodexWarning.WarningLevel.Warning => string.Format(Localisation.Warning_Detail_Level_Format, Localisation.WarningLevel1),
             _ => string.Format(Localisation.Warning_Detail_Level_Format, Localisation.Warning_Level_None),

@@ -16,10 +16,10 @@ public class BravodexWarningToLongMessageConverter : MvxValueConverter<BravodexW
     {
         switch (value.WarningType)
         {
-            case BravodexWarning.BravodexWarningType.Collision:
+            case BravodexWarning.BravodexWarningType.Summary:
                 // Collision shows the warning's own summary rather than a localised text.
                 return value.SummaryString;
-            case BravodexWarning.BravodexWarningType.Crash:
+            case BravodexWarning.BravodexWarningType.CrashImpact:
                 // Only a boolean true parameter picks the short stick text. A missing or non-bool
                 // parameter gives the full crash message.
                 var simplifiedWarning = false;
@@ -30,27 +30,27 @@ public class BravodexWarningToLongMessageConverter : MvxValueConverter<BravodexW
                 return simplifiedWarning ? Localisation.WarnMsgCrashImpact_STICK : Localisation.WarnMsgCrashImpact;
             case BravodexWarning.BravodexWarningType.Time:
                 return Localisation.WarnMsgTime;
-            case BravodexWarning.BravodexWarningType.Rotate:
+            case BravodexWarning.BravodexWarningType.RotationTooFast:
                 // Rotate has one message here regardless of level.
                 return Localisation.WarnMsgRotate;
-            case BravodexWarning.BravodexWarningType.DitherA:
-            case BravodexWarning.BravodexWarningType.DitherM:
+            case BravodexWarning.BravodexWarningType.DitheringHorizontal:
+            case BravodexWarning.BravodexWarningType.DitheringOther:
                 return Localisation.WarnMsgDitherH;
-            case BravodexWarning.BravodexWarningType.Speed:
+            case BravodexWarning.BravodexWarningType.LowSpeed:
                 return Localisation.WarnMsgSpeed;
-            case BravodexWarning.BravodexWarningType.PitchRoll:
+            case BravodexWarning.BravodexWarningType.ExcessPitchRoll:
                 return Localisation.WarnMsgPitchRoll;
-            case BravodexWarning.BravodexWarningType.BodyYaw:
+            case BravodexWarning.BravodexWarningType.ExcessBodyYaw:
                 return Localisation.WarnMsgBodyYaw;
             case BravodexWarning.BravodexWarningType.ShapeCrossover:
                 return Localisation.WarnMsgShapeCrossover;
-            case BravodexWarning.BravodexWarningType.SmallError:
+            case BravodexWarning.BravodexWarningType.SmallErrorTip:
                 return Localisation.WarnMsgSmallError;
-            case BravodexWarning.BravodexWarningType.SquareUp:
+            case BravodexWarning.BravodexWarningType.SquareUpTip:
                 return Localisation.WarnMsgSquareUp;
-            case BravodexWarning.BravodexWarningType.ReqSupport:
+            case BravodexWarning.BravodexWarningType.ReqSupportTip:
                 return Localisation.WarnMsgReqSupport;
-            case BravodexWarning.BravodexWarningType.VLE:
+            case BravodexWarning.BravodexWarningType.VeryLargeError:
                 return Localisation.WarnMsgVLE;
             case BravodexWarning.BravodexWarningType.StartFinishSamePointAutoJoin:
                 return Localisation.WarnMsgStartFinishSamePointAutoJoin;

@@ -37,14 +37,14 @@ namespace SolsaVel.Core.Converters
                 case BravodexWarning.BravodexWarningType.CrashImpact:
                     stringItem = Localisation.WarnCrashImpact;
                     break;
-                case BravodexWarning.BravodexWarningType.TimeBetweenPoints:
+                case BravodexWarning.BravodexWarningType.Time:
                     stringItem = Localisation.WarnTime;
                     break;
-                case BravodexWarning.BravodexWarningType.Rotation:
+                case BravodexWarning.BravodexWarningType.RotationTooFast:
                     stringItem = Localisation.WarnRotate;
                     break;
-                case BravodexWarning.BravodexWarningType.HorizontalDithering:
-                case BravodexWarning.BravodexWarningType.HorizontalDithering_Camera:
+                case BravodexWarning.BravodexWarningType.DitheringHorizontal:
+                case BravodexWarning.BravodexWarningType.DitheringOther:
                     stringItem = Localisation.WarnDitherH;
                     break;
                 case BravodexWarning.BravodexWarningType.LowSpeed:
@@ -53,22 +53,22 @@ namespace SolsaVel.Core.Converters
                 case BravodexWarning.BravodexWarningType.ExcessPitchRoll:
                     stringItem = Localisation.WarnPitchRoll;
                     break;
-                case BravodexWarning.BravodexWarningType.ExcessPitchRollBodyYaw:
+                case BravodexWarning.BravodexWarningType.ExcessBodyYaw:
                     stringItem = Localisation.WarnBodyYaw;
                     break;
                 case BravodexWarning.BravodexWarningType.ShapeCrossover:
                     stringItem = Localisation.WarnShapeCrossover;
                     break;
-                case BravodexWarning.BravodexWarningType.SmallError:
+                case BravodexWarning.BravodexWarningType.SmallErrorTip:
                     stringItem = Localisation.WarnSmallError;
                     break;
-                case BravodexWarning.BravodexWarningType.SquareUp:
+                case BravodexWarning.BravodexWarningType.SquareUpTip:
                     stringItem = Localisation.WarnSquareUp;
                     break;
-                case BravodexWarning.BravodexWarningType.RequiredSupport:
+                case BravodexWarning.BravodexWarningType.ReqSupportTip:
                     stringItem = Localisation.WarnReqSupport;
                     break;
-                case BravodexWarning.BravodexWarningType.VLE:
+                case BravodexWarning.BravodexWarningType.VeryLargeError:
                     stringItem =  Localisation.WarnVLE;
                     break;
                 case BravodexWarning.BravodexWarningType.StartFinishSamePointAutoJoin:

@@ -165,9 +165,9 @@ namespace SolsaVel.Core.DeepLink
                     case "projmode":
                         deeplinkQuery.ProjectionMode = value switch
                         {
-                            "planview" => BravaFen.ProjectionModeEnum.pvCoplanarRestriction,
-                            "bestfitplane" => BravaFen.ProjectionModeEnum.pvBestFitPlane,
-                            "full3d" => BravaFen.ProjectionModeEnum.pvFull3D,
+                            "planview" => BravaFen.ProjectionModeEnum.PlanView,
+                            "bestfitplane" => BravaFen.ProjectionModeEnum.BestFitPlane,
+                            "full3d" => BravaFen.ProjectionModeEnum.Free3D,
                             _ => throw new DeepLinkInvalidValue(deeplinkQuery, rawKey, value, AcceptedProjectionModes),
                         };
                         break;

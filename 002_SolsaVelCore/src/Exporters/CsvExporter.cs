@@ -115,7 +115,7 @@ public class CsvExporter : BaseExporter
     {
         // A null measurement or result falls back to Elevation, and raw generation then returns an
         // empty string.
-        return GenerateEnhancedCSV_Raw(measurement, measurement?.Result?.ProjectionMode ?? ProjectionModeEnum.Elevation);
+        return GenerateEnhancedCSV_Raw(measurement, measurement?.Result?.ProjectionMode ?? ProjectionModeEnum.PlanView);
     }
 
     private string GenerateEnhancedCSV(MeasurementResult result, ProjectionModeEnum projMode, string filename) => SaveFileForExport(GenerateEnhancedCSV_Raw(result, projMode), filename);

@@ -52,13 +52,13 @@ namespace SolsaVel.Core.Exporters
                         // Projected mode is switched to Level for the export and restored
                         // afterwards. This changes the shared measurement while the export runs.
                         var projectionMode = measurement.Result.ProjectionMode;
-                        if (projectionMode == ProjectionModeEnum.ProjectionModeProjected)
-                            measurement.Result.ProjectionMode = ProjectionModeEnum.ProjectionModeLevel;
+                        if (projectionMode == ProjectionModeEnum.Free3D)
+                            measurement.Result.ProjectionMode = ProjectionModeEnum.PlanView;
                         
                         outputFile = GenerateDXF(measurement, false, names.Filename);
 
-                        if (projectionMode == ProjectionModeEnum.ProjectionModeProjected)
-                            measurement.Result.ProjectionMode = ProjectionModeEnum.ProjectionModeProjected;
+                        if (projectionMode == ProjectionModeEnum.Free3D)
+                            measurement.Result.ProjectionMode = ProjectionModeEnum.Free3D;
                     }
                     catch (Exception ex)
                     {

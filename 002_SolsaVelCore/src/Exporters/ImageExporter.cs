@@ -152,13 +152,13 @@ public abstract class ImageExporter : BaseExporter
                     // Each case changes at most one of projection or measurement mode. The default
                     // renderer in CreateSkiaRenderer is chosen from the mode.
                     case ImageViewType.Plan or ImageViewType.Contour:
-                        measurement.Result.ProjectionMode = ProjectionModeEnum.Horizontal;
+                        measurement.Result.ProjectionMode = ProjectionModeEnum.PlanView;
                         break;
                     case ImageViewType.BestFit:
-                        measurement.Result.ProjectionMode = ProjectionModeEnum.BestAxis;
+                        measurement.Result.ProjectionMode = ProjectionModeEnum.BestFitPlane;
                         break;
                     case ImageViewType._3D:
-                        measurement.Result.ProjectionMode = ProjectionModeEnum.ThreeD;
+                        measurement.Result.ProjectionMode = ProjectionModeEnum.Free3D;
                         break;
                     case ImageViewType.Arc:
                         measurement.Mode = MeasurementMode.Arc;
@@ -211,12 +211,12 @@ public abstract class ImageExporter : BaseExporter
                 theme.RenderGrid = format != ExportFormat.Thumbnail ||
                                    measurement.Result is
                                    {
-                                       ProjectionMode: ProjectionModeEnum.ThreeD
+                                       ProjectionMode: ProjectionModeEnum.Free3D
                                    };
                 theme.RenderScaleMarker = format != ExportFormat.Thumbnail ||
                                           measurement.Result is
                                           {
-                                              ProjectionMode: ProjectionModeEnum.ThreeD
+                                              ProjectionMode: ProjectionModeEnum.Free3D
                                           };
                 // The export wrapper counts as in progress unless the renderer is a
                 // TargetRenderer. The inner renderer is always told it is not.

@@ -319,7 +319,7 @@ namespace SolsaVel.Core.Exporters
             // The export is drawn in top-down projection. The caller's mode is saved here and put
             // back in the finally block, and SpecificResult is rebuilt to match the forced mode.
             var currentProjection = settings.Measurement.Result.ProjectionMode;
-            settings.Measurement.Result.ProjectionMode = ProjectionModeEnum.TopDown;
+            settings.Measurement.Result.ProjectionMode = ProjectionModeEnum.PlanView;
             settings.Measurement.SpecificResult =
                 _resultHandler.GetSpecificResult(settings.Measurement.Result, settings.Measurement.Mode);
             

@@ -53,9 +53,9 @@ namespace SolsaVel.Core.Extensions
                 // other than orthographic becomes perspective.
                 if (drawingData.Measurement.Result != null && drawingData.Measurement.Mode != MeasurementMode.Target)
                     measurementRenderer.Camera?.SetProjection(
-                        drawingData.Measurement.Result.ProjectionMode == ProjectionModeEnum.orthographic
-                            ? ProjectionModeEnum.orthographic
-                            : ProjectionModeEnum.perspective, BravodexResultExtensions.GetBounds(drawingData.Measurement), viewInformation, false);
+                        drawingData.Measurement.Result.ProjectionMode == ProjectionModeEnum.PlanView
+                            ? ProjectionModeEnum.PlanView
+                            : ProjectionModeEnum.Free3D, BravodexResultExtensions.GetBounds(drawingData.Measurement), viewInformation, false);
                 // The translation is applied only when the active camera is a Camera2D.
                 if (cameraTranslation.HasValue && measurementRenderer.Camera?.ActiveCamera is Camera2D camera)
                 {

@@ -257,7 +257,7 @@ namespace SolsaVel.Core.GarneRio
             // Make our device based on the Bluetooth Service selected values currently
             DeviceModel deviceModel = _bluetoothDeviceService.DataMode switch
             {
-                CharacteristicHandlers.DataReadMode.M2Int16 => DeviceModel.CreateBravodex2(
+                Bluetooth.CharacteristicHandlers.DataReadMode.M2Int16 => DeviceModel.CreateBravodex2(
                     _bluetoothDeviceService.IsProModule,
                     _bluetoothDeviceService.IsHighDataRate,
                     MeasurementModeOptionSettings.UseBravodexStick),
@@ -278,7 +278,7 @@ namespace SolsaVel.Core.GarneRio
                 Longitude = -1.584927,
                 Altitude = 60.0, //placeholder if phone has no GPS
                 MeasurementType = _currentMode.ToBravodexMode(),
-                ProjectionMode = ProjectionModeEnum.Scale,
+                ProjectionMode = ProjectionModeEnum.PlanView,
             };
 
             switch (_currentMode)
@@ -286,7 +286,7 @@ namespace SolsaVel.Core.GarneRio
                 case MeasurementMode.Each_Direction_Add_Height_Vertical:
                 case MeasurementMode.Total_Height_Add_Projections:
                     // All other modes keep the Scale projection set above.
-                    options.ProjectionMode = ProjectionModeEnum.Flat;
+                    options.ProjectionMode = ProjectionModeEnum.BestFitPlane;
                     break;
                 case MeasurementMode.Walandt_50Pl_Diam:
                 case MeasurementMode.Walandt_Custom_Upper_Setting:
@@ -348,23 +348,23 @@ namespace SolsaVel.Core.GarneRio
             string analyticsEvent = "";
             switch (e.ErrorType)
             {
-                case BravodexErrorArgs.BravodexErrorType.Sample:
+                case BravodexErrorArgs.BravodexErrorType.MissingSamples:
                     exceptionToThrow = new MissingSamplesException();
                     analyticsEvent = AnalyticsConstants.SystemEvents.BleErrorMissingSamplesEvent;
                     break;
 
-                case BravodexErrorArgs.BravodexErrorType.Checksum:
+                case BravodexErrorArgs.BravodexErrorType.CorruptData:
                     exceptionToThrow = new CorruptDataException();
                     analyticsEvent = AnalyticsConstants.SystemEvents.BleErrorCorruptDataEvent;
                     break;
 
-                case BravodexErrorArgs.BravodexErrorType.Accel:
+                case BravodexErrorArgs.BravodexErrorType.SaturationAccel:
                     exceptionToThrow = new SaturationAccelException();
                     analyticsEvent = AnalyticsConstants.SystemEvents.SaturationAccelErrorEvent;
                     showErrorMessageToAppUser = FeatureToggle.ShowSaturationDialogs;
                     break;
 
-                case BravodexErrorArgs.BravodexErrorType.Gyro:
+                case BravodexErrorArgs.BravodexErrorType.SaturationGyro:
                     exceptionToThrow = new SaturationGyroException();
                     analyticsEvent = AnalyticsConstants.SystemEvents.SaturationGyroErrorEvent;
                     showErrorMessageToAppUser = FeatureToggle.ShowSaturationDialogs;

@@ -92,7 +92,7 @@ namespace SolsaVel.Core.GarneRio
                     case MeasurementMode.Space:
                     case MeasurementMode.HeightDifference:
                     case MeasurementMode.Thickness:
-                        selectedResult = BravodexSpecificResultTypesEnum.XYZBox;
+                        selectedResult = BravodexSpecificResultTypesEnum.P2P;
                         // Space uses the XYZBox result with the Space result's warnings appended
                         // to it. If the XYZBox result is null, the access below throws and the
                         // catch returns null.
@@ -106,12 +106,12 @@ namespace SolsaVel.Core.GarneRio
                         }
                         break;
                     case MeasurementMode.CableRun:
-                        selectedResult = BravodexSpecificResultTypesEnum.CableRun;
+                        selectedResult = BravodexSpecificResultTypesEnum.Piperun;
                         break;
                     case MeasurementMode.AngleBetweenLines:
                     case MeasurementMode.AngleBetweenSurfaces:
                     case MeasurementMode.DigitalLevel:
-                        selectedResult = BravodexSpecificResultTypesEnum.Angle;
+                        selectedResult = BravodexSpecificResultTypesEnum.Angular;
                         break;
                     case MeasurementMode.HorizontalLevel:
                     case MeasurementMode.HorizontalLevelAndDistance:
@@ -133,7 +133,7 @@ namespace SolsaVel.Core.GarneRio
                         // Drawing modes get a Polygon result only when an area is to be shown.
                         // Otherwise they get null.
                         if (result.DisplayArea())
-                            selectedResult = BravodexSpecificResultTypesEnum.Polygon;
+                            selectedResult = BravodexSpecificResultTypesEnum.PolygonArea;
                         break;
                 }
 
@@ -165,12 +165,12 @@ namespace SolsaVel.Core.GarneRio
                 // The closed-shape tip needs an error of at least 10 percent, so 9.9 adds nothing.
                 // A null result is skipped because the comparison with true is false.
                 if ((result?.IsClosedShape == true) && (result?.ErrorPercentage >= 10) && (MeasurementModeOptionSettings.IsShowStartFinishErrorEnabled(result.Mode.ToMeasurementMode())))
-                    allWarnings.Add(new BravodexWarning { Level = BravodexWarning.WarningLevel.Tip, LevelDetail = 0, WarningType = BravodexWarning.BravodexWarningType.IconAutoIgnore });
+                    allWarnings.Add(new BravodexWarning { Level = BravodexWarning.WarningLevel.Tip, LevelDetail = 0, WarningType = BravodexWarning.BravodexWarningType.VeryLargeError });
 
                 // Checked last so the tracking service sees every other warning, including the
                 // closed-shape tip.
                 if (_measurementTrackingService.RequestSupportTipRequired(allWarnings))
-                    allWarnings.Add(new BravodexWarning { Level = BravodexWarning.WarningLevel.Tip, LevelDetail = 0, WarningType = BravodexWarning.BravodexWarningType.UnableToMeasure });
+                    allWarnings.Add(new BravodexWarning { Level = BravodexWarning.WarningLevel.Tip, LevelDetail = 0, WarningType = BravodexWarning.BravodexWarningType.ReqSupportTip });
 
                 return allWarnings;
             }

@@ -15,7 +15,7 @@ public static class Extensions
     {
         // Projected coordinates are used only outside a transition and with a set, non-axonometric
         // projection. Otherwise raw XYZ is used.
-        return camera.ActiveCamera is not CameraTransition && camera.Projection is not null && camera.Projection != ProjectionModeEnum.Axonometric ? point.ProjXYZ.ToVector3() : point.XYZ.ToVector3();
+        return camera.ActiveCamera is not CameraTransition && camera.Projection is not null && camera.Projection != ProjectionModeEnum.Free3D ? point.ProjXYZ.ToVector3() : point.XYZ.ToVector3();
     }
 
     public static Vector2 ToGroundProjVector2(this BravodexPoint point, Matrix4x4 mat)

@@ -109,44 +109,44 @@ namespace SolsaVel.Core.Helpers
 		/// Trace. Going back through ToMeasurementMode, CableRun becomes Floorplan and Trace
 		/// becomes Trace, so CableRun, MultiPath and Target do not survive a round trip.
 		/// </summary>
-		public static BravodexModes ToBravodexMode(MeasurementMode mode)
+		public static BravodexModes ToBravodexMode(this MeasurementMode mode)
 		{
 			switch (mode)
 			{
 				case MeasurementMode.AngleBetweenLines:
-					return BravodexModes.Angle;
+					return BravodexModes.AngleLines;
 				case MeasurementMode.AngleBetweenSurfaces:
-					return BravodexModes.AngleR;
+					return BravodexModes.AngleSurfaces;
 				case MeasurementMode.Arc:
 					return BravodexModes.Arc;
 				case MeasurementMode.Box:
-					return BravodexModes.Box;
+					return BravodexModes.Volume3D;
 				case MeasurementMode.CableRun:
-					return BravodexModes.CableRun;
+					return BravodexModes.Piperun;
 				case MeasurementMode.Circle:
 					return BravodexModes.Circle;
 				case MeasurementMode.DigitalLevel:
 					return BravodexModes.DigitalLevel;
 				case MeasurementMode.Draw2D:
-					return BravodexModes.Draw2D;
+					return BravodexModes.Area2D;
 				case MeasurementMode.Draw3D:
-					return BravodexModes.Draw3D;
+					return BravodexModes.Points3D;
 				case MeasurementMode.Gradient:
 					return BravodexModes.Gradient;
 				case MeasurementMode.GradientAndDistance:
-					return BravodexModes.GradientExt;
+					return BravodexModes.GradientDist;
 				case MeasurementMode.HeightDifference:
-					return BravodexModes.EleDif;
+					return BravodexModes.HeightDiff;
 				case MeasurementMode.HorizontalLevel:
-					return BravodexModes.Level;
+					return BravodexModes.HLevel;
 				case MeasurementMode.HorizontalLevelAndDistance:
-					return BravodexModes.LevelExt;
+					return BravodexModes.HLevelDist;
 				case MeasurementMode.Layout:
-					return BravodexModes.Snap;
+					return BravodexModes.Layout;
 				case MeasurementMode.Object:
 					return BravodexModes.Object;
 				case MeasurementMode.Rectangle:
-					return BravodexModes.Rectangle;
+					return BravodexModes.Polygon;
 				case MeasurementMode.RiseAndRun:
 					return BravodexModes.RiseRun;
 				case MeasurementMode.Space:
@@ -154,17 +154,17 @@ namespace SolsaVel.Core.Helpers
 				case MeasurementMode.Thickness:
 					return BravodexModes.Thickness;
 				case MeasurementMode.Trace:
-					return BravodexModes.Trace;
+					return BravodexModes.Trajectory3D;
 				case MeasurementMode.VerticalLevel:
-					return BravodexModes.LevelR;
+					return BravodexModes.VLevel;
 				case MeasurementMode.VerticalLevelAndDistance:
-					return BravodexModes.LevelRExt;
+					return BravodexModes.VLevelDist;
 				case MeasurementMode.Floorplan:
-					return BravodexModes.CableRun;
+					return BravodexModes.Piperun;
 				case MeasurementMode.MultiPath:
-					return BravodexModes.Trace;
+					return BravodexModes.Trajectory3D;
 				case MeasurementMode.Target:
-					return BravodexModes.Trace;
+					return BravodexModes.Trajectory3D;
 				// Any mode not listed, including values added to the enum later, silently becomes
 				// Object.
 				default:
@@ -172,43 +172,43 @@ namespace SolsaVel.Core.Helpers
 			}
 		}
 
-		public static MeasurementMode ToMeasurementMode(BravodexModes mode)
+		public static MeasurementMode ToMeasurementMode(this BravodexModes mode)
 		{
 			switch (mode)
 			{
-				case BravodexModes.Angle:
+				case BravodexModes.AngleLines:
 					return MeasurementMode.AngleBetweenLines;
-				case BravodexModes.AngleR:
+				case BravodexModes.AngleSurfaces:
 					return MeasurementMode.AngleBetweenSurfaces;
 				case BravodexModes.Arc:
 					return MeasurementMode.Arc;
-				case BravodexModes.Box:
+				case BravodexModes.Volume3D:
 					return MeasurementMode.Box;
-				case BravodexModes.CableRun:
+				case BravodexModes.Piperun:
 					return MeasurementMode.Floorplan;
 				case BravodexModes.Circle:
 					return MeasurementMode.Circle;
 				case BravodexModes.DigitalLevel:
 					return MeasurementMode.DigitalLevel;
-				case BravodexModes.Draw2D:
+				case BravodexModes.Area2D:
 					return MeasurementMode.Draw2D;
-				case BravodexModes.Draw3D:
+				case BravodexModes.Points3D:
 					return MeasurementMode.Draw3D;
 				case BravodexModes.Gradient:
 					return MeasurementMode.Gradient;
-				case BravodexModes.GradientExt:
+				case BravodexModes.GradientDist:
 					return MeasurementMode.GradientAndDistance;
-				case BravodexModes.EleDif:
+				case BravodexModes.HeightDiff:
 					return MeasurementMode.HeightDifference;
-				case BravodexModes.Level:
+				case BravodexModes.HLevel:
 					return MeasurementMode.HorizontalLevel;
-				case BravodexModes.LevelExt:
+				case BravodexModes.HLevelDist:
 					return MeasurementMode.HorizontalLevelAndDistance;
-				case BravodexModes.Snap:
+				case BravodexModes.Layout:
 					return MeasurementMode.Layout;
 				case BravodexModes.Object:
 					return MeasurementMode.Object;
-				case BravodexModes.Rectangle:
+				case BravodexModes.Polygon:
 					return MeasurementMode.Rectangle;
 				case BravodexModes.RiseRun:
 					return MeasurementMode.RiseAndRun;
@@ -216,11 +216,11 @@ namespace SolsaVel.Core.Helpers
 					return MeasurementMode.Space;
 				case BravodexModes.Thickness:
 					return MeasurementMode.Thickness;
-				case BravodexModes.Trace:
+				case BravodexModes.Trajectory3D:
 					return MeasurementMode.Trace;
-				case BravodexModes.LevelR:
+				case BravodexModes.VLevel:
 					return MeasurementMode.VerticalLevel;
-				case BravodexModes.LevelRExt:
+				case BravodexModes.VLevelDist:
 					return MeasurementMode.VerticalLevelAndDistance;
 				// Library modes without a case here fall back to Object instead of failing.
 				default:

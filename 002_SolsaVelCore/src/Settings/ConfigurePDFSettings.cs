@@ -328,7 +328,7 @@ public static class ConfigurePDFSettings
         {
             // The camera width is the larger of the horizontal and vertical spans in elevation
             // view, so a tall, narrow distance still fits.
-            var orientation = measurement.Result.GetBravodexOrientation(measurement.Result.StartPoint, measurement.Result.FinishPoint, BravodexOrientationView.Elevation);
+            var orientation = measurement.Result.GetBravodexOrientation(measurement.Result.StartPoint, measurement.Result.FinishPoint, BravodexOrientationView.SideView);
             float yDistance = (float)Math.Abs(orientation.Point2.XYZ[1] - orientation.Point1.XYZ[1]); // Height
             float xDistance = (float)Math.Abs(orientation.Point2.XYZ[0] - orientation.Point1.XYZ[0]); // Width
             float max = MathF.Max(yDistance, xDistance);
@@ -366,7 +366,7 @@ public static class ConfigurePDFSettings
         // Under scale-to-fit, and always for PolarHighDefinition results, the scale worked out
         // above is thrown away. Portrait returns 1. Landscape returns the usable height over the
         // width, e.g. A4 landscape: (0.21 - 2 * 0.025) / 0.297 ≈ 0.539.
-        if(ScaleToFit || measurement.Result.ProjectionMode == ProjectionModeEnum.PolarHighDefinition){
+        if(ScaleToFit || measurement.Result.ProjectionMode == ProjectionModeEnum.Free3D){
 
             if(IsLandscape){
                 var width = paperSize.width;                
@@ -392,7 +392,7 @@ public static class ConfigurePDFSettings
 
         if (page is DistancePreviewPage)
         {
-            var orientation = measurement.Result.GetBravodexOrientation(measurement.Result.StartPoint, measurement.Result.FinishPoint, BravodexOrientationView.Elevation);
+            var orientation = measurement.Result.GetBravodexOrientation(measurement.Result.StartPoint, measurement.Result.FinishPoint, BravodexOrientationView.SideView);
             float yDistance = (float)Math.Abs(orientation.Point2.XYZ[1] - orientation.Point1.XYZ[1]); // Height
             float xDistance = (float)Math.Abs(orientation.Point2.XYZ[0] - orientation.Point1.XYZ[0]); // Width
             float max = MathF.Max(yDistance, xDistance);

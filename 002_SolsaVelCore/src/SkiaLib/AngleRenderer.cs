@@ -46,11 +46,11 @@ namespace SolsaVel.Core.SkiaLib
 				switch (Mode)
 				{
 					case MeasurementMode.AngleBetweenLines:
-						_orientationView = BravodexOrientationView.PerpendicularZ;
+						_orientationView = BravodexOrientationView.AngleBetweenLines;
 						break;
 
 					default:
-						_orientationView = BravodexOrientationView.PerpendicularX;
+						_orientationView = BravodexOrientationView.AngleBetweenSurfaces;
 						break;
 				}
 

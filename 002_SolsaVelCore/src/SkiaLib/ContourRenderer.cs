@@ -158,7 +158,7 @@ namespace SolsaVel.Core.SkiaLib
             _decorations?.ForEach(x => x.OnDataUpdated(bounds));
 
             _camera.OnDataSet(Layers?.FirstOrDefault()?.Result, MeasurementMode.MultiPath);
-            _camera.SetProjection(Is3D ? ProjectionModeEnum.Perspective : ProjectionModeEnum.Orthographic, bounds, _savedViewInformation, true);
+            _camera.SetProjection(Is3D ? ProjectionModeEnum.Free3D : ProjectionModeEnum.PlanView, bounds, _savedViewInformation, true);
         }
 
         protected override void DoRender(SKCanvas canvas, float angleInRadians, SKPoint center, float scale)

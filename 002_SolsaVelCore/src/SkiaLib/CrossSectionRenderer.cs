@@ -91,19 +91,19 @@ namespace SolsaVel.Core.SkiaLib
 
             switch (_orientationView)
             {
-                case BravodexOrientationView.Plan:
+                case BravodexOrientationView.PlanView:
                     _hypoText = SkiaLibUtils.GetLengthText(distance);
                     _vertText = SkiaLibUtils.GetLengthText(deltaY);
                     _horiText = SkiaLibUtils.GetLengthText(deltaX);
                     break;
-                case BravodexOrientationView.Front:
+                case BravodexOrientationView.GradientView:
                     _hypoText = SkiaLibUtils.GetLengthText(distance);
                     // The front view swaps the vertical and horizontal labels. Only the profile
                     // view sets the gradient angle text.
                     _vertText = SkiaLibUtils.GetLengthText(deltaX);
                     _horiText = SkiaLibUtils.GetLengthText(deltaY);
                     break;
-                case BravodexOrientationView.Profile:
+                case BravodexOrientationView.SideView:
                     _hypoText = SkiaLibUtils.GetLengthText(distance);
                     _vertText = SkiaLibUtils.GetLengthText(deltaY);
                     _horiText = SkiaLibUtils.GetLengthText(deltaX);

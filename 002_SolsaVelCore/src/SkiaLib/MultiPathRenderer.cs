@@ -212,12 +212,12 @@ namespace SolsaVel.Core.SkiaLib
 
             RenderPlane(canvas);
             RenderAxis(canvas, angleInRadians);
-            if (BackgroundInformation.ShouldRenderBackground && (CreatingBackground || ProjectionMode == BravaFen.ProjectionModeEnum.EndOnView))
+            if (BackgroundInformation.ShouldRenderBackground && (CreatingBackground || ProjectionMode == BravaFen.ProjectionModeEnum.PlanView))
                 RenderBackground(canvas);
 
             if (Layers?.Count > 0)
             {
-                if (ProjectionMode == BravaFen.ProjectionModeEnum.Rise)
+                if (ProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
                 {
                     for (int i = 0; i < Layers.Count; i++)
                         if (LayerIsVisible(i)) RenderRiseAndGroundLines(canvas, Layers[i]);
@@ -481,7 +481,7 @@ namespace SolsaVel.Core.SkiaLib
 
         protected void RenderPlane(SKCanvas canvas)
         {
-            if (ProjectionMode != BravaFen.ProjectionModeEnum.Rise) return;
+            if (ProjectionMode != BravaFen.ProjectionModeEnum.Free3D) return;
             if (Layers == null || Layers.Count == 0 || Layers[0] == null) return;
 
             var data = Layers[0];
@@ -506,7 +506,7 @@ namespace SolsaVel.Core.SkiaLib
         /// </summary>
         protected void RenderAxis(SKCanvas canvas, float angleInRadians)
         {
-            if (ProjectionMode != BravaFen.ProjectionModeEnum.Rise || Theme?.RenderAxis == false) return;
+            if (ProjectionMode != BravaFen.ProjectionModeEnum.Free3D || Theme?.RenderAxis == false) return;
             if (Layers == null || Layers.Count == 0 || Layers[0] == null) return;
 
             var data = Layers[0];
@@ -1286,7 +1286,7 @@ namespace SolsaVel.Core.SkiaLib
             {
                 _crossSectionStart = p1;
                 _crossSectionEnd = p2;
-                _crossSectionString = (ProjectionMode == BravaFen.ProjectionModeEnum.Rise ? p1.XYZ : p1.ProjXYZ).Distance(ProjectionMode == BravaFen.ProjectionModeEnum.Rise ? p2.XYZ : p2.ProjXYZ).GetLengthText(false, false, 0);
+                _crossSectionString = (ProjectionMode == BravaFen.ProjectionModeEnum.Free3D ? p1.XYZ : p1.ProjXYZ).Distance(ProjectionMode == BravaFen.ProjectionModeEnum.Free3D ? p2.XYZ : p2.ProjXYZ).GetLengthText(false, false, 0);
             }
         }
 
@@ -2241,8 +2241,8 @@ namespace SolsaVel.Core.SkiaLib
                                     double pathLength = 0;
                                     for (int i = 1; i < path.m_PointsPause.Count; ++i)
                                     {
-                                        var p1 = ProjectionMode == BravaFen.ProjectionModeEnum.Rise ? path.m_PointsPause[i - 1].XYZ : path.m_PointsPause[i - 1].ProjXYZ;
-                                        var p2 = ProjectionMode == BravaFen.ProjectionModeEnum.Rise ? path.m_PointsPause[i].XYZ : path.m_PointsPause[i].ProjXYZ;
+                                        var p1 = ProjectionMode == BravaFen.ProjectionModeEnum.Free3D ? path.m_PointsPause[i - 1].XYZ : path.m_PointsPause[i - 1].ProjXYZ;
+                                        var p2 = ProjectionMode == BravaFen.ProjectionModeEnum.Free3D ? path.m_PointsPause[i].XYZ : path.m_PointsPause[i].ProjXYZ;
                                         pathLength += p1.Distance(p2);
                                     }
                                     secondLabelStr = string.Format(Localisation.Measurement_Selected_Path_Length_Format, pathLength.GetLengthText(false, false, 0));
@@ -2268,7 +2268,7 @@ namespace SolsaVel.Core.SkiaLib
                                 break;
                             default:
                                 {
-                                    secondLabelStr = string.Format(Localisation.Measurement_Selected_Path_Length_Format, path.GetPathLength(ProjectionMode == BravaFen.ProjectionModeEnum.Rise, false).GetLengthText(false, false, 0));
+                                    secondLabelStr = string.Format(Localisation.Measurement_Selected_Path_Length_Format, path.GetPathLength(ProjectionMode == BravaFen.ProjectionModeEnum.Free3D, false).GetLengthText(false, false, 0));
                                 }
                                 break;
                         }

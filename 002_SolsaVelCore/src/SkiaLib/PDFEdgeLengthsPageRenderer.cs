@@ -249,7 +249,7 @@ namespace SolsaVel.Core.SkiaLib
         /// </summary>
         private float RenderDefinitionsFooter(SKCanvas canvas, float margin, float footerTop)
         {
-            if (ProjectionMode == BravaFen.ProjectionModeEnum.UTM)
+            if (ProjectionMode == BravaFen.ProjectionModeEnum.PlanView)
                 return footerTop - Theme.PDFEdgePageFooterLargeText.TextSize;
 
             Theme.PrimaryColorStrokePaint.StrokeWidth = Theme.PDFEdgePageFooterLargeText.FontMetrics.UnderlineThickness.GetValueOrDefault(2f);

@@ -470,17 +470,17 @@ namespace SolsaVel.Core.SkiaLib
         {
             if (result is null) return null;
 
-            var measKind = BravodexOrientationView.XYZ;
+            var measKind = BravodexOrientationView.PlanView;
             int distMode = Settings.MeasurementModeOptionSettings.MMO_Distance_Projection;
 
             measKind = distMode switch
             {
-                1 => BravodexOrientationView.X_Y,// XY
-                _ => BravodexOrientationView.XYZ,// XYZ
+                1 => BravodexOrientationView.GradientView,// XY
+                _ => BravodexOrientationView.PlanView,// XYZ
             };
 
             BravodexOrientation distanceOrientation = result.GetBravodexOrientation(result, result.StartPoint, result, result.FinishPoint, measKind);
-            BravodexOrientation gradientOrientation = result.GetBravodexOrientation(result, result.StartPoint, result, result.FinishPoint, BravodexOrientationView.X_Y);
+            BravodexOrientation gradientOrientation = result.GetBravodexOrientation(result, result.StartPoint, result, result.FinishPoint, BravodexOrientationView.GradientView);
 
             return GenerateOrientationData(distanceOrientation, gradientOrientation, result);
         }
@@ -490,17 +490,17 @@ namespace SolsaVel.Core.SkiaLib
         /// </summary>
         public static DistanceInformation CalculateDistanceValues(BravodexResult result, int fromLayer, int fromPoint, int toLayer, int toPoint)
         {
-            var measKind = BravodexOrientationView.XYZ;
+            var measKind = BravodexOrientationView.PlanView;
             int distMode = Settings.MeasurementModeOptionSettings.MMO_Distance_Projection;
 
             measKind = distMode switch
             {
-                1 => BravodexOrientationView.X_Y,// XY
-                _ => BravodexOrientationView.XYZ,// XYZ
+                1 => BravodexOrientationView.GradientView,// XY
+                _ => BravodexOrientationView.PlanView,// XYZ
             };
 
             BravodexOrientation distanceOrientation = GenerateOrientation(measKind, result, fromLayer, fromPoint, toLayer, toPoint);
-            BravodexOrientation gradientOrientation = GenerateOrientation(BravodexOrientationView.X_Y, result, fromLayer, fromPoint, toLayer, toPoint);
+            BravodexOrientation gradientOrientation = GenerateOrientation(BravodexOrientationView.GradientView, result, fromLayer, fromPoint, toLayer, toPoint);
 
             return GenerateOrientationData(distanceOrientation, gradientOrientation, result);
         }

@@ -79,9 +79,9 @@ namespace SolsaVel.Core.Tracking
                 // Orientation warnings are left out of these counts. When there are no
                 // consolidated warnings the counts are null, and null > 0 is false, so quality
                 // stays "Good".
-                var errors = result?.ConsolidatedWarnings?.Where(x => x.Level == BravaFen.BravodexWarning.WarningLevel.Error && x.WarningType != BravaFen.BravodexWarning.BravodexWarningType.OrientationWarning).Sum(x => x.Occurrences);
-                var warnings = result?.ConsolidatedWarnings?.Where(x => x.Level == BravaFen.BravodexWarning.WarningLevel.Warning && x.WarningType != BravaFen.BravodexWarning.BravodexWarningType.OrientationWarning).Sum(x => x.Occurrences);
-                var tips = result?.ConsolidatedWarnings?.Where(x => x.Level == BravaFen.BravodexWarning.WarningLevel.Tip && x.WarningType != BravaFen.BravodexWarning.BravodexWarningType.OrientationWarning).Sum(x => x.Occurrences);
+                var errors = result?.ConsolidatedWarnings?.Where(x => x.Level == BravaFen.BravodexWarning.WarningLevel.Error && x.WarningType != BravaFen.BravodexWarning.BravodexWarningType.Gimbal).Sum(x => x.Occurrences);
+                var warnings = result?.ConsolidatedWarnings?.Where(x => x.Level == BravaFen.BravodexWarning.WarningLevel.Warning && x.WarningType != BravaFen.BravodexWarning.BravodexWarningType.Gimbal).Sum(x => x.Occurrences);
+                var tips = result?.ConsolidatedWarnings?.Where(x => x.Level == BravaFen.BravodexWarning.WarningLevel.Tip && x.WarningType != BravaFen.BravodexWarning.BravodexWarningType.Gimbal).Sum(x => x.Occurrences);
                 // Errors are checked last, so they outrank warnings: 2 warnings and 1 error give
                 // "Bad". Tips never change quality.
                 var quality = "Good";
@@ -152,7 +152,7 @@ namespace SolsaVel.Core.Tracking
                 // Orientation warnings are skipped here as well, matching the counts above.
                 foreach (var warning in result?.ConsolidatedWarnings ?? Enumerable.Empty<BravaFen.BravodexWarning>())
                 {
-                    if (warning.WarningType == BravaFen.BravodexWarning.BravodexWarningType.OrientationWarning)
+                    if (warning.WarningType == BravaFen.BravodexWarning.BravodexWarningType.Gimbal)
                         continue;
                     Track(w_eventId,
                         (AnalyticsConstants.Properties.MeasurementTypeProperty, MeasurementTypes.ToFriendlyString(type)),

@@ -22,14 +22,14 @@ namespace SolsaVel.Core.Utilities
             // written.
             if (filtered.Count > 1)
             {
-                foreach (var sw in filtered.Where(x=> x.WarningType == BravodexWarning.BravodexWarningType.NEEDS_SUPPORT))
+                foreach (var sw in filtered.Where(x=> x.WarningType == BravodexWarning.BravodexWarningType.Summary))
                 {
                     // NEEDS_SUPPORT entries are left out of the counts so that they do not count
                     // themselves. For example, 2 errors and 1 tip give the Error part and the Tip
                     // part joined by ", ".
-                    var errorCount = filtered.Count(x => x.Level == BravodexWarning.WarningLevel.Error && x.WarningType!=BravodexWarning.BravodexWarningType.NEEDS_SUPPORT);
-                    var warnCount = filtered.Count(x => x.Level == BravodexWarning.WarningLevel.Warning && x.WarningType != BravodexWarning.BravodexWarningType.NEEDS_SUPPORT);
-                    var tipCount = filtered.Count(x => x.Level == BravodexWarning.WarningLevel.Tip && x.WarningType != BravodexWarning.BravodexWarningType.NEEDS_SUPPORT);
+                    var errorCount = filtered.Count(x => x.Level == BravodexWarning.WarningLevel.Error && x.WarningType!=BravodexWarning.BravodexWarningType.Summary);
+                    var warnCount = filtered.Count(x => x.Level == BravodexWarning.WarningLevel.Warning && x.WarningType != BravodexWarning.BravodexWarningType.Summary);
+                    var tipCount = filtered.Count(x => x.Level == BravodexWarning.WarningLevel.Tip && x.WarningType != BravodexWarning.BravodexWarningType.Summary);
                     var summaryString = String.Empty;
                     if (errorCount > 0)
                     {
@@ -48,7 +48,7 @@ namespace SolsaVel.Core.Utilities
                     sw.SummaryString = summaryString;
                 }
             }
-            return filtered.Any(x=> x.WarningType != BravodexWarning.BravodexWarningType.NEEDS_SUPPORT) ? filtered : null;
+            return filtered.Any(x=> x.WarningType != BravodexWarning.BravodexWarningType.Summary) ? filtered : null;
         }
 
         /// <summary>
@@ -60,20 +60,20 @@ namespace SolsaVel.Core.Utilities
             if (tip.Level != BravodexWarning.WarningLevel.Tip) { return true; }
             if (!CoachSettings.ShowTips) { return false; }
             // While a measurement is in progress, only the change-path-type tip may appear.
-            if (inProgress && tip.WarningType != BravodexWarning.BravodexWarningType.CHANGE_PATH_TYPE) { return false; }
+            if (inProgress && tip.WarningType != BravodexWarning.BravodexWarningType.ChangePathType) { return false; }
             switch (tip.WarningType)
             {
-                case BravodexWarning.BravodexWarningType.USE_SUPPORT:
+                case BravodexWarning.BravodexWarningType.ReqSupportTip:
                     return CoachSettings.ShowTipSupport;
-                case BravodexWarning.BravodexWarningType.TAKE_CARE:
+                case BravodexWarning.BravodexWarningType.SmallErrorTip:
                     return CoachSettings.ShowTipSmallError;
-                case BravodexWarning.BravodexWarningType.SQUARE_UP:
+                case BravodexWarning.BravodexWarningType.SquareUpTip:
                     return CoachSettings.ShowTipSquareUp;
-                case BravodexWarning.BravodexWarningType.ROTATE:
+                case BravodexWarning.BravodexWarningType.RotationTooFast:
                     return CoachSettings.ShowTipRotate;
-                case BravodexWarning.BravodexWarningType.POOR_ACCURACY:
+                case BravodexWarning.BravodexWarningType.VeryLargeError:
                     return CoachSettings.ShowTipVeryLargeError;
-                case BravodexWarning.BravodexWarningType.CHANGE_PATH_TYPE:
+                case BravodexWarning.BravodexWarningType.ChangePathType:
                     return CoachSettings.ShowTipChangePathType;
                 default:
                     return true;
@@ -83,6 +83,6 @@ namespace SolsaVel.Core.Utilities
         /// <summary>
         /// Uses the default inProgress of false, so this ignores the in-progress restriction.
         /// </summary>
-        public static bool HasVisibleTip(List<BravodexWarning> warnings) => warnings.Any(x => x.WarningType != BravodexWarning.BravodexWarningType.NEEDS_SUPPORT && x.Level == BravodexWarning.WarningLevel.Tip && ShowTip(x));
+        public static bool HasVisibleTip(List<BravodexWarning> warnings) => warnings.Any(x => x.WarningType != BravodexWarning.BravodexWarningType.Summary && x.Level == BravodexWarning.WarningLevel.Tip && ShowTip(x));
     }
 }

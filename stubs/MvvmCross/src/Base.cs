@@ -36,6 +36,11 @@ namespace MvvmCross.Base
         protected Task InvokeOnMainThreadAsync(Func<Task> action, bool forceInvoke = false) => action();
     }
 
+    public static class MvxDisposableExtensions
+    {
+        public static void DisposeIfDisposable(this object thing) => (thing as IDisposable)?.Dispose();
+    }
+
     public class MvxValueEventArgs<T> : EventArgs
     {
         public MvxValueEventArgs(T value) => Value = value;

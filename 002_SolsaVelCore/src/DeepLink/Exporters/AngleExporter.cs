@@ -23,7 +23,7 @@ public class AngleExporter : DeepLinkExporter
     {
         // When the result has no angular part, or is not a BravodexAngularResult, angleResult is
         // null and every field falls back to false or 0.
-        var angleResult = measurement.Result.GetBravodexSpecificResult(BravaFen.BravodexSpecificResultTypesEnum.MS_Field_Angular) as BravaFen.BravodexAngularResult;
+        var angleResult = measurement.Result.GetBravodexSpecificResult(BravaFen.BravodexSpecificResultTypesEnum.Angular) as BravaFen.BravodexAngularResult;
         result.Add("AngleHasSeparateSurfaces", angleResult?.FlagSeparateSurface ?? false);
         // Angles are rounded to two decimals, so 12.3456 is exported as 12.35.
         result.Add("AngleBetweenSurfaces", Math.Round(angleResult?.AngleSurface ?? 0, 2));

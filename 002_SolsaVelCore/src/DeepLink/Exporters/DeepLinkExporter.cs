@@ -47,7 +47,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
             {
                 // Distance5DOfError is left out of this list but still sets FlagWarnings above.
                 // Codes are the enum's int values, sent as a JSON string rather than an array.
-                result.Add("Warnings", JsonConvert.SerializeObject(measurement.ConsolidatedWarnings.Where(x => x.WarningType != BravodexWarning.BravodexWarningType.Distance5DOfError).Select(x => (int)x.WarningType).ToList()));
+                result.Add("Warnings", JsonConvert.SerializeObject(measurement.ConsolidatedWarnings.Where(x => x.WarningType != BravodexWarning.BravodexWarningType.Summary).Select(x => (int)x.WarningType).ToList()));
             }
 
             return result;
@@ -75,7 +75,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
             {
                 ProjectionModeEnum.PlanView => "PlanView",
                 ProjectionModeEnum.BestFitPlane => "BestFitPlane",
-                ProjectionModeEnum.Full3D => "Full3D",
+                ProjectionModeEnum.Free3D => "Full3D",
                 _ => "Unknown"
             };
         #endregion

@@ -120,7 +120,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
                 return null;
             }
 
-            var useFullXYZ = result.ProjectionMode == ProjectionModeEnum.Full3D;
+            var useFullXYZ = result.ProjectionMode == ProjectionModeEnum.Free3D;
             var points = new List<double[]>();
             var pausePointIndexes = new List<int>();
             var pointCounter = 0;

@@ -30,8 +30,8 @@ namespace SolsaVel.Core.DeepLink.Exporters
         {
             // Either result may be missing. The 'as' casts then give null, and the matching values
             // below are written as 0.
-            BravodexGradientResult gradientResult = measurement.Result.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.GradientResult) as BravodexGradientResult;
-            BravodexPerpendicularResult perpendicularResult = measurement.Result.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.PerpendicularResult) as BravodexPerpendicularResult;
+            BravodexGradientResult gradientResult = measurement.Result.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.Gradient) as BravodexGradientResult;
+            BravodexPerpendicularResult perpendicularResult = measurement.Result.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.Perpendicular) as BravodexPerpendicularResult;
 
             // Gradient is rounded to 2 decimals and lengths to 4, using Math.Round's default
             // to-even rounding, so 0.125 becomes 0.12.

@@ -48,13 +48,13 @@ namespace SolsaVel.Core.Exporters.CAD
                         // Cross projection is switched to Off only while the drawing is generated,
                         // then set back to Cross. Any other mode is left as it is.
                         var originalProjectionMode = measurement.Result.ProjectionMode;
-                        if (originalProjectionMode == BravaFen.ProjectionModeEnum.Cross)
-                            measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Off;
+                        if (originalProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
+                            measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.PlanView;
 
                         outputFile = GenerateCAD(measurement, false, fileName);
 
-                        if (originalProjectionMode == BravaFen.ProjectionModeEnum.Cross)
-                            measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Cross;
+                        if (originalProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
+                            measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Free3D;
                     }
                     catch (DxfException dx)
                     {

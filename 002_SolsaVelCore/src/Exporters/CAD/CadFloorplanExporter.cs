@@ -47,11 +47,11 @@ namespace SolsaVel.Core.Exporters.CAD
         public override async Task<ExportResult> ExportAsync(ExportSettings settings)
         {
             var measurement = settings.Measurement;
-            var floorplan = settings.FloorPlan?.Plan;
+            var floorplan = settings.FloorPlan?.FloorPlan;
             // Unlike the other exporters, there is no point-count check here; a floor plan is
             // required instead.
             if (floorplan == null)
-                throw new ArgumentNullException(nameof(settings.FloorPlan.Plan));
+                throw new ArgumentNullException(nameof(settings.FloorPlan.FloorPlan));
 
             var format = settings.Format;
             var measurementName = settings.MeasurementName;

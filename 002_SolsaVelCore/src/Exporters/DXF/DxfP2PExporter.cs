@@ -54,16 +54,16 @@ namespace SolsaVel.Core.Exporters.DXF
                     // left untouched.
                     var oldProjectionMode = measurement.Result.ProjectionMode;
 
-                    if (oldProjectionMode == BravaFen.ProjectionModeEnum.SourcePoints)
+                    if (oldProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
                     {
-                        measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.None;
+                        measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.PlanView;
                     }
 
                     outputFile = GenerateDXF(measurement, !Is2D, file);
 
-                    if (oldProjectionMode == BravaFen.ProjectionModeEnum.SourcePoints)
+                    if (oldProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
                     {
-                        measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.SourcePoints;
+                        measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Free3D;
                     }
                 }
                 catch (Exception ex)

@@ -92,7 +92,7 @@ public class MeasurementResultLayer : MvxNotifyPropertyChanged
                 isTarget)
             {
                 Logger.Singleton.Info(nameof(MeasurementResult), $"Auto Complete is enabled - completing Measurement.");
-                Result.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.Default));
+                Result.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.Auto));
                 warningsModified = true;
             }
 
@@ -148,7 +148,7 @@ public class MeasurementResultLayer : MvxNotifyPropertyChanged
             {
                 Logger.Singleton.Warn(nameof(MeasurementResult), $"Legacy Error - BravodexMergePointsTool found, replacing with JoinSF Complete Tool.");
                 Result?.RemoveToolsOfType(typeof(BravodexMergePointsTool));
-                Result?.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.ConnectStartEndLine));
+                Result?.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.JoinSF));
                 warningsModified = true;
             }
 

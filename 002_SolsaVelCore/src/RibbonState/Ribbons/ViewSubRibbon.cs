@@ -27,7 +27,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
 
         private IRibbonView ViewModel => _viewModel.TryGetTarget(out var viewModel) ? viewModel : null;
         protected MeasurementMode Mode => (MeasurementMode)(ViewModel?.Mode ?? MeasurementMode.Undefined);
-        private ProjectionModeEnum ProjectionMode => ViewModel?.ProjectionMode ?? ProjectionModeEnum.Plan;
+        private ProjectionModeEnum ProjectionMode => ViewModel?.ProjectionMode ?? ProjectionModeEnum.PlanView;
         private MeasurementToggleOption CurrentArcCircleMode => ViewModel?.CurrentArcCircleMode ?? MeasurementToggleOption.Arc;
         private MeasurementToggleOption CurrentAnglesLinesMode => ViewModel?.CurrentAnglesLinesMode ?? MeasurementToggleOption.AnglesLines;
 
@@ -66,11 +66,11 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 // shows as selected only while neither surface nor contours are on, so a
                 // projection and an overlay are never highlighted together.
                 items.Add(new RibbonItem(RibbonTypeEnum.View_Plan, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => ProjectionMode == ProjectionModeEnum.Plan && !IsShowingVolume && !IsShowingContours));
+                    isSelected: () => ProjectionMode == ProjectionModeEnum.PlanView && !IsShowingVolume && !IsShowingContours));
                 items.Add(new RibbonItem(RibbonTypeEnum.View_Fit, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => ProjectionMode == ProjectionModeEnum.Fit && !IsShowingVolume && !IsShowingContours));
+                    isSelected: () => ProjectionMode == ProjectionModeEnum.BestFitPlane && !IsShowingVolume && !IsShowingContours));
                 items.Add(new RibbonItem(RibbonTypeEnum.View_3D, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => ProjectionMode == ProjectionModeEnum.Iso && !IsShowingVolume && !IsShowingContours));
+                    isSelected: () => ProjectionMode == ProjectionModeEnum.Free3D && !IsShowingVolume && !IsShowingContours));
 
                 // Whether the item appears is decided only at build time. The enabled lambda
                 // re-reads the same flag, so a later change greys the item out until the ribbon is
@@ -186,10 +186,10 @@ namespace SolsaVel.Core.RibbonState.Ribbons
             // Any other item type falls back to Plan.
             var toggleRequest = item.Item switch
             {
-                RibbonTypeEnum.View_Plan => ProjectionModeEnum.Plan,
-                RibbonTypeEnum.View_Fit => ProjectionModeEnum.Fit,
-                RibbonTypeEnum.View_3D => ProjectionModeEnum.Iso,
-                _ => ProjectionModeEnum.Plan
+                RibbonTypeEnum.View_Plan => ProjectionModeEnum.PlanView,
+                RibbonTypeEnum.View_Fit => ProjectionModeEnum.BestFitPlane,
+                RibbonTypeEnum.View_3D => ProjectionModeEnum.Free3D,
+                _ => ProjectionModeEnum.PlanView
             };
 
             ViewModel?.ToggleViewProjection(toggleRequest);

@@ -156,11 +156,11 @@ namespace SolsaVel.Core.RibbonState.Services
                 // Without the dialog the mode is always JoinStartFinish, whatever lastLeg holds.
                 // With it, lastLeg picks LastLeg over MiddleLeg.
                 if (!askUser)
-                    AddCompleteTool(layer, BravodexCompleteTool.CompleteModeEnum.JoinStartFinish);
+                    AddCompleteTool(layer, BravodexCompleteTool.CompleteModeEnum.JoinSF);
                 else if (lastLeg)
                     AddCompleteTool(layer, BravodexCompleteTool.CompleteModeEnum.LastLeg);
                 else
-                    AddCompleteTool(layer, BravodexCompleteTool.CompleteModeEnum.MiddleLeg);
+                    AddCompleteTool(layer, BravodexCompleteTool.CompleteModeEnum.JoinSF);
 
                 OnRebuildSkiaResult?.Invoke(this, true);
 

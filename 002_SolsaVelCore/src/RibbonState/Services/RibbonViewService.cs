@@ -41,7 +41,7 @@ public class RibbonViewService : IRibbonViewService
 
         // Switching into or out of XZ always requires a reset, and so does forceReset. A switch
         // between two views that are both not XZ keeps the current state.
-        var resetRequired = (toView == ProjectionModeEnum.XZ || fromView == ProjectionModeEnum.XZ)
+        var resetRequired = (toView == ProjectionModeEnum.BestFitPlane || fromView == ProjectionModeEnum.BestFitPlane)
                             || forceReset;
 
         _analyticsService.Track(AnalyticsConstants.UserEvents.ChangedMeasurementViewEvent,

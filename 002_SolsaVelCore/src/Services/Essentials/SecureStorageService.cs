@@ -49,11 +49,11 @@ namespace SolsaVel.Core.Services.Essentials
         private bool _setupComplete = false;
 
         /// <summary>
-        /// Reflects only the platform handler, so a null handler reads as NotSupported.
+        /// Reflects only the platform handler, so a null handler reads as Fallback.
         /// </summary>
         public SecureStorageSupport CurrentSupport => SecureStorageHandler?.IsActive == true
-            ? SecureStorageSupport.Supported
-            : SecureStorageSupport.NotSupported;
+            ? SecureStorageSupport.Secure
+            : SecureStorageSupport.Fallback;
 
         public async Task SetupLastChance()
         {

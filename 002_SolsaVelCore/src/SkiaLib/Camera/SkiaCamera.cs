@@ -109,9 +109,9 @@ public class SkiaCamera : IDisposable
         {
             _ when IsBackgroundEdit => _cameraBackgroundEdit,
             _ when IsAnimating && !ignoreAnimation => _cameraTransition,
-            ProjectionModeEnum.PLAN => _cameraPlan,
-            ProjectionModeEnum.BESTFIT => _cameraFit,
-            ProjectionModeEnum.ISOMETRIC => _camera3D,
+            ProjectionModeEnum.PlanView => _cameraPlan,
+            ProjectionModeEnum.BestFitPlane => _cameraFit,
+            ProjectionModeEnum.Free3D => _camera3D,
             _ => _cameraPlan
         };
 
@@ -120,7 +120,7 @@ public class SkiaCamera : IDisposable
         projection switch
         {
             _ when IsAnimating && !ignoreAnimation => _modelTransition,
-            ProjectionModeEnum.ISOMETRIC => _model3D,
+            ProjectionModeEnum.Free3D => _model3D,
             _ => _modelDefault
         };
 
@@ -214,7 +214,7 @@ public class SkiaCamera : IDisposable
     }
 
     public void SetProjection(
-        ProjectionModeEnum projectionMode = ProjectionModeEnum.PLAN, 
+        ProjectionModeEnum projectionMode = ProjectionModeEnum.PlanView, 
         BoxF bounds = default,
         ViewInformation? viewInformation = null, 
         bool animate = true)
@@ -307,16 +307,16 @@ public class SkiaCamera : IDisposable
 
         // Rotations are negated, matching the negation of CurrentRotation in GetViewInformation.
         _cameraBackgroundEdit.Reset(bounds, viewState != null
-            ? -viewState.GetDefaultRotation(ProjectionModeEnum.PLAN)
+            ? -viewState.GetDefaultRotation(ProjectionModeEnum.PlanView)
             : 0);
         _cameraPlan.Reset(bounds, viewState != null
-            ? -viewState.GetDefaultRotation(ProjectionModeEnum.PLAN)
+            ? -viewState.GetDefaultRotation(ProjectionModeEnum.PlanView)
             : 0);
         _cameraFit.Reset(bounds, viewState != null
-            ? -viewState.GetDefaultRotation(ProjectionModeEnum.BESTFIT)
+            ? -viewState.GetDefaultRotation(ProjectionModeEnum.BestFitPlane)
             : 0);
         _camera3D.Reset(bounds, viewState != null
-            ? -viewState.GetDefaultRotation(ProjectionModeEnum.ISOMETRIC)
+            ? -viewState.GetDefaultRotation(ProjectionModeEnum.Free3D)
             : 0);
     }
 

@@ -60,12 +60,12 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
             {
                 // Saved entries are keyed by the door's start point, not by Id; a door without
                 // XY_0 is stored under the default point value.
-                data?.DoorOrientations?.Add((wall.XY_0 ?? default, orientation));
+                data?.DoorOrientations?.Add((wall.StartXy ?? default, orientation));
             }
 
             if (_doorTypes.TryGetValue(wall.Id, out var type))
             {
-                data?.WallTypes?.Add((wall.XY_0 ?? default, type));
+                data?.WallTypes?.Add((wall.StartXy ?? default, type));
             }
         }
     }
@@ -94,7 +94,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
             return type;
         }
 
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return null;
         }
@@ -200,7 +200,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
     private void RenderOpenDoor(SKCanvas canvas, Door door, Room? room, bool dim)
     {
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return;
         }
@@ -258,7 +258,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
     private void RenderSingleDoor(SKCanvas canvas, Door door, Room? room, bool dim)
     {
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return;
         }
@@ -286,7 +286,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
     private void RenderDoubleDoor(SKCanvas canvas, Door door, Room? room, bool dim)
     {
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return;
         }
@@ -315,7 +315,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
     private void RenderTwoThirdDoor(SKCanvas canvas, Door door, Room? room, bool dim)
     {
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return;
         }
@@ -343,7 +343,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
     private void RenderFrenchDoor(SKCanvas canvas, Door door, Room? room, bool dim)
     {
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return;
         }
@@ -385,7 +385,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
     private void RenderPatioDoor(SKCanvas canvas, Door door, Room? room, bool dim)
     {
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return;
         }
@@ -458,7 +458,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
     private void RenderBifoldDoor(SKCanvas canvas, Door door, Room? room, bool dim)
     {
-        if (door.XY_0 == null)
+        if (door.StartXy == null)
         {
             return;
         }

@@ -43,11 +43,11 @@ public static class FloorDetailExtensions
     )
     {
         // A wall without a start is never in range.
-        if (!wall.XY_0.HasValue) return false;
+        if (!wall.StartXy.HasValue) return false;
 
         // anything over .25 inches away from the selection point is not worth the rendering
         double sqInchDist = System.Math.Pow(.25, 2);
-        Vector2 originVector = point - wall.XY_0.Value;
+        Vector2 originVector = point - wall.StartXy.Value;
 
         // Comparing squared lengths avoids a square root: .25 squared is 0.0625, so a point 0.2
         // away (0.04) is in range and one 0.3 away (0.09) is not.
@@ -57,12 +57,12 @@ public static class FloorDetailExtensions
     public static float OpeningLength
     (
         this Door door
-    ) => (door.OpeningXY_1 - door.OpeningXY_0).Length();
+    ) => (door.OpeningEndPoint - door.OpeningStartPoint).Length();
 
     /// <summary>
     /// A missing start is taken as the origin, so an XY_1 of (3,4) gives a length of 5.
     /// </summary>
-    public static float Length(this Wall wall) => (wall.XY_1 - (wall.XY_0 ?? new Vector2())).Length();
+    public static float Length(this Wall wall) => (wall.EndXy - (wall.StartXy ?? new Vector2())).Length();
 }
 
 public abstract class FloorDetailRenderer : IFloorDetailRenderer
@@ -100,32 +100,32 @@ public abstract class FloorDetailRenderer : IFloorDetailRenderer
     }
 
     protected Vector2 GetStart(Door door, bool flip = false) => flip
-        ? door.OpeningXY_1.ToProjVector2(Camera)
-        : door.OpeningXY_0.ToProjVector2(Camera);
+        ? door.OpeningEndPoint.ToProjVector2(Camera)
+        : door.OpeningStartPoint.ToProjVector2(Camera);
 
     /// <summary>
     /// The flip test is inverted from GetStart, so for one flip value the two always return
     /// opposite ends.
     /// </summary>
     protected Vector2 GetEnd(Door door, bool flip = false) => !flip
-        ? door.OpeningXY_1.ToProjVector2(Camera)
-        : door.OpeningXY_0.ToProjVector2(Camera);
+        ? door.OpeningEndPoint.ToProjVector2(Camera)
+        : door.OpeningStartPoint.ToProjVector2(Camera);
 
     protected Vector2 GetStart(Window window, bool flip = false) => flip
-        ? window.OpeningXY_1.ToProjVector2(Camera)
-        : window.OpeningXY_0.ToProjVector2(Camera);
+        ? window.OpeningEndPoint.ToProjVector2(Camera)
+        : window.OpeningStartPoint.ToProjVector2(Camera);
 
     protected Vector2 GetEnd(Window window, bool flip = false) => !flip
-        ? window.OpeningXY_1.ToProjVector2(Camera)
-        : window.OpeningXY_0.ToProjVector2(Camera);
+        ? window.OpeningEndPoint.ToProjVector2(Camera)
+        : window.OpeningStartPoint.ToProjVector2(Camera);
 
     protected Vector2 GetStart(StairOpening stairs, bool flip = false) => flip
-        ? stairs.OpeningXY_1.ToProjVector2(Camera)
-        : stairs.OpeningXY_0.ToProjVector2(Camera);
+        ? stairs.OpeningEndPoint.ToProjVector2(Camera)
+        : stairs.OpeningStartPoint.ToProjVector2(Camera);
 
     protected Vector2 GetEnd(StairOpening stairs, bool flip = false) => !flip
-        ? stairs.OpeningXY_1.ToProjVector2(Camera)
-        : stairs.OpeningXY_0.ToProjVector2(Camera);
+        ? stairs.OpeningEndPoint.ToProjVector2(Camera)
+        : stairs.OpeningStartPoint.ToProjVector2(Camera);
 
     protected void RenderMitres
     (

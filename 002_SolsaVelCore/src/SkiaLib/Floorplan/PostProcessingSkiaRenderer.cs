@@ -145,7 +145,7 @@ namespace SolsaVel.Core.SkiaLib.Floorplan
                 // Captured before the plan is replaced and restored after the camera reset, so the
                 // subclass state in the bundle survives a plan update.
                 var bundle = SaveToBundle();
-                Plan = e.Plan;
+                Plan = e.FloorPlan;
 
                 // The door is chosen only once; later updates keep it even if the anchor moves. It
                 // stays null while there is no plan.
@@ -359,11 +359,11 @@ namespace SolsaVel.Core.SkiaLib.Floorplan
                         foreach (var Wall in room?.Walls ?? new List<Wall>())
                         {
                             // A wall without a start point cannot be projected, so it is skipped.
-                            if (Wall?.XY_0 == null)
+                            if (Wall?.StartXy == null)
                                 continue;
                             
-                            var p0 = Wall.XY_0.Value.ToProjVector2(Camera);
-                            var p1 = Wall.XY_1.ToProjVector2(Camera);
+                            var p0 = Wall.StartXy.Value.ToProjVector2(Camera);
+                            var p1 = Wall.EndXy.ToProjVector2(Camera);
                             var dist = canvasPoint.ToVector2().DistanceToLine(p0, p1);
                     
                             if (dist < closestDistance)

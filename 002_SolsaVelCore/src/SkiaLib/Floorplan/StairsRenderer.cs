@@ -46,11 +46,11 @@ public class StairsRenderer : FloorDetailRenderer, IStairsRenderer
 		{
 			if (_stairOrientations.TryGetValue(stairOpening.Id, out StairsOrientation orientation))
 			{
-				data?.StairOrientations?.Add((stairOpening.XY_0 ?? Vector2.Zero, orientation));
+				data?.StairOrientations?.Add((stairOpening.StartXy ?? Vector2.Zero, orientation));
 			}
 			if (_stairTypes.TryGetValue(stairOpening.Id, out FloorPlanFeatureType type))
 			{
-				data?.WallTypes?.Add((stairOpening.XY_0 ?? Vector2.Zero, type));
+				data?.WallTypes?.Add((stairOpening.StartXy ?? Vector2.Zero, type));
 			}
 		}
 	}
@@ -112,7 +112,7 @@ public class StairsRenderer : FloorDetailRenderer, IStairsRenderer
 
 	private void RenderStaircase(SKCanvas canvas, StairOpening stairs, Room room, bool dim)
 	{
-		if (stairs.XY_0 is null)
+		if (stairs.StartXy is null)
 			return;
 
 		// The two Down orientations reverse the arrow.

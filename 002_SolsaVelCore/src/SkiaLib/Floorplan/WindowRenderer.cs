@@ -48,10 +48,10 @@ public class WindowRenderer : FloorDetailRenderer, IWindowRenderer
             // Saved entries are keyed by the window's first point, not its Id, and a missing point
             // is stored as the origin. Only windows with an explicit setting are written.
             if (_windowOrientations.TryGetValue(window.Id, out var windowOrientation))
-                data?.WindowOrientations?.Add((window.XY_0 ?? Vector2.Zero, windowOrientation));
+                data?.WindowOrientations?.Add((window.StartXy ?? Vector2.Zero, windowOrientation));
 
             if (_windowTypes.TryGetValue(window.Id, out var windowType))
-                data?.WallTypes?.Add((window.XY_0 ?? Vector2.Zero, windowType));
+                data?.WallTypes?.Add((window.StartXy ?? Vector2.Zero, windowType));
         }
     }
 
@@ -111,7 +111,7 @@ public class WindowRenderer : FloorDetailRenderer, IWindowRenderer
 
     private void RenderDoubleWindow(SKCanvas canvas, Window window, Room? room, bool dim)
     {
-        if (!window.XY_0.HasValue)
+        if (!window.StartXy.HasValue)
             return;
 
         var outsideTransform = GetStart(window, false);

@@ -89,7 +89,7 @@ namespace SolsaVel.Core.SkiaLib.WarningExamples
 
             BoxF bounds = Layers?.FirstOrDefault()?.Points?.GetBounds() ?? BoxF.Empty;
             _camera?.OnDataSet(Layers?.FirstOrDefault()?.Result, MeasurementMode.MultiPath);
-            _camera?.SetProjection(ProjectionModeEnum.PERSPECTIVE, bounds);
+            _camera?.SetProjection(ProjectionModeEnum.Free3D, bounds);
         }
 
         protected override void OnCycleElapsed()

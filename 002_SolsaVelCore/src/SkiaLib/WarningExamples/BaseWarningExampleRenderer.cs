@@ -82,7 +82,7 @@ namespace SolsaVel.Core.SkiaLib.WarningExamples
 
             BoxF bounds = Layers.GetBounds();
             _camera?.OnDataSet(Layers?.FirstOrDefault()?.Result, MeasurementMode.MultiPath);
-            _camera?.SetProjection(ProjectionModeEnum.PERSPECTIVE, bounds);
+            _camera?.SetProjection(ProjectionModeEnum.Free3D, bounds);
         }
 
         public void StartCycling()

@@ -255,7 +255,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                         Localisation.Bravodex_Device_Details_Turn_On_Method_Failed_Dialog_Body
                     );
                 }
-            }, finallyAction: (succeeded) => IsBusy = false);
+            }, continueWith: (succeeded) => IsBusy = false);
 
             // Get the double tap level the device is set to, and make sure it is 'Result'
             var doubleTapLevel = await _bluetoothFirmwareStatusService.GetCurrentDoubleTapLevelAsync(_cancellationTokenSource.Token);

@@ -625,7 +625,7 @@ public class FirmwareUpdateViewModel : BaseViewModel<BravodexModule>
     {
         _cancellationSource = new CancellationTokenSource();
         
-        double battery = await _bluetoothBatteryService.GetCurrentBatteryLevelAsync(_cancellationSource.Token);
+        double battery = (await _bluetoothBatteryService.GetCurrentBatteryLevelAsync(_cancellationSource.Token))?.Voltage ?? 0;
         Logger.Singleton.Info(nameof(FirmwareUpdateViewModel), $"Current Module battery level is {battery}");
         
         // Ensure there's external power

@@ -124,7 +124,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
             // the OnConnected and OnError events, not through the returned result.
             Task.Run(async () =>
             {
-                var result = await _bluetoothService.Connect(new BLEConnectionSettings()
+                await _bluetoothService.Connect(new BLEConnectionSettings()
                 {
                     RestartScan = true,
                     RetryOnBLEStateChange = true,

@@ -201,7 +201,7 @@ namespace SolsaVel.Core.ViewModels.Export
                 _poiSides.Add(i, _pdfExporter.GeneratePdfPoiStrings(measurement));
                 // Saved so that the original projection can be restored on close or export.
                 Parameter[i].OriginalProjection = measurement.Result.ProjectionMode;
-                Parameter[i].Measurement.Result.ProjectionMode = ProjectionModeEnum.Planimetric;
+                Parameter[i].Measurement.Result.ProjectionMode = ProjectionModeEnum.PlanView;
                 Parameter[i].Measurement.SpecificResult = _resultHandler.GetSpecificResult(Parameter[i].Measurement.Result, Parameter[i].Measurement.Mode);
                 
                 var pages = _pdfExporter.GeneratePages(Parameter[i]?.Measurement, ConfigurePDFSettings.ShowBackgroundImage && Parameter[i]?.Background?.Data != null, _poiSides[i]?.Count > 0);

@@ -208,7 +208,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 case SolsaVel.Core.Services.Models.Coach.FeedbackAction.Try3d:
                     // Switches to perspective only while the volume view is not showing. Actions
                     // not listed here are ignored.
-                    if (!IsShowingVolume) SetProjectionMode(ProjectionModeEnum.Perspective);
+                    if (!IsShowingVolume) SetProjectionMode(ProjectionModeEnum.Free3D);
                     break;
 
                 case SolsaVel.Core.Services.Models.Coach.FeedbackAction.SettingOutSlope:

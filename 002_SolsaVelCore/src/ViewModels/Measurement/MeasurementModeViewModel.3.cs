@@ -371,7 +371,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             SetupSkiaRenderer();
             BuildSkiaScene();
             Renderer.OnDrawingDataChanged(CurrentDrawingData);
-            _skiaMeasurementController.SetProjectionMode(ProjectionModeEnum.XY);
+            _skiaMeasurementController.SetProjectionMode(ProjectionModeEnum.PlanView);
             Reset();
 
             RefreshRibbonItems();
@@ -524,7 +524,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
         protected override void SetProjectionMode(ProjectionModeEnum mode)
         {
             // No need for a material to track if they're in flat mode
-            if (mode == ProjectionModeEnum.plane) _coachService.MarkFeatureAccessed(FeedbackType.Try3d);
+            if (mode == ProjectionModeEnum.Free3D) _coachService.MarkFeatureAccessed(FeedbackType.Try3d);
 
             // The base mode switch runs before the rebuild, so the rebuild sees the new
             // projection.

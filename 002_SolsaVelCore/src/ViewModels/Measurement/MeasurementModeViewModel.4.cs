@@ -130,7 +130,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
                    (CanChangeView || FloorPlanRenderer is {} || TargetRenderer is {}) &&
                    !IsShowingVolume && // We are not in Volume mode
                                        // We are not in a slope or roughness mode or we are in contours but not in 3D
-                   (!(IsShowingContours || ProjectionMode == ProjectionModeEnum.Profile) || (IsShowingContours && !ContoursIn3D));
+                   (!(IsShowingContours || ProjectionMode == ProjectionModeEnum.BestFitPlane) || (IsShowingContours && !ContoursIn3D));
         }
     }
 

@@ -112,7 +112,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
         /// Background editing needs the plain projection. Contours block it only when they are
         /// drawn in 3D.
         /// </summary>
-        public bool CanEditBackground => CurrentSkiaResult != null && !IsShowingVolume && (!IsShowingContours || !ContoursIn3D) && BravodexModesHelper.IsLayerAndPathsMode(Mode) && ProjectionMode == ProjectionModeEnum.None;
+        public bool CanEditBackground => CurrentSkiaResult != null && !IsShowingVolume && (!IsShowingContours || !ContoursIn3D) && BravodexModesHelper.IsLayerAndPathsMode(Mode) && ProjectionMode == ProjectionModeEnum.PlanView;
 
         public bool CanChangeView => Mode != MeasurementMode.Floorplan &&  Mode != MeasurementMode.Target && CurrentSkiaResult != null;
 
@@ -244,13 +244,13 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 {
                     switch (ProjectionMode)
                     {
-                        case ProjectionModeEnum.None:
+                        case ProjectionModeEnum.PlanView:
                             ToolbarViewRibbonType = RibbonTypeEnum.View_Plan;
                             break;
-                        case ProjectionModeEnum.Grid:
+                        case ProjectionModeEnum.BestFitPlane:
                             ToolbarViewRibbonType = RibbonTypeEnum.View_Fit;
                             break;
-                        case ProjectionModeEnum.Dimensionalize:
+                        case ProjectionModeEnum.Free3D:
                             ToolbarViewRibbonType = RibbonTypeEnum.View_3D;
                             break;
                         default:

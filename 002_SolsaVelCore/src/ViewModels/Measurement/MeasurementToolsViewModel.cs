@@ -508,7 +508,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     else
                     {
                         Logger.Singleton.Info("MeasurementModeViewModel", $"Adding Complete Tool (Join SF) to layer {Layer.Name}");
-                        Layer?.Result?.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.JoinStartFinish));
+                        Layer?.Result?.AddTool(new BravodexCompleteTool(BravodexCompleteTool.CompleteModeEnum.JoinSF));
                         Logger.Singleton.Info("MeasurementModeViewModel", $"Added Complete Tool (Join SF) to layer {Layer.Name}");
                     }
                 }

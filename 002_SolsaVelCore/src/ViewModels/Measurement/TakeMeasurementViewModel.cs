@@ -1558,9 +1558,9 @@ namespace SolsaVel.Core.ViewModels.Measurement
             {
                 ToolbarViewRibbonType = ProjectionMode switch
                 {
-                    ProjectionModeEnum.Plan3D => RibbonTypeEnum.View_Plan,
-                    ProjectionModeEnum.Fit3D => RibbonTypeEnum.View_Fit,
-                    ProjectionModeEnum.Projected3D => RibbonTypeEnum.View_3D,
+                    ProjectionModeEnum.PlanView => RibbonTypeEnum.View_Plan,
+                    ProjectionModeEnum.BestFitPlane => RibbonTypeEnum.View_Fit,
+                    ProjectionModeEnum.Free3D => RibbonTypeEnum.View_3D,
                     _ => RibbonTypeEnum.None
                 };
             }

@@ -440,7 +440,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     }
                     
                     // The link is closed before the account call.
-                    await _bluetoothService.Disconnect();
+                    await _bluetoothService.Cancel();
                     
                     // A new random pincode is generated for each registration attempt.
                     var result = await _deviceController.RegisterModule(_currentDevice.Id, serialNumber, _encryptionService.GenerateRandomPincode(),  _currentDevice.Name,_cancellationTokenSource.Token);

@@ -983,7 +983,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             // example, an error Speed plus an info Impact gives Bad with the speed text, and an
             // info Impact alone gives Ok with the impact text.
             var errorWarnings = _lastWarnings?.Where(x => x.Level == BravodexWarning.WarningLevel.Error).ToList();
-            var infoWarnings = _lastWarnings?.Where(x => x.Level == BravodexWarning.WarningLevel.Info).ToList();
+            var infoWarnings = _lastWarnings?.Where(x => x.Level == BravodexWarning.WarningLevel.Warning).ToList();
 
             var type = true;
 
@@ -999,26 +999,26 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 {
                     switch (warning.WarningType)
                     {
-                        case BravodexWarning.BravodexWarningType.Timing:
+                        case BravodexWarning.BravodexWarningType.Time:
                             time = true;
                             break;
 
-                        case BravodexWarning.BravodexWarningType.Impact:
+                        case BravodexWarning.BravodexWarningType.CrashImpact:
                             impact = true;
                             break;
 
-                        case BravodexWarning.BravodexWarningType.DitheringSpeed:
-                        case BravodexWarning.BravodexWarningType.DitheringAccuical:
+                        case BravodexWarning.BravodexWarningType.DitheringHorizontal:
+                        case BravodexWarning.BravodexWarningType.DitheringOther:
                             dithering = true;
                             break;
 
-                        case BravodexWarning.BravodexWarningType.PathSpeed:
+                        case BravodexWarning.BravodexWarningType.LowSpeed:
                             speed = true;
                             break;
 
-                        case BravodexWarning.BravodexWarningType.PointRotation:
-                        case BravodexWarning.BravodexWarningType.PathRotationEmpty:
-                        case BravodexWarning.BravodexWarningType.PathRotationMixed:
+                        case BravodexWarning.BravodexWarningType.RotationTooFast:
+                        case BravodexWarning.BravodexWarningType.UnexpectedRotation:
+                        case BravodexWarning.BravodexWarningType.ExcessBodyYaw:
                             rotation = true;
                             break;
                     }

@@ -124,7 +124,7 @@ public class ProcessTransferDataViewModel: BaseViewModel<string>
                     // skipped without any message.
                     if (transferFile == null) continue;
                     if (!Enum.TryParse(transferFile.Mode, out BravodexModes mode)) continue;
-                    if (mode is BravodexModes.GenericRelative or BravodexModes.GenericRelativeGravity or BravodexModes.Gravity) continue;
+                    if (mode is BravodexModes.NotSet or BravodexModes.IrregularCurveLength or BravodexModes.Calibration) continue;
 
                     // Check the measurements aren't already there
                     var exists = filesInTransfer.Any(x =>

@@ -98,7 +98,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
         if (_doorTypes.TryGetValue(door.Id, out var type))
             return type;
         
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return null;
         
         return door.GetDoorTypeFromLength();
@@ -106,7 +106,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
 
     private void GenerateOpenDoor(DxfModel model, DxfLayer layer, Door door)
     {
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return;
         
         const short lineWeight = -1;
@@ -119,7 +119,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
     
     private void GenerateSingleDoor(DxfModel model, DxfLayer layer, Door door)
     {
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return;
         
         // EndIn and EndOut swap the jambs so the hinge sits at the other end. StartOut and EndOut
@@ -134,7 +134,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
     
     private void GenerateDoubleDoor(DxfModel model, DxfLayer layer, Door door)
     {
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return;
         
         var orientation = _doorOrientations.GetValueOrDefault(door.Id, DoorOrientation.StartOut);
@@ -151,7 +151,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
     
     private void GenerateTwoThirdDoor(DxfModel model, DxfLayer layer, Door door)
     {
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return;
         
         var orientation = _doorOrientations.GetValueOrDefault(door.Id, DoorOrientation.StartOut);
@@ -168,7 +168,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
     
     private void GenerateFrenchDoor(DxfModel model, DxfLayer layer, Door door)
     {
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return;
         
         var orientation = _doorOrientations.GetValueOrDefault(door.Id, DoorOrientation.StartOut);
@@ -197,7 +197,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
     
     private void GeneratePatioDoor(DxfModel model, DxfLayer layer, Door door)
     {
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return;
         
         const short lineWeight = -1;
@@ -231,7 +231,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
     
     private void GenerateBifoldDoor(DxfModel model, DxfLayer layer, Door door)
     {
-        if (!door.XY_0.HasValue)
+        if (!door.StartXy.HasValue)
             return;
         
         const short lineWeight = -1;

@@ -42,12 +42,12 @@ public abstract class FloorDetailCadGenerator : IFloorDetailCadGenerator
     /// <summary>
     /// flip swaps the two jambs, so a drawing starts from the opposite end.
     /// </summary>
-    protected Vector2 GetStart(Door door, bool flip = false) => flip ? door.OpeningXY_1 : door.OpeningXY_0;
-    protected Vector2 GetEnd(Door door, bool flip = false) => flip ? door.OpeningXY_0 : door.OpeningXY_1;
-    protected Vector2 GetStart(Window window, bool flip = false) => flip ? window.OpeningXY_1 : window.OpeningXY_0;
-    protected Vector2 GetEnd(Window window, bool flip = false) => flip ? window.OpeningXY_0 : window.OpeningXY_1;
-    protected Vector2 GetStart(StairOpening stairs, bool flip = false) => flip ? stairs.OpeningXY_1 : stairs.OpeningXY_0;
-    protected Vector2 GetEnd(StairOpening stairs, bool flip = false) => flip ? stairs.OpeningXY_0 : stairs.OpeningXY_1;
+    protected Vector2 GetStart(Door door, bool flip = false) => flip ? door.OpeningEndPoint : door.OpeningStartPoint;
+    protected Vector2 GetEnd(Door door, bool flip = false) => flip ? door.OpeningStartPoint : door.OpeningEndPoint;
+    protected Vector2 GetStart(Window window, bool flip = false) => flip ? window.OpeningEndPoint : window.OpeningStartPoint;
+    protected Vector2 GetEnd(Window window, bool flip = false) => flip ? window.OpeningStartPoint : window.OpeningEndPoint;
+    protected Vector2 GetStart(StairOpening stairs, bool flip = false) => flip ? stairs.OpeningEndPoint : stairs.OpeningStartPoint;
+    protected Vector2 GetEnd(StairOpening stairs, bool flip = false) => flip ? stairs.OpeningStartPoint : stairs.OpeningEndPoint;
     
     
     /// <summary>

@@ -79,7 +79,7 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan
         private void GenerateStaircase(DxfModel model, DxfLayer layer, StairOpening stairs)
         {
             // Stairs without a start are skipped, but their mitres were already added in Build.
-            if (!stairs.XY_0.HasValue) return;
+            if (!stairs.StartXy.HasValue) return;
             float width  = stairs.Thickness;
             // The run reaches three thicknesses to one side and half a thickness to the other.
             // Thickness 10 gives sides 35 long.

@@ -79,7 +79,7 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan
         private void GenerateDoubleWindow(DxfModel model, DxfLayer layer, Window window)
         {
             // Windows without a start are skipped after their mitres were added.
-            if (!window.XY_0.HasValue) return;
+            if (!window.StartXy.HasValue) return;
             // Without mitre space, the frame spans the opening's own ends.
             var start = GetStart(window, addMitreSpace: false);
             var end = GetEnd(window, addMitreSpace: false);

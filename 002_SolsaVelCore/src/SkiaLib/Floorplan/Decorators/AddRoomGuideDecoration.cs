@@ -117,8 +117,8 @@ public class AddRoomGuideDecoration : RendererDecoration
         if (_currentState is AddRoomState.None or AddRoomState.Done || anchor == null)
             return;
 
-        var doorOpeningStart = anchor.OpeningXY_0.ToProjVector2(camera);
-        var doorOpeningEnd = anchor.OpeningXY_1.ToProjVector2(camera);
+        var doorOpeningStart = anchor.OpeningStartPoint.ToProjVector2(camera);
+        var doorOpeningEnd = anchor.OpeningEndPoint.ToProjVector2(camera);
 
         var doorOpening = doorOpeningEnd - doorOpeningStart;
         var width = anchor.ProjectedThickness(camera);

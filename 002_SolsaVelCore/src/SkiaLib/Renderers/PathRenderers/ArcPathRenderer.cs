@@ -95,7 +95,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             if (path?.ArcResult?.ArcPoints?.Any() != true) return;
             // Treated as perspective during a transition or when no projection mode is set. This
             // choice decides which length the label shows.
-            bool isPerspective = camera.ActiveCamera is CameraTransition || !camera.Projection.HasValue || camera.Projection == ProjectionModeEnum.Perspective;
+            bool isPerspective = camera.ActiveCamera is CameraTransition || !camera.Projection.HasValue || camera.Projection == ProjectionModeEnum.Free3D;
           
             Vector2? prevProjection = null;
             _lastPoint = null;

@@ -73,13 +73,13 @@ namespace SolsaVel.Core.ViewModels.Measurement.Models
 
             switch (current)
             {
-                case ProjectionModeEnum.Fit:
+                case ProjectionModeEnum.BestFitPlane:
                     option = MeasurementToggleOption.BestFit;
                     break;
                 case ProjectionModeEnum.Free3D:
                     option = MeasurementToggleOption.Free3D;
                     break;
-                case ProjectionModeEnum.Plan:
+                case ProjectionModeEnum.PlanView:
                 default:
                     option = MeasurementToggleOption.PlanView;
                     break;

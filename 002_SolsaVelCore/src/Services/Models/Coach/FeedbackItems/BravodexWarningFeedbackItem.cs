@@ -50,7 +50,7 @@ namespace SolsaVel.Core.Services.Models.Coach.FeedbackItems
             // Runs after the assignments above, so path-type hints are forced to InProgress
             // whatever context the caller passed. They also get the action that opens the path
             // ribbon. Every other warning keeps the default FeedbackAction.
-            if (bravodexWarning.WarningType == BravaFen.BravodexWarning.BravodexWarningType.TargetHintPathType)
+            if (bravodexWarning.WarningType == BravaFen.BravodexWarning.BravodexWarningType.ChangePathType)
             {
                 FeedbackContext = FeedbackContext.InProgress;
                 FeedbackAction = FeedbackAction.OpenRibbonToPaths;

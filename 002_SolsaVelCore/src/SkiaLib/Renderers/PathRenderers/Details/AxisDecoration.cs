@@ -48,7 +48,7 @@ public class AxisDecoration : RendererDecoration
         RenderAxisLabel(canvas, theme, axisStart, axisEndY, "Y", theme.AxisYColor);
 
         // The Z axis is drawn for non-2D cameras, and for 2D cameras only in the XZ projection.
-        if (camera.ActiveCamera is Camera2D && camera.Projection != ProjectionModeEnum.XZ)
+        if (camera.ActiveCamera is Camera2D && camera.Projection != ProjectionModeEnum.BestFitPlane)
             return;
 
         Vector2 axisEndZ = _axisZ.ToProjVector2((Matrix4x4)camera);

@@ -29,7 +29,7 @@ public class BackgroundImageDecoration : RendererDecoration
     public override void Render(SkiaTheme theme, SKCanvas canvas, SkiaCamera camera)
     {
         // The background image is drawn only in the 2D XYNorth projection.
-        if (camera.ActiveCamera is not Camera2D || camera.Projection != ProjectionModeEnum.XYNorth)
+        if (camera.ActiveCamera is not Camera2D || camera.Projection != ProjectionModeEnum.PlanView)
             return;
 
         BackgroundImage? backgroundInformation = this.getBackgroundInformation?.Invoke();
@@ -61,7 +61,7 @@ public class BackgroundImageDecoration : RendererDecoration
                 totalMatrix = SKMatrix.Concat(totalMatrix, cameraTransform.ToSKMatrix());
             }
 
-            float? defaultRotation = this.getSavedViewInformation?.Invoke()?.GetDefaultRotation(ProjectionModeEnum.XYNorth);
+            float? defaultRotation = this.getSavedViewInformation?.Invoke()?.GetDefaultRotation(ProjectionModeEnum.PlanView);
             // Uses the saved default rotation for XYNorth, or 0 when there is none.
             float rotation = defaultRotation ?? 0.0f;
             totalMatrix = SKMatrix.Concat(totalMatrix, SKMatrix.CreateRotation(rotation));

@@ -76,7 +76,7 @@ public class SelectedPointDecoration(
         
         // Special case: rise lines for path modes.
         // Render a ground dot for an extra reference.
-        if (getCurrentProjection?.Invoke() == ProjectionModeEnum.Phantom && getEditMode?.Invoke() == EditMode.None) // Only in none mode...
+        if (getCurrentProjection?.Invoke() == ProjectionModeEnum.Free3D && getEditMode?.Invoke() == EditMode.None) // Only in none mode...
         {
             var pathType = PathTypeForPoint(point);
             if (pathType is BravodexPath.BravodexPathType.SmoothTrace or BravodexPath.BravodexPathType.Trace)
