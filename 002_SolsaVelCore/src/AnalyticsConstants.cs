@@ -76,5 +76,17 @@ namespace SolsaVel.Core
 
         public static readonly string IMediaPickerService_Pick_Photo_Failed = "Photo picker failed";
 
+        public static readonly string On_Boarding = "On Boarding";
+
+        public static readonly string On_Boarding_Flow_Choice = "Flow Choice";
+
+        public static readonly string On_Boarding_Units_Choice = "Units Choice";
+
+        public static readonly string On_Boarding_Skipped_Practice = "Skipped Practice";
+
+        public static readonly string On_Boarding_Closed = "Closed";
+
+        public static readonly string On_Boarding_Finished = "Finished";
+
     }
 }

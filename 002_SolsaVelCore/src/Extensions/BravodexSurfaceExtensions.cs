@@ -184,7 +184,7 @@ public static class BravodexSurfaceExtensions
                 case BravodexPath.BravodexPathType.StraightLine:
                 case BravodexPath.BravodexPathType.LastLeg:
                     // Only Start points of these paths form perimeter corners.
-                    var pPoints = path.m_PointsPause.FindAll(x => x.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Start);
+                    var pPoints = path.m_PointsPause.FindAll(x => x.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default);
                     pPoints.TrimDuplicateFirst(listPoints);
                     listPoints.AddRange(pPoints);
                     break;
@@ -210,7 +210,7 @@ public static class BravodexSurfaceExtensions
         for (int i = 0; i < path.m_Points.Count; i++)
         {
             BravodexPoint point = path.m_Points[i];
-            if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Start)
+            if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default)
             {
                 // Points before the first Start are never emitted.
                 if (lastStartIndex == -1)
@@ -239,7 +239,7 @@ public static class BravodexSurfaceExtensions
                             // Compute Z
                             double dZ = lastStartPoint.XYZ[2] + (startShift * (j - lastStartIndex) / spannedCount);
                             double[] copyXYZ = { path.m_Points[j].XYZ[0], path.m_Points[j].XYZ[1], dZ };
-                            listPathPoints.Add(new BravodexPoint(copyXYZ, BravodexPoint.BravodexPointTypeEnum.Start, 0));
+                            listPathPoints.Add(new BravodexPoint(copyXYZ, BravodexPoint.BravodexPointTypeEnum.Default, 0));
                             currDrawIdx = drawStep;
                         }
                     }
@@ -252,7 +252,7 @@ public static class BravodexSurfaceExtensions
                 lastStartPoint = point;
                 listPathPoints.Add(point);
             }
-            else if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.MidPoint)
+            else if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.FlightPoint)
             {
                 float secondLength = (lastPoint.XYZ.ToVector3() - point.XYZ.ToVector3()).Length(); // feet
                 lastTraceLength += secondLength;
@@ -291,7 +291,7 @@ public static class BravodexSurfaceExtensions
         if (targetPointCount < 2) targetPointCount = 2;
         int remainingPoints = targetPointCount - 2; // First and Last take up 2
 
-        listPathPoints.Add(new BravodexPoint(path.ArcResult.ArcPoints.First().XYZ, BravodexPoint.BravodexPointTypeEnum.Start, 0));
+        listPathPoints.Add(new BravodexPoint(path.ArcResult.ArcPoints.First().XYZ, BravodexPoint.BravodexPointTypeEnum.Default, 0));
 
         if (remainingPoints > 0)
         {
@@ -307,17 +307,17 @@ public static class BravodexSurfaceExtensions
             if (startIndex == 0) startIndex = 1; // Dont intake the first point
 
             for (int i = startIndex; i < arcPointsCount - 1; i += stepSize) // Stop index at arc - 1, to avoid taking the last point, as we add the last separately
-                listPathPoints.Add(new BravodexPoint(path.ArcResult.ArcPoints[i].XYZ, BravodexPoint.BravodexPointTypeEnum.Start, 0));
+                listPathPoints.Add(new BravodexPoint(path.ArcResult.ArcPoints[i].XYZ, BravodexPoint.BravodexPointTypeEnum.Default, 0));
         }
 
-        listPathPoints.Add(new BravodexPoint(path.ArcResult.ArcPoints.Last().XYZ, BravodexPoint.BravodexPointTypeEnum.Start, 0));
+        listPathPoints.Add(new BravodexPoint(path.ArcResult.ArcPoints.Last().XYZ, BravodexPoint.BravodexPointTypeEnum.Default, 0));
         listPathPoints.TrimDuplicateFirst(listPoints);
         listPoints.AddRange(listPathPoints);
     }
 
     private static void BuildPerimeterFromWall(BravodexPath path, List<BravodexPoint> listPoints)
     {
-        var pPoints = path.WallPoints.Select(x => new BravodexPoint(x.XYZ, BravodexPoint.BravodexPointTypeEnum.Start, 0)).ToList();
+        var pPoints = path.WallPoints.Select(x => new BravodexPoint(x.XYZ, BravodexPoint.BravodexPointTypeEnum.Default, 0)).ToList();
         // A wall whose last point repeats its first loses that repeated first point.
         pPoints.TrimDuplicateFirst();
         pPoints.TrimDuplicateFirst(listPoints);

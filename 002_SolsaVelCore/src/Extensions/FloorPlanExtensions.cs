@@ -50,7 +50,7 @@ public static class FloorPlanExtensions
     public static Vector3 Midpoint(this Wall wall)
     {
         // A missing start counts as the origin. Start (0,0,0) and end (4,2,0) give (2,1,0).
-        return wall.XYZ_0.GetValueOrDefault() + (wall.XYZ_1 - wall.XYZ_0.GetValueOrDefault()) / 2;
+        return wall.StartXyz.GetValueOrDefault() + (wall.EndXyz - wall.StartXyz.GetValueOrDefault()) / 2;
     }
 
     public static bool IsJustAWall(this Wall wall)
@@ -310,8 +310,8 @@ public static class FloorPlanExtensions
 
         // Only the first wall's start is used, and each wall then adds its end, so three walls
         // give four points in list order. A missing first start becomes the origin.
-        outline.Add(walls?.FirstOrDefault()?.XY_0 ?? Vector2.Zero);
-        outline.AddRange(walls.Select(x => x.XY_1));
+        outline.Add(walls?.FirstOrDefault()?.StartXy ?? Vector2.Zero);
+        outline.AddRange(walls.Select(x => x.EndXy));
         return outline;
     }
 
@@ -331,8 +331,8 @@ public static class FloorPlanExtensions
         }
 
         // A door without a start point mirrors about a line from the origin.
-        var lineStart = door.XY_0 ?? Vector2.Zero;
-        var lineEnd = door.XY_1;
+        var lineStart = door.StartXy ?? Vector2.Zero;
+        var lineEnd = door.EndXy;
 
         return Mirror(outline, lineStart, lineEnd);
     }
@@ -413,12 +413,12 @@ public static class FloorPlanExtensions
         const float ERROR_MARGIN = 0.25f;
         const float SQUARED_ERROR_MARGIN = ERROR_MARGIN * ERROR_MARGIN;
 
-        var wallStart = wall.XYZ_0 ?? Vector3.Zero;
+        var wallStart = wall.StartXyz ?? Vector3.Zero;
         // The casts throw if an end point is missing, so both walls need XYZ_1 set.
-        var wallEnd = (Vector3) wall.XYZ_1!;
+        var wallEnd = (Vector3) wall.EndXyz!;
 
-        var otherStart = other.XYZ_0 ?? Vector3.Zero;
-        var otherEnd = (Vector3) other.XYZ_1!;
+        var otherStart = other.StartXyz ?? Vector3.Zero;
+        var otherEnd = (Vector3) other.EndXyz!;
 
         // Start is compared with start and end with end, so the same wall stored reversed does not
         // match.

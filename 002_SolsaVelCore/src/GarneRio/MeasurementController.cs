@@ -278,7 +278,7 @@ namespace SolsaVel.Core.GarneRio
                 int? totalErrorCount = null;
 
                 if (MeasurementModeOptionSettings.ShowBravodexCoachDuringMeasurement &&
-                    e.Status is StatusFlag.Capturing or StatusFlag.MeasureComplete)
+                    e.Status is StatusFlag.Waiting_to_restart_moving or StatusFlag.Measurement_complete)
                 {
                     try
                     {
@@ -340,7 +340,7 @@ namespace SolsaVel.Core.GarneRio
                 return;
 
             // We want to set tags on the first and last capture points only, the other statuses don't need it
-            if (eventArgs.Status != StatusFlag.Capturing && eventArgs.Status != StatusFlag.Started)
+            if (eventArgs.Status != StatusFlag.Waiting_to_restart_moving && eventArgs.Status != StatusFlag.Waiting_to_start_moving)
                 return;
 
             try
@@ -361,7 +361,7 @@ namespace SolsaVel.Core.GarneRio
                     // If this is our first point, save for future use. Note we don't set state in LDMService 
                     // since we don't have any onus to update UI during capture, unlike the start point does
                     // where we need to set IsReady state, etc. 
-                    if (eventArgs.Status == StatusFlag.Started)
+                    if (eventArgs.Status == StatusFlag.Waiting_to_start_moving)
                         _startLdm = ldmResult;
                     
                     // Find first default point to see if it has LDM tag
@@ -395,10 +395,10 @@ namespace SolsaVel.Core.GarneRio
 
             // The start location is taken on Started, before any point exists, and written to the
             // first point on a later Capturing event.
-            if (eventArgs.Status == StatusFlag.Started)
+            if (eventArgs.Status == StatusFlag.Waiting_to_start_moving)
                 _startLocation = _locationService.CurrentLocation;
 
-            if (eventArgs.Status != StatusFlag.Capturing)
+            if (eventArgs.Status != StatusFlag.Waiting_to_restart_moving)
                 return;
 
             try
@@ -488,8 +488,8 @@ namespace SolsaVel.Core.GarneRio
         {
             switch (e.Status)
             {
-                case StatusFlag.Measuring:
-                case StatusFlag.PausedWhileCapturing:
+                case StatusFlag.Waiting_for_valid_pause_location:
+                case StatusFlag.Waiting_for_valid_second_location:
                     // The stopwatch stops while the device is stationary, so only moving time
                     // counts towards the colour phases.
                     if (e.Stationary)
@@ -499,9 +499,9 @@ namespace SolsaVel.Core.GarneRio
                     
                     break;
                 
-                case StatusFlag.Capturing:
-                case StatusFlag.Lost:
-                case StatusFlag.Discarded:
+                case StatusFlag.Waiting_to_restart_moving:
+                case StatusFlag.Error:
+                case StatusFlag.Waiting_for_valid_first_location:
                     // Capturing, Lost and Discarded reset the timer, so each colour cycle measures
                     // the time since the last capture. The next movement starts a fresh Green
                     // cycle.
@@ -524,7 +524,7 @@ namespace SolsaVel.Core.GarneRio
 
             switch (e.Status)
             {
-                case StatusFlag.Capturing:
+                case StatusFlag.Waiting_to_restart_moving:
                     // The tool check prevents a second SnapXY tool being added when the same
                     // result is handled again.
                     if ((BravodexModesHelper.NeedsSnapXYTool(_mode)) && !e.Result.HasToolOfType(typeof(BravodexSnapXYTool)))
@@ -532,7 +532,7 @@ namespace SolsaVel.Core.GarneRio
                     currentResult = ProcessMeasurementResult(e.Result);
                     break;
 
-                case StatusFlag.MeasureComplete: 
+                case StatusFlag.Measurement_complete: 
                     Logger.Singleton.Error(nameof(MeasurementController), $"Measurement Complete event occured but AutoFinish should not be on in PRO app!");
                     if ((BravodexModesHelper.NeedsSnapXYTool(_mode)) && !e.Result.HasToolOfType(typeof(BravodexSnapXYTool)))
                         e.Result.AddTool(new BravodexSnapXYTool());

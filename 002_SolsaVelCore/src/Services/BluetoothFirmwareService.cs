@@ -1102,9 +1102,9 @@ namespace SolsaVel.Core.Services
 
         private async Task ShowRepairModuleDialogAsync()
         {
-            var title = Localisation.Update_Firmware_NeedsRepair_TitleText;
-            var message = Localisation.Update_Firmware_NeedsRepair_DialogMessage;
-            var buttonText = Localisation.Update_Firmware_NeedsRepair_DialogButtonText;
+            var title = Localisation.Firmware_Dialog_NeedsRepair_Title;
+            var message = Localisation.Firmware_Dialog_NeedsRepair_Body;
+            var buttonText = Localisation.Firmware_Dialog_NeedsRepair_PrimaryCTA;
             var cancelButtonText = Localisation.Common_Cancel;
             // The repair action is passed as the negative operation, so it runs from the button
             // given as negativeOperation, not from the cancel path.
@@ -1138,11 +1138,11 @@ namespace SolsaVel.Core.Services
 
             if(shouldShow)
             {
-                var title = Localisation.Update_Firmware_UpdateAvailable_TitleText;
-                var message = string.Format(Localisation.Update_Firmware_UpdateAvailable_DialogMessage, _latestFirmwareVersionString);
+                var title = Localisation.Firmware_Dialog_UpdateAvailable_Title;
+                var message = string.Format(Localisation.Firmware_Dialog_UpdateAvailable_Message, _latestFirmwareVersionString);
                 var buttonText = Localisation.Update_Firmware_UpdateAvailable_DialogNowText;
                 var negativeButtonText = Localisation.Update_Firmware_UpdateAvailable_DialogNextTimeText;
-                var negativeButton2Text = Localisation.Update_Firmware_UpdateAvailable_DialogNextWeekText;
+                var negativeButton2Text = Localisation.Firmware_Dialog_UpdateAvailable_Ignore;
                 await _dialogService.ShowOptionsAsync(title, message, (buttonText, UpdateNowAsync), negativeOptions: (negativeButtonText, DeferUntilNextTimeAsync), negativeOptions2: (negativeButton2Text, DeferUntilNextWeekAsync));
             }
         }

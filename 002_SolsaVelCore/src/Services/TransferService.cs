@@ -94,7 +94,7 @@ namespace SolsaVel.Core.Services
 
         public async Task UnzipTransfer(string zipPath, bool showViewModel)
         {
-            var directory = Path.Combine(_fileSystem.ZIPCachePath, $"Transfer_{DateTime.UtcNow:yyyyMMddHHmmssfff}");
+            var directory = Path.Combine(_fileSystem.ZIPCachePath, $"Transfer{DateTime.UtcNow.Ticks}");
             ZipFile.ExtractToDirectory(zipPath, directory, true);
             if (showViewModel)
                 await ShowTransferViewModelForDirectory(directory);

@@ -2,6 +2,7 @@ using SolsaVel.Core.Services;
 using SolsaVel.Core.Logging;
 using MvvmCross;
 using System.Text;
+using SolsaVel.Core.ViewModels.OnBoarding;
 
 namespace SolsaVel.Core.Settings
 {
@@ -151,6 +152,12 @@ namespace SolsaVel.Core.Settings
 		/// </summary>
 		public static OnBoardingChoiceEnum OnBoardingChoice { get; set; }
 
+		public static OnBoardingFlowType OnBoardingSelection
+		{
+			get => (OnBoardingFlowType)Preferences.Get(nameof(OnBoardingSelection), (int)OnBoardingFlowType.Unknown);
+			set => Preferences.Set(nameof(OnBoardingSelection), (int)value);
+		}
+
 		/// <summary>
 		/// HasFinishedOnBoarding and IgnoreOnBoardingStageOnStartup are left as they are. If
 		/// HasFinishedOnBoarding is true, OnBoardingStage still reads Finish after a reset.
@@ -227,10 +234,22 @@ namespace SolsaVel.Core.Settings
 			Layers,
 			Measurement_Guide, 
 			Measurement_Practice,
+			TipVideo_TurnOn,
+			TipVideo_ReferencePoint,
+			TipVideo_PlacingBravodex_Intro,
+			TipVideo_PlacingBravodex_Gently,
+			TipVideo_MoveQuickly,
+			TipVideo_Pause,
+			TipVideo_Accuracy,
+			TipVideo_Obstacles,
+			TipVideo_TakeTime,
+			TipVideo_RequestSupport,
 
 			// Mark OnBoarding as finished.
 			Finish = 1000,
 		}
+
+		public enum Stage_NewOnBoarding { MoveQuickly, Pause, BeGentle, ReferencePoint, OnAndOff }
 
 		public enum OnBoardingChoiceEnum
 		{

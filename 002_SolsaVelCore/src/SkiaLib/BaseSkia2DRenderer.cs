@@ -771,7 +771,7 @@ namespace SolsaVel.Core.SkiaLib
             if (point.ID == layer?.Result?.FinishPoint?.ID)
                 markColor = Theme.LastPointColor;
 
-            if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Ignore)
+            if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IgnorePoint)
                 markColor = Theme.IgnoreColor;
 
 
@@ -789,7 +789,7 @@ namespace SolsaVel.Core.SkiaLib
                 if (level != FeedbackLevel.Confirmation && !disabledWarning && !hasWarning)
                     markColor = markColor.AlphaColorForSelectedUI(true);
 
-                if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Ignore && !hasWarning)
+                if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IgnorePoint && !hasWarning)
                     markColor = Theme.IgnoreColor;
             }
 

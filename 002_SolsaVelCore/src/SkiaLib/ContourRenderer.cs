@@ -18,7 +18,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Color = System.Drawing.Color;
-using Point = BravaFen.Point;
+using Point = BravaFen.BravodexPoint;
 
 namespace SolsaVel.Core.SkiaLib
 {

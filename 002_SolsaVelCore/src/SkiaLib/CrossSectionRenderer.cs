@@ -3,7 +3,7 @@ using SolsaVel.Core.Utilities;
 using BravaFen;
 using SkiaSharp;
 using System;
-using Point = BravaFen.Point;
+using Point = BravaFen.BravodexPoint;
 using System.Numerics;
 
 namespace SolsaVel.Core.SkiaLib

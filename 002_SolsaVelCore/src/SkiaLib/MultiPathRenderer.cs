@@ -144,8 +144,8 @@ namespace SolsaVel.Core.SkiaLib
                 edgeSelector.Layer = layerIndex;
                 edgeSelector.TracePathID = _tracePathID;
                 edgeSelector.EdgeNumber = _tracePathEdgeNumber;
-                edgeSelector.TraceStart = traceStart ?? _lastPoint.BravodexPointType != BravodexPointTypeEnum.Trace;
-                edgeSelector.TraceEnd = traceEnd ?? p.BravodexPointType != BravodexPointTypeEnum.Trace;
+                edgeSelector.TraceStart = traceStart ?? _lastPoint.BravodexPointType != BravodexPointTypeEnum.FlightPoint;
+                edgeSelector.TraceEnd = traceEnd ?? p.BravodexPointType != BravodexPointTypeEnum.FlightPoint;
                 if (edgeSelector.TraceEnd)
                 {
                     _tracePathID++;
@@ -699,7 +699,7 @@ namespace SolsaVel.Core.SkiaLib
 
                 switch (p.BravodexPointType)
                 {
-                    case BravodexPointTypeEnum.Trace:
+                    case BravodexPointTypeEnum.FlightPoint:
                         {
                             if (p.TracerRiserLine)
                                 RenderRiseLine(p, canvas);
@@ -742,7 +742,7 @@ namespace SolsaVel.Core.SkiaLib
                             _lastGroundPoint = p;
                         }
                         break;
-                    case BravodexPointTypeEnum.Ignore:
+                    case BravodexPointTypeEnum.IgnorePoint:
                         {
                             RenderRiseLineAndGroundDot(p, canvas);
                         }
@@ -1027,7 +1027,7 @@ namespace SolsaVel.Core.SkiaLib
                     // selected.
                     selected |= SelectedEdge == _edgeSelectorsIndex - 1;
                     
-                    if (edge.End.BravodexPointType != BravodexPointTypeEnum.Trace)
+                    if (edge.End.BravodexPointType != BravodexPointTypeEnum.FlightPoint)
                     {
                         if (_tempPathCreated.PointCount > 0)
                         {
@@ -1371,7 +1371,7 @@ namespace SolsaVel.Core.SkiaLib
                     fillColor = Theme.PrimaryColor;
                     if (p.ID == layer?.Result?.FinishPoint?.ID)
                         fillColor = Theme.LastPointColor;
-                    if (p.BravodexPointType == BravodexPointTypeEnum.Ignore)
+                    if (p.BravodexPointType == BravodexPointTypeEnum.IgnorePoint)
                         fillColor = Theme.IgnoreColor;
                 }
                 else
@@ -2039,13 +2039,13 @@ namespace SolsaVel.Core.SkiaLib
                 for (int i = 0; i < layer.Points.Count; ++i)
                 {
                     var point = layer.Points[i];
-                    if (point.BravodexPointType == BravodexPointTypeEnum.Trace)
+                    if (point.BravodexPointType == BravodexPointTypeEnum.FlightPoint)
                         continue;
 
                     if (point.UserTag == null)
                         continue;
 
-                    if (point.BravodexPointType == BravodexPointTypeEnum.Ignore)
+                    if (point.BravodexPointType == BravodexPointTypeEnum.IgnorePoint)
                     {
                         ignorePoints.Add(point);
                         continue;
@@ -2056,8 +2056,8 @@ namespace SolsaVel.Core.SkiaLib
                     for (int j = i + 1; j < layer.Points.Count; ++j)
                     {
                         var tempPoint = layer.Points[j];
-                        if (tempPoint.BravodexPointType == BravodexPointTypeEnum.Trace ||
-                            tempPoint.BravodexPointType == BravodexPointTypeEnum.Ignore)
+                        if (tempPoint.BravodexPointType == BravodexPointTypeEnum.FlightPoint ||
+                            tempPoint.BravodexPointType == BravodexPointTypeEnum.IgnorePoint)
                         {
                             continue;
                         }

@@ -292,5 +292,9 @@ namespace SolsaVel.Core.Strings
 		public static string Settings_Subtitle_App_Info => StringService.Get("Settings_Subtitle_App_Info");
 		public static string Settings_Subtitle_App_Settings => StringService.Get("Settings_Subtitle_App_Settings");
 		public static string Settings_Subtitle_Email_Support => StringService.Get("Settings_Subtitle_Email_Support");
+		public static string Update_Firmware_ButtonText => StringService.Get("Update_Firmware_ButtonText");
+		public static string Update_Firmware_RecoverButtonText => StringService.Get("Update_Firmware_RecoverButtonText");
+		public static string Update_Firmware_UpdateAvailable_DialogNowText => StringService.Get("Update_Firmware_UpdateAvailable_DialogNowText");
+		public static string Update_Firmware_UpdateAvailable_DialogNextTimeText => StringService.Get("Update_Firmware_UpdateAvailable_DialogNextTimeText");
 	}
 }

@@ -31,7 +31,7 @@ namespace SolsaVel.Core.SurfaceMesh
                     double.TryParse(yeahy[x], out var a);
                     double.TryParse(yeahy[x + 1], out var b);
                     double.TryParse(yeahy[x + 2], out var c);
-                    bounds.Add(new BravodexPoint(new[] { a, b, c }, BravodexPoint.BravodexPointTypeEnum.None));
+                    bounds.Add(new BravodexPoint(new[] { a, b, c }, BravodexPoint.BravodexPointTypeEnum.Default));
                 }
 
                 Logger.Singleton.Info(nameof(TestGLModelData), $"Processed Point data in {stopWatch.ElapsedMilliseconds}ms");

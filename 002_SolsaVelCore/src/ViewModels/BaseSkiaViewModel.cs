@@ -739,7 +739,7 @@ namespace SolsaVel.Core.ViewModels
             switch (type)
             {
                 case BravodexPoint.BravodexPointTypeEnum.IgnorePoint:
-                case BravodexPoint.BravodexPointTypeEnum.DefaultPoint:
+                case BravodexPoint.BravodexPointTypeEnum.Default:
                     return true;
             }
 
@@ -764,7 +764,7 @@ namespace SolsaVel.Core.ViewModels
             switch (type)
             {
                 case BravodexPoint.BravodexPointTypeEnum.IgnorePoint:
-                case BravodexPoint.BravodexPointTypeEnum.DefaultPoint:
+                case BravodexPoint.BravodexPointTypeEnum.Default:
                 case BravodexPoint.BravodexPointTypeEnum.WallPoint:
                     return true;
             }

@@ -86,17 +86,17 @@ public class LEDControlService : BaseBluetoothCharacteristicService, ILEDControl
     {
         switch (args.Status)
         {
-            case StatusFlag.Zero:
+            case StatusFlag.Waiting_for_valid_first_location:
                 await Set(CharacteristicLED.RED, token);
                 break;
-            case StatusFlag.Start:
+            case StatusFlag.Waiting_to_start_moving:
                 await Set(CharacteristicLED.GREEN, token);
                 break;
-            case StatusFlag.Check:
+            case StatusFlag.Waiting_to_restart_moving:
                 await Set(CharacteristicLED.GREEN, token);
                 break;
-            case StatusFlag.Measurement:
-            case StatusFlag.Exit:
+            case StatusFlag.Waiting_for_valid_pause_location:
+            case StatusFlag.Waiting_for_valid_second_location:
                 // Stationary readings are steady red; otherwise the colour follows the last timer
                 // state and flashes.
                 CharacteristicLED led = CharacteristicLED.RED;
@@ -111,7 +111,7 @@ public class LEDControlService : BaseBluetoothCharacteristicService, ILEDControl
                 await Set(led, token, !args.Stationary);
                 break;
             case StatusFlag.Error:
-            case StatusFlag.Blocked:
+            case StatusFlag.Waiting_for_valid_calibration_location:
                 await Set(CharacteristicLED.RED, token);
                 break;
         }

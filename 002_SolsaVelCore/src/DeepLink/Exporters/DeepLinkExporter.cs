@@ -25,7 +25,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
         /// floor plan overloads that throw NotSupportedException are never reached from here.
         /// </summary>
         public Task<JObject> Export(MeasurementResult measurement, FloorPlanEventArgs floorPlan) =>
-            !IsFloorplanExporter || floorPlan?.Plan == null ? Export(measurement) : Export(measurement, floorPlan.Plan);
+            !IsFloorplanExporter || floorPlan?.FloorPlan == null ? Export(measurement) : Export(measurement, floorPlan.FloorPlan);
         #endregion
         #endregion
 

@@ -145,7 +145,7 @@ namespace SolsaVel.Core.DeepLink.Exporters
                             {
                                 points.Add(useFullXYZ ? point.XYZ : point.ProjXYZ);
 
-                                if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.PausedPoint)
+                                if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default)
                                 {
                                     pausePointIndexes.Add(pointCounter);
                                 }

@@ -85,8 +85,8 @@ namespace SolsaVel.Core.DeepLink.Exporters
                     result.Add("WallType", "Door");
                     result.Add("DoorType", doorType.ToString());
                     result.Add("Orientation", doorOrientation.ToString());
-                    result.Add("OpeningStart", VectorToFlatString(door.OpeningXY_0));
-                    result.Add("OpeningEnd", VectorToFlatString(door.OpeningXY_1));
+                    result.Add("OpeningStart", VectorToFlatString(door.OpeningStartPoint));
+                    result.Add("OpeningEnd", VectorToFlatString(door.OpeningEndPoint));
                     break;
 
                 case Window window:
@@ -95,8 +95,8 @@ namespace SolsaVel.Core.DeepLink.Exporters
                     result.Add("WallType", "Window");
                     result.Add("WindowType", windowType.ToString());
                     result.Add("Orientation", windowOrientation.ToString());
-                    result.Add("OpeningStart", VectorToFlatString(window.OpeningXY_0));
-                    result.Add("OpeningEnd", VectorToFlatString(window.OpeningXY_1));
+                    result.Add("OpeningStart", VectorToFlatString(window.OpeningStartPoint));
+                    result.Add("OpeningEnd", VectorToFlatString(window.OpeningEndPoint));
                     break;
 
                 case StairOpening stair:
@@ -105,8 +105,8 @@ namespace SolsaVel.Core.DeepLink.Exporters
                     result.Add("WallType", "Stairs");
                     result.Add("StairsType", stairType.ToString());
                     result.Add("Orientation", stairOrientation.ToString());
-                    result.Add("OpeningStart", VectorToFlatString(stair.OpeningXY_0));
-                    result.Add("OpeningEnd", VectorToFlatString(stair.OpeningXY_1));
+                    result.Add("OpeningStart", VectorToFlatString(stair.OpeningStartPoint));
+                    result.Add("OpeningEnd", VectorToFlatString(stair.OpeningEndPoint));
                     break;
 
                 // Any wall that is not a Door, Window or StairOpening gets only "WallType".

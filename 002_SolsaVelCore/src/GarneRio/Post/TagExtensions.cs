@@ -49,20 +49,20 @@ public static class TagExtensions
             return null;
 
         if (tags.Contains(TAG_DOOR_START, StringComparison.OrdinalIgnoreCase))
-            return InputFeatureType.Door;
+            return InputFeatureType.DoorStart;
 
         if (tags.Contains(TAG_WINDOW_START, StringComparison.OrdinalIgnoreCase))
-            return InputFeatureType.Window;
+            return InputFeatureType.WindowStart;
 
         if (tags.Contains(TAG_STAIRS_START, StringComparison.OrdinalIgnoreCase))
-            return InputFeatureType.Stair;
+            return InputFeatureType.StairsStart;
 
         // End tags only count when no start tag matched, and this match is case-sensitive. A point
         // carrying both a start and an end tag gives the start's type.
         if ((tags.Contains(TAG_DOOR_END) ||
              tags.Contains(TAG_WINDOW_END) ||
              tags.Contains(TAG_STAIRS_END)))
-            return InputFeatureType.None;
+            return InputFeatureType.WallStart;
 
         // Null means the point has no recognised tag. None means it closes a feature.
         return null;

@@ -233,7 +233,7 @@ namespace SolsaVel.Core.SkiaLib.Floorplan
                 {
                     paint.Color = res_wall.FeatureType switch
                     {
-                        FeatureType.DetachedWall_CeilingHeight or FeatureType.DetachedWall => SKColor.Parse("#FFFFFF"),
+                        FeatureType.Contradiction or FeatureType.Error => SKColor.Parse("#FFFFFF"),
                         _ => Theme.SkiaColor
                     };
                     paint.AlphaPaintForSelectedUI(!res_wall.IsElementSelected(HasSelection, CurrentSelection, res_room, SelectedRoom));

@@ -5,25 +5,33 @@ namespace SolsaVel.Core.SkiaLib.Floorplan
     /// <summary>
     /// Holds the room labels of a floor plan.
     /// </summary>
-    public interface IRoomLabelController
+    public interface IRoomLabelController : System.IDisposable
 	{
 		/// <summary>
-		/// Name starts as an empty string, so a new label never has a null name.
+		/// Text starts as an empty string, so a new label never has a null text.
 		/// </summary>
 		public class LabelInformation
 		{
-			public Vector2 Centre { get; set; }
-			public string Name { get; set; } = string.Empty;
+			public Vector2 Location { get; set; }
+			public string Text { get; set; } = string.Empty;
+			public float MetricHeight { get; set; }
+			public float Angle { get; set; }
 			public int ID { get; set; }
 		}
 
-		IList<LabelInformation> RoomLabels { get; set; }
+		System.Collections.ObjectModel.ReadOnlyCollection<LabelInformation> Labels { get; }
 
-		/// <summary>
-		/// Add takes no ID, so the ID must be assigned by the implementation.
-		/// </summary>
-		void Add(Vector2 point, string name);
-		void Replace(LabelInformation label);
-		public void Remove(LabelInformation label);
+		void ResetState();
+		void RestoreFromBundle(Services.Models.FileService.FloorplanInformation data);
+		void SaveToBundle(Services.Models.FileService.FloorplanInformation data);
+		void OnDataUpdated(Camera.SkiaCamera camera, Utilities.BoxF bounds);
+		SkiaSharp.SKPath LabelBounds(LabelInformation label, Themeing.SkiaTheme theme, Camera.SkiaCamera camera);
+		void MoveLabel(LabelInformation label, Camera.SkiaCamera camera, Vector2 vector);
+		void ZoomLabel(LabelInformation label, float scale);
+		void RotateLabel(LabelInformation label, float radians);
+		void ClearLabels(bool emptyOnly = false);
+		LabelInformation AddLabel(Camera.SkiaCamera camera, string dimensionLabel);
+		void DeleteLabel(LabelInformation label);
+		bool PointOnLabel(Camera.SkiaCamera camera, Themeing.SkiaTheme theme, Vector2 point, out LabelInformation labelClickedOn);
     }
 }

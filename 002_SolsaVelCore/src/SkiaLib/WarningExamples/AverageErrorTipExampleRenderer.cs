@@ -50,31 +50,31 @@ namespace SolsaVel.Core.SkiaLib.WarningExamples
         {
             var result = BravodexResult.Import(Example, string.Empty);
             result.Points = new List<BravodexPoint>();
-            result.Points.Add(new BravodexPoint(new double[] { -0.6, 0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
-            result.Points.Add(new BravodexPoint(new double[] { 0.3, 0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
+            result.Points.Add(new BravodexPoint(new double[] { -0.6, 0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
+            result.Points.Add(new BravodexPoint(new double[] { 0.3, 0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
 
             if (_cycleIndex > 0)
             {
-                result.Points.Add(new BravodexPoint(new double[] { -0.6, 0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
-                result.Points.Add(new BravodexPoint(new double[] { 0.35, 0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
+                result.Points.Add(new BravodexPoint(new double[] { -0.6, 0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
+                result.Points.Add(new BravodexPoint(new double[] { 0.35, 0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
             }
 
             if (_cycleIndex > 1)
             {
-                result.Points.Add(new BravodexPoint(new double[] { -0.6, -0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
-                result.Points.Add(new BravodexPoint(new double[] { 0.25, -0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
+                result.Points.Add(new BravodexPoint(new double[] { -0.6, -0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
+                result.Points.Add(new BravodexPoint(new double[] { 0.25, -0.2, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
             }
 
             if (_cycleIndex > 2)
             {
-                result.Points.Add(new BravodexPoint(new double[] { -0.6, -0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
-                result.Points.Add(new BravodexPoint(new double[] { 0.8, -0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Regular, 0));
+                result.Points.Add(new BravodexPoint(new double[] { -0.6, -0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
+                result.Points.Add(new BravodexPoint(new double[] { 0.8, -0.6, 0 }, BravodexPoint.BravodexPointTypeEnum.Default, 0));
             }
 
             // Kept last and never drawn. They stretch the bounds to the -1..1 square, so the
             // framing stays the same as edges appear.
-            result.Points.Add(new BravodexPoint(new double[] { 1, 1, 0 }, BravodexPoint.BravodexPointTypeEnum.ClosingPoint, 0));
-            result.Points.Add(new BravodexPoint(new double[] { -1, -1, 0 }, BravodexPoint.BravodexPointTypeEnum.ClosingPoint, 0));
+            result.Points.Add(new BravodexPoint(new double[] { 1, 1, 0 }, BravodexPoint.BravodexPointTypeEnum.IgnorePoint, 0));
+            result.Points.Add(new BravodexPoint(new double[] { -1, -1, 0 }, BravodexPoint.BravodexPointTypeEnum.IgnorePoint, 0));
 
             // One label per edge, in edge order, and 4.3 is the odd one out. RenderEdgeLengths
             // indexes this by edge, so it needs at least four entries.
@@ -121,7 +121,7 @@ namespace SolsaVel.Core.SkiaLib.WarningExamples
             {
                 // Return rather than continue: the closing points are the final two, so nothing
                 // after them needs drawing.
-                if (Points[i].BravodexPointType == BravodexPoint.BravodexPointTypeEnum.ClosingPoint) return;
+                if (Points[i].BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IgnorePoint) return;
 
                 SKPaint p = Theme.PointPaint;
                 // Indices 6 and 7 are the endpoints of the fourth, erroneous edge.

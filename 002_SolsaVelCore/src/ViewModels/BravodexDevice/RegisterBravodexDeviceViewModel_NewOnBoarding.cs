@@ -124,8 +124,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
         public override async Task Initialize()
         {
             Title = Localisation.Add_Bravodex_Device_Title;
-            Subtitle = Localisation.Pair_Title_NewOnBoarding;
-            BodyText = Localisation.Pair_Instruction_NewOnBoarding;
+            Subtitle = Localisation.Pair_Title_OnBoarding;
+            BodyText = Localisation.Pair_Instruction_OnBoarding;
 
             // Drops any existing connection first so the scan starts from a disconnected state.
             await _bluetoothConnectionService.Disconnect();
@@ -279,8 +279,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 {
                     var isAndroid = _deviceInfoService.IsAndroid();
 
-                    AnalyticsService.Track(AnalyticsConstants.Device_Registered_Failed,
-                    (AnalyticsConstants.Device_Registered_Failed_Reason,
+                    AnalyticsService.Track(AnalyticsConstants.SystemEvents.ModuleRegistrationFailedEvent,
+                    (AnalyticsConstants.Properties.FailureReasonProperty,
                     isAndroid ? "Location Permission Denied" : "BLE Permission Denied"));
 
                     Logger.Singleton.Warn(nameof(RegisterBravodexDeviceViewModel),
@@ -312,8 +312,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 // up.
                 if (currentState != BluetoothState.On && currentState != BluetoothState.TurningOn)
                 {
-                    AnalyticsService.Track(AnalyticsConstants.Device_Registered_Failed,
-                    (AnalyticsConstants.Device_Registered_Failed_Reason,
+                    AnalyticsService.Track(AnalyticsConstants.SystemEvents.ModuleRegistrationFailedEvent,
+                    (AnalyticsConstants.Properties.FailureReasonProperty,
                     "Bluetooth Off"));
 
                     Logger.Singleton.Warn(nameof(RegisterBravodexDeviceViewModel), $"No bluetooth active. Current state is {currentState.ToString()}");

@@ -40,7 +40,7 @@ namespace SolsaVel.Core.ViewModels.Common
 
         public override Task Initialize()
         {
-            RepairButtonTitle = Localisation.Update_Firmware_NeedsRepair_DialogButtonText;
+            RepairButtonTitle = Localisation.Firmware_Dialog_NeedsRepair_PrimaryCTA;
             return base.Initialize();
         }
 

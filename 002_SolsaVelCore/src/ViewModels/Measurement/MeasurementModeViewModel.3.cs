@@ -631,7 +631,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 Logger.Singleton.Info(nameof(MeasurementModeViewModel), $"Adding New Room");
 
                 // Room configured to use door for now
-                var anchor = door.CreateAnchor(CurrentRoomSelection, System.Numerics.Vector2.Zero, Wall.CoordinatesType.XYZ, Anchor.AnchorPosition.Bottom);
+                var anchor = door.CreateAnchor(CurrentRoomSelection, System.Numerics.Vector2.Zero, Wall.CoordinatesType.DeltaFromMidPoint, Anchor.AnchorPosition.SnapToMidPointSurface);
                 Logger.Singleton.Info(nameof(MeasurementModeViewModel), $"Anchor generated -> {anchor.XYZ}");
 
                 // The in-progress flag is set before the flow starts and is reset in the catch if

@@ -333,7 +333,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
     {
         var underlyingStartPoint = GetEditStartPoint();
         if (underlyingStartPoint is not null)
-            return underlyingStartPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.DefaultPoint ||
+            return underlyingStartPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default ||
                underlyingStartPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IgnorePoint;
         return false;
     }

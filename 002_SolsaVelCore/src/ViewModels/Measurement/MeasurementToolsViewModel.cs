@@ -383,7 +383,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
         {
             var selectedPoint = GetSelectedPoint();
 
-            return selectedPoint != null && (selectedPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default || selectedPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Ignore);
+            return selectedPoint != null && (selectedPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default || selectedPoint.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IgnorePoint);
         }
 
         private bool IsCurrentPointAPathStartFinishPoint()

@@ -1329,7 +1329,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             BravodexEvent = e;
 
             // anchor point sampled; increase state
-            if (e.Stationary && e.StatusHasChanged && e.Status == StatusFlag.STARTING)
+            if (e.Stationary && e.StatusHasChanged && e.Status == StatusFlag.Waiting_to_start_moving)
             {
                 CheckTutorial = true; // Lets onboarding coach know we have updated the bravodex event
                 
@@ -1350,7 +1350,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 
             switch (e.Status)
             {
-                case StatusFlag.STARTING:
+                case StatusFlag.Waiting_to_start_moving:
                     State = MeasurementState.WaitingToMove;
                     AnalyticsService.Track(AnalyticsConstants.UserEvents.StartedMeasurementEvent,
                         (AnalyticsConstants.Properties.PathTypeProperty, e.Result?.Paths?.FirstOrDefault()?.PathType.ToString()),
@@ -1360,7 +1360,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 
                 // A finish point marked as pending is applied once its point has ended.
                 // ToggleIgnorePoint then clears the pending mark, and the selection is reset.
-                case StatusFlag.ENDING:
+                case StatusFlag.Waiting_to_restart_moving:
                     State = MeasurementState.WaitingToRestart;
                     Logger.Singleton.Info(nameof(TakeMeasurementViewModel),$"PENDING IGNORE -> {_pendingIgnorePoint}, CURRENTLAYER -> {CurrentLayer}");
                     if (_pendingIgnorePoint != null) ToggleIgnorePoint(_pendingIgnorePoint);
@@ -1369,12 +1369,12 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     Update();
                     break;
 
-                case StatusFlag.CALIBRATING:
+                case StatusFlag.Waiting_for_valid_first_location:
                     State = MeasurementState.WaitingForStartPosition;
                     Update();
                     break;
 
-                case StatusFlag.MEASURING:
+                case StatusFlag.Waiting_for_valid_pause_location:
 					// moving
 					if (!e.Stationary)
                         State = MeasurementState.Moving;

@@ -74,8 +74,8 @@ public class OnBoardingHaveUsedBravodexViewModel : BaseOnBoardingViewModel
         // Only NoModule skips the how-to-measure tutorials and goes straight to Bluetooth
         // connection. Every other choice starts at the first tutorial page.
         OnBoardingSettings.OnBoardingStage = SelectedChoice == OnBoardingSettings.OnBoardingChoiceEnum.NoModule
-            ? OnBoardingSettings.Stage.BluetoothConnection
-            : OnBoardingSettings.Stage.HowToMeasure1;
+            ? OnBoardingSettings.Stage.ConnectDevice
+            : OnBoardingSettings.Stage.HowToMeasureOne;
         
         // The stage is stored before navigating so that GoToCurrentStage picks up the new stage.
         await _appStartupService.GoToCurrentStage();

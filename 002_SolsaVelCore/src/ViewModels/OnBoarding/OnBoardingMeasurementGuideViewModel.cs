@@ -413,7 +413,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             // TimerArgs is cleared.
             if (TimerState == MeasurementTimerState.Red)
             {
-                TimerArgs = new BravodexEventArgs() { Stationary = false, Status = StatusFlag.Capturing };
+                TimerArgs = new BravodexEventArgs() { Stationary = false, Status = StatusFlag.Waiting_for_valid_pause_location };
                 _audioController?.Update(TimerArgs, 0, 0);
             }
             else

@@ -549,7 +549,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     Title = Localisation.On_Boarding_Measurement_Practice_Title_Error;
                     Body = Localisation.On_Boarding_Measurement_Practice_Body_Error_No_BLE;
                     
-                    PrimaryCTATitle = Localisation.On_Boarding_Measurement_Practice_Button_Try_Again;
+                    PrimaryCTATitle = Localisation.Common_Try_Again;
                     
                     CanContinue = true;
 
@@ -565,7 +565,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                         ? Localisation.On_Boarding_Measurement_Practice_Body_Error_Permission_Android
                         : Localisation.On_Boarding_Measurement_Practice_Body_Error_Permission_iOS;
 
-                    PrimaryCTATitle = Localisation.On_Boarding_Measurement_Practice_Button_Try_Again;
+                    PrimaryCTATitle = Localisation.Common_Try_Again;
                     
                     CanContinue = true;
 
@@ -578,7 +578,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     Title = Localisation.On_Boarding_Measurement_Practice_Title_Error;
                     Body = Localisation.On_Boarding_Measurement_Practice_Body_Error_Connection_Failed;
                     
-                    PrimaryCTATitle = Localisation.On_Boarding_Measurement_Practice_Button_Try_Again;
+                    PrimaryCTATitle = Localisation.Common_Try_Again;
                     
                     CanContinue = true;
                     
@@ -590,7 +590,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 {
                     Title = Localisation.On_Boarding_Measurement_Practice_Title_Error;
                     Body = Localisation.On_Boarding_Measurement_Practice_Body_Error_Disconnection;
-                    PrimaryCTATitle = Localisation.On_Boarding_Measurement_Practice_Button_Try_Again;
+                    PrimaryCTATitle = Localisation.Common_Try_Again;
                     
                     CanContinue = true;
                     
@@ -617,7 +617,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     Title = Localisation.On_Boarding_Measurement_Practice_Title_Error;
                     Body = Localisation.On_Boarding_Measurement_Practice_Body_Error_Measurement_Start;
                     
-                    PrimaryCTATitle = Localisation.On_Boarding_Measurement_Practice_Button_Try_Again;
+                    PrimaryCTATitle = Localisation.Common_Try_Again;
                     
                     CanContinue = true;
                     
@@ -630,7 +630,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     Title = Localisation.On_Boarding_Measurement_Practice_Title_Error;
                     Body = Localisation.On_Boarding_Measurement_Practice_Body_Error_Measurement;
                     
-                    PrimaryCTATitle = Localisation.On_Boarding_Measurement_Practice_Button_Try_Again;
+                    PrimaryCTATitle = Localisation.Common_Try_Again;
                     
                     CanContinue = true;
                     
@@ -1099,25 +1099,25 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
 
             switch (e.Status)
             {
-                case StatusFlag.MovementEnded:
+                case StatusFlag.Waiting_to_start_moving:
                 {
                     State = OnBoardingPracticeState.Practice_WaitingToMove;
                     await Update();
                     break;
                 }
-                case StatusFlag.MeasurementCompleted:
+                case StatusFlag.Waiting_to_restart_moving:
                 {
                     State = OnBoardingPracticeState.Practice_WaitingToRestart;
                     await Update();
                     break;
                 }
-                case StatusFlag.MeasurementStarted:
+                case StatusFlag.Waiting_for_valid_first_location:
                 {
                     State = OnBoardingPracticeState.Practice_WaitingForStartPosition;
                     await Update();
                     break;
                 }
-                case StatusFlag.PointCaptured:
+                case StatusFlag.Waiting_for_valid_pause_location:
                 {
                     // A stationary capture waits for the restart position. A moving one shows the
                     // moving UI, which clears the previous attempt's feedback and grade.

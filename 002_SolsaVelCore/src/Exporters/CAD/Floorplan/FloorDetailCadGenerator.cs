@@ -20,7 +20,7 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan;
 public abstract class FloorDetailCadGenerator : IFloorDetailCadGenerator
 {
     protected short LineWeight { get; } = 0;
-    protected EntityColor DefaultColor { get; } = EntityColor.CreateFromRgb(0x0D, 0xD7, 0xB5);
+    protected static EntityColor DefaultColor { get; } = EntityColor.CreateFromRgb(0x0D, 0xD7, 0xB5);
     private ZalleVik.UnitLinear? _unit = null;
     /// <summary>
     /// Resolved once per instance from the export setting, falling back to the first listed linear

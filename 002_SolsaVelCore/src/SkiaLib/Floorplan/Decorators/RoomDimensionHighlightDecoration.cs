@@ -37,7 +37,7 @@ namespace SolsaVel.Core.SkiaLib.Floorplan.Decorators
             var bounds = floorplan.Bounds(3);
             var center = bounds.Center();
 
-            foreach(var seg in floorplan.Rooms.SelectMany(x => x.Walls).Where(x => x.WallType == WallType.Exterior))
+            foreach(var seg in floorplan.Rooms.SelectMany(x => x.Walls).Where(x => x.WallType == WallType.External))
             {
                 var segment = seg.EndPoint - seg.StartPoint.GetValueOrDefault();
                 var middle = seg.StartPoint.GetValueOrDefault() + segment / 2.0f;

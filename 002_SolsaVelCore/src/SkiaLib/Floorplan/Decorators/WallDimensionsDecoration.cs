@@ -78,7 +78,7 @@ namespace SolsaVel.Core.SkiaLib.Floorplan.Decorators
             foreach (var data in roomData)
             {
                 // Any direction other than Anticlockwise is treated as clockwise.
-                var clockwise = data.direction != MeasurementDirection.Anticlockwise;
+                var clockwise = data.direction != MeasurementDirection.AntiClockwise;
                 var startPoint = clockwise ? 0 : data.Outline.Count - 1;
                 var increment = clockwise ? 1 : -1;
 
