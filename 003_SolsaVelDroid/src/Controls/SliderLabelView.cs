@@ -1,4 +1,6 @@
+using System;
 using Android.Content;
+using Android.Runtime;
 using Android.Graphics;
 using Android.Util;
 using Android.Widget;

@@ -34,17 +34,17 @@ namespace SolsaVel.Droid.Controls
             {
                 // The incoming list is filtered before comparing and storing, so HideAllTips must
                 // be set before the first assignment to take effect.
-                var filteredWarningList = value.FilterWarnings(HideAllTips);
+                var filteredWarningList = BravodexWarningUtilities.FilterWarnings(value, HideAllTips);
 
                 // CurrentWarning is re-picked only when the filtered list differs from the last
                 // one, so a warning set by SetToWarning or LastStepWarning survives an update that
                 // brings the same warnings back.
-                if (_currentConsolidatedWarnings.WarningsDifferent(filteredWarningList))
+                if (SkiaLibUtils.WarningsDifferent(_currentConsolidatedWarnings, filteredWarningList))
                 {
                     // Tilted warnings are never picked as the current warning here, and tips are
                     // skipped unless they are ChangePath; with nothing left CurrentWarning becomes
                     // null and the banner hides.
-                    CurrentWarning = filteredWarningList?.FirstOrDefault(x => x.WarningType != BravodexWarning.BravodexWarningType.Tilted && CheckIsNotTipOrIsChangePathType(x));
+                    CurrentWarning = filteredWarningList?.FirstOrDefault(x => x.WarningType != BravodexWarning.BravodexWarningType.ExcessPitchRoll && CheckIsNotTipOrIsChangePathType(x));
                 }
 
                 _currentConsolidatedWarnings = filteredWarningList;
@@ -171,6 +171,6 @@ namespace SolsaVel.Droid.Controls
 
         private bool CheckIsNotTipOrIsChangePathType(BravodexWarning warning)
             => warning.Level != BravodexWarning.WarningLevel.Tip
-                || warning.WarningType == BravodexWarning.BravodexWarningType.ChangePath;
+                || warning.WarningType == BravodexWarning.BravodexWarningType.ChangePathType;
     }
 }

@@ -30,11 +30,11 @@ namespace SolsaVel.Droid.Converters
 
             switch (value.Level)
             {
-                case BravodexWarning.WarningLevel.Green:
+                case BravodexWarning.WarningLevel.Tip:
                     return new Color(ContextCompat.GetColor(Application.Context, 2131034170));
-                case BravodexWarning.WarningLevel.Orange:
+                case BravodexWarning.WarningLevel.Warning:
                     return new Color(ContextCompat.GetColor(Application.Context, 2131034172));
-                case BravodexWarning.WarningLevel.Red:
+                case BravodexWarning.WarningLevel.Error:
                     return new Color(ContextCompat.GetColor(Application.Context, 2131034168));
             }
 

@@ -24,11 +24,11 @@ namespace SolsaVel.Droid.Converters
             // a listed level gets a background.
             switch (value.Level)
             {
-                case BravodexWarning.WarningLevel.Green:
+                case BravodexWarning.WarningLevel.Tip:
                     return ContextCompat.GetDrawable(Application.Context, 2131165287);
-                case BravodexWarning.WarningLevel.Orange:
+                case BravodexWarning.WarningLevel.Warning:
                     return ContextCompat.GetDrawable(Application.Context, 2131165289);
-                case BravodexWarning.WarningLevel.Red:
+                case BravodexWarning.WarningLevel.Error:
                     return ContextCompat.GetDrawable(Application.Context, 2131165286);
             }
 

@@ -25,13 +25,13 @@ namespace SolsaVel.Droid.Converters
                 return ContextCompat.GetDrawable(Application.Context, 2131165338);
             }
 
-            var hasRedWarning = value.FirstOrDefault(x => x.Level == BravodexWarning.WarningLevel.Red);
+            var hasRedWarning = value.FirstOrDefault(x => x.Level == BravodexWarning.WarningLevel.Error);
 			if (hasRedWarning != null)
 			{
 				return ContextCompat.GetDrawable(Application.Context, 2131165339);
 			}
 
-			var hasOrangeWarning = value.FirstOrDefault(x => x.Level == BravodexWarning.WarningLevel.Orange);
+			var hasOrangeWarning = value.FirstOrDefault(x => x.Level == BravodexWarning.WarningLevel.Warning);
 			if (hasOrangeWarning != null)
 			{
 				return ContextCompat.GetDrawable(Application.Context, 2131165341);
@@ -39,7 +39,7 @@ namespace SolsaVel.Droid.Converters
 
 			// A green warning alone is not enough; the list must also have a visible tip,
 			// otherwise the default border is used.
-			var hasGreenWarning = value.FirstOrDefault(x => x.Level == BravodexWarning.WarningLevel.Green);
+			var hasGreenWarning = value.FirstOrDefault(x => x.Level == BravodexWarning.WarningLevel.Tip);
 			if (hasGreenWarning != null && BravodexWarningUtilities.HasVisibleTip(value))
 			{
 				return ContextCompat.GetDrawable(Application.Context, 2131165340);

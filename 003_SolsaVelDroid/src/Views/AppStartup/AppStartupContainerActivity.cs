@@ -196,10 +196,10 @@ namespace SolsaVel.Droid.Views.AppStartup
                 int themePref = -1;
                 switch (appThemePref)
                 {
-                    case Themes.LightMode:
+                    case AppDeviceSettings.ThemeLight:
                         themePref = AppCompatDelegate.ModeNightNo;
                         break;
-                    case Themes.DarkMode:
+                    case AppDeviceSettings.ThemeDark:
                         themePref = AppCompatDelegate.ModeNightYes;
                         break;
                     default:
@@ -579,7 +579,7 @@ namespace SolsaVel.Droid.Views.AppStartup
                                 shouldRestore = true;
                                 return Task.CompletedTask;
                             }),
-                            cancel: (
+                            actionTwo: (
                                 Localisation.App_Device_Restore_Files,
                                 () =>
                                 {
@@ -587,7 +587,7 @@ namespace SolsaVel.Droid.Views.AppStartup
                                     return Task.CompletedTask;
                                 }
                             ),
-                            other: (
+                            actionThree: (
                                 Localisation.App_Device_Restore_Cancel,
                                 () =>
                                 {
@@ -662,10 +662,10 @@ namespace SolsaVel.Droid.Views.AppStartup
             var appThemePref = AppDeviceSettings.Theme;
             switch (appThemePref)
             {
-                case Themes.LightMode:
+                case AppDeviceSettings.ThemeLight:
                     this.Delegate.SetLocalNightMode(AppCompatDelegate.ModeNightNo);
                     break;
-                case Themes.DarkMode:
+                case AppDeviceSettings.ThemeDark:
                     this.Delegate.SetLocalNightMode(AppCompatDelegate.ModeNightYes);
                     break;
                 default:

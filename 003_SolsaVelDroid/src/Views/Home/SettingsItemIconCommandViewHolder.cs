@@ -51,7 +51,7 @@ namespace SolsaVel.Droid.Views.Home
                 _iconImageView.SetImageDrawable(_iconConverter.Convert(item.Icon));
 				// When Icon is NONE the image view is collapsed, even though a drawable has
 				// already been set from the converter.
-				_iconImageView.Visibility = item.Icon != Core.Support.Icons.NONE ? ViewStates.Visible : ViewStates.Gone;
+				_iconImageView.Visibility = item.Icon != SettingsIcon.None ? ViewStates.Visible : ViewStates.Gone;
                 _iconImageView.SetColorFilter(item.Enabled ? color : Color.Gray);                                
 			}
 		}

@@ -10,6 +10,7 @@ using SolsaVel.Droid.Controls;
 using SolsaVel.Droid.Controls.Adapters;
 using MvvmCross.DroidX.RecyclerView.ItemTemplates;
 using SolsaVel.Core.ViewModels.Measurement;
+using SolsaVel.Core.ViewModels.Measurement.Layers;
 using SolsaVel.Droid.Presenter;
 
 namespace SolsaVel.Droid.Views.Measurement

@@ -66,7 +66,7 @@ namespace SolsaVel.Droid.Views.Measurement
 		{
 			if (sender == _closedShapeButton)
 			{
-				ViewModel?.ReturnMeasurementType(MeasurementType.Shape);
+				ViewModel?.ReturnMeasurementType(MeasurementType.ClosedShape);
 			}
 			else if (sender == _openShapeButton)
 			{
@@ -74,11 +74,11 @@ namespace SolsaVel.Droid.Views.Measurement
 			}
 			else if (sender == _setOutButton)
 			{
-				ViewModel?.ReturnMeasurementType(MeasurementType.SetOut);
+				ViewModel?.ReturnMeasurementType(MeasurementType.Target);
 			}
 			else if (sender == _distanceButton)
 			{
-				ViewModel?.ReturnMeasurementType(MeasurementType.Distance);
+				ViewModel?.ReturnMeasurementType(MeasurementType.PointToPoint);
 			}
 			else if (sender == _angleButton)
 			{
@@ -86,7 +86,7 @@ namespace SolsaVel.Droid.Views.Measurement
 			}
 			else if (sender == _floorplanButton)
 			{
-				ViewModel?.ReturnMeasurementType(MeasurementType.Floorplan);
+				ViewModel?.ReturnMeasurementType(MeasurementType.FloorPlan);
 			}
 		}
 

@@ -159,7 +159,7 @@ namespace SolsaVel.Droid.Views.OnBoarding
         {
             switch (Grade)
             {
-                case PracticeGrade.Retry:
+                case PracticeGrade.Bad:
                     {
                         _backgroundView.SetBackgroundColor(new Android.Graphics.Color
                             (ContextCompat.GetColor(Context, Resource.Color.medium_yellow_color)));
@@ -181,7 +181,7 @@ namespace SolsaVel.Droid.Views.OnBoarding
                         _feedbackTitleView.SetTextColor(Android.Graphics.Color.Black);
                     }
                     break;
-                case PracticeGrade.Good:
+                case PracticeGrade.Perfect:
                     {
                         _backgroundView.SetBackgroundColor(new Android.Graphics.Color
                             (ContextCompat.GetColor(Context, Resource.Color.medium_green_color)));

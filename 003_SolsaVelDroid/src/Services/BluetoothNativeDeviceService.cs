@@ -1,0 +1,11 @@
+// The platform's own name for a device (Android: the Bluetooth device's name), used when its advertisement names none.
+using Plugin.BLE.Abstractions.Contracts;
+using SolsaVel.Core.Bluetooth.Services;
+
+namespace SolsaVel.Droid.Services
+{
+    public class BluetoothNativeDeviceService : BluetoothDeviceNameService
+    {
+        protected override string NativeName(IDevice device) => device?.Name;
+    }
+}
