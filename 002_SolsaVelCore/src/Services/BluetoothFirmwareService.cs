@@ -392,8 +392,8 @@ namespace SolsaVel.Core.Services
             // The previous version must be strictly greater than 1.10, so 1.10 itself is refused.
             if (!Versions.IsGreaterThan(firmwareUpdate.PreviousFirmwareVersion.Name, "1.10")) throw new FirmwareVersionCompatibilityException("Firmware older than 1.10 cannot be updated via bluetooth.");
             // An equal or older target version is only allowed when
-            // AppDeviceSettings.RepeatFirmwareUpdates is set.
-            if (!Versions.IsGreaterThan(firmwareUpdate.LatestFirmwareVersion.Name, firmwareUpdate.PreviousFirmwareVersion.Name) && !AppDeviceSettings.RepeatFirmwareUpdates) throw new FirmwareVersionCompatibilityException("New firmware version must be higher than previous firmware version.");
+            // DeveloperSettings.RepeatFirmwareUpdates is set.
+            if (!Versions.IsGreaterThan(firmwareUpdate.LatestFirmwareVersion.Name, firmwareUpdate.PreviousFirmwareVersion.Name) && !DeveloperSettings.RepeatFirmwareUpdates) throw new FirmwareVersionCompatibilityException("New firmware version must be higher than previous firmware version.");
         }
 
         private void ValidateModuleIsPluggedIn()

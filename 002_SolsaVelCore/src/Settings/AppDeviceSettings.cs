@@ -61,6 +61,21 @@ public static class AppDeviceSettings
     { get => _turnOnMethodPromptDeferralDate.GetPreference(nameof(TurnOnMethodPromptDeferralDate), DateTime.MinValue); set => _turnOnMethodPromptDeferralDate.SetPreference(nameof(TurnOnMethodPromptDeferralDate), value); }
     static DateTime? _turnOnMethodPromptDeferralDate;
 
+    public static Services.Models.Firmware.UpdateDeferralPreference FirmwareUpdateDeferralPreference
+    { get => _firmwareUpdateDeferralPreference.GetPreference(nameof(FirmwareUpdateDeferralPreference), Services.Models.Firmware.UpdateDeferralPreference.NextTime); set => _firmwareUpdateDeferralPreference.SetPreference(nameof(FirmwareUpdateDeferralPreference), value); }
+    static Services.Models.Firmware.UpdateDeferralPreference? _firmwareUpdateDeferralPreference;
+
+    public static DateTime FirmwareUpdateDeferralDate
+    { get => _firmwareUpdateDeferralDate.GetPreference(nameof(FirmwareUpdateDeferralDate), DateTime.MinValue); set => _firmwareUpdateDeferralDate.SetPreference(nameof(FirmwareUpdateDeferralDate), value); }
+    static DateTime? _firmwareUpdateDeferralDate;
+
+    /// <summary>
+    /// Kept per module ID; 100 (the default) means the last update finished.
+    /// </summary>
+    public static int GetFirmwareUpdateProgress(int moduleId) => Preferences.Get($"FirmwareUpdateProgress_{moduleId}", 100);
+    public static void SetFirmwareUpdateProgress(int moduleId, int progress) => Preferences.Set($"FirmwareUpdateProgress_{moduleId}", progress);
+    public static void SetFirmwareIgnoreVersion(int moduleId, string version) => Preferences.Set($"FirmwareIgnoreVersion_{moduleId}", version);
+
     public static int Theme { get => _theme.GetPreference(nameof(Theme), ThemeAuto); set => _theme.SetPreference(nameof(Theme), value); }
     static int? _theme;
 

@@ -145,4 +145,10 @@ public static class CoachSettings
         get => !GetFeedbackDismissed(FeedbackType.ChangePathType);
         set => SetFeedbackDismissed(FeedbackType.ChangePathType, !value);
     }
+
+    public static bool ShowTipSquareUp
+    {
+        get => !GetFeedbackDismissed(FeedbackType.SquareUpTip);
+        set => SetFeedbackDismissed(FeedbackType.SquareUpTip, !value);
+    }
 }

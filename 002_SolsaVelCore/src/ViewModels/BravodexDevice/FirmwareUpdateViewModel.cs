@@ -1182,7 +1182,7 @@ public class FirmwareUpdateViewModel : BaseViewModel<BravodexModule>
         }
 
         // A same or older target is rejected unless RepeatFirmwareUpdates is set.
-        if (LatestFirmwareVersion <= CurrentFirmwareVersion && !AppDeviceSettings.RepeatFirmwareUpdates)
+        if (LatestFirmwareVersion <= CurrentFirmwareVersion && !DeveloperSettings.RepeatFirmwareUpdates)
         {
             throw new FirmwareVersionCompatibilityException("New firmware version must be higher than previous firmware version.");
         }

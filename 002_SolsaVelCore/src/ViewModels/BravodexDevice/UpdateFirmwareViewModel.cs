@@ -247,7 +247,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 			// RepeatFirmwareUpdates is off.
 			if (_currentFirmwareVersion != null && _latestFirmwareVersion != null)
 			{
-				if (Versions.IsGreaterThan(_latestFirmwareVersion.Name, _currentFirmwareVersion.Name) || AppDeviceSettings.RepeatFirmwareUpdates)
+				if (Versions.IsGreaterThan(_latestFirmwareVersion.Name, _currentFirmwareVersion.Name) || DeveloperSettings.RepeatFirmwareUpdates)
 				{
 					output = new FirmwareUpdate(_currentFirmwareVersion, _latestFirmwareVersion);
 				}
