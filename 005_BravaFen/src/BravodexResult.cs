@@ -62,7 +62,7 @@ namespace BravaFen
         public double DrawingScale { get; set; } = 1.0;
         public BravodexGroundPlane GroundPlane { get; set; }
 
-        public List<BravodexPoint> Points { get; internal set; } = new List<BravodexPoint>();
+        public List<BravodexPoint> Points { get; set; } = new List<BravodexPoint>();
         public List<BravodexPath> Paths { get; set; } = new List<BravodexPath>();
         public List<BravodexPoint> TargetPoints { get; } = new List<BravodexPoint>();
         public List<BravodexWarning> Warnings { get; internal set; } = new List<BravodexWarning>();
@@ -109,6 +109,8 @@ namespace BravaFen
                 return QuaternionMath.Norm(QuaternionMath.SubtractVectors(finish.XYZ, StartPoint.XYZ)) / distance * 100.0;
             }
         }
+
+        public double DistanceClosed => ErrorVector == null ? 0 : QuaternionMath.Norm(ErrorVector);
 
         public double[] ErrorVector => StartPoint == null || FinishPoint == null ? null : QuaternionMath.SubtractVectors(FinishPoint.XYZ, StartPoint.XYZ);
 
@@ -159,6 +161,14 @@ namespace BravaFen
                 point.IsIgnored = false;
             }
             ResetAutoIgnore();
+        }
+
+        public void ToggleIgnorePoint(BravodexPoint point)
+        {
+            var internalPoint = aoj.Find(p => p.ID == point.ID);
+            if (internalPoint == null) return;
+            internalPoint.IsIgnored = !internalPoint.IsIgnored;
+            CalculatePoints();
         }
 
         public void ResetStartFinishDatumPoints()
@@ -362,7 +372,7 @@ namespace BravaFen
             FlagAutoIgnore = false;
         }
 
-        public void CalculatePoints(bool keepTools)
+        public void CalculatePoints(bool keepTools = false)
         {
             lock (Lock_Pose)
             {

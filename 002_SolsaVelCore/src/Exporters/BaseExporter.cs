@@ -77,7 +77,7 @@ public abstract class BaseExporter : IExporter
     /// </summary>
     /// <param name="measurementName">Name of the measurement</param>
     /// <returns>A tuple containing (file name with extension, original measurement name, measurement name without extension)</returns>
-        protected (string, string, string) GenerateFileName(string measurementName)
+        protected (string fileName, string, string fileNameTrunc) GenerateFileName(string measurementName)
     {
         // Default to 'Bravodex Export'
         string fileName = "Bravodex Export";

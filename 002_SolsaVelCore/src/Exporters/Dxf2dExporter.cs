@@ -55,7 +55,7 @@ namespace SolsaVel.Core.Exporters
                         if (projectionMode == ProjectionModeEnum.Free3D)
                             measurement.Result.ProjectionMode = ProjectionModeEnum.PlanView;
                         
-                        outputFile = GenerateDXF(measurement, false, names.Filename);
+                        outputFile = GenerateDXF(measurement, false, names.fileName);
 
                         if (projectionMode == ProjectionModeEnum.Free3D)
                             measurement.Result.ProjectionMode = ProjectionModeEnum.Free3D;
@@ -79,7 +79,7 @@ namespace SolsaVel.Core.Exporters
             if (string.IsNullOrEmpty(outputFile))
                 throw new ArgumentException("Output file for " + measurementName + " is null or empty");
 
-            var exportResult = CreateExportResult(measurement, names.OutputName, outputFile);
+            var exportResult = CreateExportResult(measurement, names.fileNameTrunc, outputFile);
             
             return exportResult;
         }

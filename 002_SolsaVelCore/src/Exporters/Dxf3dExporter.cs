@@ -43,7 +43,7 @@ namespace SolsaVel.Core.Exporters
                 try { 
                    
                     try {
-                        outputFile = GenerateDXF(measurement, true, names.Filename);
+                        outputFile = GenerateDXF(measurement, true, names.fileName);
                     }
                     catch (Exception ex)
                     {
@@ -64,7 +64,7 @@ namespace SolsaVel.Core.Exporters
             if (string.IsNullOrEmpty(outputFile))
                 throw new ArgumentException("Output file for " + measurementName + " is null or empty");
 
-            var exportResult = CreateExportResult(measurement, names.OutputName, outputFile);
+            var exportResult = CreateExportResult(measurement, names.fileNameTrunc, outputFile);
             
             return exportResult;
         }

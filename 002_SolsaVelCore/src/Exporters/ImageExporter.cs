@@ -60,7 +60,7 @@ public abstract class ImageExporter : BaseExporter
         {
             try
             {
-                path = await GenerateImage(format, measurement, names.Filename, settings);
+                path = await GenerateImage(format, measurement, names.fileName, settings);
             }
             catch (Exception ex)
             {
@@ -81,7 +81,7 @@ public abstract class ImageExporter : BaseExporter
         if (string.IsNullOrEmpty(path))
             throw new ArgumentException("Output file for " + measurementName + " is null or empty");
 
-        var exportResult = CreateExportResult(measurement, names.Extension, path);
+        var exportResult = CreateExportResult(measurement, names.fileNameTrunc, path);
         return exportResult;
     }
 

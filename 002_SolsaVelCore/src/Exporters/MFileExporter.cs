@@ -44,7 +44,7 @@ namespace SolsaVel.Core.Exporters
             {
                 try
                 {
-                    path = GenerateMFile(measurement, names.Item2, names.Filename, background, viewInformation, volumeProjectionSelection);
+                    path = GenerateMFile(measurement, names.Item2, names.fileName, background, viewInformation, volumeProjectionSelection);
                 }
                 catch (Exception ex)
                 {
@@ -61,7 +61,7 @@ namespace SolsaVel.Core.Exporters
             if (string.IsNullOrEmpty(path))
                 throw new ArgumentException("Output file for " + measurementName + " is null or empty");
 
-            var exportResult = CreateExportResult(measurement, names.Extension, path);
+            var exportResult = CreateExportResult(measurement, names.fileNameTrunc, path);
             return exportResult;
         }
     }

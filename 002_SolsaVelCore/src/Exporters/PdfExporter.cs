@@ -262,7 +262,7 @@ namespace SolsaVel.Core.Exporters
                             if (ConfigurePDFSettings.ShowContours && measurement.Result!=null)
                             {
                                 
-                                var contourLayers = measurement?.GetContours(out var minimumZ);
+                                var contourLayers = measurement.GetContours(out var minimumZ);
                                 // A contour page is added only when contours exist, and minimumZ
                                 // is passed to it.
                                 if(contourLayers?.Count > 0)

@@ -4,6 +4,7 @@ using MvvmCross;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.Services.Models.Export;
+using SytaRia.Model.EventArgs;
 
 namespace SolsaVel.Core.Exporters
 {

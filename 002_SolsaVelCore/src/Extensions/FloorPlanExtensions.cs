@@ -93,13 +93,13 @@ public static class FloorPlanExtensions
         // Window_DoubleOpening is not a door here, although it counts as symmetrical.
         switch (wall)
         {
-            case FloorPlanFeatureType.Door_RequireSwing:
-            case FloorPlanFeatureType.Door_RegularDoor:
-            case FloorPlanFeatureType.Door_FreeSwing:
+            case FloorPlanFeatureType.Door_Single:
+            case FloorPlanFeatureType.Door_TwoThird:
+            case FloorPlanFeatureType.Door_French:
             case FloorPlanFeatureType.Door_Double:
             case FloorPlanFeatureType.Door_Patio:
-            case FloorPlanFeatureType.Door_Sliding:
-            case FloorPlanFeatureType.Door_Garage:
+            case FloorPlanFeatureType.Door_Bifold:
+            case FloorPlanFeatureType.Door_Open:
                 return true;
 
             default:

@@ -283,14 +283,13 @@ namespace SolsaVel.Core.GarneRio
 
             switch (_currentMode)
             {
-                case MeasurementMode.Each_Direction_Add_Height_Vertical:
-                case MeasurementMode.Total_Height_Add_Projections:
+                case MeasurementMode.Circle:
+                case MeasurementMode.Arc:
                     // All other modes keep the Scale projection set above.
                     options.ProjectionMode = ProjectionModeEnum.BestFitPlane;
                     break;
-                case MeasurementMode.Walandt_50Pl_Diam:
-                case MeasurementMode.Walandt_Custom_Upper_Setting:
-                case MeasurementMode.Walandt_Custom_Lower_Setting:
+                case MeasurementMode.Trace:
+                case MeasurementMode.MultiPath:
                     {
                         var distance = MeasurementModeOptionSettings.GetFlightPointsDistance();
                         options.RequestFlightPoints_DistanceSteps(distance);

@@ -8,6 +8,10 @@ namespace SolsaVel.Core.GarneRio
         event EventHandler<MeasurementTimerDurations> TimerDidChange;
         event EventHandler<TimeSpan> TimerDidUpdate;
         event EventHandler<MeasurementTimerState> TimerStateDidChange;
+        event EventHandler TimerDidStart;
+        event EventHandler<MeasurementControllerTimerDidEndEventArgs> TimerDidEnd;
+        event EventHandler<MeasurementControllerTimerDidEndEventArgs> TimerDidPause;
+        event EventHandler<MeasurementControllerTimerDidResumeEventArgs> TimerDidResume;
 
         event EventHandler<BravaFen.BravodexEventArgs> MeasurementEvent;
         event EventHandler<MeasurementControllerResult> MeasurementResult;

@@ -72,6 +72,11 @@ namespace SolsaVel.Core.GarneRio
 
         public event EventHandler<MeasurementTimerState> TimerStateDidChange;
 
+        public event EventHandler TimerDidStart;
+        public event EventHandler<MeasurementControllerTimerDidEndEventArgs> TimerDidEnd;
+        public event EventHandler<MeasurementControllerTimerDidEndEventArgs> TimerDidPause;
+        public event EventHandler<MeasurementControllerTimerDidResumeEventArgs> TimerDidResume;
+
         public event EventHandler<BravaFen.BravodexEventArgs> MeasurementEvent;
 
         public event EventHandler<MeasurementControllerResult> MeasurementResult;
@@ -587,11 +592,16 @@ namespace SolsaVel.Core.GarneRio
             _timer.Start();
             _timerStopwatch.Start();
             SetTimerState(MeasurementTimerState.Green);
+            TimerDidStart?.Invoke(this, EventArgs.Empty);
         }
+
+        private float TimerProgress() => Durations == null ? 0f : (float)Math.Min(1.0, _timerStopwatch.Elapsed / Durations.TotalDuration);
 
         private void StopMeasurementTimer()
         {
+            var progress = TimerProgress();
             ClearTimer();
+            TimerDidEnd?.Invoke(this, new MeasurementControllerTimerDidEndEventArgs(progress));
             // Cleared so the next movement starts a new timer rather than trying to resume a
             // disposed one.
             _isPaused = false;
@@ -606,6 +616,7 @@ namespace SolsaVel.Core.GarneRio
             _timer?.Pause();
             _timerStopwatch?.Stop();
             _isPaused = true;
+            TimerDidPause?.Invoke(this, new MeasurementControllerTimerDidEndEventArgs(TimerProgress()));
         }
 
         private void ResumeMeasurementTimer()
@@ -623,6 +634,7 @@ namespace SolsaVel.Core.GarneRio
                 _timer.Resume();
                 _timerStopwatch.Start();
                 _isPaused = false;
+                TimerDidResume?.Invoke(this, new MeasurementControllerTimerDidResumeEventArgs(Durations.TotalDuration - _timerStopwatch.Elapsed));
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 using SkiaSharp;
 
 using SolsaVel.Core.SkiaLib;
@@ -117,8 +118,8 @@ namespace SolsaVel.Core.Geometry
 		/// </summary>
 		static (float[] p0, float[] p1) GetControlsPoints(float[] p0, float[] p1, float[] p2, float tension = 0.5f)
 		{
-			var d01 = SkiaLibUtils.Distance(new(p0[0], p0[1]), new(p1[0], p1[1]));
-			var d12 = SkiaLibUtils.Distance(new(p1[0], p1[1]), new(p2[0], p2[1]));
+			var d01 = SkiaLibUtils.Distance(new Vector2(p0[0], p0[1]), new Vector2(p1[0], p1[1]));
+			var d12 = SkiaLibUtils.Distance(new Vector2(p1[0], p1[1]), new Vector2(p2[0], p2[1]));
 			var fa = tension * d01 / (d01 + d12);
 			var fb = tension * d12 / (d01 + d12);
 

@@ -75,7 +75,7 @@ namespace SolsaVel.Core.Logging
         private string GetLogPath()
         {
             if (OperatingSystem.IsAndroid())
-                return FileSystem.AppDataDirectory;
+                return Microsoft.Maui.Storage.FileSystem.AppDataDirectory;
             return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         }
         

@@ -73,7 +73,7 @@ public class AccountService : IAccountService
         Load();
     }
 
-    public async Task<LoginResponse> Login(string email, string password, CancellationToken token)
+    public async Task<LoginResponse_Old> Login(string email, string password, CancellationToken token)
     {
         var loginResponse = await _apiService.MakeRequestAsync<PostLoginRequest, PostLoginResponse>(
             new PostLoginRequest() { Email = email, Password = password },
@@ -100,7 +100,7 @@ public class AccountService : IAccountService
             CurrentModuleFeatures = null;
             Save();
 
-            return new LoginResponse()
+            return new LoginResponse_Old()
             {
                 Success = false,
                 RequiresVerification = true,
@@ -119,7 +119,7 @@ public class AccountService : IAccountService
             DidSignIn?.Invoke(this, EventArgs.Empty);
 
             await StoreCredentials(email, password);
-            return new LoginResponse() { Success = true };
+            return new LoginResponse_Old() { Success = true };
         }
 
         CurrentUser = null;
@@ -128,7 +128,7 @@ public class AccountService : IAccountService
         CurrentModuleFeatures = null;
         Save();
 
-        return new LoginResponse() { Success = false, Warning = loginResponse?.Data?.Warning };
+        return new LoginResponse_Old() { Success = false, Warning = loginResponse?.Data?.Warning };
     }
 
     public async Task<bool> DeleteAccount(string password, CancellationToken token)
@@ -957,11 +957,11 @@ public class AccountService : IAccountService
 
     private void DeleteCredentials()
     {
-        _secureStorageService.ClearCredentials();
+        _secureStorageService.ClearSecureStorage();
     }
 
     private async Task MigrateLegacyXamarin()
     {
-        await _secureStorageService.MigrateLegacyXamarin();
+        await _secureStorageService.SetupLastChance();
     }
 }

@@ -522,7 +522,7 @@ public class FileService : IFileService
         try
         {
             result.Results = new List<MeasurementResult>();
-            VolumeProjectionEnum volumeProjectionSelection = saveResult.VolumeProjectionSelection ?? MeasurementModeOptionSettings.VolumeProjectionDefault;
+            MeasurementModeOptionSettings.VolumeProjectionEnum volumeProjectionSelection = saveResult.VolumeProjectionSelection ?? MeasurementModeOptionSettings.VolumeProjectionDefault;
             // Background and ViewInformation are assigned on every pass with the same values.
             // Target hits are reprocessed after each result is added.
             foreach (var entry in saveResult.SerialsedResults)

@@ -23,7 +23,7 @@ namespace SolsaVel.Core.Services
         event EventHandler DidSignOut;
         event EventHandler DidChange;
 
-        Task<LoginResponse> Login(string email, string password, CancellationToken token);
+        Task<LoginResponse_Old> Login(string email, string password, CancellationToken token);
         Task<bool> DeleteAccount(string password, CancellationToken token);
         /// <summary>
         /// These fetches return only Task, so callers read the fetched features afterwards from the

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
 using SolsaVel.Core.Bluetooth.Services;
+using SolsaVel.Core.Constants;
 using SolsaVel.Core.Controllers;
 using SolsaVel.Core.Database.Models;
 using SolsaVel.Core.Helpers;

@@ -109,7 +109,7 @@ public class TargetInformationService : ITargetInformationService
         // gives 5.
         var cur = currentPosition.XYZ.ToVector2();
         var next = _nextTargetToFind?.TargetBravodexPoint?.ToVector2() ?? Vector2.Zero;
-        return cur.Distance(next);
+        return Vector2.Distance(cur, next);
     }
 
     private TargetPointInformation GetNextTarget(LinkedListNode<TargetPointInformation> node)

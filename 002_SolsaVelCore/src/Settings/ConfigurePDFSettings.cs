@@ -33,7 +33,7 @@ public static class ConfigurePDFSettings
     public static readonly float MeasurementPointSizeInMeters = 0.001f;
     public static readonly float MeasurementSelectedPointSizeInMeters = 0.002f;
     public static readonly float GridLineWidthInMeters = 0.0005f;
-    public static readonly (float, float) MaxSurfacePortraitImageSizeInMeters = new(0.21f, 0.297f);  // (A4, Portrait)
+    public static readonly (float Width, float Height) MaxSurfacePortraitImageSizeInMeters = new(0.21f, 0.297f);  // (A4, Portrait)
 
     static readonly bool _showLogoDefault = true;
     static readonly PdfExportFontPointSize _fontPointSizeDefault = PdfExportFontPointSize._14;
@@ -439,7 +439,7 @@ public static class ConfigurePDFSettings
         if (ScaleToFit)
         {
             var pdfScaleFactor = (1.0f / GetPdfScaleToFitFactor(measurement, page));
-            PdfExportScaleType scaleType = MeasuringUnitsSettings.MetricSelected ? PdfExportScaleType.Metric : PdfExportScaleType.Imperial;
+            PdfExportScaleType scaleType = MeasuringUnitsSettings.MetricSelected ? PdfExportScaleType.Metric : PdfExportScaleType.ImperialArch;
             List<PdfExportScale> scales = Enum.GetValues(typeof(PdfExportScale)).Cast<PdfExportScale>().Where(x => !string.IsNullOrEmpty(_enumConverter.Convert(x, scaleType))).ToList();
             // Snaps 1 / fit factor to the nearest preset scale that has a label in the current
             // unit system. On a tie the later preset wins, because the comparison is strict.

@@ -236,6 +236,11 @@ namespace SolsaVel.Core.Settings
             }
         }
 
+        /// <summary>
+        /// MMO_Line_Label_Format on the int scale the renderers compare with: 0 none, 1 dimensions, 2 side numbers.
+        /// </summary>
+        public static int MMO_Global_Line_Label => (int)MMO_Line_Label_Format - 1;
+
         // Auto Complete or Manually complete
         private static bool? _mmo_auto_complete_enabled = null;
         public static bool MMO_Auto_Complete_Enabled
@@ -272,6 +277,23 @@ namespace SolsaVel.Core.Settings
         {
             get => _squareUpStrengthHighDefault;
             set => SetPreference(ref _mmo_auto_square_strength_high, nameof(MMO_Auto_Square_Strength_High), value);
+        }
+
+        private static bool? _mmo_auto_square_enabled = null;
+        public static bool MMO_Auto_Square_Enabled
+        {
+            get => GetPreference(ref _mmo_auto_square_enabled, nameof(MMO_Auto_Square_Enabled), false);
+            set => SetPreference(ref _mmo_auto_square_enabled, nameof(MMO_Auto_Square_Enabled), value);
+        }
+
+        /// <summary>
+        /// An index into SquareUpStrengths (0 Low, 1 Medium, 2 High).
+        /// </summary>
+        private static int? _mmo_global_square_strength = null;
+        public static int MMO_Global_Square_Strength
+        {
+            get => GetPreference(ref _mmo_global_square_strength, nameof(MMO_Global_Square_Strength), 1);
+            set => SetPreference(ref _mmo_global_square_strength, nameof(MMO_Global_Square_Strength), value);
         }
 
         // Show points with high error, or automatically ignore keep recording
@@ -609,6 +631,8 @@ namespace SolsaVel.Core.Settings
             _mmo_auto_square_strength_low = null;
             _mmo_auto_square_strength_medium = null;
             _mmo_auto_square_strength_high = null;
+            _mmo_auto_square_enabled = null;
+            _mmo_global_square_strength = null;
             _mmo_line_label_format = null;
             _mmo_distance_projection = null;
             _mmo_auto_ignore_enabled = null;
@@ -639,6 +663,8 @@ namespace SolsaVel.Core.Settings
             Preferences.Remove(nameof(MMO_Auto_Square_Strength_Low));
             Preferences.Remove(nameof(MMO_Auto_Square_Strength_Medium));
             Preferences.Remove(nameof(MMO_Auto_Square_Strength_High));
+            Preferences.Remove(nameof(MMO_Auto_Square_Enabled));
+            Preferences.Remove(nameof(MMO_Global_Square_Strength));
             Preferences.Remove(nameof(MMO_Line_Label_Format));
             Preferences.Remove(nameof(MMO_Distance_Projection));
             Preferences.Remove(nameof(MMO_Auto_Ignore_Enabled));

@@ -147,7 +147,7 @@ namespace SolsaVel.Core.ViewModels
             Mode == MeasurementMode.AngleBetweenLines ? MeasurementToggleOption.AnglesSurfaces : MeasurementToggleOption.AnglesLines;
 
         public MeasurementToggleOption CurrentArcCircleMode => 
-            Mode == MeasurementMode.Circle ? MeasurementToggleOption.CircleArc : MeasurementToggleOption.ArcCircle;
+            Mode == MeasurementMode.Circle ? MeasurementToggleOption.Circle : MeasurementToggleOption.Arc;
 
         public EditMode CurrentEditMode
         {
@@ -985,7 +985,7 @@ namespace SolsaVel.Core.ViewModels
         protected void SetWarnings(MeasurementResult result)
         {
             if (result == null) return;
-            var feedbackContext = InProgressMeasurement ? FeedbackContext.DistanceMeasurement : FeedbackContext.PostMeasurement;
+            var feedbackContext = InProgressMeasurement ? FeedbackContext.InProgress : FeedbackContext.Editing;
             FeedbackItems = _coachService.GetAllFeedbackItems(feedbackContext, result);
             DisplayFeedback(FeedbackItems);
         }
@@ -995,7 +995,7 @@ namespace SolsaVel.Core.ViewModels
         /// otherwise the first filtered item.
         /// </summary>
         protected void DisplayFeedback(List<IFeedbackItem> feedbackItems) { 
-            var feedbackContext = InProgressMeasurement ? FeedbackContext.DistanceMeasurement : FeedbackContext.PostMeasurement;
+            var feedbackContext = InProgressMeasurement ? FeedbackContext.InProgress : FeedbackContext.Editing;
             if (Mode == MeasurementMode.Target)
                 feedbackContext = FeedbackContext.TargetMode;
             FeedbackSummary feedbackSummary = _coachService.GetFeedbackSummary(feedbackItems, feedbackContext, CurrentDrawingData?.Measurement?.Id);

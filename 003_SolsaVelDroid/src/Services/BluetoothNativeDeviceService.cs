@@ -6,6 +6,6 @@ namespace SolsaVel.Droid.Services
 {
     public class BluetoothNativeDeviceService : BluetoothDeviceNameService
     {
-        protected override string NativeName(IDevice device) => device?.Name;
+        public override string NativeName(IDevice device) => device?.Name;
     }
 }

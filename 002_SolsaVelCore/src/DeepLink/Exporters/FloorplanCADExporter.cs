@@ -6,6 +6,7 @@ using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Models.Export;
+using SytaRia.Model.EventArgs;
 using SytaRia.Model.Outputs;
 using Newtonsoft.Json.Linq;
 using WW;

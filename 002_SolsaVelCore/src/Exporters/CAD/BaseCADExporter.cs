@@ -431,7 +431,7 @@ public abstract class BaseCadExporter : BaseExporter
     /// xyz needs at least three entries. 2D callers also pass ProjXYZ here, so projected points
     /// must carry a third value.
     /// </summary>
-    protected static Point3D Generate3D_Point(UnitLinear unit, double[] xyz)
+    protected static Point3D Generate3D_Point(UnitLinear unit, params double[] xyz)
     {
         return new Point3D(unit.ConvertDouble(xyz[0]), unit.ConvertDouble(xyz[1]), unit.ConvertDouble(xyz[2]));
     }

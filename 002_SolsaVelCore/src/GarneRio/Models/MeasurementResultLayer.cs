@@ -98,7 +98,7 @@ public class MeasurementResultLayer : MvxNotifyPropertyChanged
 
             // The type check keeps this tool from being added twice. It does not trigger a warning
             // rebuild.
-            if (MeasurementModeOptionSettings.TracePathElevation == MeasurementModeOptionSettings.TracePathElevationEnum.ExceptForStick && !Result.HasToolOfType(typeof(BravodexFlightPointZInterpTool)))
+            if (MeasurementModeOptionSettings.TracePathElevation == MeasurementModeOptionSettings.TracePathElevationEnum.TrueHeight && !Result.HasToolOfType(typeof(BravodexFlightPointZInterpTool)))
             {
                 Result.AddTool(new BravodexFlightPointZInterpTool());
             }

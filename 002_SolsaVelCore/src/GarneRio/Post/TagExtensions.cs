@@ -142,7 +142,7 @@ public static class TagExtensions
     /// </summary>
     public static void SafeAddEndTag(this List<string> tags, List<string> lastTags, FloorPlanMode type)
     {
-        if (type != FloorPlanMode.Area)
+        if (type != FloorPlanMode.Wall)
             return;
 
         if (lastTags.Contains(TAG_DOOR_START))      tags.Add(TAG_DOOR_END);

@@ -16,7 +16,7 @@ public class EditBasicSubRibbon : SubRibbon
     private readonly WeakReference<IRibbonEditBasic> _viewModel;
         
     private IRibbonEditBasic ViewModel => _viewModel.TryGetTarget(out var target) ? target : null;
-    protected MeasurementMode Mode => ViewModel?.Mode ?? MeasurementMode.None;
+    protected MeasurementMode Mode => ViewModel?.Mode ?? default;
     protected bool CanToggleIgnorePoint => ViewModel?.CanToggleIgnorePoint ?? false;
     protected bool CurrentIgnorePoint => ViewModel?.CurrentIgnorePoint ?? false;
 

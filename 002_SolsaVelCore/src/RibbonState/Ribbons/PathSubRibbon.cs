@@ -141,7 +141,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                     DoCollapseAllItems();
                     // The URL is handed to OpenBrowserUrl subscribers; this class does not open it
                     // itself.
-                    DoOpenBrowserUrl(Services.BrowserService.PathsHelpUrl);
+                    DoOpenBrowserUrl(Core.Services.BrowserService.PathsHelpUrl);
                     break;
                 default:
                     break;

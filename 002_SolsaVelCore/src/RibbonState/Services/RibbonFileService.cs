@@ -22,6 +22,7 @@ using SolsaVel.Core.Services.Models.FileService;
 using SolsaVel.Core.Services.Models.Target;
 using SolsaVel.Core.Settings;
 using static SolsaVel.Core.Settings.MeasurementModeOptionSettings;
+using static SolsaVel.Core.Models.SettingOutModel;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SkiaLib.Floorplan;
 using SolsaVel.Core.Tracking;

@@ -441,8 +441,8 @@ namespace SolsaVel.Core.ViewModels.Account
 						Localisation.Login_Validation_Resend_Dialog_Body,
 						Localisation.Login_Validation_Resend_Dialog_Yes,
 						Localisation.Login_Validation_Resend_Dialog_No,
-						positiveStyle: ButtonStyle.Positive,
-						positiveButtonCommand: async () =>
+						confirmationButtonStyle: ButtonStyle.Positive,
+						confirmationAction: async () =>
 						{
 							// Uses no token, so closing the screen does not cancel a resend
 							// already started.

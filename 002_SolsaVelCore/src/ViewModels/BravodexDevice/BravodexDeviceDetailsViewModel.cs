@@ -1011,10 +1011,10 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
         {
             if (IsBusy)
                 return Task.CompletedTask;
-            return _dialogService.ShowConfirmationCancelAsync(Localisation.Select_Bravodex_Device_Remove_Dialog_Title, Localisation.Select_Bravodex_Device_Remove_Dialog_Body, Localisation.Common_Yes, Localisation.Common_Cancel, onConfirmed: async () =>
+            return _dialogService.ShowConfirmationCancelAsync(Localisation.Select_Bravodex_Device_Remove_Dialog_Title, Localisation.Select_Bravodex_Device_Remove_Dialog_Body, Localisation.Common_Yes, Localisation.Common_Cancel, confirmationAction: async () =>
             {
                 await DoModuleDelete();
-            }, onCancelled: () =>
+            }, cancelAction: () =>
             {
                 IsBusy = false;
                 return Task.CompletedTask;

@@ -390,7 +390,7 @@ public class RegisterBravodexDeviceViewModel : BaseViewModel
         if (registered)
         {
             await _dialogService.ShowConfirmationCancelAsync(Localisation.Add_Bravodex_Device_Already_Registered_Dialog_Title, Localisation.Add_Bravodex_Device_Already_Registered_Dialog_Body, Localisation.Common_Yes, Localisation.Common_Cancel, DialogIcon.None,
-                    confirmationDelegate: () =>
+                    confirmationAction: () =>
                 {
                     _deviceController.SelectDeviceWithName(device?.Name);
                     return Close();

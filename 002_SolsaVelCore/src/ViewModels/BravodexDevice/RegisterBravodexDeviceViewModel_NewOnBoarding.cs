@@ -253,7 +253,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                     ScanningHintText = Localisation.Add_Landetec_Device_Scanning_No_Bluetooth;
                     _cancellationTokenSource.Cancel();
                     await _dialogService.ShowOkAsync(Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Title,
-                        Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Body, null);
+                        Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Body, DialogIcon.None);
                 }
             }
         }
@@ -295,7 +295,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                         : Localisation.Add_Bravodex_Device_No_Bluetooth_Permission_Dialog_Title;
                     var body = isAndroid ? Localisation.Add_Bravodex_Device_No_Location_Permission_Dialog_Body
                         : Localisation.Add_Bravodex_Device_No_Bluetooth_Permission_Dialog_Body;
-                    await _dialogService.ShowOkAsync(title, body, null);
+                    await _dialogService.ShowOkAsync(title, body, DialogIcon.None);
 
                     return;
                 }
@@ -322,7 +322,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                     ScanningHintText = Localisation.Add_Landetec_Device_Scanning_No_Bluetooth;
 
                     await _dialogService.ShowOkAsync(Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Title,
-                        Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Body, null);
+                        Localisation.Add_Bravodex_Device_No_Bluetooth_Dialog_Body, DialogIcon.None);
 
                     return;
                 }
@@ -371,6 +371,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                     Localisation.Add_Bravodex_Device_Already_Registered_Dialog_Body,
                     Localisation.Common_Yes,
                     Localisation.Common_Cancel,
+                    DialogIcon.None,
                     () =>
                     {
                         _accountService.SelectDeviceWithName(device?.Name);

@@ -332,7 +332,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 		{
 			// View state is set on the main thread because this is called from async continuations
 			// that may run elsewhere.
-			_mainThreadService.InvokeOnMainThread(() => UpdateFirmwareViewState = updateFirmwareViewState);
+			_mainThreadService.BeginInvokeOnMainThread(() => UpdateFirmwareViewState = updateFirmwareViewState);
 		}
 	}
 }

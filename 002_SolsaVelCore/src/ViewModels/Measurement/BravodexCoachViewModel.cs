@@ -77,7 +77,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 
             // shouldSave is false because the result is only shown here. Loading it must not write
             // it back.
-            _skiaMeasurementController.SetResult(skiaResult, shouldSave: false);
+            _skiaMeasurementController.SetResult(skiaResult, false);
 
             // Called once directly so the warning counters are filled before the user presses next
             // or previous.

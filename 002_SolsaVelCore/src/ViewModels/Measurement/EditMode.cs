@@ -10,5 +10,11 @@ public enum EditMode
     Start,
     CrossSection,
     Fullscreen,
-    Background
+    Background,
+    Nodes,
+    Wall,
+    WallWorkingUp,
+    WallWorkingDown,
+    EditMoveMode,
+    EditRemovePoint
 }

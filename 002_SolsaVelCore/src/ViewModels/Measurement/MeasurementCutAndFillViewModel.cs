@@ -178,7 +178,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 {
                     doAction = true;
                     return Task.CompletedTask;
-                }, null, Orientation.Horizontal, buttonStyle: ButtonStyle.Positive);
+                }, null, Orientation.Horizontal, confirmationButtonStyle: ButtonStyle.Positive);
 
             if (!doAction)
             {
@@ -202,7 +202,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                                         {
                                             doAction = true;
                                             return Task.CompletedTask;
-                                        }, null, Orientation.Horizontal, buttonStyle: ButtonStyle.Positive);
+                                        }, null, Orientation.Horizontal, confirmationButtonStyle: ButtonStyle.Positive);
 
                                     if (!doAction)
                                     {
@@ -236,7 +236,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 {
                     doAction = true;
                     return Task.CompletedTask;
-                },  null, Orientation.Horizontal, buttonStyle: ButtonStyle.Positive);
+                },  null, Orientation.Horizontal, confirmationButtonStyle: ButtonStyle.Positive);
 
             if (!doAction)
             {

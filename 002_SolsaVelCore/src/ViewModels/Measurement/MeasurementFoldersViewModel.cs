@@ -20,6 +20,7 @@ using SolsaVel.Core.ViewModels.Dialogs;
 using SolsaVel.Core.ViewModels.Dialogs.ColorPicker;
 using SolsaVel.Core.ViewModels.Measurement.SettingOut;
 using SolsaVel.Core.ViewModels.Settings;
+using SolsaVel.Core.ViewModels.Project;
 using BravaFen;
 using Microsoft.Maui.ApplicationModel;
 using MvvmCross;
@@ -447,7 +448,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
             {
                 return CurrentSort switch
                 {
-                    SortBy.Modified or SortBy.Creation or SortBy.Date => x.CompareByDate(y, IsAscending),
+                    SortBy.LastModified or SortBy.Creation or SortBy.LastOpened => x.CompareByDate(y, IsAscending),
                     _ => x.CompareByName(y, IsAscending)
                 };
             });
@@ -536,7 +537,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
             {
                 return sort switch
                 {
-                    SortBy.Modified or SortBy.Date or SortBy.Creation => x.CompareByDate(y, ascending),
+                    SortBy.LastModified or SortBy.LastOpened or SortBy.Creation => x.CompareByDate(y, ascending),
                     _ => x.CompareByName(y, ascending)
                 };
             });
@@ -744,7 +745,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                 string.Format(Localisation.Load_Measurement_Dialog_Delete_Body, measurementLoadItem.Name),
                 Localisation.Common_Delete,
                 Localisation.Common_Cancel,
-                ok: async () =>
+                confirmationAction: async () =>
                 {
                     Logger.Singleton.Trace(nameof(MeasurementFoldersViewModel), "Deleting Measurement " + item.Name);
 
@@ -770,7 +771,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                 string.Format(Localisation.Select_Grouping_Dialog_Delete_Body, groupingLoadItem.Name),
                 Localisation.Common_Delete,
                 Localisation.Common_Cancel,
-                ok: async () =>
+                confirmationAction: async () =>
                 {
                     Logger.Singleton.Trace(nameof(MeasurementFoldersViewModel), "Deleting Grouping " + item.Name);
 
@@ -1039,7 +1040,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
             Localisation.Load_Measurement_Dialog_Restore_Body,
             Localisation.Common_Yes,
             Localisation.Common_Cancel,
-            ok: OnConfirmRestore);
+            confirmationAction: OnConfirmRestore);
     }
 
     private async Task OnExportFiles()

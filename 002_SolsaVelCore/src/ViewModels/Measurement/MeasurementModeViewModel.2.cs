@@ -224,14 +224,14 @@ namespace SolsaVel.Core.ViewModels.Measurement
             bool shouldLearnMore = false;
             await _dialogService.ShowOptionsAsync(Localisation.Rate_Measurement_Title, Mode == MeasurementMode.Target ? Localisation.Rate_Measurement_Message_Setting_Out : Localisation.Rate_Measurement_Message,
                 (Localisation.Ok, () => Task.CompletedTask),
-                primaryButtonStyle: ButtonStyle.Positive,
+                styleOne: ButtonStyle.Positive,
                 icon: DialogIcon.Information,
-                optionalButton: (Localisation.LearnMore, () =>
+                actionTwo: (Localisation.LearnMore, () =>
                 {
                     shouldLearnMore = true;
                     return Task.CompletedTask;
                 }),
-                secondaryButtonStyle: ButtonStyle.Neutral);
+                styleTwo: ButtonStyle.Neutral);
 
             // The flag is set inside the dialog callback and read after the dialog closes. The
             // browser opens only once the dialog is gone, and dismissing counts as closed.
@@ -334,7 +334,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     CurrentSavedMeasurement = null;
                     CurrentSavedViewInformation = null;
                     CurrentSkiaResult = null;
-                    _skiaMeasurementController.SetResult(CurrentSkiaResult, unTap: false);
+                    _skiaMeasurementController.SetResult(CurrentSkiaResult, false);
                 }
 
                 // A different mode needs a renderer set up for that mode and a rebuilt scene
@@ -380,7 +380,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 // are shown again.
                 if (CurrentSkiaResult is not null)
                 {
-                    _skiaMeasurementController.SetResult(CurrentSkiaResult, unTap: false);
+                    _skiaMeasurementController.SetResult(CurrentSkiaResult, false);
                     SetWarnings(CurrentSkiaResult);
 
                     _ = Task.Run(async () => await CheckForPendingUserPrompts());
@@ -416,16 +416,16 @@ namespace SolsaVel.Core.ViewModels.Measurement
                             CurrentDoubleTapLevel = DoubleTapLevel.Medium
                         });
                     }),
-                    primaryButtonStyle: ButtonStyle.Positive,
+                    styleOne: ButtonStyle.Positive,
                     icon: DialogIcon.Information,
-                    optionalButton: (Localisation.Turn_On_Method_Prompt_Dialog_Option_Learn_More, () =>
+                    actionTwo: (Localisation.Turn_On_Method_Prompt_Dialog_Option_Learn_More, () =>
                     {
                         action = "Learn More";
                         OnBrowserOpenUrl(BrowserService.TurnOnMethodHelpUrl);
                         return Task.CompletedTask;
                     }),
-                    secondaryButtonStyle: ButtonStyle.Negative,
-                    optionalControl: (Localisation.Turn_On_Method_Prompt_Dialog_Option_Check_Box, (selected) =>
+                    styleTwo: ButtonStyle.Negative,
+                    checkBoxOptionAction: (Localisation.Turn_On_Method_Prompt_Dialog_Option_Check_Box, (selected) =>
                     {
                         optOut = selected;
                         return Task.CompletedTask;

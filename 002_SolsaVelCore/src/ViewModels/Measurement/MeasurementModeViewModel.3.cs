@@ -171,10 +171,10 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 case MeasurementHelpResult.LearnBasics:
                     return _appStartupService.GoToCurrentStage();
                 case MeasurementHelpResult.Paths:
-                    return NavigationService.Navigate<OnBoardingPathsViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter { LaunchedFromHelpMenu = true, Stage = Settings.OnBoardingSettings.Stage.Paths });
+                    return NavigationService.Navigate<OnBoardingPathsViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter { LaunchedFromHelpMenu = true, Stage = OnBoardingSettings.Stage.Paths });
                 case MeasurementHelpResult.Support:
                     // The support category depends on whether a measurement is currently loaded.
-                    return NavigationService.Navigate<SupportEmailViewModel, SupportCategory>(CurrentSkiaResult == null ? SupportCategory.TechnicalSupport : SupportCategory.MeasurementSupport);
+                    return NavigationService.Navigate<SupportEmailViewModel, SupportCategory>(CurrentSkiaResult == null ? SupportCategory.Device : SupportCategory.Measurement);
                 case MeasurementHelpResult.HelpCenter:
                     return _browserService.OpenBrowser(BrowserService.HelpCenterUrl);
                 case MeasurementHelpResult.Tutorial:
@@ -392,10 +392,10 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 string.IsNullOrEmpty(AppApiName) ? Localisation.App_Api_Cancel_Dialog_Body_Default : string.Format(Localisation.App_Api_Cancel_Dialog_Body_Custom, AppApiName) :
                 string.IsNullOrEmpty(AppApiName) ? Localisation.App_Api_Confirm_Dialog_Body_Default : string.Format(Localisation.App_Api_Confirm_Dialog_Body_Custom, AppApiName);
             await _dialogService.ShowConfirmationCancelAsync(title, body,
-                positiveText: Localisation.Common_Yes,
-                negativeText: Localisation.Common_Cancel,
+                confirmationText: Localisation.Common_Yes,
+                cancelText: Localisation.Common_Cancel,
                 icon: DialogIcon.None,
-                positiveAction: async () =>
+                confirmationAction: async () =>
                 {
                     // IsBusy wraps the hand-off of the result and floor plan data to the calling
                     // app.
@@ -403,7 +403,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     await _deepLinkService.OnMeasurementFinished(CurrentSkiaResult, CurrentFloorPlanData);
                     IsBusy = false;
                 },
-                negativeAction: null, Orientation.Vertical, false, ButtonStyle.Positive);
+                cancelAction: null, Orientation.Vertical, false, ButtonStyle.Positive);
         }
 
         private void AutoSaveInBackground()
@@ -554,8 +554,8 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     if (autosaves?.Any() == true)
                     {
                         await _dialogService.ShowConfirmationCancelAsync(Localisation.App_Restore_From_Unexpected_Restore_Dialog_Title, Localisation.App_Restore_From_Unexpected_Restore_Dialog_Body,
-                            positiveText: Localisation.Common_Yes,
-                            negativeText: Localisation.Common_Cancel,
+                            confirmationText: Localisation.Common_Yes,
+                            cancelText: Localisation.Common_Cancel,
                             icon: DialogIcon.None,
                             async () =>
                             {

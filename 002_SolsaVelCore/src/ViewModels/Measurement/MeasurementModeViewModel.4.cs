@@ -144,7 +144,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
         _editModeCancelCommand ??= new MvxCommand(OnEditModeCancelCommand);
 
     public IMvxCommand EditModeConfirmCommand => _editModeConfirmCommand ??=
-        new MvxAsyncCommand(OnEditModeConfirmCommand);
+        new MvxAsyncCommand(OnSetStartTapped);
 
     public IMvxCommand EditModeSplitMergePathCommand => _editModeSplitMergePathCommand ??=
         new MvxAsyncCommand(OnEditModeSplitMergePathCommand);
@@ -606,7 +606,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
                             return Task.CompletedTask;
                         },
                         orientation: Orientation.Vertical,
-                        buttonStyle: ButtonStyle.Positive);
+                        confirmationButtonStyle: ButtonStyle.Positive);
                     break;
             }
 

@@ -272,11 +272,11 @@ namespace SolsaVel.Core.ViewModels.Measurement
             }
             else if (CanToggleCircleArc)
             {
-                ToolbarViewRibbonType = Mode == MeasurementMode.Circle ? RibbonTypeEnum.View_Distance_Circle : RibbonTypeEnum.View_Distance_Arc;
+                ToolbarViewRibbonType = Mode == MeasurementMode.Circle ? RibbonTypeEnum.View_Circle : RibbonTypeEnum.View_Arc;
             }
             else if (CanToggleAngles)
             {
-                ToolbarViewRibbonType = Mode == MeasurementMode.AngleBetweenLines ? RibbonTypeEnum.View_Angle_External : RibbonTypeEnum.View_Angle_Internal;
+                ToolbarViewRibbonType = Mode == MeasurementMode.AngleBetweenLines ? RibbonTypeEnum.View_Angle_Surface : RibbonTypeEnum.View_Angle_Lines;
             }
         }
 

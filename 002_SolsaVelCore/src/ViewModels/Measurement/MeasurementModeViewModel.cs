@@ -270,8 +270,8 @@ namespace SolsaVel.Core.ViewModels.Measurement
         /// Target starts begin with the CSV import, not with StartMeasurement.
         /// </summary>
         public IMvxAsyncCommand StartTargetMeasurementCommand => _startTargetMeasurementCommand ??= new MvxAsyncCommand(StartSettingOutCSVImport, () => CanStartMeasurement);
-        public IMvxAsyncCommand StartAnglesMeasurementCommand => _startAnglesMeasurementCommand ??= new MvxAsyncCommand(OnStartAnglesMeasurementCommand, () => CanStartMeasurement);
-        public IMvxAsyncCommand StartDistanceMeasurementCommand => _startDistanceMeasurementCommand ??= new MvxAsyncCommand(OnStartDistanceMeasurementCommand, () => CanStartMeasurement);
+        public IMvxAsyncCommand StartAnglesMeasurementCommand => _startAnglesMeasurementCommand ??= new MvxAsyncCommand(StartAngleMeasurement, () => CanStartMeasurement);
+        public IMvxAsyncCommand StartDistanceMeasurementCommand => _startDistanceMeasurementCommand ??= new MvxAsyncCommand(StartPointToPointMeasurement, () => CanStartMeasurement);
         /// <summary>
         /// The auto-complete option is global and is written before each start. Closed shapes turn
         /// it on, and open shapes and floor plans turn it off.

@@ -489,7 +489,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     if (Layer?.Result?.ErrorPercentage >= 2 && Layer?.Result?.ErrorPercentage < 10)
                     {
                         Logger.Singleton.Info("MeasurementModeViewModel", $"Asking User what Complete Tool to add to layer {Layer.Name}");
-                        await _dialogService.ShowOptionsAsync(Localisation.Complete_Tool_Option_Dialog_Title, Localisation.Complete_Tool_Option_Dialog_Body, (Localisation.Complete_Tool_Option_Dialog_Join, async () => { lastLeg = false; }), DialogIcon.None, (Localisation.Complete_Tool_Option_Dialog_Edge, async () => { lastLeg = true; }), (Localisation.Cancel_key, async () => { cancelled = true; }));
+                        await _dialogService.ShowOptionsAsync(Localisation.Complete_Tool_Option_Dialog_Title, Localisation.Complete_Tool_Option_Dialog_Body, (Localisation.Complete_Tool_Option_Dialog_Join, async () => { lastLeg = false; }), icon: DialogIcon.None, actionTwo: (Localisation.Complete_Tool_Option_Dialog_Edge, async () => { lastLeg = true; }), actionThree: (Localisation.Cancel_key, async () => { cancelled = true; }));
                     }
 
                     // Cancelling leaves the layer untouched and keeps the screen open.

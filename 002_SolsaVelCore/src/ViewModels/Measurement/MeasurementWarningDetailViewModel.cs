@@ -2,6 +2,7 @@ using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Messages;
 using SolsaVel.Core.Models;
 using SolsaVel.Core.Services.Models.Coach.FeedbackItems;
+using SolsaVel.Core.Services.Models.Coach;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SkiaLib.Themeing;

@@ -12,6 +12,7 @@ using SolsaVel.Core.Settings;
 using SolsaVel.Core.Strings;
 using SolsaVel.Core.Tracking;
 using SolsaVel.Core.ViewModels.Dialogs;
+using SolsaVel.Core.ViewModels.Project;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
@@ -130,7 +131,7 @@ namespace SolsaVel.Core.ViewModels.Measurement {
 
             // All three date sorts use the same date comparison. Any other sort orders by name.
             selectableGroupings.Sort((x, y) => CurrentSort switch {
-                SortBy.CreatedDate or SortBy.UpdatedDate or SortBy.ModifiedDate => x.CompareByDate(y, IsAscending),
+                SortBy.Creation or SortBy.LastOpened or SortBy.LastModified => x.CompareByDate(y, IsAscending),
                 _ => x.CompareByName(y, IsAscending),
             });
 

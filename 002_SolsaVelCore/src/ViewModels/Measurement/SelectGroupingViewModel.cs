@@ -115,13 +115,11 @@ namespace SolsaVel.Core.ViewModels.Measurement
             string input = await _dialogService.ShowInput(
                 title: Localisation.Select_Grouping_Dialog_Add_Title,
                 message: string.Format(Localisation.Select_Grouping_Dialog_Add_Body, AppDeviceSettings.Max_Project_Name_Length),
-                placeholder: Localisation.Select_Grouping_Dialog_Add_Input_Hint,
+                inputHint: Localisation.Select_Grouping_Dialog_Add_Input_Hint,
                 positiveButton: Localisation.Save_key,
                 negativeButton: Localisation.Cancel_key,
-                maxLength: AppDeviceSettings.Max_Project_Name_Length,
-                text: "",
-                startText: null,
-                endText: "",
+                character_limit: AppDeviceSettings.Max_Project_Name_Length,
+                currentValue: "",
                 inputType: InputType.Text);
             // A null result means empty input or a failed save; in that case nothing is selected
             // and the screen stays open.
@@ -159,8 +157,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                     title: Localisation.Select_Grouping_Dialog_Duplicate_Title,
                     message: string.Format(Localisation.Select_Grouping_Dialog_Duplicate_Body, name),
                     icon: DialogIcon.None,
-                    orientation: Orientation.Vertical,
-                    cancelable: false);
+                    orientation: Orientation.Vertical);
 
                 // Returns the existing item, so the caller selects it instead of creating a second
                 // grouping with the same name.

@@ -1194,7 +1194,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             var measurementResult = e?.Result;
             
             // Trace paths will generate floor information; but we need to enable the tool
-            if (MeasurementModeOptionSettings.TracePathElevation == TracePathElevation.ZMode && measurementResult?.Result?.HasToolOfType(typeof(BravodexFlightPointZInterpTool)) == false)
+            if (MeasurementModeOptionSettings.TracePathElevation == MeasurementModeOptionSettings.TracePathElevationEnum.TrueHeight && measurementResult?.Result?.HasToolOfType(typeof(BravodexFlightPointZInterpTool)) == false)
                 measurementResult.Result?.AddTool(new BravodexFlightPointZInterpTool());
             
             // In layer mode LastMeasurementResult is not replaced here; it follows
@@ -1577,11 +1577,11 @@ namespace SolsaVel.Core.ViewModels.Measurement
             }
             else if (CanToggleCircleArc)
             {
-                ToolbarViewRibbonType = Mode == MeasurementMode.Circle ? RibbonTypeEnum.View_Circle_Arc : RibbonTypeEnum.View_Circle_Circle;
+                ToolbarViewRibbonType = Mode == MeasurementMode.Circle ? RibbonTypeEnum.View_Circle : RibbonTypeEnum.View_Arc;
             }
             else if (CanToggleAngles)
             {
-                ToolbarViewRibbonType = Mode == MeasurementMode.AngleBetweenLines ? RibbonTypeEnum.View_Angle_Angles : RibbonTypeEnum.View_Angle_Lines;
+                ToolbarViewRibbonType = Mode == MeasurementMode.AngleBetweenLines ? RibbonTypeEnum.View_Angle_Surface : RibbonTypeEnum.View_Angle_Lines;
             }
             
             ToolbarFloorplanRibbonType = CurrentFloorPlanMode switch

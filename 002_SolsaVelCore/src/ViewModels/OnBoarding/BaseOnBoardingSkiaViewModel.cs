@@ -89,6 +89,10 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
 
         }
 
+        protected BaseOnBoardingSkiaViewModel(Services.IAccountService accountService, Services.IAppStartupService appStartupService, IMvxNavigationService navigationService) : base(accountService, appStartupService, navigationService)
+        {
+        }
+
         public override Task Initialize()
         {
             SetupSkia();

@@ -40,6 +40,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
     {
         protected readonly ICalnoFen _deviceController;
         protected readonly IAppStartupService _appStartupService;
+        protected readonly IAccountService _accountService;
 
         protected abstract string AnalyticsPageClosedId { get; }
 
@@ -65,6 +66,12 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         protected BaseOnBoardingViewModel(ICalnoFen deviceController, IAppStartupService appStartupService, IMvxNavigationService navigationService) : base(navigationService)
         {
             _deviceController = deviceController;
+            _appStartupService = appStartupService;
+        }
+
+        protected BaseOnBoardingViewModel(IAccountService accountService, IAppStartupService appStartupService, IMvxNavigationService navigationService) : base(navigationService)
+        {
+            _accountService = accountService;
             _appStartupService = appStartupService;
         }
 
@@ -123,7 +130,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         {
             // True when any current module is a pro module, or when the developer setting forces
             // it. A null controller or a null module list counts as no pro module.
-            return (_deviceController?.CurrentModules?.Any(x => x.IsProModule) ?? false) || DeveloperSettings.PretendM2ProSelected;
+            return ((_deviceController?.CurrentModules ?? _accountService?.CurrentModules)?.Any(x => x.IsProModule) ?? false) || DeveloperSettings.PretendM2ProSelected;
         }
     }
 }

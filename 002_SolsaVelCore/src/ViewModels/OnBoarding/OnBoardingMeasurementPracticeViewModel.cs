@@ -400,6 +400,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                         body,
                         Localisation.On_Boarding_Measurement_Practice_Skip_Dialog_Confirmation,
                         Localisation.Common_Cancel,
+                        DialogIcon.None,
                         null,
                         () =>
                         {
@@ -703,6 +704,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 body,
                 Localisation.On_Boarding_Measurement_Practice_Skip_Dialog_Confirmation,
                 Localisation.Common_Cancel,
+                DialogIcon.None,
                 null,
                 () =>
                 {
@@ -914,9 +916,9 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             TimerInProgress = true;
         }
 
-        private void OnMeasurementTimerStateChange(object sender, MeasurementControllerTimerStateChangeEventArgs args)
+        private void OnMeasurementTimerStateChange(object sender, MeasurementTimerState state)
         {
-            TimerState = args.State;
+            TimerState = state;
 
             switch (TimerState)
             {

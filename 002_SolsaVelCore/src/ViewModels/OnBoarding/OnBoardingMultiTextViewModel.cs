@@ -51,6 +51,10 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         {
         }
 
+        protected OnBoardingMultiTextViewModel(IAccountService accountService, IAppStartupService appStartupService, IMvxNavigationService navigationService) : base(accountService, appStartupService, navigationService)
+        {
+        }
+
         /// <summary>
         /// No animation at this level; subclasses return their own renderer.
         /// </summary>

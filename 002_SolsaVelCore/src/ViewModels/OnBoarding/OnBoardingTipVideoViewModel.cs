@@ -102,55 +102,55 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_ReferencePoint
+                            Stage = OnBoardingSettings.Stage.TipVideo_ReferencePoint
                         });
                     case OnBoardingSettings.Stage.TipVideo_ReferencePoint:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_PlacingBravodex_Intro
+                            Stage = OnBoardingSettings.Stage.TipVideo_PlacingBravodex_Intro
                         });
                     case OnBoardingSettings.Stage.TipVideo_PlacingBravodex_Intro:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_PlacingBravodex_Gently
+                            Stage = OnBoardingSettings.Stage.TipVideo_PlacingBravodex_Gently
                         });
                     case OnBoardingSettings.Stage.TipVideo_PlacingBravodex_Gently:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_MoveQuickly
+                            Stage = OnBoardingSettings.Stage.TipVideo_MoveQuickly
                         });
                     case OnBoardingSettings.Stage.TipVideo_MoveQuickly:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_Pause
+                            Stage = OnBoardingSettings.Stage.TipVideo_Pause
                         });
                     case OnBoardingSettings.Stage.TipVideo_Pause:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_Accuracy
+                            Stage = OnBoardingSettings.Stage.TipVideo_Accuracy
                         });
                     case OnBoardingSettings.Stage.TipVideo_Accuracy:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_Obstacles
+                            Stage = OnBoardingSettings.Stage.TipVideo_Obstacles
                         });
                     case OnBoardingSettings.Stage.TipVideo_Obstacles:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_TakeTime
+                            Stage = OnBoardingSettings.Stage.TipVideo_TakeTime
                         });
                     case OnBoardingSettings.Stage.TipVideo_TakeTime:
                         return NavigationService.Navigate<OnBoardingTipVideoViewModel, OnBoardingViewModelParameter>(new OnBoardingSetStageViewModelParameter
                         {
                             LaunchedFromHelpMenu = true,
-                            Stage = Settings.OnBoardingSettings.Stage.TipVideo_RequestSupport
+                            Stage = OnBoardingSettings.Stage.TipVideo_RequestSupport
                         });
                     case OnBoardingSettings.Stage.TipVideo_RequestSupport:
                         // After the last tip, return to the measurement mode screen instead of

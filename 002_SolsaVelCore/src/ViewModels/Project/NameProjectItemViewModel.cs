@@ -6,6 +6,7 @@ using MvvmCross.Navigation;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.Strings;
+using SolsaVel.Core.ViewModels.Measurement;
 
 namespace SolsaVel.Core.ViewModels.Project
 {

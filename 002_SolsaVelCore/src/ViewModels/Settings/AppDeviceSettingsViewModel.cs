@@ -529,7 +529,7 @@ namespace SolsaVel.Core.ViewModels.Settings
 
             await _dialogService.ShowConfirmationCancelAsync(Localisation.Common_Restart_App,
                 Localisation.Setting_Locale_Dialog_Message,
-                Localisation.Common_Yes, Localisation.No_key,
+                Localisation.Common_Yes, Localisation.No_key, DialogIcon.None,
                 () =>
                 {
                     shouldContinue = true;

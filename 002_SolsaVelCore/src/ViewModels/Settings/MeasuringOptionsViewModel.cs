@@ -268,7 +268,7 @@ namespace SolsaVel.Core.ViewModels.Settings
                 Localisation.Bravodex_Pro_Required_Layout_Dialog_Title,
                 string.Format(Localisation.Bravodex_Pro_Required_Options_Dialog_Body, Localisation.Account_And_Device_Management_Title),
                 (Localisation.Bravodex_Pro_Required_Layout_Dialog_Confirmation, () => Task.CompletedTask),
-                secondaryButton: (Localisation.Bravodex_Pro_Required_Layout_Dialog_Learn_More, () =>
+                actionTwo: (Localisation.Bravodex_Pro_Required_Layout_Dialog_Learn_More, () =>
                 {
                     showLearnMore = true;
                     return Task.CompletedTask;
@@ -359,7 +359,7 @@ namespace SolsaVel.Core.ViewModels.Settings
             // Any value other than Linear is shown as true height.
             return MeasurementModeOptionSettings.TracePathElevation switch
             {
-                TracePathElevation.Linear => Localisation.Trace_Path_Elevation_Linear_Height_Title,
+                MeasurementModeOptionSettings.TracePathElevationEnum.LinearHeight => Localisation.Trace_Path_Elevation_Linear_Height_Title,
                 _ => Localisation.Trace_Path_Elevation_True_Height_Title
             };
         }

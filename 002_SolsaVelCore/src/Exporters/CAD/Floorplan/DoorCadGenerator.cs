@@ -101,7 +101,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
         if (!door.StartXy.HasValue)
             return null;
         
-        return door.GetDoorTypeFromLength();
+        return DoorRenderer.GetDoorTypeFromLength(door);
     }
 
     private void GenerateOpenDoor(DxfModel model, DxfLayer layer, Door door)

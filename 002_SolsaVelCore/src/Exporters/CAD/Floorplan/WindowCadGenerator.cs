@@ -81,8 +81,8 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan
             // Windows without a start are skipped after their mitres were added.
             if (!window.StartXy.HasValue) return;
             // Without mitre space, the frame spans the opening's own ends.
-            var start = GetStart(window, addMitreSpace: false);
-            var end = GetEnd(window, addMitreSpace: false);
+            var start = GetStart(window);
+            var end = GetEnd(window);
             // Windows with no restored orientation are drawn as Out.
             var orientation = _windowOrientations.GetValueOrDefault(window.Id, WindowOrientation.Out);
             GenerateWindowPane(model, layer, window,  start, end, orientation);

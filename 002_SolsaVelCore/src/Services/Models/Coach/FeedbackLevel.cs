@@ -8,6 +8,7 @@ namespace SolsaVel.Core.Services.Models.Coach
         None,
         Tip,
         Warning,
-        Error
+        Error,
+        Confirmation
     }
 }

@@ -20,6 +20,7 @@ namespace SolsaVel.Core.Services.Models.Export
         public string FileName { get; set; }
         public string FileTitle { get; set; }
         public ExportFormat Format { get; set; }
+        public void Deconstruct(out MeasurementResult measurement, out ExportFormat format, out string measurementName) => (measurement, format, measurementName) = (Measurement, Format, MeasurementName);
 
         public int CanvasWidth { get; set; } = 1024;
         public int CanvasHeight { get; set; } = 1024;

@@ -28,6 +28,7 @@ using MvvmCross.ViewModels;
 using Color = Microsoft.Maui.Graphics.Color;
 using SolsaVel.Core.Controls;
 using SolsaVel.Core.Converters;
+using SolsaVel.Core.ViewModels.Project;
 
 namespace SolsaVel.Core.ViewModels.Measurement.Layers
 {

@@ -17,5 +17,6 @@ public enum MeasurementToggleOption
     CompleteMeasurement,
     OpenMeasurement,
     Circle,
-    Arc
+    Arc,
+    SideView
 }

@@ -13,6 +13,7 @@ using SolsaVel.Core.ViewModels;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using System.Globalization;
+using Microsoft.Maui.Storage;
 
 namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
 {

@@ -227,10 +227,10 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             var newName = await _dialogService.ShowInput(
                 title:Localisation.Setting_Out_Rename,
                 message:Localisation.Setting_Out_Rename_Message,
-                hint:Localisation.Setting_Out_Rename_Hint,
+                inputHint:Localisation.Setting_Out_Rename_Hint,
                 positiveButton:Localisation.Common_Rename,
                 negativeButton:Localisation.Common_Cancel,
-                text:item.Name
+                currentValue:item.Name
             );
 
             // A cancelled or empty input leaves the name unchanged, but the list is still
@@ -255,7 +255,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
                 Localisation.Setting_Out_Delete_Message,
                 Localisation.Common_Delete,
                 Localisation.Common_Cancel,
-                onConfirmation: async () =>
+                confirmationAction: async () =>
                 {
                     // Runs only when the user confirms.
                     await _settingOutService.DeleteSettingOutModelAsync(item.SettingOutModel);
@@ -272,10 +272,10 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             var newName = await _dialogService.ShowInput(
                 title: Localisation.Setting_Out_Duplicate,
                 message: Localisation.Setting_Out_Duplicate_Message,
-                hint: Localisation.Setting_Out_Duplicate_Hint,
+                inputHint: Localisation.Setting_Out_Duplicate_Hint,
                 positiveButton: Localisation.Common_Duplicate,
                 negativeButton: Localisation.Common_Cancel,
-                text:item.Name + Localisation.Setting_Out_Duplicate_File_Suffix
+                currentValue:item.Name + Localisation.Setting_Out_Duplicate_File_Suffix
                 );
 
             if (!string.IsNullOrEmpty(newName))

@@ -25,6 +25,12 @@ public class FloorPlanEventArgs : System.EventArgs
         FailureDetail = failureDetail;
     }
 
+    public FloorPlanEventArgs(FloorPlan floorPlan) : this(null, floorPlan, floorPlan != null) { }
+
+    public Anchor? AddRoomAnchor { get; set; }
+
+    public int InProgressLayer { get; set; }
+
     public bool Success { get; private set; }
 
     public Measurement Measurement { get; private set; }

@@ -82,7 +82,7 @@ public class CoachFeedbackDecoration : RendererDecoration
                     var pointWarning = SkiaLibUtils.HighestWarningLevelForPoint(point, warnings);
                     // Points at these levels are not drawn, but they still become the previous
                     // point. The next flagged point therefore gets an edge from them.
-                    if (pointWarning is FeedbackLevel.Low or FeedbackLevel.Acceptable)
+                    if (pointWarning is FeedbackLevel.None or FeedbackLevel.Tip)
                     {
                         previousPoint = point;
                         continue;

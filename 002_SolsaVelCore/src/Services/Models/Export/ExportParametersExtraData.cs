@@ -1,0 +1,38 @@
+// Written from its caller (ExportService.StartExportProcess): builds the Free 3D copy of the measurement that the PDF's 3D pages and 3D sides draw.
+using BravaFen;
+using MvvmCross;
+using SolsaVel.Core.GarneRio;
+using SolsaVel.Core.Helpers;
+using SolsaVel.Core.SkiaLib;
+
+namespace SolsaVel.Core.Services.Models.Export
+{
+    public static class ExportParametersExtraData
+    {
+        public static Task GenerateExtraExportDataNeeded(this ExportParameters parameters) => Task.Run(() =>
+        {
+            var measurement = parameters.Measurement;
+            if (measurement?.Result == null)
+                return;
+            var handler = Mvx.IoCProvider.Resolve<IMeasurementResultHandler>();
+            var result = BravodexResult.Import(measurement.Result.Export(string.Empty), string.Empty, measurement.Mode.ToBravodexMode());
+            result.ProjectionMode = ProjectionModeEnum.Free3D;
+            var free3D = handler.GetResult(measurement.Mode, result, false);
+            if (free3D == null)
+                return;
+            free3D.Name = measurement.Name;
+            free3D.Visible = measurement.Visible;
+            var layers = result.GetSubLayers();
+            for (int i = 0; i < layers.Count && i < measurement.Layers.Count; i++)
+            {
+                layers[i].ProjectionMode = ProjectionModeEnum.Free3D;
+                var layer = handler.GetResult(layers[i].Mode.ToMeasurementMode(), layers[i], false);
+                layer.Name = measurement.Layers[i].Name;
+                layer.Visible = measurement.Layers[i].Visible;
+                free3D.Layers.Add(layer);
+            }
+            parameters.MeasurementFree3D = free3D;
+            parameters.CanvasDrawing3D = new SkiaDrawingEventArgs { FileName = parameters.CanvasDrawing?.FileName, Measurement = free3D, ResetProjection = true };
+        });
+    }
+}
