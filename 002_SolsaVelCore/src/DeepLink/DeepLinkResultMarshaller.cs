@@ -57,13 +57,13 @@ namespace SolsaVel.Core.DeepLink
             return mode switch
             {
                 _ when mode == null => Mvx.IoCProvider.IoCConstruct<CancelledExporter>(), // no measurement was done
-                _ when mode.IsAngleMode() => Mvx.IoCProvider.IoCConstruct<AngleExporter>(),
-                _ when mode.IsDistanceMode() => Mvx.IoCProvider.IoCConstruct<P2PExporter>(),
-                _ when mode.IsTargetMode() => Mvx.IoCProvider.IoCConstruct<TargetExporter>(),
-                _ when mode.IsFloorplanMode() && query?.OutputFormat == DeepLinkOutputFormat.FloorplanBasic && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanBasicExporter>(),
-                _ when mode.IsFloorplanMode() && query?.OutputFormat == DeepLinkOutputFormat.FloorplanAdvanced && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanAdvancedExporter>(),
-                _ when mode.IsFloorplanMode() && query?.OutputFormat == DeepLinkOutputFormat.FloorplanDXF && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanDXFExporter>(),
-                _ when mode.IsFloorplanMode() && query?.OutputFormat == DeepLinkOutputFormat.FloorplanDWG && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanDWGExporter>(),
+                _ when BravodexModesHelper.IsAngleMode(mode) => Mvx.IoCProvider.IoCConstruct<AngleExporter>(),
+                _ when BravodexModesHelper.IsDistanceMode(mode) => Mvx.IoCProvider.IoCConstruct<P2PExporter>(),
+                _ when BravodexModesHelper.IsTargetMode(mode) => Mvx.IoCProvider.IoCConstruct<TargetExporter>(),
+                _ when BravodexModesHelper.IsFloorplanMode(mode) && query?.OutputFormat == DeepLinkOutputFormat.FloorplanBasic && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanBasicExporter>(),
+                _ when BravodexModesHelper.IsFloorplanMode(mode) && query?.OutputFormat == DeepLinkOutputFormat.FloorplanAdvanced && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanAdvancedExporter>(),
+                _ when BravodexModesHelper.IsFloorplanMode(mode) && query?.OutputFormat == DeepLinkOutputFormat.FloorplanDXF && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanDXFExporter>(),
+                _ when BravodexModesHelper.IsFloorplanMode(mode) && query?.OutputFormat == DeepLinkOutputFormat.FloorplanDWG && FeatureToggle.FloorPlanPrototypeSupported => Mvx.IoCProvider.IoCConstruct<FloorplanDWGExporter>(),
                 _ when query?.OutputFormat == DeepLinkOutputFormat.EnhancedCSV => Mvx.IoCProvider.IoCConstruct<EnhancedCSVExporter>(),
                 _ => Mvx.IoCProvider.IoCConstruct<DefaultExporter>(),
             };

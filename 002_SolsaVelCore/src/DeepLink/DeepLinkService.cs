@@ -100,11 +100,11 @@ namespace SolsaVel.Core.DeepLink
                 }
                 else if (deepLink.Equals("solsavel://transfer", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    handler = Mvx.IoCProvider?.IoCConstruct<IExternalFileTransferHandler>();
+                    handler = Mvx.IoCProvider?.IoCConstruct<ExternalUnknownFileHandler>();
                 }
                 else if (deepLink.EndsWith("transfer.bravodexfile", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    handler = Mvx.IoCProvider?.IoCConstruct<IExternalFileTransferHandler>();
+                    handler = Mvx.IoCProvider?.IoCConstruct<ExternalUnknownFileHandler>();
                 }
                 else if (deepLink.EndsWith(".mfile", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -116,7 +116,7 @@ namespace SolsaVel.Core.DeepLink
                 }
                 else if (ActiveQuery?.Data?.EndsWith("transfer.bravodexfile", StringComparison.InvariantCultureIgnoreCase) ?? false)
                 {
-                    handler = Mvx.IoCProvider?.IoCConstruct<IExternalFileTransferHandler>();
+                    handler = Mvx.IoCProvider?.IoCConstruct<ExternalUnknownFileHandler>();
                 }
                 else if (ActiveQuery?.Data?.EndsWith(".mfile", StringComparison.InvariantCultureIgnoreCase) ?? false)
                 {

@@ -1108,7 +1108,7 @@ namespace SolsaVel.Core.Services
             var cancelButtonText = Localisation.Common_Cancel;
             // The repair action is passed as the negative operation, so it runs from the button
             // given as negativeOperation, not from the cancel path.
-            await _dialogService.ShowConfirmationCancelAsync(title, message, buttonText, cancelButtonText, negativeOperation: RedirectToDeviceFirmwareUpdateAsync);
+            await _dialogService.ShowConfirmationCancelAsync(title, message, buttonText, cancelButtonText, confirmationAction: RedirectToDeviceFirmwareUpdateAsync);
         }
 
         private async Task ShowUpdateFirmwareDialogAsync()
@@ -1143,7 +1143,7 @@ namespace SolsaVel.Core.Services
                 var buttonText = Localisation.Update_Firmware_UpdateAvailable_DialogNowText;
                 var negativeButtonText = Localisation.Update_Firmware_UpdateAvailable_DialogNextTimeText;
                 var negativeButton2Text = Localisation.Firmware_Dialog_UpdateAvailable_Ignore;
-                await _dialogService.ShowOptionsAsync(title, message, (buttonText, UpdateNowAsync), negativeOptions: (negativeButtonText, DeferUntilNextTimeAsync), negativeOptions2: (negativeButton2Text, DeferUntilNextWeekAsync));
+                await _dialogService.ShowOptionsAsync(title, message, (buttonText, UpdateNowAsync), actionTwo: (negativeButtonText, DeferUntilNextTimeAsync), actionThree: (negativeButton2Text, DeferUntilNextWeekAsync));
             }
         }
 

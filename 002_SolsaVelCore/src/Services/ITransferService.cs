@@ -43,5 +43,11 @@ namespace SolsaVel.Core.Services
         Task ImportFile(Stream fileStream, bool createFolder);
 
         Task ImportFile(byte[] data, bool createFolder);
+
+        bool ImportingMultiple { get; set; }
+
+        bool UnzipMZIPFile(string zipPath);
+
+        Task HandleSingleFileImport(byte[] data, bool createFolder);
     }
 }

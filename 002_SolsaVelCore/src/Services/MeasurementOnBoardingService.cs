@@ -62,7 +62,7 @@ namespace SolsaVel.Core.Services
                 // Cancelled measurements are not tracked, but the result event still fires.
                 if (!TakeMeasurementViewModel.DidCancelLastMeasurement)
                 {
-                    _analyticsService.TrackMeasurementResult(measurement: measurement, mode: parameter.Mode, parameter.MeasurementType, isLayer: parameter.Current != null, false);
+                    _analyticsService.TrackMeasurementResult(result: measurement, mode: parameter.Mode, parameter.MeasurementType, asLayer: parameter.Current != null, false);
                 }
                 InMeasurement = false;
                 OnMeasurementResult?.Invoke(this, new TakeMeasurementResult()

@@ -140,6 +140,33 @@ namespace SolsaVel.Core.Services
 
         public Task ImportFile(byte[] data, bool createFolder) => Import(data, createFolder, false);
 
+        /// <summary>
+        /// While several files come in one by one, each is saved and cleared instead of shown.
+        /// </summary>
+        public bool ImportingMultiple { get => _isMulti; set => _isMulti = value; }
+
+        public Task HandleSingleFileImport(byte[] data, bool createFolder) => Import(data, createFolder, _isMulti);
+
+        /// <summary>
+        /// Unpacks an .mzip into the ZIP cache, replacing the files a previous one left there.
+        /// </summary>
+        public bool UnzipMZIPFile(string zipPath)
+        {
+            try
+            {
+                Directory.CreateDirectory(_fileSystem.ZIPCachePath);
+                foreach (var file in Directory.GetFiles(_fileSystem.ZIPCachePath))
+                    File.Delete(file);
+                ZipFile.ExtractToDirectory(zipPath, _fileSystem.ZIPCachePath, true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Singleton.Warn(nameof(TransferService), $"Unzipping {zipPath} failed: {ex.Message}");
+                return false;
+            }
+        }
+
         private async Task Import(byte[] data, bool createFolder, bool saveThenClear)
         {
             var file = ReadMFile(data);

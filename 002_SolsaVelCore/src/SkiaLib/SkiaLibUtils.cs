@@ -41,7 +41,7 @@ namespace SolsaVel.Core.SkiaLib
         /// labelOnly takes priority over includeLabel. includeLabel prefixes the side number as
         /// "[n] ".
         /// </summary>
-        public static string GetLengthText(double length, bool labelOnly = false, bool includeLabel = false, int sideNum = 0, int? overrideUnit = null)
+        public static string GetLengthText(this double length, bool labelOnly = false, bool includeLabel = false, int sideNum = 0, int? overrideUnit = null)
         {
             if (labelOnly)
                 return $"{sideNum}";
@@ -108,7 +108,7 @@ namespace SolsaVel.Core.SkiaLib
             return returnGradiant;
         }
 
-        public static string GetAngleText(double angle)
+        public static string GetAngleText(this double angle)
             => TextConverter.GetAngleString(angle);
 
         public static float Distance(Vector2 p, Vector2 q) => (q - p).Length();
@@ -120,7 +120,7 @@ namespace SolsaVel.Core.SkiaLib
         /// the perpendicular lies beyond either end. Example: point (1,1) with a (0,0) and b (2,0)
         /// gives t 0.5 and distance 1. Point (3,1) gives t 1.5, so the result is MaxValue.
         /// </summary>
-        public static float DistanceToLine(Vector2 point, Vector2 a, Vector2 b)
+        public static float DistanceToLine(this Vector2 point, Vector2 a, Vector2 b)
         {
             float lengthSquared = (b[0] - a[0]) * (b[0] - a[0]) + (b[1] - a[1]) * (b[1] - a[1]);
             // A zero-length segment would divide by zero below, so it is treated as the point a.

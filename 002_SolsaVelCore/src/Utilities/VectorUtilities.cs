@@ -51,7 +51,7 @@ namespace SolsaVel.Core.Utilities
         /// <summary>
         /// Euclidean distance, e.g. (0,0) to (3,4) gives 5.
         /// </summary>
-        public static float GetDistance(float[] pointA, float[] pointB)
+        public static float GetDistance(this float[] pointA, float[] pointB)
         {
             if (pointA.Length != 2 || pointB.Length != 2)
                 throw new ArgumentException("Both vectors must be 2d.");
@@ -72,7 +72,7 @@ namespace SolsaVel.Core.Utilities
         /// product (cos), in -180..180; (1,0) to (0,1) gives 90. Both arrays need at least two
         /// elements.
         /// </summary>
-        public static float AngleBetween(float[] vector1, float[] vector2)
+        public static float AngleBetween(this float[] vector1, float[] vector2)
         {
             float sin = vector1[0] * vector2[1] - vector2[0] * vector1[1];
             float cos = vector1[0] * vector2[0] + vector1[1] * vector2[1];
@@ -83,7 +83,7 @@ namespace SolsaVel.Core.Utilities
         /// <summary>
         /// Returns the direction of v2 - v1 in radians, e.g. (0,0) and (0,1) give π/2.
         /// </summary>
-        public static float AngleBetween(Vector2 v1, Vector2 v2)
+        public static float AngleBetween(this Vector2 v1, Vector2 v2)
             => MathF.Atan2(v2.Y - v1.Y, v2.X - v1.X);
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace SolsaVel.Core.ViewModels
             Mode == MeasurementMode.Trace ||
             Mode == MeasurementMode.MultiPath;
 
-        public bool CanToggleDistanceMode => Mode.IsDistanceMode();
+        public bool CanToggleDistanceMode => BravodexModesHelper.IsDistanceMode(Mode);
 
         public bool CanToggleAngles => Mode == MeasurementMode.AngleBetweenSurfaces ||
                 Mode == MeasurementMode.AngleBetweenLines;

@@ -6,6 +6,13 @@ using MvvmCross.IoC;
 
 namespace MvvmCross
 {
+    // The linker hint attribute: nothing is trimmed here.
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class PreserveAttribute : Attribute
+    {
+        public bool AllMembers { get; set; }
+    }
+
     public static class Mvx
     {
         public static IMvxIoCProvider IoCProvider => MvxSingleton<IMvxIoCProvider>.Instance ?? MvxIoCProvider.Initialize();

@@ -21,4 +21,6 @@ public class MeasurementContourLayer
 	public List<Edge> Perimeter { get; private set; }
 	public float SurfaceArea { get; private set; }
 	public float SurfaceVolume { get; private set; }
+
+	public MeasurementContourLayer(List<ContourLine> contours, List<Edge> perimeter, float surfaceArea, float surfaceVolume) => (Contours, Perimeter, SurfaceArea, SurfaceVolume) = (contours, perimeter, surfaceArea, surfaceVolume);
 }

@@ -147,7 +147,7 @@ public class RibbonViewService : IRibbonViewService
                 if (!measurement.HasPerimeterLayer()) throw new NoPerimeterException();
                 float volume;
                 var volumeProjectionSelection = measurement.VolumeProjectionSelection == MeasurementModeOptionSettings.VolumeProjectionEnum.Perimeter;
-                var renderMode = (volumeProjectionSelection ? SurfaceModel.RenderMode.Perimeter : SurfaceModel.RenderMode.Ground);
+                var renderMode = (volumeProjectionSelection ? SurfaceModel.RenderMode.Stockpile : SurfaceModel.RenderMode.Normal);
 
                 if (AppDeviceSettings.ShowSurfaceInGreyscale)
                     renderMode |= SurfaceModel.RenderMode.Greyscale;
@@ -155,7 +155,7 @@ public class RibbonViewService : IRibbonViewService
                 if (volumeProjectionSelection)
                 {
                     var positiveVolumeModel = BravodexResultGLModelData.Create(renderMode, measurement);
-                    var negativeVolumeModel = BravodexResultGLModelData.Create(renderMode, measurement, isNegativeVolume: true);
+                    var negativeVolumeModel = BravodexResultGLModelData.Create(renderMode, measurement, perimeterOnly: true);
 
                     // Net volume is positive cut minus negative cut, and a null model counts as 0.
                     // For example, 12.5 and 2.0 give 10.5.

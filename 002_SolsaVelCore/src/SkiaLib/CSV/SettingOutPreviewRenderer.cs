@@ -13,6 +13,8 @@ using SolsaVel.Core.Strings;
 using SolsaVel.Core.Utilities;
 using MvvmCross;
 using SkiaSharp;
+using SkiaScene;
+using System.Drawing;
 
 namespace SolsaVel.Core.SkiaLib.CSV
 {

@@ -243,7 +243,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
             var selected = !door.IsElementSelected(HasSelection, SelectedElement, room, SelectedRoom);
 
             linePaint.StrokeWidth = width / 8f;
-            linePaint.AlphaPaintForSelectedUI(selected, alphaNoSelection: 32, alphaSelection: 128);
+            linePaint.AlphaPaintForSelectedUI(selected, 32, 128);
 
             if (dim)
             {
@@ -571,8 +571,8 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
         linePaint.StrokeWidth = Theme.LinePaint.StrokeWidth / 2f;
 
         selectedPaint.AlphaPaintForSelectedUI(selected);
-        ghostPaint.AlphaPaintForSelectedUI(selected, alphaNoSelection: 16, alphaSelection: 64);
-        linePaint.AlphaPaintForSelectedUI(selected, alphaNoSelection: 32, alphaSelection: 128);
+        ghostPaint.AlphaPaintForSelectedUI(selected, 16, 64);
+        linePaint.AlphaPaintForSelectedUI(selected, 32, 128);
 
         if (dim)
         {

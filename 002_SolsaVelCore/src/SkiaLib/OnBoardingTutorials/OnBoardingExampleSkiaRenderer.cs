@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Numerics;
-using System.Timers;
+using Timer = System.Timers.Timer;
 using SkiaSharp;
 using SolsaVel.Core.SkiaLib.Themeing;
 
@@ -71,7 +71,7 @@ public abstract class OnBoardingExampleSkiaRenderer : BaseOnBoardingSkiaRenderer
         Theme.PointPaint.Color = original;
     }
 
-    private void OnCycle(object sender, ElapsedEventArgs e)
+    private void OnCycle(object sender, System.Timers.ElapsedEventArgs e)
     {
         lock (PointsLock) CycleStep++;
         RequestRefresh();

@@ -25,7 +25,7 @@ namespace SolsaVel.Core.SkiaLib.Themeing
             return paint;
         }
 
-        public static SKPaint AlphaColorForInProgressLayer(this SKPaint paint, bool layerInProgress)
+        public static SKPaint AlphaColorForInProgressLayer(this SKPaint paint, bool layerInProgress = false)
         {
             paint.Color = AlphaColorForInProgressLayer(paint.Color, layerInProgress);
 

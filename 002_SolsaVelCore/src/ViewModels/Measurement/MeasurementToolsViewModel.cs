@@ -121,7 +121,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 // Completing needs more than two default points and a layer that is not finished
                 // in progress. Circle/arc, gradient, angle and distance modes have no shape to
                 // close.
-                return Parameter?.InProgress == false && Layer?.Result?.Points?.Count(x => x.IsDefaultPoint()) > 2 && Layer?.Result?.CanCompleteOrUndo == true && !Layer.Mode.IsCircleArcMode() && !Layer.Mode.IsGradientMode() && !Layer.Mode.IsAngleMode() && !Layer.Mode.IsDistanceMode();
+                return Parameter?.InProgress == false && Layer?.Result?.Points?.Count(x => x.IsDefaultPoint()) > 2 && Layer?.Result?.CanCompleteOrUndo == true && !BravodexModesHelper.IsCircleArcMode(Layer.Mode) && !BravodexModesHelper.IsGradientMode(Layer.Mode) && !BravodexModesHelper.IsAngleMode(Layer.Mode) && !BravodexModesHelper.IsDistanceMode(Layer.Mode);
             }
         }
 
@@ -129,7 +129,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
         {
             get
             {
-                return Parameter?.InProgress == false && Layer?.Result != null && !Layer.Mode.IsCircleArcMode() && !Layer.Mode.IsGradientMode() && !Layer.Mode.IsAngleMode() && !Layer.Mode.IsDistanceMode();
+                return Parameter?.InProgress == false && Layer?.Result != null && !BravodexModesHelper.IsCircleArcMode(Layer.Mode) && !BravodexModesHelper.IsGradientMode(Layer.Mode) && !BravodexModesHelper.IsAngleMode(Layer.Mode) && !BravodexModesHelper.IsDistanceMode(Layer.Mode);
             }
         }
 
@@ -139,7 +139,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             {
                 // Unlike the other checks, this one does not require the measurement to be out of
                 // progress.
-                return Layer?.Result?.Points?.Count > 2 && !Layer.Mode.IsGradientMode() && !Layer.Mode.IsCircleArcMode() && !Layer.Mode.IsAngleMode() && !Layer.Mode.IsDistanceMode();
+                return Layer?.Result?.Points?.Count > 2 && !BravodexModesHelper.IsGradientMode(Layer.Mode) && !BravodexModesHelper.IsCircleArcMode(Layer.Mode) && !BravodexModesHelper.IsAngleMode(Layer.Mode) && !BravodexModesHelper.IsDistanceMode(Layer.Mode);
             }
         }
 
@@ -155,7 +155,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
         {
             get
             {
-                return Layer?.Result != null && Layer.Mode.IsDistanceMode();
+                return Layer?.Result != null && BravodexModesHelper.IsDistanceMode(Layer.Mode);
             }
         }
 
@@ -170,12 +170,12 @@ namespace SolsaVel.Core.ViewModels.Measurement
         /// <summary>
         /// Enabled either for a valid edge to extrapolate or for an extrapolated point to undo.
         /// </summary>
-        public bool CanExtrapolateCornerOrUndo => Layer?.Result != null && !Layer.Mode.IsCircleArcMode() && !Layer.Mode.IsGradientMode() && !Layer.Mode.IsAngleMode() && !Layer.Mode.IsDistanceMode() && (EdgeCanBeExtrapolated() || GetSelectedPoint()?.IsExtrapolated == true);
+        public bool CanExtrapolateCornerOrUndo => Layer?.Result != null && !BravodexModesHelper.IsCircleArcMode(Layer.Mode) && !BravodexModesHelper.IsGradientMode(Layer.Mode) && !BravodexModesHelper.IsAngleMode(Layer.Mode) && !BravodexModesHelper.IsDistanceMode(Layer.Mode) && (EdgeCanBeExtrapolated() || GetSelectedPoint()?.IsExtrapolated == true);
 
         /// <summary>
         /// Setting a start point only applies in layer-and-paths mode.
         /// </summary>
-        public bool CanSetStartPoint => Parameter?.InProgress == false && Layer?.Result != null && Layer.Mode.IsLayerAndPathsMode();
+        public bool CanSetStartPoint => Parameter?.InProgress == false && Layer?.Result != null && BravodexModesHelper.IsLayerAndPathsMode(Layer.Mode);
 
         public bool SquareUpHasChanged { get; set; }
 

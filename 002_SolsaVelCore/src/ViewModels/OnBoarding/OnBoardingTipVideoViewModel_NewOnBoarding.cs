@@ -90,26 +90,26 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 case OnBoardingSettings.Stage_NewOnBoarding.Pause:
                     // Back opens a new instance for the earlier stage rather than popping the
                     // current one.
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.MoveQuickly
                             });
                 case OnBoardingSettings.Stage_NewOnBoarding.BeGentle:
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.Pause
                             });
                 case OnBoardingSettings.Stage_NewOnBoarding.ReferencePoint:
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.BeGentle
                             });
                 // Any other stage, OnAndOff included, goes back to ReferencePoint.
                 default:
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.ReferencePoint
@@ -125,25 +125,25 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             switch (CurrentStage)
             {
                 case OnBoardingSettings.Stage_NewOnBoarding.MoveQuickly:
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.Pause
                             });
                 case OnBoardingSettings.Stage_NewOnBoarding.Pause:
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.BeGentle
                             });
                 case OnBoardingSettings.Stage_NewOnBoarding.BeGentle:
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.ReferencePoint
                             });
                 case OnBoardingSettings.Stage_NewOnBoarding.ReferencePoint:
-                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingSetStageViewModelParameter_NewOnBoarding>(
+                    return NavigationService.Navigate<OnBoardingTipVideoViewModel_NewOnBoarding, OnBoardingViewModelParameter>(
                             new OnBoardingSetStageViewModelParameter_NewOnBoarding
                             {
                                 Stage = OnBoardingSettings.Stage_NewOnBoarding.OnAndOff

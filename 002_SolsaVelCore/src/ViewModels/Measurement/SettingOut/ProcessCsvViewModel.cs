@@ -169,7 +169,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             MeasuringUnitsSettings.SettingOutCadUnitSelection = unit;
             CSVUnitText = unit == MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
             _analyticsService.Track(AnalyticsConstants.UserEvents.CSVUnitSelectionChanged,
-                new(AnalyticsConstants.Properties.Units, unit.ToString()));
+                (AnalyticsConstants.Properties.Units, unit.ToString()));
         }
 
         public void SetSeparatorSelection(MeasuringUnitsSettings.SettingOutSeparator separator)
@@ -177,7 +177,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             MeasuringUnitsSettings.SettingOutSeparatorSelection = separator;
             SeparatorText = separator == MeasuringUnitsSettings.SettingOutSeparator.Decimal ? Localisation.Decimal : Localisation.Comma;
             _analyticsService.Track(AnalyticsConstants.UserEvents.SeparatorSelectionChanged,
-                new(AnalyticsConstants.Properties.Separator, separator.ToString()));
+                (AnalyticsConstants.Properties.Separator, separator.ToString()));
         }
 
         public void SetAppUnitSelection(MeasuringUnitsSettings.SettingOutUnits unit)
@@ -187,7 +187,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             // The radius text depends on the app unit, so it must refresh here as well.
             RaisePropertyChanged(() => RadiusString);
             _analyticsService.Track(AnalyticsConstants.UserEvents.AppUnitSelectionChanged,
-                new(AnalyticsConstants.Properties.Units, unit.ToString()));
+                (AnalyticsConstants.Properties.Units, unit.ToString()));
         }
 
         public void SetRelativism(MeasuringUnitsSettings.SettingOutRelativism origin)
@@ -195,7 +195,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             MeasuringUnitsSettings.SettingOutPointRelativism = origin;
             RelativismString = _converter.Convert(origin, default);
             _analyticsService.Track(AnalyticsConstants.UserEvents.RelativeToChanged,
-                new(AnalyticsConstants.Properties.RelativeTo, origin.ToString()));
+                (AnalyticsConstants.Properties.RelativeTo, origin.ToString()));
         }
 
         public void SetTolerance(RadiusSize size)
@@ -203,7 +203,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             // The setter also raises RadiusString.
             RadiusSize = size;
             _analyticsService.Track(AnalyticsConstants.UserEvents.ToleranceChanged,
-                new(AnalyticsConstants.Properties.Tolerance, size.ToString()));
+                (AnalyticsConstants.Properties.Tolerance, size.ToString()));
         }
         #endregion
 

@@ -32,7 +32,7 @@ public class SelectedEdgeDecoration(
         var oldColor = theme.LinePaint.Color;
         // Keeps the current line colour when the layer has none.
         theme.LinePaint.Color = layerData.Colour ?? theme.LinePaint.Color;
-        theme.LinePaint.AlphaPaintForSelectedUI();
+        theme.LinePaint.AlphaPaintForSelectedUI(false);
         
         switch (edge.Path?.PathType)
         {
