@@ -120,6 +120,7 @@ namespace SolsaVel.Core
             Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ICalibrationDataTransposer, BravodexOneCalibrationDataTransposer>();
             Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ISaveStateService, BasicSaveStateService>();
             Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ITargetInformationService, TargetInformationService>();
+            Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IUserFeatureService, UserFeatureService>();
 
 
             // Ribbons

@@ -1,4 +1,4 @@
-// The head's MvvmCross setup: logging through the core's logger, a presenter that handles the core's hints, the platform
+// The head's MvvmCross setup: logging through the core's logger, the app's presenter with the core's hints, the platform
 // services Core resolves (before App.Initialize, which uses some of them), then the head's permissions service over the core's.
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
@@ -7,6 +7,7 @@ using MvvmCross.Platforms.Android.Core;
 using MvvmCross.Presenters;
 using Plugin.BLE;
 using SolsaVel.Core;
+using SolsaVel.Core.Audio;
 using SolsaVel.Core.Bluetooth.Services;
 using SolsaVel.Core.DeepLink;
 using SolsaVel.Core.DeepLink.Handlers.ExternalFile;
@@ -19,6 +20,7 @@ using SolsaVel.Core.Repositories.Interfaces;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Essentials;
 using SolsaVel.Core.Services.Interfaces;
+using SolsaVel.Droid.Presenter;
 using SolsaVel.Droid.Services;
 using FileSystem = SolsaVel.Droid.Services.FileSystem;
 using ILocationService = SolsaVel.Core.Location.ILocationService;
@@ -34,7 +36,7 @@ namespace SolsaVel.Droid
 
         protected override IMvxViewPresenter CreateViewPresenter()
         {
-            var presenter = new MvxViewPresenter();
+            var presenter = new BravodexViewPresenter();
             presenter.AddPresentationHintHandler<HiddenPopToRootPresentationHint>(hint => presenter.PopTo(hint.ViewModelToPopTo));
             presenter.AddPresentationHintHandler<CloseTopModalPresentationHint>(hint => presenter.Current is { } top ? presenter.Close(top) : Task.FromResult(false));
             return presenter;
@@ -68,6 +70,7 @@ namespace SolsaVel.Droid
             ioc.LazyConstructAndRegisterSingleton<ISocialService, SocialService>();
             ioc.LazyConstructAndRegisterSingleton<ITutorialService, TutorialService>();
             ioc.LazyConstructAndRegisterSingleton<IReportingComponent, ReportingComponent>();
+            ioc.LazyConstructAndRegisterSingleton<IAudioControlService, AudioControlService>();
             ioc.RegisterSingleton(CrossBluetoothLE.Current);
             ioc.RegisterSingleton(CrossBluetoothLE.Current.Adapter);
 

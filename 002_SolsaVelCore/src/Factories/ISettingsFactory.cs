@@ -12,5 +12,9 @@ namespace SolsaVel.Core.Factories
         SettingsItemCommand CreateCommand(string title, string substitle, IMvxAsyncCommand command, bool isEnabled = true);
 
         BaseSettingsItem CreateSeparator();
+
+        SettingsItemCommand CreateCommand(SettingsPosition position, string title, string substitle, IMvxAsyncCommand command, bool isEnabled = true);
+        SettingsItemSlider CreateSlider(SettingsPosition position, string title, string hint, string[] segments, IMvxCommand onValueChanged, int selected = 0, bool isEnabled = true);
+        SettingsItemAutoToggle CreateAuto(SettingsPosition position, string key, IMvxCommand command, bool isOn, bool isEnabled = true);
     }
 }

@@ -31,5 +31,14 @@ namespace SolsaVel.Core.Factories
         {
             return new SettingsItemSeparator();
         }
+
+        public SettingsItemCommand CreateCommand(SettingsPosition position, string title, string subtitle, IMvxAsyncCommand command, bool isEnabled = true) =>
+            new SettingsItemCommand(position, title, subtitle, command, isEnabled);
+
+        public SettingsItemSlider CreateSlider(SettingsPosition position, string title, string hint, string[] segments, IMvxCommand onValueChanged, int selected = 0, bool isEnabled = true) =>
+            new SettingsItemSlider(position, title, hint, segments, onValueChanged, selected, isEnabled);
+
+        public SettingsItemAutoToggle CreateAuto(SettingsPosition position, string key, IMvxCommand command, bool isOn, bool isEnabled = true) =>
+            new SettingsItemAutoToggle(position, key, isOn, command, isEnabled);
     }
 }

@@ -46,6 +46,7 @@ public class ExportService : BaseService, IExportService
     private readonly IImageCacheService _imageCacheService;
     private readonly IDialogService _dialogService;
     private readonly IMeasurementResultHandler _resultHandler;
+    private readonly IAccountService _accountService;
 
     private MvxSubscriptionToken _beginExportToken = null;
 
@@ -61,7 +62,8 @@ public class ExportService : BaseService, IExportService
         IImageCacheService imageCacheService,
         IDialogService dialogService,
         IMeasurementResultHandler resultHandler,
-        IMvxNavigationService navigationService)
+        IMvxNavigationService navigationService,
+        IAccountService accountService)
     {
         _dateTimeService = dateTimeService;
         _fileSystem = fileSystem;
@@ -78,6 +80,22 @@ public class ExportService : BaseService, IExportService
 
         _dialogService = dialogService;
         _resultHandler = resultHandler;
+        _accountService = accountService;
+    }
+
+    /// <summary>
+    /// Refreshes the user's and the module's features, then reads the export or developer
+    /// subscription from them.
+    /// </summary>
+    public async Task<ExportSubscriptionState> CanExport(CancellationToken token)
+    {
+        await _accountService.GetUserFeatures(token);
+        await _accountService.GetCurrentModuleFeatures(token);
+        var features = (_accountService.CurrentFeatures ?? new()).Concat(_accountService.CurrentModuleFeatures ?? new())
+            .Where(x => x.Name == ModuleExportSubscription || x.Name == DeveloperSubscription).ToList();
+        if (features.Count == 0)
+            return ExportSubscriptionState.None;
+        return features.Any(x => x.ValidUntil > _dateTimeService.UtcNow) ? ExportSubscriptionState.Granted : ExportSubscriptionState.Expired;
     }
 
     /// <summary>

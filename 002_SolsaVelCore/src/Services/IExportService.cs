@@ -42,4 +42,5 @@ public interface IExportService
     void ResetDirectory();
     Task ExportAllMeasurements(List<LoadResult> resultsToExport);
     Task StartExportProcess(List<ExportParameters> parameters);
+    Task<ExportSubscriptionState> CanExport(CancellationToken token);
 }

@@ -72,7 +72,7 @@ public class TargetInformationService : ITargetInformationService
         // This hint uses the distance from the latest point before the hit check. A hit then
         // replaces it.
         HintText = Finished == false
-            ? string.Format(Localisation.Setting_Out_Next_Target, GetLengthText(prevDistance, false, false, 0, MeasuringUnitsSettings.DynamicUnit))
+            ? string.Format(Localisation.Setting_Out_Next_Target, SkiaLibUtils.GetLengthText(prevDistance, false, false, 0, MeasuringUnitsSettings.DynamicUnit))
             : Localisation.Setting_Out_End;
         
         InHitTargetZone = _nextTargetToFind?.TargetBravodexPoint?.IsPointInsideTarget(point) == true;
@@ -131,7 +131,7 @@ public class TargetInformationService : ITargetInformationService
         HintText = Localisation.Setting_Out_Skia_Target_Hit_Prompt;
         await Task.Delay(TimeSpan.FromSeconds(2));
         HintText = nextDistance.HasValue
-            ? string.Format(Localisation.Setting_Out_Hit_Target, GetLengthText(nextDistance.Value, false, false, 0, MeasuringUnitsSettings.DynamicUnit))
+            ? string.Format(Localisation.Setting_Out_Hit_Target, SkiaLibUtils.GetLengthText(nextDistance.Value, false, false, 0, MeasuringUnitsSettings.DynamicUnit))
             : Localisation.Setting_Out_End;
     }
 }

@@ -197,7 +197,7 @@ public static class AppDeviceSettings
             {
                 // Null means both "no stored project" and "not loaded". While nothing is stored,
                 // every get goes back to preferences.
-                _mostRecentProject = Preferences.Get("MostRecentProject", null);
+                _mostRecentProject = Preferences.Get<string>("MostRecentProject", null);
             }
             return _mostRecentProject;
         }

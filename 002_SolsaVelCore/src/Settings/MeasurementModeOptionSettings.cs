@@ -533,9 +533,9 @@ namespace SolsaVel.Core.Settings
             switch (mode)
             {
                 case MeasurementMode.Draw2D:
-                case MeasurementMode.ClosedPath2D:
-                case MeasurementMode.ClosedPath3D:
-                case MeasurementMode.ClosedPathVolume:
+                case MeasurementMode.Rectangle:
+                case MeasurementMode.Draw3D:
+                case MeasurementMode.Box:
                     return MMO_Auto_Complete_Enabled;
                 default:
                     return false;
@@ -550,9 +550,9 @@ namespace SolsaVel.Core.Settings
             switch (mode)
             {
                 case MeasurementMode.Draw2D:
-                case MeasurementMode.ClosedPath2D:
-                case MeasurementMode.ClosedPath3D:
-                case MeasurementMode.ClosedPathVolume:
+                case MeasurementMode.Rectangle:
+                case MeasurementMode.Draw3D:
+                case MeasurementMode.Box:
                     return MMO_Auto_Ignore_Enabled;
                 default:
                     return false;
@@ -567,9 +567,9 @@ namespace SolsaVel.Core.Settings
             switch (mode)
             {
                 case MeasurementMode.Draw2D:
-                case MeasurementMode.ClosedPath2D:
-                case MeasurementMode.ClosedPath3D:
-                case MeasurementMode.ClosedPathVolume:
+                case MeasurementMode.Rectangle:
+                case MeasurementMode.Draw3D:
+                case MeasurementMode.Box:
                     return MMO_Show_Error_Enabled;
                 default:
                     return false;

@@ -173,7 +173,7 @@ public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer
         // Layers, visibility and modes are passed as delegates so selection follows data and mode
         // changes without being rebuilt.
         _selectionController = new SelectionController(
-            _projectionController, _edgeLabelController, () => Theme, () => Layers, LayerIsVisible, () => CurrentEditMode, () => NewLayerMode);
+            _projectionController, _edgeLabelController, () => Theme, () => Layers, LayerIsVisible, () => CurrentEditMode);
         _colorController = new ColorController(
             _selectionController, () => Theme, () => CurrentEditMode, () => NewLayerMode);
         
@@ -197,10 +197,10 @@ public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer
 
         _decorations.Add(new GridDecoration(() => ScaledGridSupport));
         _decorations.Add(new BackgroundImageDecoration(() => VisibleLayers, () => CurrentEditMode, () => _savedViewInformation, () => Background));
-        _decorations.Add(new ScaleGridDecoration(isForCrossSection: false, forceColor: null, () => ScaledGridSupport));
+        _decorations.Add(new ScaleGridDecoration(isFloorplan: false, null, () => ScaledGridSupport));
         _decorations.Add(new AxisDecoration());
         _decorations.Add(new ScaleMarkerDecoration(
-            isForCrossSection: false,
+            isFloorplan: false,
             () => MeasurementInProgress ? ScaleMarkerDecoration.Alignment.Left : ScaleMarkerDecoration.Alignment.Right,
             () => ScaledGridSupport && !MeasurementInProgress));
         // The Arc renderer is looked up on each call; the cast yields null if that entry is not an
@@ -387,7 +387,7 @@ public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer
         _riseGroundPath.Rewind();
         // The rise and ground outline starts at the highlighted projection of the layer's start
         // point. Each path renderer then appends its own segments.
-        var firstPoint = _projectionController.GetProjection(layer.Result.StartPoint, _camera, applySelectionHighlight: true);
+        var firstPoint = _projectionController.GetProjection(layer.Result.StartPoint, _camera, groundPoint: true);
         _riseGroundPath.MoveTo(firstPoint.X, firstPoint.Y);
         _projectionController.CurrentLayer = layer.LayerIndex;
 
@@ -413,7 +413,7 @@ public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer
         else
         {
             _layerPath.Rewind();
-            var firstPoint = _projectionController.GetProjection(layer.Result.StartPoint, _camera, applySelectionHighlight: false);
+            var firstPoint = _projectionController.GetProjection(layer.Result.StartPoint, _camera, groundPoint: false);
             _layerPath.MoveTo(firstPoint.X, firstPoint.Y);
             foreach (var path in layer.Paths)
             {

@@ -31,7 +31,7 @@ public class TargetRenderer: SkiaRenderer, ISkiaTargetRenderer, ISkiaAnimateable
     /// Static, so every TargetRenderer instance shares this one lock.
     /// </summary>
     private static readonly object LockObject = new object();
-    private CompassAlignmentData? _compassData;
+    private CompassAlignmentData _compassData;
     private ITargetInformationService _targetInformationService;
     public EventHandler OnAnimationTick { get; set; }
 
@@ -912,7 +912,7 @@ public class TargetRenderer: SkiaRenderer, ISkiaTargetRenderer, ISkiaAnimateable
                     continue;
                 
                 var point = layer.Points[p].ToProjVector2(_camera);
-                var distance = tp.Distance(point);
+                var distance = Vector2.Distance(tp, point);
                 if (distance < minTapDist)
                     tapCandidates.Add(p);
             }

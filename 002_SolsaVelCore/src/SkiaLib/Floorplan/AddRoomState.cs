@@ -8,6 +8,7 @@ public enum AddRoomState
     None,
     WaitingOnFirstAnchor,
     WaitingOnSecondAnchor,
+    SecondAnchorMatched,
     WaitingOnFirstRoomPoint,
     FirstRoomPointSampled,
     Done

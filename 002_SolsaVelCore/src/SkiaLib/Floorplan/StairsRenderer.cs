@@ -132,7 +132,7 @@ public class StairsRenderer : FloorDetailRenderer, IStairsRenderer
 		var stepFillPaint = new SKPaint
 		{
 			Style = SKPaintStyle.Fill,
-			Color = RoomColourController.GetRoomColour(RoomToIndexDict[room], stairs),
+			ColorF = RoomColourController.GetRoomColour(RoomToIndexDict[room], stairs),
 		};
 		// The fill paint is disposed through this alias.
 		using var stepPaintFill = stepFillPaint;

@@ -177,7 +177,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
             {
                 // Do not show or do any popups, we are creating new resources
                 _suppressFirmwarePopups = false;
-                FirmwareVersion = BluetoothConstants.FirmwareVersion?.Name ?? null;
+                FirmwareVersion = _bluetoothFirmwareStatusService.CurrentVersion?.Name ?? null;
                 BravodexModule module = _accountService.CurrentModule();
                 // This uses GetModuleFirmwareStatusAsync, not the Check variant used on connect,
                 // since this path is not running inside the Bluetooth lock.
@@ -708,7 +708,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                     TurnOnModeVisible = false;
                 }
 
-                bool doubleTapSupported = await firmwareCharacteristic?.IsDoubleTapSupported(cancellationToken: _cancellationTokenSource.Token);
+                bool doubleTapSupported = Versions.IsGreaterThanOrEqualTo(firmwareString, Services.Models.Firmware.FirmwareVersion.DoubleTapSensitivityEnabled.Name);
 
                 // Without double-tap support the sensitivity is forced to Medium, which also saves
                 // Medium as the preference through the property setter.
@@ -746,7 +746,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 
                 // The reply to this request comes back through OnDataValueUpdated rather than as a
                 // return value; the bool only says whether the request was sent.
-                bool status = await commandHandler.RequestDoubleTapLevel(_cancellationTokenSource.Token);
+                bool status = await commandHandler.RequestDoubleTapLevel(_cancellationTokenSource.Token) == BaseCharacteristicHandler.SUCCESS_CODE;
 
                 Logger.Singleton.Trace(nameof(BravodexDeviceDetailsViewModel), $"Sent request for Double Tap state. Status {status}");
             });
@@ -768,7 +768,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 else
                 {
                     // Fallback when the read was skipped or returned blank.
-                    FirmwareVersion = BluetoothConstants.FirmwareVersion?.Name ?? null;
+                    FirmwareVersion = _bluetoothFirmwareStatusService.CurrentVersion?.Name ?? null;
                 }
             }
             else
@@ -776,7 +776,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 FirmwareVersion = "N/A";
             }
 
-            BatteryVoltage = BluetoothConstants.BatteryLevel;
+            BatteryVoltage = BluetoothConstants.CurrentBattery?.Voltage ?? 0;
 
             Logger.Singleton.Info(nameof(BravodexDeviceDetailsViewModel), $"Device {_bluetoothService.Device?.Name} has Firmware Version: {FirmwareVersion}");
         }
@@ -818,7 +818,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 
         private void OnBatteryEvent(BluetoothBatteryEventMessage message)
         {
-            BatteryVoltage = message.Battery;
+            BatteryVoltage = message.Battery.Voltage;
         }
 
         private Task OnMeasureUsingCommand()
@@ -938,7 +938,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 if (commandHandler == null || _cancellationTokenSource?.IsCancellationRequested == true || _bluetoothService.Device == null)
                     return;
 
-                bool status = await commandHandler.SendDoubleTapLevel(doubleTapLevel, _cancellationTokenSource.Token);
+                bool status = await commandHandler.SendDoubleTapLevel(doubleTapLevel, _cancellationTokenSource.Token) == BaseCharacteristicHandler.SUCCESS_CODE;
 
                 if (status)
                 {

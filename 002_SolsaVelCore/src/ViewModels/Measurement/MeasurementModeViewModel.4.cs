@@ -44,7 +44,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
     /// </summary>
     private void CalculateDistanceValues()
     {
-        if (Mode != MeasurementModeEnum.PER)
+        if (!Helpers.BravodexModesHelper.IsDistanceMode(Mode))
             return;
 
         // The first layer is used when it is a MeasurementResultLayer. Otherwise the whole result

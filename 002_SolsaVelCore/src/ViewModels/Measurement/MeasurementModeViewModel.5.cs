@@ -261,12 +261,12 @@ namespace SolsaVel.Core.ViewModels.Measurement
             }
             else if (CanToggleDistanceMode)
             {
-                // The stored setting is cast to the projection enum. Any value other than Plan or
+                // The stored setting is matched to the projection constants. Any value other than Plan or
                 // Gradient shows no view icon.
-                ToolbarViewRibbonType = ((DistanceMeasurementModeProjection)MeasurementModeOptionSettings.MMO_Distance_Projection) switch
+                ToolbarViewRibbonType = MeasurementModeOptionSettings.MMO_Distance_Projection switch
                 {
-                    DistanceMeasurementModeProjection.Plan => RibbonTypeEnum.View_Distance_Plan,
-                    DistanceMeasurementModeProjection.Gradient => RibbonTypeEnum.View_Distance_Gradient,
+                    MeasurementModeOptionSettings.DistanceProjectionPlan => RibbonTypeEnum.View_Distance_Plan,
+                    MeasurementModeOptionSettings.DistanceProjectionGradient => RibbonTypeEnum.View_Distance_Gradient,
                     _ => RibbonTypeEnum.None,
                 };
             }

@@ -1513,7 +1513,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
         private void CalculateDistanceValues()
         {
             var layer = LastMeasurementResult?.Layers?.FirstOrDefault() ?? LastMeasurementResult;
-            var values = Mode == MeasurementMode.Distance ? SkiaLibUtils.CalculateDistanceValues(layer?.Result) : null;
+            var values = BravodexModesHelper.IsDistanceMode(Mode) ? SkiaLibUtils.CalculateDistanceValues(layer?.Result) : null;
 
             DistanceResultIsVisible = values != null;
             if (values == null) return;

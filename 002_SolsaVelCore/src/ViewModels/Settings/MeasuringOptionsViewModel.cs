@@ -309,7 +309,7 @@ namespace SolsaVel.Core.ViewModels.Settings
                 // included.
                 if (pathType != PathTypeOption.LastUsed)
                 {
-                    MeasurementModeOptionSettings.DefaultPathType = pathType;
+                    MeasurementModeOptionSettings.DefaultPathType = (BravaFen.BravodexPath.BravodexPathType)pathType;
                 }
                 MeasurementModeOptionSettings.DefaultPathTypeOption = pathType;
                 ReloadSettings(true);

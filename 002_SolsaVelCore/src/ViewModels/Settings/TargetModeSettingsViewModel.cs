@@ -86,7 +86,7 @@ namespace SolsaVel.Core.ViewModels.Settings
 
         private void OnSetTargetCommand(Target newTarget)
         {
-            DeveloperSettings.Targets[newTarget.TargetNumber - 1] = newTarget;
+            DeveloperSettings.Targets[newTarget.Index - 1] = newTarget;
             // Changing the list in place never runs the Targets setter, so a copy is assigned to
             // make it run.
             DeveloperSettings.Targets = new List<Target>(DeveloperSettings.Targets);

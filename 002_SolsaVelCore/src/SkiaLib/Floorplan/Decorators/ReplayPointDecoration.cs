@@ -1,5 +1,6 @@
 using System.Numerics;
 using SolsaVel.Core.Extensions;
+using SolsaVel.Core.Geometry;
 using SolsaVel.Core.SkiaLib.Camera;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 using SolsaVel.Core.SkiaLib.Themeing;

@@ -42,7 +42,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             foreach (BravodexPoint source in path.ArcResult.ArcPoints)
             {
                 Vector2 projection1 = ProjectionController.GetProjection(source, camera);
-                Vector2 projection2 = ProjectionController.GetProjection(source, camera, showGround: true);
+                Vector2 projection2 = ProjectionController.GetProjection(source, camera, groundPoint: true);
                 _groundPath.AddPointToBezierCache(source, projection2);
 
                 if (!toggle)
@@ -101,7 +101,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             _lastPoint = null;
             _edgePath.ResetBezierCache();
             // Must follow ResetBezierCache, which sets BezierDistance to zero.
-            _edgePath.BezierDistance = path.GetPathLength(isPerspective, reQualify: false);
+            _edgePath.BezierDistance = path.GetPathLength(isPerspective);
 
             foreach (BravodexPoint source in path.ArcResult.ArcPoints)
             {
@@ -126,7 +126,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 RenderNode(theme, camera, layer, path, canvas, point, theme.PointPaint);
 
             if (path.ArcResult?.CentrePoint != null)
-                RenderNode(theme, camera, layer, path, canvas, path.ArcResult.CentrePoint, theme.PointPaint, isCenter: true);
+                RenderNode(theme, camera, layer, path, canvas, path.ArcResult.CentrePoint, theme.PointPaint);
             return;
         }
 

@@ -28,7 +28,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 // the ground line then continues to this ground point, so the ground trace links
                 // only default points.
                 SKPoint start = skPath.LastPoint;
-                Vector2 groundProjection = ProjectionController.GetProjection(point, camera, showGround: true);
+                Vector2 groundProjection = ProjectionController.GetProjection(point, camera, groundPoint: true);
                 Vector2 projection = ProjectionController.GetProjection(point, camera);
 
                 skPath.MoveTo(projection.X, projection.Y);

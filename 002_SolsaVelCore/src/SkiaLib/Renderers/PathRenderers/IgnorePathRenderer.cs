@@ -32,7 +32,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 foreach (BravodexPoint point in path.m_PointsPause)
                 {
                     Vector2 projection = ProjectionController.GetProjection(point, camera);
-                    Vector2 groundProjection = ProjectionController.GetProjection(point, camera, showGround: true);
+                    Vector2 groundProjection = ProjectionController.GetProjection(point, camera, groundPoint: true);
 
                     skPath.MoveTo(projection.X, projection.Y);
                     skPath.LineTo(groundProjection.X, groundProjection.Y);
@@ -42,7 +42,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
             {
                 // With edges hidden, only moves the pen to the last point's ground position, so
                 // the next path's ground line continues from there.
-                Vector2 vector = ProjectionController.GetProjection(path.LastPoint, camera, showGround: true);
+                Vector2 vector = ProjectionController.GetProjection(path.LastPoint, camera, groundPoint: true);
                 skPath.MoveTo(vector.X, vector.Y);
             }
         }

@@ -132,7 +132,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 if (!found) continue;
                 if (point.ID == edge.End.ID) break;
 
-                Vector2 projection = ProjectionController.GetProjection(point, camera, layer: edge.Layer);
+                Vector2 projection = ProjectionController.GetProjection(point, camera, layerIndex: edge.Layer);
 
                 _edgePath.AddPointToBezierCache(point, projection);
             }
@@ -166,7 +166,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
                 if (prevPosition.HasValue)
                     _edgePath.BezierDistance += SkiaLibUtils.Distance(prevPosition.Value, position3D);
                 prevPosition = point.Position(camera);
-                Vector2 projection = ProjectionController.GetProjection(point, camera, layer: layerIndex);
+                Vector2 projection = ProjectionController.GetProjection(point, camera, layerIndex: layerIndex);
                 _edgePath.AddPointToBezierCache(point, projection);
                 
                 if (prevProjection.HasValue)

@@ -734,7 +734,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.State
             // A single space is the placeholder when there is no arc, so three entries are always
             // returned.
             string radText = " ";
-            string lenText = string.Format(Localisation.Measurement_Selected_Path_Length_Format, SkiaLibUtils.GetLengthText(selectedPath.GetPathLength(fullLength: true)));
+            string lenText = string.Format(Localisation.Measurement_Selected_Path_Length_Format, SkiaLibUtils.GetLengthText(selectedPath.GetPathLength(use3DLengths: true)));
 
             if (selectedPath.ArcResult is not null)
             {

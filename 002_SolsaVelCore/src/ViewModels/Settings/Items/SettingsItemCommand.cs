@@ -12,6 +12,13 @@ namespace SolsaVel.Core.ViewModels.Settings.Items
             SelectedCommand = command;
         }
 
+        public SettingsItemCommand(SettingsPosition position, string title, string substitle, IMvxCommand command, bool isEnabled = true) : base(position, isEnabled)
+        {
+            Title = title;
+            Subtitle = substitle;
+            SelectedCommand = command;
+        }
+
         /// <summary>
         /// Calls SubtitleFunc on every read when it is set, so the key can differ from Subtitle
         /// until the next reload.

@@ -51,7 +51,7 @@ public class BackgroundImageDecoration : RendererDecoration
             // follows pan and zoom. In edit mode, only the canvas matrix is used.
             if (!isInEditMode)
             {
-                Camera cameraClone = camera.ActiveCamera.Clone();
+                Geometry.Camera cameraClone = camera.ActiveCamera.Clone();
                 cameraClone.LookAt(camera.WorldBounds);
                 // If the fitted camera matrix cannot be inverted, nothing is drawn.
                 if (!Matrix4x4.Invert((Matrix4x4)cameraClone, out Matrix4x4 inverted))

@@ -4,6 +4,8 @@ using BravaFen;
 using SkiaSharp;
 using SolsaVel.Core.SkiaLib.Camera;
 using System.Numerics;
+using SolsaVel.Core.Extensions;
+using SolsaVel.Core.Utilities;
 
 namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers.Details;
 

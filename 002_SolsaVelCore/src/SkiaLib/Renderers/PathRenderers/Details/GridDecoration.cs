@@ -80,7 +80,7 @@ public class GridDecoration : RendererDecoration
     {
         // If no support callback is given, the mode is None, unless the 3D check below forces
         // Ground.
-        var gridMode = this._scaledGridSupport?.Invoke() ?? false ? AppDeviceSettings.ScaleGridMode : ScaleGridMode.None;
+        var gridMode = this._scaledGridSupport?.Invoke() ?? false ? AppDeviceSettings.ScaleGridMode : ScaleGridMode.Off;
         if (camera.ActiveCamera is Camera3D or CameraTransition)
         {
             // Render the grid as we're in 3D - this means the grid should be 'ground' mode

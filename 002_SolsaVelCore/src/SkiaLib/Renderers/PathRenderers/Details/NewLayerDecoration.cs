@@ -36,7 +36,7 @@ public class NewLayerDecoration : RendererDecoration
         }
 
         // A missing state callback counts as None, so the base highlight is still drawn.
-        var state = this._getNewLayerState?.Invoke() ?? NewLayerState.None;
+        var state = this._getNewLayerState?.Invoke() ?? NewLayerState.SetOrigin;
         if (state == NewLayerState.Done)
         {
             return;

@@ -61,7 +61,7 @@ public class ScaleGridDecoration : ScaleMarkerDecoration
         
         // Unlike GridDecoration, a missing support callback defaults to true here, so the device
         // setting applies.
-        var gridMode = this._scaledGridSupport?.Invoke() ?? true ? AppDeviceSettings.ScaleGridMode : ScaleGridMode.None;
+        var gridMode = this._scaledGridSupport?.Invoke() ?? true ? AppDeviceSettings.ScaleGridMode : ScaleGridMode.Off;
         
         // && binds tighter than ||, so drawing continues only when the theme renders scale markers
         // and the mode is Major or Minor.

@@ -159,7 +159,7 @@ public class ScaleMarkerDecoration(
 
         // Disposing restores the saved matrix. After the reset, drawing is in raw canvas pixels,
         // so CanvasBounds positions apply directly.
-        using var _ = new SKAutoCanvasRestore(canvas, saveCanvas: true);
+        using var _ = new SKAutoCanvasRestore(canvas, true);
         canvas.ResetMatrix();
 
         // The theme paints are shared, so the old values are put back at the end of the method.
