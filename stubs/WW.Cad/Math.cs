@@ -19,6 +19,11 @@ namespace WW.Math
         public double X, Y, Z;
         public Vector3D(double x, double y, double z) { X = x; Y = y; Z = z; }
     }
+
+    public static class MathUtil
+    {
+        public static bool AreApproxEqual(double a, double b) => System.Math.Abs(a - b) < 1e-6;
+    }
 }
 
 namespace WW.Math.Geometry { internal static class Namespace { } }

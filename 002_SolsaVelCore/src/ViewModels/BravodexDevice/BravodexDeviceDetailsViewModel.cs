@@ -50,6 +50,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
         private readonly IMvxMessenger _messengerService;
         private readonly IFirmwareService _firmwareService;
         private readonly IUserFeatureService _userFeatureService;
+        private readonly IBluetoothFirmwareStatusService _bluetoothFirmwareStatusService;
         #endregion
 
         #region Listeners
@@ -63,7 +64,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
         #endregion
 
         #region Constructors
-        public BravodexDeviceDetailsViewModel(IDeviceInfoService deviceInfoService, IDateTimeService dateTimeService, IAccountService accountService, IExportService exportService, IDialogService dialogService, IConnectivityService connectivityService, IToastService toastService, IBluetoothService bluetoothService, IBluetoothCharacteristicService bluetoothCharacteristicService, IBluetoothBatteryService bluetoothBatteryService, IShareService shareService, IEncryptionService encryptionService, IMvxMessenger messengerService, IMvxNavigationService navigationService, IPreferencesService preferencesService, IFirmwareService firmwareService, IUserFeatureService userFeatureService) : base(navigationService)
+        public BravodexDeviceDetailsViewModel(IDeviceInfoService deviceInfoService, IDateTimeService dateTimeService, IAccountService accountService, IExportService exportService, IDialogService dialogService, IConnectivityService connectivityService, IToastService toastService, IBluetoothService bluetoothService, IBluetoothCharacteristicService bluetoothCharacteristicService, IBluetoothBatteryService bluetoothBatteryService, IShareService shareService, IEncryptionService encryptionService, IMvxMessenger messengerService, IMvxNavigationService navigationService, IPreferencesService preferencesService, IFirmwareService firmwareService, IUserFeatureService userFeatureService, IBluetoothFirmwareStatusService bluetoothFirmwareStatusService) : base(navigationService)
         {
             _accountService = accountService;
             _exportService = exportService;
