@@ -33,6 +33,9 @@ namespace SolsaVel.Core.GarneRio.Models
         Trace,
         MultiPath,
         Target,
-        Floorplan
+        Floorplan,
+        LengthStairCase,
+        AreaStairCase,
+        CircleStairCase
     }
 }

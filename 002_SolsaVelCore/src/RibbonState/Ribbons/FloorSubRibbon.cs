@@ -66,34 +66,30 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 new RibbonItem(
                     item: RibbonTypeEnum.Floor_AddRoom,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanAddRoom)
+                    overrideIcon: null,
+                    enabledFunc: () => CanAddRoom)
             };
             
             if (CanAddLabels)
                 items.Add(new RibbonItem(
                     item: RibbonTypeEnum.Floor_CreateLabel,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanAddLabels));
+                    overrideIcon: null,
+                    enabledFunc: () => CanAddLabels));
 
             if (CanEditLabels)
                 items.Add(new RibbonItem(
                     item: RibbonTypeEnum.Floor_EditLabel,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanEditLabels));
+                    overrideIcon: null,
+                    enabledFunc: () => CanEditLabels));
 
             if (CanDeleteLabels)
                 items.Add(new RibbonItem(
                     item: RibbonTypeEnum.Floor_DeleteLabel,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanDeleteLabels));
+                    overrideIcon: null,
+                    enabledFunc: () => CanDeleteLabels));
             
             // The icon is set now for the first draw, and getStyleIcon lets it be read again as
             // the selected feature type changes.
@@ -101,34 +97,30 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 items.Add(new RibbonItem(
                     item: RibbonTypeEnum.Floor_ChangeStyle,
                     enabled: true,
-                    visible: true,
-                    iconOverride: CurrentStyleIcon(),
-                    getEnabledState: () => CanChangeStyle,
-                    getStyleIcon: () => CurrentStyleIcon()));
+                    overrideIcon: CurrentStyleIcon(),
+                    enabledFunc: () => CanChangeStyle,
+                    overrideIconFunc: () => CurrentStyleIcon()));
 
             if (CanChangeOrientation)
                 items.Add(new RibbonItem(
                     item: RibbonTypeEnum.Floor_Orientation,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangeOrientation));
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangeOrientation));
 
             if (CanChangeRoomColour)
                 items.Add(new RibbonItem(
                     item: RibbonTypeEnum.Floor_ChangeColour,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangeRoomColour));
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangeRoomColour));
 
             if (CanReplayMeasurement)
                 items.Add(new RibbonItem(
                     item: RibbonTypeEnum.Floor_Replay,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanReplayMeasurement));
+                    overrideIcon: null,
+                    enabledFunc: () => CanReplayMeasurement));
 
             return items;
         }

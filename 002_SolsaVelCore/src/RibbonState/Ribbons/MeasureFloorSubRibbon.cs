@@ -38,40 +38,28 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 new RibbonItem(
                     item: RibbonTypeEnum.Floor_ModeWall,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangeFloorPlanMode,
-                    getSelectedState: () => CurrentFloorPlanMode == FloorPlanMode.Wall,
-                    getStyleIcon: null,
-                    getLabel: null)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangeFloorPlanMode,
+                    activeFunc: () => CurrentFloorPlanMode == FloorPlanMode.Wall)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Floor_ModeDoor,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangeFloorPlanMode,
-                    getSelectedState: () => CurrentFloorPlanMode == FloorPlanMode.Door,
-                    getStyleIcon: null,
-                    getLabel: null),
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangeFloorPlanMode,
+                    activeFunc: () => CurrentFloorPlanMode == FloorPlanMode.Door),
                     new RibbonItem(
                     item: RibbonTypeEnum.Floor_ModeWindow,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangeFloorPlanMode,
-                    getSelectedState: () => CurrentFloorPlanMode == FloorPlanMode.Window,
-                    getStyleIcon: null,
-                    getLabel: null),
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangeFloorPlanMode,
+                    activeFunc: () => CurrentFloorPlanMode == FloorPlanMode.Window),
                 new RibbonItem(
                     item: RibbonTypeEnum.Floor_ModeStairs ,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangeFloorPlanMode,
-                    getSelectedState: () => CurrentFloorPlanMode == FloorPlanMode.Stairs,
-                    getStyleIcon: null,
-                    getLabel: null),
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangeFloorPlanMode,
+                    activeFunc: () => CurrentFloorPlanMode == FloorPlanMode.Stairs),
             };
             return items;
         }

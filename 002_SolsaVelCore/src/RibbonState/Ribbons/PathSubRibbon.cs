@@ -41,68 +41,58 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Dot2Dot,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Dot2Dot)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangePath,
+                    activeFunc: () => CurrentPathType == BravodexPath.BravodexPathType.Dot2Dot)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Trace,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Trace || CurrentPathType == BravodexPath.BravodexPathType.SmoothTrace)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangePath,
+                    activeFunc: () => CurrentPathType == BravodexPath.BravodexPathType.Trace || CurrentPathType == BravodexPath.BravodexPathType.SmoothTrace)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Points,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.PointsPath)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangePath,
+                    activeFunc: () => CurrentPathType == BravodexPath.BravodexPathType.PointsPath)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Null,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Null)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangePath,
+                    activeFunc: () => CurrentPathType == BravodexPath.BravodexPathType.Null)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Wall,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Wall)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangePath,
+                    activeFunc: () => CurrentPathType == BravodexPath.BravodexPathType.Wall)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Arc,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Arc)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangePath,
+                    activeFunc: () => CurrentPathType == BravodexPath.BravodexPathType.Arc)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Circle,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: () => CanChangePath,
-                    getSelectedState: () => CurrentPathType == BravodexPath.BravodexPathType.Circle)
+                    overrideIcon: null,
+                    enabledFunc: () => CanChangePath,
+                    activeFunc: () => CurrentPathType == BravodexPath.BravodexPathType.Circle)
                 ,
                 new RibbonItem(
                     item: RibbonTypeEnum.Paths_Help ,
                     enabled: true,
-                    visible: true,
-                    iconOverride: null,
-                    getEnabledState: null,
-                    getSelectedState: null,
-                    getStyleIcon: null,
-                    getLabel: null)
+                    overrideIcon: null,
+                    enabledFunc: null,
+                    activeFunc: null)
             };
 
             return items;

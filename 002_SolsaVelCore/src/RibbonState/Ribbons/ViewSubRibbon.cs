@@ -65,30 +65,30 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 // The selection lambdas run each time the item is queried. A projection button
                 // shows as selected only while neither surface nor contours are on, so a
                 // projection and an overlay are never highlighted together.
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Plan, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => ProjectionMode == ProjectionModeEnum.PlanView && !IsShowingVolume && !IsShowingContours));
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Fit, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => ProjectionMode == ProjectionModeEnum.BestFitPlane && !IsShowingVolume && !IsShowingContours));
-                items.Add(new RibbonItem(RibbonTypeEnum.View_3D, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => ProjectionMode == ProjectionModeEnum.Free3D && !IsShowingVolume && !IsShowingContours));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Plan,
+                    activeFunc: () => ProjectionMode == ProjectionModeEnum.PlanView && !IsShowingVolume && !IsShowingContours));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Fit,
+                    activeFunc: () => ProjectionMode == ProjectionModeEnum.BestFitPlane && !IsShowingVolume && !IsShowingContours));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_3D,
+                    activeFunc: () => ProjectionMode == ProjectionModeEnum.Free3D && !IsShowingVolume && !IsShowingContours));
 
                 // Whether the item appears is decided only at build time. The enabled lambda
                 // re-reads the same flag, so a later change greys the item out until the ribbon is
                 // rebuilt.
                 if (CanToggleVolume)
-                    items.Add(new RibbonItem(RibbonTypeEnum.View_Surface, isRelatedToView: true, isRelatedToPresent: true,
-                        enabled: () => CanToggleVolume,
-                        isSelected: () => IsShowingVolume && !IsShowingContours));
+                    items.Add(new RibbonItem(RibbonTypeEnum.View_Surface,
+                        enabledFunc: () => CanToggleVolume,
+                        activeFunc: () => IsShowingVolume && !IsShowingContours));
 
                 if (CanToggleContours)
-                    items.Add(new RibbonItem(RibbonTypeEnum.View_Contours, isRelatedToView: true, isRelatedToPresent: true,
-                        enabled: () => CanToggleContours,
-                        isSelected: () => IsShowingContours));
+                    items.Add(new RibbonItem(RibbonTypeEnum.View_Contours,
+                        enabledFunc: () => CanToggleContours,
+                        activeFunc: () => IsShowingContours));
 
                 // Cross-section, like help below, is left out while a measurement is in progress.
                 if (!IsDuringMeasurement)
-                    items.Add(new RibbonItem(RibbonTypeEnum.View_CrossSection, isRelatedToView: true, isRelatedToPresent: true,
-                        enabled: () => CanShowCrossSection));
+                    items.Add(new RibbonItem(RibbonTypeEnum.View_CrossSection,
+                        enabledFunc: () => CanShowCrossSection));
             }
 
             // Distance
@@ -96,33 +96,33 @@ namespace SolsaVel.Core.RibbonState.Ribbons
             {
                 // The stored setting is 0 for plan and 1 for gradient. Any other value selects
                 // neither button.
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Distance_Plan, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => MeasurementModeOptionSettings.MMO_Distance_Projection == 0));
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Distance_Gradient, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => MeasurementModeOptionSettings.MMO_Distance_Projection == 1));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Distance_Plan,
+                    activeFunc: () => MeasurementModeOptionSettings.MMO_Distance_Projection == 0));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Distance_Gradient,
+                    activeFunc: () => MeasurementModeOptionSettings.MMO_Distance_Projection == 1));
             }
 
             // Circle / Arc
             if (CanToggleCircleArc)
             {
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Circle, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => CurrentArcCircleMode == MeasurementToggleOption.Circle));
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Arc, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => CurrentArcCircleMode == MeasurementToggleOption.Arc));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Circle,
+                    activeFunc: () => CurrentArcCircleMode == MeasurementToggleOption.Circle));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Arc,
+                    activeFunc: () => CurrentArcCircleMode == MeasurementToggleOption.Arc));
             }
 
             // Angles
             if (CanToggleAngles)
             {
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Angle_Surface, isRelatedToView:true, isRelatedToPresent:true,
-                    isSelected: () => CurrentAnglesLinesMode == MeasurementToggleOption.AnglesSurfaces));
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Angle_Lines, isRelatedToView: true, isRelatedToPresent: true,
-                    isSelected: () => CurrentAnglesLinesMode == MeasurementToggleOption.AnglesLines));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Angle_Surface,
+                    activeFunc: () => CurrentAnglesLinesMode == MeasurementToggleOption.AnglesSurfaces));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Angle_Lines,
+                    activeFunc: () => CurrentAnglesLinesMode == MeasurementToggleOption.AnglesLines));
             }
 
             // Help
             if (!IsDuringMeasurement)
-                items.Add(new RibbonItem(RibbonTypeEnum.View_Help, isRelatedToView: true, isRelatedToPresent: true));
+                items.Add(new RibbonItem(RibbonTypeEnum.View_Help));
 
             return items;
         }

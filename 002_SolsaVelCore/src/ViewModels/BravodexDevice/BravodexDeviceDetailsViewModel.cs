@@ -82,6 +82,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
             _preferencesService = preferencesService;
             _firmwareService = firmwareService;
             _userFeatureService = userFeatureService;
+            _bluetoothFirmwareStatusService = bluetoothFirmwareStatusService;
         }
         #endregion
 
@@ -1053,7 +1054,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 {
                     // The module is disconnected immediately, since it no longer belongs to the
                     // account once it is deregistered.
-                    await _bluetoothService.Disconnect(new BLEDisconnectionSettings() { DisconnectImmediately = true });
+                    await _bluetoothService.Cancel(new BLEDisconnectionSettings() { DisconnectImmediately = true });
 
                     Logger.Singleton.Trace(nameof(BravodexDeviceDetailsViewModel), $"Deregistered module {this.Parameter?.SerialNumber}");
                     _toastService.Show(Localisation.Select_Bravodex_Device_Remove_Toast_Success, ToastDuration.Short);

@@ -15,6 +15,7 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
+using Microsoft.Maui.Devices;
 using Orientation = SolsaVel.Core.ViewModels.Dialogs.Orientation;
 using Timer = System.Timers.Timer;
 

@@ -26,6 +26,8 @@ namespace SolsaVel.Core.Services.Models.Firmware
 
         public static FirmwareVersion M2ProChargingFix { get; } = new FirmwareVersion("2.20");
 
+        public static FirmwareVersion MinVersionExclusive { get; } = new FirmwareVersion("1.10");
+
         public string Name { get; set; }
 
         public string FirmwareImagePath { get; set; }
