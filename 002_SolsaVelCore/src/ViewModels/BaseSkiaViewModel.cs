@@ -257,7 +257,7 @@ namespace SolsaVel.Core.ViewModels
         /// <summary>
         /// Rotation gestures are offered only when the renderer has a camera.
         /// </summary>
-        public virtual GestureMode GestureMode => CameraRenderer == null ? GestureMode.ZoomMove : GestureMode.ZoomMoveRotate;
+        public virtual GestureMode GestureMode => CameraRenderer == null ? GestureMode.Canvas : GestureMode.Camera;
 
         private Action _showPathTypeRibbon;
         public Action ShowPathTypeRibbonAction

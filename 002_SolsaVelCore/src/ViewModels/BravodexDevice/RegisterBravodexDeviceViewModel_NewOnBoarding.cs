@@ -365,7 +365,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 
             // A device already owned is not validated again; after confirmation it is selected by
             // name and the screen closes.
-            if (_ownershipConverter.Convert(device))
+            if (_ownershipConverter.Convert(device.Device))
             {
                 await _dialogService.ShowConfirmationCancelAsync(Localisation.Add_Bravodex_Device_Already_Registered_Dialog_Title,
                     Localisation.Add_Bravodex_Device_Already_Registered_Dialog_Body,
@@ -381,7 +381,7 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
             }
             else
             {
-                await NavigationService.Navigate<ValidateBravodexDeviceViewModel, BravodexBleDevice>(device);
+                await NavigationService.Navigate<ValidateBravodexDeviceViewModel, IDevice>(device.Device);
             }
         }
 

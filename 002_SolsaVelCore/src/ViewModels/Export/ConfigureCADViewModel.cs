@@ -371,7 +371,7 @@ public class ConfigureCADViewModel : BaseViewModel<(ExportFormat format, List<Ex
         var sender = Parameter.Item2?.FirstOrDefault()?.Sender ?? typeof(MeasurementModeViewModel);
 
         // Sends the message to the export measurement viewmodel which handles the exporting and displaying of progress
-        _messengerService.Publish(new ExportStartMessage(this, result: new ExportFormatResult(exportFormat), parameters: Parameter.Item2));
+        _messengerService.Publish(new ExportStartMessage(this, new ExportFormatResult(exportFormat), Parameter.Item2));
 
         // Close configure CAD view and navigate away
         return NavigationService.ChangePresentation(new MvxPopPresentationHint(sender, true));
