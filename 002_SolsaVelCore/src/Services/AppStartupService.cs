@@ -195,6 +195,13 @@ namespace SolsaVel.Core.Services
             return GoToCurrentStage();
         }
 
+        // Moves the stage by the given count (back for a negative one) and shows it.
+        public Task TriggerNewOnBoarding(int stages = 1)
+        {
+            OnBoardingSettings.OnBoardingStage += stages;
+            return GoToCurrentStage();
+        }
+
         public Task GoBackStage()
         {
             OnBoardingSettings.OnBoardingStage -= 1;

@@ -18,5 +18,6 @@ namespace SolsaVel.Core.Services
         Task GoBackStage();
         Task GoToCurrentStage();
         Task GoToOnBoardingStart();
+        Task TriggerNewOnBoarding(int stages = 1);
     }
 }

@@ -21,7 +21,7 @@ namespace SolsaVel.Core.SkiaLib;
 /// behind and in front, seen through a SkiaCamera. Pan, rotation and zoom gestures are never
 /// consumed here.
 /// </summary>
-public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer
+public class OpenCloseShapeRenderer : SkiaRenderer, ISkiaCameraRenderer, ISkiaBackgroundRenderer
 {
     #region Fields
 

@@ -179,7 +179,7 @@ namespace SolsaVel.Core.Utilities
         /// Returns null, not an empty list, when the input is null or only summary items survive;
         /// the default predicate is PredicateRemoveUserRejectedTips.
         /// </summary>
-        public static List<IFeedbackItem> FilterFeedbackItems(List<IFeedbackItem> feedbackItems, Func<IFeedbackItem, bool> predicate = null)
+        public static List<IFeedbackItem> FilterFeedbackItems(this List<IFeedbackItem> feedbackItems, Func<IFeedbackItem, bool> predicate = null)
         {
             if (feedbackItems == null)
                 return null;

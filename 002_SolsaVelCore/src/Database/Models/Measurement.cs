@@ -57,6 +57,9 @@ namespace SolsaVel.Core.Database.Models
         /// </summary>
         public bool CanExport() => Enum.TryParse(Mode, out GarneRio.Models.MeasurementMode mode) && Helpers.BravodexModesHelper.IsDrawMode(mode);
 
+        // Layout mode turns the paused points of the drawn paths into targets.
+        public bool CanStartLayoutMode() => CanExport();
+
         public DateTime? GetCreatedAt() => CreatedAt;
 
         public DateTime? GetLastModified() => LastModified ?? CreatedAt;

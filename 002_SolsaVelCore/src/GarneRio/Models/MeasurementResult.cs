@@ -16,6 +16,8 @@ namespace SolsaVel.Core.GarneRio.Models;
 public class MeasurementResult : MeasurementResultLayer
 {
     public int SelectedLayer                    { get; set; }
+    public int SelectedPoint                    { get; set; } = -1;
+    public int SelectedEdge                     { get; set; } = -1;
     public List<MeasurementResultLayer> Layers	{ get; set; } = new ();
     public Guid Id								{ get; set; }
 

@@ -64,9 +64,9 @@ namespace SolsaVel.Core.ViewModels.Export
             Title = Localisation.Export_Measurement_Configure_Image_Title;
 
             _showLogo = new(Localisation.Export_Measurement_Configure_Screens_Logo_Title,
-                iconName: null,
+                subtitle: null,
                 () => ConfigureImageSettings.ShowLogo,
-                valueChangeCommand: ShowLogoCommand);
+                command: ShowLogoCommand);
 
             _showLogo.EnabledFunc = () => ConfigureImageSettings.Format != ImageFormat.SVG;
 
@@ -107,17 +107,17 @@ namespace SolsaVel.Core.ViewModels.Export
             _size.EnabledFunc = () => ConfigureImageSettings.Format != ImageFormat.SVG;
 
             _keepScale = new(Localisation.Export_Measurement_Configure_Image_Keep_Scale_Title,
-                iconName: null,
+                subtitle: null,
                 () => ConfigureImageSettings.KeepScale,
-                valueChangeCommand: KeepScaleCommand);
+                command: KeepScaleCommand);
 
             _keepScale.EnabledFunc = () => ConfigureImageSettings.Format != ImageFormat.SVG
                 && ConfigureImageSettings.ViewType != ImageViewType.Surface;
             
             _showLabels = new(Localisation.Export_Measurement_Configure_PDF_Show_POI_Labels_Summary,
-                iconName: null,
+                subtitle: null,
                 () => ConfigureImageSettings.ShowLabels,
-                valueChangeCommand: ShowLabelsCommand);
+                command: ShowLabelsCommand);
 
             // Labels need a non-SVG format, a non-null list where IsAllDefault holds, and a view
             // other than Contour or Surface.
@@ -127,9 +127,9 @@ namespace SolsaVel.Core.ViewModels.Export
                 && ConfigureImageSettings.ViewType != ImageViewType.Surface;
 
             _showBackground = new(Localisation.Export_Measurement_Configure_Screens_Background_Title,
-                iconName: null,
+                subtitle: null,
                 () => ConfigureImageSettings.ShowBackgroundImage,
-                valueChangeCommand: ShowBackgroundImageCommand);
+                command: ShowBackgroundImageCommand);
 
             // The background image is only offered in Plan view, for non-SVG formats and
             // all-default parameters.
@@ -211,11 +211,11 @@ namespace SolsaVel.Core.ViewModels.Export
             if (setting == null)
             {
                 foreach (BaseSettingsItem settingsItem in Settings)
-                    settingsItem.ReloadData(fullReload: true);
+                    settingsItem.ReloadData(recreateUI: true);
             }
             else
             {
-                setting.ReloadData(fullReload: true);
+                setting.ReloadData(recreateUI: true);
             }
         }
 

@@ -97,7 +97,7 @@ public class ConfigurePdfViewModel : BaseViewModel<(ExportFormat ExportFormat, L
         
         _scale = new SettingsItemList(
             Localisation.Export_Measurement_Configure_PDF_Scale_Title,
-            tabEnum: ConfigurePDFSettings.ScaleType,
+            selectedTab: ConfigurePDFSettings.ScaleType,
             () => ConfigurePDFSettings.Scale,
             () => ConfigurePDFSettings.ScaleType,
             OpenListFunction<PdfExportScale, PdfExportScaleType>);   

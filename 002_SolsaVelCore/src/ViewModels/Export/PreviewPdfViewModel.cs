@@ -186,7 +186,7 @@ namespace SolsaVel.Core.ViewModels.Export
             if (Parameter == null)
                 return;
 
-            _pdfExporter = new PdfExporter(_fileSystem, _dateTimeService, _resultHandler, _gpuImageService, shouldAppendImages: true);
+            _pdfExporter = new PdfExporter(_fileSystem, _dateTimeService, _resultHandler, _gpuImageService, inPreviewMode: true);
 
             for (var i = 0; i < Parameter.Count; i++)
             {

@@ -74,11 +74,11 @@ namespace SolsaVel.Core.ViewModels.Measurement
         public IMvxAsyncCommand ApplyCommand => _applyCommand ??= new MvxAsyncCommand(OnApply);
 
         private IMvxAsyncCommand _backgroundModeClickedCommand;
-        public IMvxAsyncCommand BackgroundModeClickedCommand => _backgroundModeClickedCommand ??= new MvxAsyncCommand((_) => OnSwapModeClicked(true));
+        public IMvxAsyncCommand BackgroundModeClickedCommand => _backgroundModeClickedCommand ??= new MvxAsyncCommand(() => OnSwapModeClicked(true));
         
         private IMvxAsyncCommand _measurementModeClickedCommand;
 
-        public IMvxAsyncCommand MeasurementModeClickedCommand => _measurementModeClickedCommand ??= new MvxAsyncCommand((_) => OnSwapModeClicked(false));
+        public IMvxAsyncCommand MeasurementModeClickedCommand => _measurementModeClickedCommand ??= new MvxAsyncCommand(() => OnSwapModeClicked(false));
         
         private IMvxAsyncCommand _undoClickedCommand;
         public IMvxAsyncCommand UndoClickedCommand => _undoClickedCommand ??= new MvxAsyncCommand(OnUndoClicked);

@@ -242,8 +242,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 // built from it directly.
                 if (measurement.IsSurface)
                 {
-                    SurfaceModelControl = new SurfaceModel(SurfaceModelView);
-                    Renderer.BuildScene(result!);
+                    SurfaceModelControl = new SurfaceModel(BravodexResultGLModelData.Create(SurfaceModel.RenderMode.Normal, result!));
                 }
             });
         }

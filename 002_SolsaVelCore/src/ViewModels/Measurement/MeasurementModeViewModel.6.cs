@@ -34,7 +34,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
   #region Volume
   public void ToggleCircleArcView(RibbonTypeEnum type) => _ribbonViewService.ToggleCircleArcView(type, Mode, OnSetMeasurementMode);
 
-  public void ToggleAngleLinesView(RibbonTypeEnum type) => _ribbonViewService.ToggleAngleLinesView(type, Mode, Reset, OnSetMeasurementMode, isCalculation: false);
+  public void ToggleAngleLinesView(RibbonTypeEnum type) => _ribbonViewService.ToggleAngleLinesView(type, Mode, Reset, OnSetMeasurementMode, duringMeasurement: false);
 
   public void ToggleVolumeView()
   {
@@ -78,7 +78,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
               break;
           }
         },
-        onReleaseDataFromGPU:() =>
+        doCloseRibbon:() =>
         {
           ClearSkiaSelectionState();
           RaisePropertyChanged(() => GestureMode);
@@ -182,7 +182,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
               break;
           }
         },
-        onReleaseDataFromGPU: () =>
+        doCloseRibbon: () =>
         {
           // After GPU data is released, the Skia renderer and scene are rebuilt and then given the
           // cached contour state.
@@ -218,7 +218,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
         await OnSaveMeasurement(SaveTypeEnum.Save | SaveTypeEnum.ViaPrompt);
         return false;
       // Discard and any unrecognised prompt result let the action continue.
-      case SaveAction.Discard:
+      case SaveAction.ContinueWithoutSaving:
       default:
         return true;
     }

@@ -218,10 +218,10 @@ namespace SolsaVel.Core.ViewModels.Measurement
             var sortItems = sortOptions
                 .Select(x => new SortItem(
                     enumValue: x,
-                    value: _converter.Convert(x, null),
+                    title: _converter.Convert(x, null),
                     selected: Parameter.SelectedSort.Equals(x),
                     sortDirection: Parameter.SortDirection,
-                    OnSelected: e =>
+                    onClickAction: e =>
                     {
                         ApplySort(e);
                         return Task.CompletedTask;
@@ -233,9 +233,9 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 .Where(x => !string.IsNullOrEmpty(_converter.Convert(x, null)))
                 .Select(x => new FilterItem(
                     enumValue: x,
-                    value: _converter.Convert(x, null),
+                    title: _converter.Convert(x, null),
                     selected: Parameter.SelectedFilters.HasFlag(x),
-                    OnSelected: e =>
+                    onClickAction: e =>
                     {
                         ApplyFilter((FilterBy)e);
                         return Task.CompletedTask;

@@ -460,10 +460,10 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     
                     DoubleTapLevel doubleTapLevel =
                         await _bluetoothFirmwareStatusService.GetCurrentDoubleTapLevelAsync(_cancellationTokenSource.Token);
-                    // Rotate maps to ShakeThrice; every other level maps to DoubleTap.
+                    // Rotate maps to Rotate; every other level maps to DoubleTap.
                     AppDeviceSettings.LastConnectedTurnOnMethod =
                         doubleTapLevel == DoubleTapLevel.Rotate
-                            ? TurnOnMethod.ShakeThrice
+                            ? TurnOnMethod.Rotate
                             : TurnOnMethod.DoubleTap;
                 }
                 catch (Exception ex)

@@ -35,7 +35,7 @@ namespace SolsaVel.Core.ViewModels.Settings
         public Predicate<Enum> IsEnabled { get; set; } = _ => true;
         public Predicate<Enum> IsGrey { get; set; } = _ => false;
 
-        public void WithIsVisible(Predicate<Enum> predicate) => IsVisible = predicate;
+        public ListParameters WithIsVisible(Predicate<Enum> predicate) { IsVisible = predicate; return this; }
         public void WithIsEnabled(Predicate<Enum> predicate) => IsEnabled = predicate;
         public void WithIsGrey(Predicate<Enum> predicate) => IsGrey = predicate;
     }

@@ -119,7 +119,7 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
 
         // The library licence is set on the main thread each time the view appears, before any
         // drawing is read.
-        InvokeOnMainThread(() => WW.WWLicense.SetLicense("<WW_CAD_LICENSE_KEY>"), true);
+        InvokeOnMainThread(() => WW.WWLicense.SetLicense("<WW_CAD_LICENSE_KEY>"));
 
         // Labels are rebuilt from the stored settings, because the settings outlive this screen.
         CadUnitText = (int)MeasuringUnitsSettings.SettingOutCadUnitSelection == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;

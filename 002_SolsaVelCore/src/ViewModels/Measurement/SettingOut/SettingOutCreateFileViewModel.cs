@@ -213,7 +213,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
             if (Parameter.SettingOutModel == null)
             {
                 // Create a new model (create actions)
-                var type = Parameter.Origin == SettingOutModel.OriginValues.Csv ? "CSV" : Localisation.Setting_Out_Create_Manual_ImportType;
+                var type = Parameter.Origin == SettingOutModel.CreationPath.Import ? "CSV" : Localisation.Setting_Out_Create_Manual_ImportType;
                 // Without a file name, the default joins the type, the local date as dd_MMM_yyyy
                 // and the point count.
                 var name = Parameter.FileName ?? $"{type}_{DateTime.Now:dd_MMM_yyyy}_{Targets.Count}Points";
