@@ -1,6 +1,6 @@
 using Android.Content;
 using Android.Views;
-using SolsaVel.Core.Resources;
+using Context = Android.Content.Context;
 using SolsaVel.Core.ViewModels.OnBoarding;
 using SolsaVel.Droid.Controls.Adapters.ViewHolders;
 using MvvmCross.DroidX.RecyclerView;

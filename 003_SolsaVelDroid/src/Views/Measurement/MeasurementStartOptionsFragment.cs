@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
-using SolsaVel.Core.Measuring;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.ViewModels.Measurement;
