@@ -6,11 +6,12 @@ cd "$(dirname "$0")/.."
 mkdir -p out
 dotnet build stubs/Server/Server.csproj -nologo -v q -clp:ErrorsOnly
 dotnet build example/Example.csproj -nologo -v q -clp:ErrorsOnly
-dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls http://127.0.0.1:5080 --dns-port 5053 >out/server.log 2>&1 &
+port=${SOLSAVEL_SERVER_PORT:-5080} dns=${SOLSAVEL_DNS_PORT:-5053}
+dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls http://127.0.0.1:$port --dns-port $dns >out/server.log 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null || true' EXIT
-for _ in $(seq 150); do (exec 3<>/dev/tcp/127.0.0.1/5080) 2>/dev/null && break; sleep 0.2; done
-export SOLSAVEL_API_URL=http://127.0.0.1:5080/app/ SOLSAVEL_DNS_SERVER=127.0.0.1:5053
+for _ in $(seq 150); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
+export SOLSAVEL_API_URL=http://127.0.0.1:$port/app/ SOLSAVEL_DNS_SERVER=127.0.0.1:$dns
 export SOLSAVEL_DATA_DIR="${SOLSAVEL_DATA_DIR:-$PWD/out/example-data}"
 export SOLSAVEL_DEVICE_RECORDING="${SOLSAVEL_DEVICE_RECORDING:-$PWD/stubs/Plugin.BLE/recordings/sample-square.txt}"
 dotnet example/bin/Debug/net10.0/SolsaVel.Example.dll "$@"
