@@ -9,6 +9,7 @@ using Xunit;
 
 namespace SolsaVel.Droid.Tests
 {
+    [Collection("Phone")]
     public class StartTests
     {
         [Fact]

@@ -16,15 +16,20 @@ public sealed class ServerFixture : IDisposable
 
     public ServerFixture()
     {
-        var root = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(root.FullName, "stubs", "Server", "Server.csproj")))
-            root = root.Parent ?? throw new InvalidOperationException("stubs/Server not found above the test folder");
-        var serverDir = Path.Combine(root.FullName, "stubs", "Server");
-        var dll = ServerDll(serverDir);
+        // Built with --artifacts-path, the server sits beside the test project's output; else under stubs/Server/bin.
+        var dll = ServerDll(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "Server")));
         if (dll == null)
         {
-            Process.Start("dotnet", $"build \"{Path.Combine(serverDir, "Server.csproj")}\" -v q")!.WaitForExit();
-            dll = ServerDll(serverDir) ?? throw new InvalidOperationException("stubs/Server did not build");
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "stubs", "Server", "Server.csproj")))
+                root = root.Parent ?? throw new InvalidOperationException("stubs/Server not found above the test folder");
+            var serverDir = Path.Combine(root.FullName, "stubs", "Server");
+            dll = ServerDll(Path.Combine(serverDir, "bin"));
+            if (dll == null)
+            {
+                Process.Start("dotnet", $"build \"{Path.Combine(serverDir, "Server.csproj")}\" -v q")!.WaitForExit();
+                dll = ServerDll(Path.Combine(serverDir, "bin")) ?? throw new InvalidOperationException("stubs/Server did not build");
+            }
         }
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -37,6 +42,7 @@ public sealed class ServerFixture : IDisposable
 
         BaseUrl = $"http://127.0.0.1:{port}/";
         Environment.SetEnvironmentVariable("SOLSAVEL_API_URL", BaseUrl + "app/");
+        Environment.SetEnvironmentVariable("SOLSAVEL_DNS_SERVER", $"127.0.0.1:{dnsPort}");
         _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {BaseUrl} --dns-port {dnsPort}")
         {
             WorkingDirectory = Path.GetDirectoryName(dll)!,
@@ -58,9 +64,9 @@ public sealed class ServerFixture : IDisposable
 
     public string BaseUrl { get; }
 
-    private static string ServerDll(string serverDir) =>
-        Directory.Exists(Path.Combine(serverDir, "bin"))
-            ? Directory.GetFiles(Path.Combine(serverDir, "bin"), "Server.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault()
+    private static string ServerDll(string dir) =>
+        Directory.Exists(dir)
+            ? Directory.GetFiles(dir, "Server.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault()
             : null;
 
     public void Dispose()
