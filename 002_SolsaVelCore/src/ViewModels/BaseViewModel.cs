@@ -4,7 +4,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using MvvmCross.WeakSubscription;
 using SolsaVel.Core.Logging;
 using SolsaVel.Core.Messages;
 using SolsaVel.Core.Tracking;
