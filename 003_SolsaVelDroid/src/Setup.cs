@@ -71,6 +71,7 @@ namespace SolsaVel.Droid
             ioc.LazyConstructAndRegisterSingleton<ITutorialService, TutorialService>();
             ioc.LazyConstructAndRegisterSingleton<IReportingComponent, ReportingComponent>();
             ioc.LazyConstructAndRegisterSingleton<IAudioControlService, AudioControlService>();
+            ioc.RegisterType<SolsaVel.Core.SkiaLib.ISkiaDisplaySync, SkiaDisplaySync>();
             ioc.RegisterSingleton(CrossBluetoothLE.Current);
             ioc.RegisterSingleton(CrossBluetoothLE.Current.Adapter);
 

@@ -135,6 +135,12 @@ namespace BravaFen
 
         public List<BravodexResult> GetSubLayers() => api ?? new List<BravodexResult>();
 
+        public void AddSubLayer(BravodexResult layer)
+        {
+            (api ??= new List<BravodexResult>()).Add(layer);
+            layer.apj = this;
+        }
+
         public void RemoveSubLayer(BravodexResult layer)
         {
             if (api != null && api.Remove(layer))

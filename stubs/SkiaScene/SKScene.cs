@@ -33,11 +33,11 @@ namespace SkiaScene
             canvas.Restore();
         }
 
-        /// <summary>Scales by scaleFactor about a canvas point, keeping the scale within MinScale..MaxScale.</summary>
-        public void Zoom(SKPoint point, float scaleFactor)
+        /// <summary>Zooms to the given scale about a canvas point, keeping it within MinScale..MaxScale.</summary>
+        public void Zoom(SKPoint point, float zoom)
         {
             var scale = Scale;
-            var target = Math.Clamp(scale * scaleFactor, MinScale, MaxScale);
+            var target = Math.Clamp(zoom, MinScale, MaxScale);
             if (scale == 0 || target == scale) return;
             Matrix = Matrix.PreConcat(SKMatrix.CreateScale(target / scale, target / scale, point.X, point.Y));
         }

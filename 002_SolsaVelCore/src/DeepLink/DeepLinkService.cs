@@ -43,7 +43,7 @@ namespace SolsaVel.Core.DeepLink
 
         #region Properties
 
-        public DeepLinkQuery ActiveQuery { get; private set; }
+        public DeepLinkQuery ActiveQuery { get; set; }
         public bool IsActive => ActiveQuery != null;
 
         #endregion // Properties

@@ -7,7 +7,7 @@ namespace SolsaVel.Core.DeepLink
 {
     public interface IDeepLinkService
     {
-        DeepLinkQuery ActiveQuery { get; }
+        DeepLinkQuery ActiveQuery { get; set; }
         bool IsActive { get; }
 
         /// <summary>

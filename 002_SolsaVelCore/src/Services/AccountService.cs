@@ -16,8 +16,11 @@ namespace SolsaVel.Core.Services;
 
 public class AccountService : IAccountService
 {
-    public UserModel CurrentUser { get; private set; }
-    public List<BravodexModule> CurrentModules { get; private set; }
+    // The user and devices signed in through the authentication and device services; the ones stored here before them otherwise.
+    public UserModel CurrentUser { get => _authenticationService.CurrentUser ?? _currentUser; private set => _currentUser = value; }
+    public List<BravodexModule> CurrentModules { get => _userDeviceService.CurrentModules ?? _currentModules; private set => _currentModules = value; }
+    private UserModel _currentUser;
+    private List<BravodexModule> _currentModules;
     public List<BravodexFeature> CurrentFeatures { get; private set; }
     public List<BravodexFeature> CurrentModuleFeatures { get; private set; }
     public Guid AnonymousId { get; private set; }
@@ -36,6 +39,8 @@ public class AccountService : IAccountService
     private readonly ILocaleService _localeService;
     private readonly IDeviceInfoService _deviceInfoService;
     private readonly ISecureStorageService _secureStorageService;
+    private readonly IAuthenticationService _authenticationService;
+    private readonly IUserDeviceService _userDeviceService;
 
     private LookupClient _dnsLookupClient;
     private LookupClientOptions _dnsLookupOptions;
@@ -50,9 +55,13 @@ public class AccountService : IAccountService
         ILocaleService localeService,
         IDeviceInfoService deviceInfoService,
         IPreferencesService preferencesService,
-        ISecureStorageService secureStorageService
+        ISecureStorageService secureStorageService,
+        IAuthenticationService authenticationService,
+        IUserDeviceService userDeviceService
     )
     {
+        _authenticationService = authenticationService;
+        _userDeviceService = userDeviceService;
         _apiService = apiService;
         _dateTimeService = dateTimeService;
         _connectivityService = connectivityService;
@@ -769,6 +778,7 @@ public class AccountService : IAccountService
         _preferencesService.Set(MODULES_KEY, CurrentModules);
         _preferencesService.Set(FEATURES_KEY, CurrentFeatures);
         _preferencesService.Set(MODULE_FEATURES_KEY, CurrentModuleFeatures);
+        _userDeviceService.Save();
 
         DidChange?.Invoke(this, EventArgs.Empty);
     }

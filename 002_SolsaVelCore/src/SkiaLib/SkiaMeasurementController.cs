@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BravaFen;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.GarneRio.Post;
@@ -14,10 +15,14 @@ public class SkiaMeasurementController : ISkiaMeasurementController
 {
     private MeasurementResult _result;
     private MeasurementMode _mode;
+    private readonly GarneRio.IMeasurementController _measurementController;
+    private bool _pathTypeSet;
+    private MeasurementSettings _settings;
 
-    public SkiaMeasurementController(IMeasurementPostProcessingBridge processingBridge)
+    public SkiaMeasurementController(IMeasurementPostProcessingBridge processingBridge, GarneRio.IMeasurementController measurementController)
     {
         ProcessingBridge = processingBridge;
+        _measurementController = measurementController;
         ProcessingBridge.OnFloorplanReady += OnFloorplanReady;
         ProcessingBridge.OnFloorplanFailed += OnFloorplanFailed;
     }
@@ -34,6 +39,10 @@ public class SkiaMeasurementController : ISkiaMeasurementController
     public void Start(MeasurementSettings settings)
     {
         _mode = settings.Mode;
+        _settings = settings;
+        _measurementController.MeasurementResult -= OnMeasured;
+        _measurementController.MeasurementResult += OnMeasured;
+        if (_pathTypeSet) _measurementController.SetPathType(CurrentPathType);
         if (settings.Current != null) SetResult(settings.Current, true);
     }
 
@@ -66,16 +75,48 @@ public class SkiaMeasurementController : ISkiaMeasurementController
         _result = result;
         if (result == null) return;
         result.InProgress = inProgress;
+        // A final result is recalculated, so the tools added to it since (square-up, complete, ignore …) take effect.
+        if (!inProgress) result.Result?.CalculatePoints(false);
         if (result.Result != null) ProjectionMode = result.Result.ProjectionMode;
-        Publish(false);
+        // A result still being measured refits the view (the live screen follows the growing path); a final one keeps it.
+        Publish(inProgress);
         if ((result.Mode == MeasurementMode.Floorplan || _mode == MeasurementMode.Floorplan) && result.Result != null)
             ProcessingBridge.ProcessMeasurement(result);
     }
 
-    public void SetPathType(BravodexPath.BravodexPathType pathType) => CurrentPathType = pathType;
+    /// <summary>
+    /// Each result while measuring is drawn; measuring a layer of settings.Current, the result is kept as its
+    /// in-progress layer (added at the first result), so the layer is drawn with the rest and handed back with it.
+    /// </summary>
+    private void OnMeasured(object sender, GarneRio.MeasurementControllerResult e)
+    {
+        if (e?.Result == null) return;
+        if (_settings?.Current is not { } current)
+        {
+            SetResult(e.Result, true);
+            return;
+        }
+        var layer = current.Layers.LastOrDefault(x => x.InProgress);
+        if (layer == null) current.Layers.Add(layer = new MeasurementResultLayer { InProgress = true, Anchor = _settings.Anchor });
+        if (layer.Result != e.Result.Result)
+        {
+            current.Result?.RemoveSubLayer(layer.Result);
+            current.Result?.AddSubLayer(e.Result.Result);
+        }
+        (layer.Mode, layer.Result, layer.SpecificResult, layer.Warnings, layer.ConsolidatedWarnings) = (e.Result.Mode, e.Result.Result, e.Result.SpecificResult, e.Result.Warnings, e.Result.ConsolidatedWarnings);
+        SetResult(current, false);
+    }
+
+    /// <summary>Kept for the engine's start when measuring has not started yet; modes that set none keep the engine's own.</summary>
+    public void SetPathType(BravodexPath.BravodexPathType pathType)
+    {
+        _pathTypeSet = true;
+        _measurementController.SetPathType(CurrentPathType = pathType);
+    }
 
     public void Dispose()
     {
+        _measurementController.MeasurementResult -= OnMeasured;
         ProcessingBridge.OnFloorplanReady -= OnFloorplanReady;
         ProcessingBridge.OnFloorplanFailed -= OnFloorplanFailed;
     }

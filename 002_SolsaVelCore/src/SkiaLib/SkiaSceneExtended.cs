@@ -4,8 +4,9 @@ using SkiaSharp;
 namespace SolsaVel.Core.SkiaLib
 {
     /// <summary>
-    /// A scene that knows its view size: Reset puts the canvas origin at the view centre and, when
-    /// fitting, makes one canvas unit the shorter view side.
+    /// A scene that knows its view size: Reset puts the canvas origin at the view centre and makes one
+    /// canvas unit the shorter view side (the unit the cameras' screen bounds and the exporters' scales
+    /// take), as fitted on screen and in exports alike.
     /// </summary>
     public class SkiaSceneExtended : SKScene
     {
@@ -20,7 +21,7 @@ namespace SolsaVel.Core.SkiaLib
             Width = width;
             Height = height;
             var matrix = SKMatrix.CreateTranslation(width / 2f, height / 2f);
-            if (fitToView && width > 0 && height > 0)
+            if (width > 0 && height > 0)
             {
                 var scale = System.Math.Clamp((float)System.Math.Min(width, height), MinScale, MaxScale);
                 matrix = matrix.PreConcat(SKMatrix.CreateScale(scale, scale));

@@ -32,7 +32,7 @@ namespace SolsaVel.Core.Utilities
         public bool IsEmpty => Width == 0 && Height == 0 && Depth == 0;
 
         /// <summary>
-        /// Half the extent of the box seen through the rotation: the largest |x| and |y| of its
+        /// The extent of the box seen through the rotation: twice the largest |x| and |y| of its
         /// corners about the centroid once rotated.
         /// </summary>
         public Vector2 GetPlaneBounds(Quaternion rotation)
@@ -45,7 +45,7 @@ namespace SolsaVel.Core.Utilities
                 var rotated = Vector3.Transform(corner, rotation);
                 bounds = Vector2.Max(bounds, new Vector2(Math.Abs(rotated.X), Math.Abs(rotated.Y)));
             }
-            return bounds;
+            return bounds * 2;
         }
     }
 }

@@ -974,7 +974,7 @@ namespace SolsaVel.Core.ViewModels
 
         protected async Task OnEditZValue()
         {
-            await NavigationService.Navigate<UnitValueEditViewModel>();
+            await NavigationService.Navigate<UnitValueEditViewModel, UnitValueEditParameter>(new UnitValueEditParameter { Title = Strings.Localisation.Measurement_Z_Value_Edit_Title, CurrentValue = GetSelectedPoint()?.XYZ[2].ToString(System.Globalization.CultureInfo.InvariantCulture) });
             await RaisePropertyChanged(() => Redraw);
         }
 

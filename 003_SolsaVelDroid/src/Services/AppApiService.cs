@@ -1,5 +1,5 @@
 // The app API other apps call by intent: DevList answers the account's devices; Measure runs a measurement through the core's
-// deep-link measurement handler (the intent's extras are the deep link's options, its mode the auto-start) and answers its result.
+// deep-link measurement handler (the intent's extras are the options of the deep link it makes active, its mode the auto-start) and answers its result.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,9 +22,11 @@ namespace SolsaVel.Droid.Services
         readonly ICalnoFen _deviceController;
         readonly IUserAccountController _userAccountController;
         readonly IDeepLinkCommandParser _commandParser;
+        readonly IDeepLinkService _deepLinkService;
 
-        public AppApiService(ICalnoFen deviceController, IUserAccountController userAccountController, IDeepLinkCommandParser commandParser)
+        public AppApiService(ICalnoFen deviceController, IUserAccountController userAccountController, IDeepLinkCommandParser commandParser, IDeepLinkService deepLinkService)
         {
+            _deepLinkService = deepLinkService;
             _deviceController = deviceController;
             _userAccountController = userAccountController;
             _commandParser = commandParser;
@@ -53,6 +55,7 @@ namespace SolsaVel.Droid.Services
                 var options = commandParameters.Where(p => p.Value != null).Select(p => $"&{(p.Key == "mode" ? "autostart" : p.Key)}={Uri.EscapeDataString(p.Value)}");
                 var query = _commandParser.Parse("solsavel://?cmd=measure" + string.Concat(options) + (returnLink == null ? "" : "&return_link=" + Uri.EscapeDataString(returnLink)));
                 using var handler = Mvx.IoCProvider.IoCConstruct<DeepLinkMeasurementHandler>();
+                _deepLinkService.ActiveQuery = query; // the measurement reads the request's options from the active deep link
                 return await handler.HandleAsync(query) ?? GetErrorResponse(ApiErrorCode.UnknownError);
             }
             catch (DeepLinkException e)
@@ -67,6 +70,7 @@ namespace SolsaVel.Droid.Services
             finally
             {
                 IsActive = false;
+                _deepLinkService.ActiveQuery = null;
             }
         }
 

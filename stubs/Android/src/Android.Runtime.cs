@@ -126,6 +126,7 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
         public Intent PutExtra(string name, string value) { _extras[name] = value; return this; }
         public Intent PutExtra(string name, int value) { _extras[name] = value; return this; }
+        public Intent PutExtra(string name, bool value) { _extras[name] = value; return this; }
         public bool HasExtra(string name) => _extras.ContainsKey(name);
         public string GetStringExtra(string name) => _extras.TryGetValue(name, out var v) ? v?.ToString() : null;
         public int GetIntExtra(string name, int defaultValue) => _extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;

@@ -88,7 +88,7 @@ namespace FFImageLoading
             {
                 if (cacheType.HasFlag(CacheType.Memory))
                     _memory.TryRemove(cachedKey, out _);
-                if (cacheType.HasFlag(CacheType.Disk))
+                if (cacheType.HasFlag(CacheType.Disk) && File.Exists(DiskPath(cachedKey)))
                     File.Delete(DiskPath(cachedKey));
             }
             Config.Logger?.Debug($"Image cache entry invalidated: {key}");

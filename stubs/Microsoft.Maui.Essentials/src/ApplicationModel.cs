@@ -96,7 +96,7 @@ namespace Microsoft.Maui.ApplicationModel
         public static Uri LastUri { get; private set; }
         public static Task<bool> OpenAsync(string uri)
         {
-            LastUri = new Uri(uri);
+            LastUri = new Uri(uri, UriKind.RelativeOrAbsolute); // the app's hidden strings leave a key where the address would be
             return Task.FromResult(true);
         }
     }

@@ -27,7 +27,7 @@ namespace Plugin.BLE
         public Guid Id { get; } = Guid.Parse("00000000-0000-0000-0000-c4e1a70b2d93");
         public string Name => "Bravodex2-2D93";
         public string SerialNumber => "M2A1002D93";
-        public string FirmwareVersion { get; private set; } = Setting("SOLSAVEL_DEVICE_FIRMWARE") ?? "2.21";
+        public string FirmwareVersion { get; set; } = Setting("SOLSAVEL_DEVICE_FIRMWARE") ?? "2.21";
         public bool UsbConnected { get; set; } = Setting("SOLSAVEL_DEVICE_USB") == "1";
         public int Rssi { get; internal set; } = -62;
         public DeviceState State { get; internal set; }

@@ -363,7 +363,8 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                     {
                         // Refresh re-sorts the list, so the insert position does not decide where
                         // the folder is shown.
-                        _allGroupings.Insert(0, newGroup);
+                        // The reload the view starts on reappearing may already hold the new folder.
+                        if (!_allGroupings.Any(x => x.ID == newGroup.ID)) _allGroupings.Insert(0, newGroup);
                         Refresh();
                     }
                 }

@@ -15,7 +15,11 @@ namespace SolsaVel.Core.Services.Models.Export
             if (measurement?.Result == null)
                 return;
             var handler = Mvx.IoCProvider.Resolve<IMeasurementResultHandler>();
-            var result = BravodexResult.Import(measurement.Result.Export(string.Empty), string.Empty, measurement.Mode.ToBravodexMode());
+            // The copy is the engine result exported and imported again, which the engine's string-table stand-in cannot read
+            // back (README, known limits): without it there is no Free 3D copy.
+            BravodexResult result;
+            try { result = BravodexResult.Import(measurement.Result.Export(string.Empty), string.Empty, measurement.Mode.ToBravodexMode()); }
+            catch (Exception) { return; }
             result.ProjectionMode = ProjectionModeEnum.Free3D;
             var free3D = handler.GetResult(measurement.Mode, result, false);
             if (free3D == null)

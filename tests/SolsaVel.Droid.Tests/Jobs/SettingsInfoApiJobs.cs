@@ -1,0 +1,190 @@
+// Jobs 27–30 from the program's start, typed as the example takes them: the app API (another app's intents), the settings
+// screens and their persistence, the info screens, and the support request that falls back to an e-mail.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Microsoft.Maui.ApplicationModel.Communication;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Networking;
+using SolsaVel.Core.Strings;
+using SolsaVel.Core.Tests.Data;
+using SolsaVel.Core.ViewModels.OnBoarding;
+using SolsaVel.Core.ViewModels.Settings;
+using SolsaVel.Core.ViewModels.Settings.Items;
+using SolsaVel.Example;
+using Xunit;
+
+namespace SolsaVel.Droid.Tests.Jobs
+{
+    [Collection("Phone")]
+    public class SettingsInfoApiJobs : IDisposable
+    {
+        readonly ServerFixture _server;
+        readonly StringWriter _out = new();
+        readonly string _email = $"{Guid.NewGuid():N}@example.com";
+        string _data = Directory.CreateTempSubdirectory().FullName;
+        Phone _phone;
+
+        public SettingsInfoApiJobs(ServerFixture server) => _server = server;
+
+        // The account goes, and the simulated device registered to it with it, so later tests can register the device again.
+        public void Dispose() => new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/delete_end_user", new { email = _email, password = "secret1" }).Wait();
+
+        async Task Start()
+        {
+            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", _data);
+            _phone = await Phone.Start(_out);
+        }
+
+        async Task Type(params string[] lines)
+        {
+            foreach (var line in lines) await _phone.Execute(line);
+        }
+
+        async Task Until(Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++) await Type("wait 0.1");
+        }
+
+        T Screen<T>() => Assert.IsType<T>(_phone.Screen);
+
+        string Answer => _out.ToString().Split('\n').LastOrDefault(l => l.StartsWith("answer: "));
+
+        // Signs up and finishes onboarding; with a device, it is found, registered and connected on the way.
+        async Task Home(bool device = false)
+        {
+            await Start();
+            await Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
+                "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand");
+            if (!device)
+            {
+                await Type("do NotNewCommand");
+                await Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
+                return;
+            }
+            await Type("do NoModuleCommand", "do OnFinishCommand", "wait 3", "do RegisterDeviceCommand 1");
+            await Until(() => _phone.Screen is OnBoardingUnitsViewModel);
+            await Type("do MetricSelectedCommand", "do OnFinishCommand");
+        }
+
+        [Fact]
+        public async Task Job27_AppApiAnswersTheDeviceListAndAMeasurement()
+        {
+            await Home(device: true);
+            await Type("intent com.bravodex.solsavel.DevList");
+            Assert.Equal("answer: Ok | DevList=[   \"Bravodex2-2D93\" ]", Answer);
+            await Type("intent com.bravodex.solsavel.Measure Mode=open Device=other");
+            Assert.Equal("answer: Canceled | Error=UnsupportedDevice | ErrorCode=123", Answer);
+
+            // The intent's options reach the measurement: a closed shape, answered as enhanced CSV with its area.
+            await Type("intent com.bravodex.solsavel.Measure Mode=closed eCSV=true AppName=Tester", "wait 22", "do FinishMeasurementCommand");
+            if (_out.ToString().Contains("dialog: Turn_On_Method_Prompt")) await Type("back");
+            await Type("do ReturnAppApiCommand", "press Common_Yes");
+            await Until(() => Answer.Contains("Measurement="));
+            Assert.StartsWith("answer: Ok | Measurement={   \"Status\": \"OK\",   \"Mode\": \"closed\",   \"FlagWarnings\": false,   \"eCSV\": ", Answer);
+            Assert.Contains("Area:m²", Answer);
+        }
+
+        [Fact]
+        public async Task AppApiRefusesWithoutADeviceOrAMode()
+        {
+            await Home();
+            await Type("intent com.bravodex.solsavel.DevList");
+            Assert.Equal("answer: Canceled | Error=NoDevices | ErrorCode=131", Answer);
+            await Type("intent com.bravodex.solsavel.Measure");
+            Assert.Equal("answer: Canceled | Error=MissingMode | ErrorCode=120", Answer);
+            await Type("intent com.bravodex.solsavel.Measure Mode=open");
+            Assert.Equal("answer: Canceled | Error=NoDevices | ErrorCode=131", Answer);
+        }
+
+        [Fact]
+        public async Task Job28_SettingsChangeAndPersistAfterARestart()
+        {
+            await Home();
+            await Type("do ShowSettingsCommand", "do MeasuringUnitsCommand", "do SetMetricCommand false", "back",
+                "do MeasuringOptionsCommand", "do Settings.17.SelectedCommand", "do Settings.18.SelectedCommand", "do Settings.1.SelectedOptionCommand 3", "back",
+                "do TracePathElevationCommand", "do TrueHeightCommand", "do SaveCommand", "back",
+                "do DisplayOptionsCommand", "do Settings.3.SelectedOptionCommand 1", "back",
+                "do DeveloperOptionsCommand", "do Settings.8.SelectedCommand", "do Settings.1.SelectedCommand", "set IsTargetMode true", "do AddTargetCommand");
+            Assert.Equal(2, Screen<TargetModeSettingsViewModel>().TargetList.Count);
+
+            // The phone restarts from what its storage holds (a copy, so nothing is read from memory).
+            var copy = Directory.CreateTempSubdirectory().FullName;
+            foreach (var file in Directory.GetFiles(_data, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(copy, Path.GetRelativePath(_data, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            _data = copy;
+            await Start();
+            await Type("do ShowSettingsCommand", "do MeasuringUnitsCommand");
+            Assert.False(Screen<MeasuringUnitsViewModel>().MetricSelected);
+            await Type("back", "do MeasuringOptionsCommand");
+            var options = Screen<MeasuringOptionsViewModel>().Settings;
+            Assert.True(((SettingsItemSwitch)options[16]).On);
+            Assert.Equal(Localisation.App_Device_Settings_Keep_Alive_Option_Five_Minutes, ((SettingsItemSubmenu)options[17]).Value);
+            Assert.Equal(Localisation.Trace_Path_Elevation_True_Height_Title, ((SettingsItemValueCommand)options[9]).Value);
+            await Type("back", "do DisplayOptionsCommand");
+            Assert.Equal(1, ((SettingsItemMultiOption)Screen<AppDeviceSettingsViewModel>().Settings[2]).SelectedOption);
+            await Type("back", "do DeveloperOptionsCommand");
+            Assert.True(((SettingsItemSwitch)Screen<DeveloperOptionsViewModel>().Settings[7]).On);
+            await Type("do Settings.1.SelectedCommand");
+            Assert.Equal(2, Screen<TargetModeSettingsViewModel>().TargetList.Count);
+        }
+
+        [Fact]
+        public async Task Job29_InfoScreensShowTextLicencesShareAndLog()
+        {
+            await Home();
+            await Type("do ShowSettingsCommand", "do ViewAppInfoCommand");
+            Assert.Equal(Localisation.About_Copyright1, Screen<AppInfoViewModel>().CopyrightText);
+            await Type("do ShowSoftwareLicensesCommand");
+            await Until(() => !Screen<SoftwareLicensesViewModel>().Loading);
+            Assert.Contains("<li>Newtonsoft.Json &ndash; MIT</li>", Screen<SoftwareLicensesViewModel>().HTML);
+            await Type("back", "back", "do ViewTellAFriendCommand", "do ShowEmailCommand");
+            Assert.Equal(Localisation.TellFriend_ShareText, Email.LastMessage.Body);
+            await Type("do ShowFacebookCommand");
+            Assert.Contains("browser: " + Localisation.Url_Facebook, _out.ToString());
+            await Type("back", "do DeveloperOptionsCommand", "do Settings.3.SelectedCommand", "do ShareCommand");
+            Assert.Contains("Manufacturer : ", Screen<ViewLogViewModel>().Log);
+            Assert.Contains("(ViewLogViewModel) Dumping Log to View", File.ReadAllText(Assert.IsType<ShareFileRequest>(Share.LastRequest).File.FullPath));
+            await Type("back", "do Settings.4.SelectedCommand");
+            Assert.Contains("\"iss\":\"SolsaVel.Server\"", Screen<ViewAuthTokenViewModel>().AccessTokenDebugData);
+        }
+
+        [Fact]
+        public async Task Job30_SupportRequestOfflineIsComposedAsAnEmailWithSettingsAndLog()
+        {
+            await Home();
+            await Type("do ShowSettingsCommand", "do EmailSupportCommand", "set SupportMessage It stopped", "do SetCategoryCommand Device");
+            try
+            {
+                await Type("net off", "do SendCommand", "press Support_Email_Fallback");
+            }
+            finally
+            {
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+            }
+            var email = Email.LastMessage;
+            Assert.Equal(new[] { Localisation.Url_Support_Email }, email.To);
+            Assert.Equal("Device\r\n\r\nIt stopped", email.Body);
+            Assert.Equal(new[] { "BravodexSettings.msr", "Support-Log.txt" }, email.Attachments.Select(a => a.FileName));
+            Assert.Contains("Manufacturer : SolsaVel example", File.ReadAllText(email.Attachments[1].FullPath));
+        }
+
+        [Fact]
+        public async Task SupportRequestOnlineGoesToTheServerAndClosesTheForm()
+        {
+            await Home();
+            await Type("do ShowSettingsCommand", "do EmailSupportCommand", "do SendCommand");
+            Assert.IsType<SupportEmailViewModel>(_phone.Screen);
+            await Type("set SupportMessage It stopped", "do SendCommand");
+            await Until(() => _phone.Screen is SettingsViewModel);
+            Assert.Contains("toast: " + Localisation.Support_Request_Submitted, _out.ToString());
+        }
+    }
+}
