@@ -48,7 +48,7 @@ namespace SolsaVel.Droid.Tests.Jobs
 
         static void CloseLink()
         {
-            Mvx.IoCProvider?.Resolve<IBluetoothConnectionService>().Disconnect().Wait();
+            if (Mvx.IoCProvider?.CanResolve<IBluetoothConnectionService>() == true) Mvx.IoCProvider.Resolve<IBluetoothConnectionService>().Disconnect().Wait();
             SimulatedDevice.Current.Drop(null);
         }
 
@@ -158,7 +158,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             finally { await Post("app/delete_end_user", new { email = (string)other["email"], password = "secret2" }); }
         }
 
-        [Fact(Skip = "Fails in the full run: not yet mended (see the closing note)")]
+        [Fact]
         public async Task Job9_DeviceDetailsShowTheDeviceAndChangeIt()
         {
             await OnboardWithDevice();

@@ -65,7 +65,7 @@ namespace SolsaVel.Droid.Tests.Jobs
 
         static BravodexPoint[] Corners(BravodexResult result) => result.Points.Where(IsCorner).ToArray();
 
-        [Fact(Skip = "Fails in the full run: not yet mended (see the closing note)")]
+        [Fact]
         public async Task Job11_TheRecordedSquareComesBackAsAFourMetrePath()
         {
             var result = (await Measure("ClosedShape")).CurrentSkiaResult;
@@ -84,7 +84,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.InRange(Assert.IsType<BravodexAngularResult>(result.SpecificResult).AngleNotch, 85, 95);
         }
 
-        [Fact(Skip = "Fails in the full run: not yet mended (see the closing note)")]
+        [Fact]
         public async Task FinishingBeforeAnyCornerCancelsTheMeasurement()
         {
             var home = await Measure("OpenShape", 0);
