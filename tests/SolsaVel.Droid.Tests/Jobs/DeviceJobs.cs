@@ -1,7 +1,6 @@
 // Jobs 7–10 from the program's start, typed as the example takes them: find and connect the simulated device, register it,
 // its details (battery, firmware, turn-on method, PIN, removal) and a firmware update run to the device.
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -21,29 +20,24 @@ using SolsaVel.Core.ViewModels.Common;
 using SolsaVel.Core.ViewModels.Measurement;
 using SolsaVel.Core.ViewModels.OnBoarding;
 using SolsaVel.Core.ViewModels.Settings;
-using SolsaVel.Example;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
 {
     [Collection("Phone")]
-    public class DeviceJobs : IDisposable
+    public class DeviceJobs : PhoneJobs
     {
         const string Serial = "M2A1002D93", Device = "Bravodex2-2D93";
-        readonly ServerFixture _server;
-        readonly StringWriter _out = new();
-        readonly string _email = $"{Guid.NewGuid():N}@example.com";
-        Phone _phone;
 
-        public DeviceJobs(ServerFixture server) => _server = server;
+        public DeviceJobs(ServerFixture server) : base(server) { }
 
-        // The link ends as closing the app ends it, the device is as it came, and the account goes with the device on it.
-        public void Dispose()
+        // The link ends as closing the app ends it, and the device is as it came.
+        public override void Dispose()
         {
             CloseLink();
             (SimulatedDevice.Current.FirmwareVersion, SimulatedDevice.Current.UsbConnected) = ("2.21", false);
             Connectivity.NetworkAccess = NetworkAccess.Internet;
-            Post("app/delete_end_user", new { email = _email, password = "secret1" }).Wait();
+            base.Dispose();
         }
 
         static void CloseLink()
@@ -57,34 +51,17 @@ namespace SolsaVel.Droid.Tests.Jobs
 
         async Task<string[]> SerialsOnAccount() => (await Post("app/login_user", new { email = _email, password = "secret1" }))["result"]["modules"].AsArray().Select(m => (string)m["serial_no"]).ToArray();
 
-        async Task Type(params string[] lines)
-        {
-            foreach (var line in lines) await _phone.Execute(line);
-        }
-
-        async Task Until(Func<bool> done, int seconds = 10)
-        {
-            for (int i = 0; i < seconds * 10 && !done(); i++) await Type("wait 0.1");
-            Assert.True(done(), _out.ToString());
-        }
-
-        bool Said(string text) => _out.ToString().Contains(text);
-
-        T Screen<T>() => Assert.IsType<T>(_phone.Screen);
-
-        async Task SignUpAndIn()
+        async Task StartSignedIn()
         {
             CloseLink();
-            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-            _phone = await Phone.Start(_out);
-            await Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
-                "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand");
+            await Start();
+            await SignUpAndIn();
         }
 
         // Onboarding without a device yet: the connect screen scans, lists the simulated device, and a tap connects and registers it.
         async Task OnboardWithDevice()
         {
-            await SignUpAndIn();
+            await StartSignedIn();
             await Type("do NoModuleCommand", "do OnFinishCommand");
             await Until(() => _phone.Screen is OnBoardingConnectDeviceViewModel { HasDevices: true });
             await Type($"do RegisterDeviceCommand {Device}");
@@ -128,8 +105,9 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task Job8_AddDeviceFromSettingsRegistersItToTheAccount()
         {
-            await SignUpAndIn();
-            await Type(Enumerable.Repeat("do OnFinishCommand", 10).Prepend("do NotNewCommand").ToArray());
+            await StartSignedIn();
+            await Type("do NotNewCommand");
+            await FinishOnboarding();
             await Type("do ShowSettingsCommand", "do AccountDeviceManagementCommand", "do RegisterBravodexCommand");
             await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { HasFoundDevice: true });
             await Type($"do DeviceSelectedCommand {Device}");
@@ -147,8 +125,9 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Post("app/register_module_for_user", new { user_id = (int)other["userId"], serial_no = Serial, module_name = Device, password = "123456" });
             try
             {
-                await SignUpAndIn();
-                await Type(Enumerable.Repeat("do OnFinishCommand", 10).Prepend("do NotNewCommand").ToArray());
+                await StartSignedIn();
+                await Type("do NotNewCommand");
+                await FinishOnboarding();
                 await Type("do ShowSettingsCommand", "do AccountDeviceManagementCommand", "do RegisterBravodexCommand");
                 await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { HasFoundDevice: true });
                 await Type($"do DeviceSelectedCommand {Device}");

@@ -4,8 +4,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
@@ -19,40 +17,14 @@ using SolsaVel.Core.ViewModels.BravodexDevice;
 using SolsaVel.Core.ViewModels.Export;
 using SolsaVel.Core.ViewModels.Measurement;
 using SolsaVel.Core.ViewModels.Measurement.SettingOut;
-using SolsaVel.Example;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
 {
     [Collection("Phone")]
-    public class ExportAndSettingOutJobs : IDisposable
+    public class ExportAndSettingOutJobs : PhoneJobs
     {
-        readonly ServerFixture _server;
-        readonly StringWriter _out = new();
-        readonly string _email = $"{Guid.NewGuid():N}@example.com";
-        readonly string _data = Directory.CreateTempSubdirectory().FullName;
-        Phone _phone;
-
-        public ExportAndSettingOutJobs(ServerFixture server) => _server = server;
-
-        // The account goes, and the one simulated device with it is free for the next test.
-        public void Dispose() => new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/delete_end_user", new { email = _email, password = "secret1" }).Wait();
-
-        async Task Type(params string[] lines)
-        {
-            foreach (var line in lines) await _phone.Execute(line);
-        }
-
-        // A new user signed up and through onboarding, on the home screen.
-        async Task Home()
-        {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", _data);
-            _phone = await Phone.Start(_out);
-            await Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
-                "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand", "do NotNewCommand");
-            await Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
-            Assert.IsType<MeasurementModeViewModel>(_phone.Screen);
-        }
+        public ExportAndSettingOutJobs(ServerFixture server) : base(server) { }
 
         // Home with a measurement of the simulated device (its recording: a 1 m square), then the export screen's format.
         async Task ExportMeasured(params string[] lines)
@@ -66,13 +38,6 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Type(lines);
         }
 
-        // Waits (as long as a loaded machine may need) for what the device or the export is still doing.
-        static async Task Until(Func<bool> done)
-        {
-            for (var until = DateTime.UtcNow.AddSeconds(90); !done(); await Task.Delay(200))
-                Assert.True(DateTime.UtcNow < until, "timed out");
-        }
-
         // The file the export wrote and handed to the share sheet.
         async Task<string> Shared(string extension)
         {
@@ -82,7 +47,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             return file;
         }
 
-        [Fact(Skip = "Fails in the full run: not yet mended (see the closing note)")]
+        [Fact]
         public async Task Job20_CsvExportWritesThePoints()
         {
             await ExportMeasured("do ExportCSVCommand", "do MainButtonCommand");
@@ -93,7 +58,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Contains(corners, c => Math.Abs(c.X) < 0.05 && Math.Abs(c.Y - 1) < 0.05);
         }
 
-        [Fact(Skip = "Fails in the full run: not yet mended (see the closing note)")]
+        [Fact]
         public async Task Job21_CadExportWritesTheLayerAndItsLinesIn3D()
         {
             await ExportMeasured("do ExportCADCommand", "do Settings.1.SelectedCommand", "do Items.DXF.SelectedCommand",

@@ -3,8 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Numerics;
 using System.Threading.Tasks;
 using SolsaVel.Core.Extensions;
@@ -12,41 +10,15 @@ using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.BravodexDevice;
 using SolsaVel.Core.ViewModels.Measurement;
-using SolsaVel.Example;
 using Xunit;
 using SytaRia.Model.Outputs.Walls;
 
 namespace SolsaVel.Droid.Tests.Jobs
 {
     [Collection("Phone")]
-    public class FloorPlanLayersReplayJobs : IAsyncLifetime
+    public class FloorPlanLayersReplayJobs : PhoneJobs
     {
-        readonly ServerFixture _server;
-        readonly StringWriter _out = new();
-        readonly string _email = $"{Guid.NewGuid():N}@example.com";
-        Phone _phone;
-
-        public FloorPlanLayersReplayJobs(ServerFixture server) => _server = server;
-
-        public Task InitializeAsync() => Task.CompletedTask;
-
-        // The account goes with its device registration, so the next test's account can register the simulated device.
-        public Task DisposeAsync()
-        {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DEVICE_RECORDING", null);
-            return new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/delete_end_user", new { email = _email, password = "secret1" });
-        }
-
-        async Task Type(params string[] lines)
-        {
-            foreach (var line in lines) await _phone.Execute(line);
-        }
-
-        async Task Until(Func<bool> done)
-        {
-            for (int i = 0; i < 600 && !done(); i++) await Task.Delay(100);
-            Assert.True(done(), _out.ToString());
-        }
+        public FloorPlanLayersReplayJobs(ServerFixture server) : base(server) { }
 
         // Readings the device has taken so far on the measuring screen.
         Task Taken(int readings) => Until(() => (_phone.Screen as TakeMeasurementViewModel)?.CurrentLayer?.Result?.Points?.Count(p => p.IsDefaultPoint()) >= readings);
@@ -54,12 +26,8 @@ namespace SolsaVel.Droid.Tests.Jobs
         // Signs up, finishes onboarding, starts the measurement type with the simulated device added; the device streams the recording.
         async Task StartMeasuring(string type, string recording = null)
         {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
             Environment.SetEnvironmentVariable("SOLSAVEL_DEVICE_RECORDING", recording == null ? null : Path.Combine(AppContext.BaseDirectory, "recordings", recording));
-            _phone = await Phone.Start(_out);
-            await Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
-                "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand", "do NotNewCommand");
-            await Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
+            await Home();
             await Type($"do {type}", "do AddDeviceCommand");
             await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { Devices.Count: > 0 });
             await Type("do DeviceSelectedCommand 1");

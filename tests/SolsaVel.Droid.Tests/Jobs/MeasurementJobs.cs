@@ -3,56 +3,26 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Threading.Tasks;
 using BravaFen;
 using SolsaVel.Core.Converters;
 using SolsaVel.Core.Services.Models.Coach;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.Measurement;
-using SolsaVel.Example;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
 {
     [Collection("Phone")]
-    public class MeasurementJobs : IDisposable
+    public class MeasurementJobs : PhoneJobs
     {
-        readonly ServerFixture _server;
-        readonly string _email = $"{Guid.NewGuid():N}@example.com";
-        Phone _phone;
-
-        public MeasurementJobs(ServerFixture server) => _server = server;
-
-        // The account goes, and with it the one simulated device is free for the next test.
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DEVICE_RECORDING", null);
-            new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/delete_end_user", new { email = _email, password = "secret1" }).Wait();
-        }
-
-        async Task Type(params string[] lines)
-        {
-            foreach (var line in lines) await _phone.Execute(line);
-        }
-
-        // Waits (as long as a loaded machine may need) for what the device or a closing screen is still doing.
-        static async Task Until(Func<bool> done)
-        {
-            for (var until = DateTime.UtcNow.AddSeconds(90); !done(); await Task.Delay(200))
-                Assert.True(DateTime.UtcNow < until, "timed out");
-        }
+        public MeasurementJobs(ServerFixture server) : base(server) { }
 
         // Signs up, finishes onboarding, picks the measurement type, adds the simulated device and lets it stream
         // until the given number of corners is measured (its recording has five).
         async Task<MeasurementModeViewModel> Measure(string type, int corners = 5)
         {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-            _phone = await Phone.Start(TextWriter.Null);
-            await Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
-                "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand", "do NotNewCommand");
-            await Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
+            await Home();
             await Type("do StartMeasurementCommand", "do NoSelectedCommand", "back", "do StartMeasurementCommand", $"do ReturnMeasurementType {type}", "do AddDeviceCommand");
             await Until(() => _phone.Screen is SolsaVel.Core.ViewModels.BravodexDevice.RegisterBravodexDeviceViewModel { HasFoundDevice: true });
             await Type("do DeviceSelectedCommand 1");

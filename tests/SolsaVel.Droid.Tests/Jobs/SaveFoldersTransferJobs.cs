@@ -3,8 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Threading.Tasks;
 using MvvmCross;
 using SolsaVel.Core.Exporters;
@@ -13,48 +11,14 @@ using SolsaVel.Core.Services.Models.Export;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.BravodexDevice;
 using SolsaVel.Core.ViewModels.Measurement;
-using SolsaVel.Example;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
 {
     [Collection("Phone")]
-    public class SaveFoldersTransferJobs : IAsyncLifetime
+    public class SaveFoldersTransferJobs : PhoneJobs
     {
-        readonly ServerFixture _server;
-        readonly StringWriter _out = new();
-        readonly string _email = $"{Guid.NewGuid():N}@example.com";
-        Phone _phone;
-
-        public SaveFoldersTransferJobs(ServerFixture server) => _server = server;
-
-        public Task InitializeAsync() => Task.CompletedTask;
-
-        // The account goes with its device registration, so the next test's account can register the simulated device.
-        public Task DisposeAsync() => new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/delete_end_user", new { email = _email, password = "secret1" });
-
-        async Task Type(params string[] lines)
-        {
-            foreach (var line in lines) await _phone.Execute(line);
-        }
-
-        async Task Until(Func<bool> done)
-        {
-            for (int i = 0; i < 600 && !done(); i++) await Task.Delay(100);
-            Assert.True(done(), _out.ToString());
-        }
-
-        T Screen<T>() => Assert.IsType<T>(_phone.Screen);
-
-        // A fresh phone, signed up and through onboarding: the measuring screen.
-        async Task Home()
-        {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
-            _phone = await Phone.Start(_out);
-            await Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
-                "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand", "do NotNewCommand");
-            await Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
-        }
+        public SaveFoldersTransferJobs(ServerFixture server) : base(server) { }
 
         // A closed shape from the simulated device, saved as Patio in the Default folder.
         async Task MeasureAndSave()
@@ -85,7 +49,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Type("set InputValue Patio 2", "do ContinueCommand");
             await Until(() => _phone.Screen is MeasurementModeViewModel { CurrentSavedMeasurement.MeasurementDto.Name: "Patio 2" });
 
-            _phone = await Phone.Start(_out);
+            await Start();
             await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Open");
             await Until(() => Listed().Contains("Default"));
             await Type("do ItemSelectedCommand Default");
@@ -99,16 +63,20 @@ namespace SolsaVel.Droid.Tests.Jobs
             await MeasureAndSave();
             await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Open");
             await Until(() => Listed().Contains("Default"));
-            await Type("do AddFolderCommand", "set InputValue Garden", "do ContinueCommand", "do RenameItemCommand Garden", "set InputValue Yard", "do ContinueCommand");
+            await Type("do AddFolderCommand", "set InputValue Garden", "do ContinueCommand");
+            await Until(() => Listed().Contains("Garden"));
+            await Type("do RenameItemCommand Garden", "set InputValue Yard", "do ContinueCommand");
             await Until(() => Listed().Contains("Yard") && !Listed().Contains("Garden"));
-            await Type("do ItemSelectedCommand Default", "do MoveItemCommand Patio", "do SelectGroupingCommand Yard");
+            await Type("do ItemSelectedCommand Default");
+            await Until(() => Listed().Contains("Patio"));
+            await Type("do MoveItemCommand Patio", "do SelectGroupingCommand Yard");
             await Until(() => Listed().Length == 0);
             await Type("back", "do SortAndFilterCommand", "do MenuItems.1.SelectedCommand", "do MenuItems.LastModified.SelectedCommand", "back");
             Assert.Equal(SortBy.LastModified, Screen<MeasurementFoldersViewModel>().CurrentSort);
             await Type("set CurrentSearch pat");
-            Assert.Equal("Yard", Assert.Single(Listed().Except(new[] { "Load_Measurement_Grouping_AutoSave_Name" })));
+            await Until(() => Listed().Except(new[] { "Load_Measurement_Grouping_AutoSave_Name" }).SequenceEqual(new[] { "Yard" }));
             await Type("set CurrentSearch ", "do DeleteItemCommand Yard", "press Common_Delete");
-            Assert.DoesNotContain("Yard", Listed());
+            await Until(() => Listed().Length > 0 && !Listed().Contains("Yard"));
             Assert.Equal(2, Screen<MeasurementFoldersViewModel>().RestoreCount);
         }
 
@@ -117,8 +85,10 @@ namespace SolsaVel.Droid.Tests.Jobs
         {
             await Home();
             await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Open");
-            await Type("do AddFolderCommand", "set InputValue Garden", "do ContinueCommand", "do AddFolderCommand", "set InputValue Garden", "do ContinueCommand");
-            Assert.Contains("dialog: Add_Grouping_Dialog_Duplicate_Title", _out.ToString());
+            await Type("do AddFolderCommand", "set InputValue Garden", "do ContinueCommand");
+            await Until(() => Listed().Contains("Garden"));
+            await Type("do AddFolderCommand", "set InputValue Garden", "do ContinueCommand");
+            await Until(() => Said("dialog: Add_Grouping_Dialog_Duplicate_Title"));
             await Type("press Ok");
             Assert.Single(Listed(), "Garden");
         }

@@ -3,8 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
@@ -14,57 +12,22 @@ using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.OnBoarding;
 using SolsaVel.Core.ViewModels.Settings;
 using SolsaVel.Core.ViewModels.Settings.Items;
-using SolsaVel.Example;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
 {
     [Collection("Phone")]
-    public class SettingsInfoApiJobs : IDisposable
+    public class SettingsInfoApiJobs : PhoneJobs
     {
-        readonly ServerFixture _server;
-        readonly StringWriter _out = new();
-        readonly string _email = $"{Guid.NewGuid():N}@example.com";
-        string _data = Directory.CreateTempSubdirectory().FullName;
-        Phone _phone;
-
-        public SettingsInfoApiJobs(ServerFixture server) => _server = server;
-
-        // The account goes, and the simulated device registered to it with it, so later tests can register the device again.
-        public void Dispose() => new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/delete_end_user", new { email = _email, password = "secret1" }).Wait();
-
-        async Task Start()
-        {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", _data);
-            _phone = await Phone.Start(_out);
-        }
-
-        async Task Type(params string[] lines)
-        {
-            foreach (var line in lines) await _phone.Execute(line);
-        }
-
-        async Task Until(Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++) await Type("wait 0.1");
-        }
-
-        T Screen<T>() => Assert.IsType<T>(_phone.Screen);
+        public SettingsInfoApiJobs(ServerFixture server) : base(server) { }
 
         string Answer => _out.ToString().Split('\n').LastOrDefault(l => l.StartsWith("answer: "));
 
-        // Signs up and finishes onboarding; with a device, it is found, registered and connected on the way.
-        async Task Home(bool device = false)
+        // Signed up and through onboarding, the simulated device found, registered and connected on the way.
+        async Task HomeWithDevice()
         {
             await Start();
-            await Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
-                "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand");
-            if (!device)
-            {
-                await Type("do NotNewCommand");
-                await Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
-                return;
-            }
+            await SignUpAndIn();
             await Type("do NoModuleCommand", "do OnFinishCommand", "wait 3", "do RegisterDeviceCommand 1");
             await Until(() => _phone.Screen is OnBoardingUnitsViewModel);
             await Type("do MetricSelectedCommand", "do OnFinishCommand");
@@ -73,7 +36,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task Job27_AppApiAnswersTheDeviceListAndAMeasurement()
         {
-            await Home(device: true);
+            await HomeWithDevice();
             await Type("intent com.bravodex.solsavel.DevList");
             Assert.Equal("answer: Ok | DevList=[   \"Bravodex2-2D93\" ]", Answer);
             await Type("intent com.bravodex.solsavel.Measure Mode=open Device=other");
@@ -119,8 +82,7 @@ namespace SolsaVel.Droid.Tests.Jobs
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
-            _data = copy;
-            await Start();
+            await Start(copy);
             await Type("do ShowSettingsCommand", "do MeasuringUnitsCommand");
             Assert.False(Screen<MeasuringUnitsViewModel>().MetricSelected);
             await Type("back", "do MeasuringOptionsCommand");

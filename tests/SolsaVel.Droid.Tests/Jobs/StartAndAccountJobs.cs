@@ -1,6 +1,5 @@
 // Jobs 1–6 from the program's start, typed as the example takes them: app start, onboarding, sign in/out, account, reset, deletion.
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -16,51 +15,20 @@ using SolsaVel.Core.ViewModels.Common;
 using SolsaVel.Core.ViewModels.Measurement;
 using SolsaVel.Core.ViewModels.OnBoarding;
 using SolsaVel.Core.ViewModels.Settings;
-using SolsaVel.Example;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
 {
     [Collection("Phone")]
-    public class StartAndAccountJobs
+    public class StartAndAccountJobs : PhoneJobs
     {
-        readonly ServerFixture _server;
-        readonly StringWriter _out = new();
-        readonly string _email = $"{Guid.NewGuid():N}@example.com";
-        readonly string _data = Directory.CreateTempSubdirectory().FullName;
-        Phone _phone;
-
-        public StartAndAccountJobs(ServerFixture server) => _server = server;
-
-        async Task Start()
-        {
-            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", _data);
-            _phone = await Phone.Start(_out);
-        }
-
-        async Task Type(params string[] lines)
-        {
-            foreach (var line in lines) await _phone.Execute(line);
-        }
-
-        // Waits for what a command left running in the background (a request, a dialog, a closing screen).
-        async Task Until(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) await Type("wait 0.1");
-        }
+        public StartAndAccountJobs(ServerFixture server) : base(server) { }
 
         async Task Shown<T>()
         {
             await Until(() => _phone.Screen is T);
             Assert.IsType<T>(_phone.Screen);
         }
-
-        bool Said(string text) => _out.ToString().Contains(text);
-
-        Task SignUpAndIn() => Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
-            "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand");
-
-        Task FinishOnboarding() => Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
 
         async Task SignUpOnServer() => (await new HttpClient().PostAsJsonAsync(_server.BaseUrl + "Users", new { email = _email, password = "secret1", name = "Ann Smith" })).EnsureSuccessStatusCode();
 

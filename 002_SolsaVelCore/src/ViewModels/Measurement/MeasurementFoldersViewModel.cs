@@ -65,6 +65,8 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
     private readonly ICalnoFen _deviceController;
 
     private BaseLoadItem _fileActionContext;
+    // Counts the loads and the changes made to the lists in between, so a load that read storage before a change does not undo it.
+    private int _listVersion;
     /// <summary>
     /// False while a child folder view is open on top of this one. Until ViewAppearing sets it
     /// back, only export-service results get past the check in OnResultReturned, so this view does
@@ -259,6 +261,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
             bool success = await _fileService.MoveMeasurement(fromItem, newFolder);
             if (success)
             {
+                _listVersion++;
                 // Local copies are updated only after the move succeeds, so Refresh can redraw
                 // without reloading from storage.
                 MeasurementEntry raw = _allMeasurements.FirstOrDefault(x => x.MeasurementDto.ID == fromItem.Measurement.MeasurementDto.ID);
@@ -364,6 +367,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                         // Refresh re-sorts the list, so the insert position does not decide where
                         // the folder is shown.
                         // The reload the view starts on reappearing may already hold the new folder.
+                        _listVersion++;
                         if (!_allGroupings.Any(x => x.ID == newGroup.ID)) _allGroupings.Insert(0, newGroup);
                         Refresh();
                     }
@@ -688,6 +692,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                         bool success = await _fileService.RenameMeasurement(measurementLoadItem, name);
                         if (success)
                         {
+                            _listVersion++;
                             MeasurementEntry raw = _allMeasurements.FirstOrDefault(x => x.MeasurementDto.ID == measurementLoadItem.Measurement.MeasurementDto.ID);
                             if (raw is not null)
                             {
@@ -723,6 +728,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                             // to the new name when it named this folder.
                             if (groupingLoadItem.Name == AppDeviceSettings.MostRecentProject)
                                 AppDeviceSettings.MostRecentProject = name;
+                            _listVersion++;
                             Grouping raw = _allGroupings.FirstOrDefault(x => x.ID == groupingLoadItem.Grouping.ID);
                             if (raw is not null)
                             {
@@ -1128,6 +1134,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
     {
         // Loading runs off the main thread. The collections are swapped and Refresh is called on
         // the main thread because Items is bound to the view.
+        int version = ++_listVersion;
         _ = Task.Run(async () =>
         {
             await _fileService.Initialize();
@@ -1142,12 +1149,15 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
 
             await MainThread.InvokeOnMainThreadAsync(async () =>
             {
-                _allMeasurements = allMeasurementsRequest.Result;
-                _allGroupings = allGroupingsRequest.Result;
-                _allAutoSaveMeasurements = allAutoSavesRequest.Result;
-                RestoreCount = restoreCountRequest.Result;
+                if (version == _listVersion)
+                {
+                    _allMeasurements = allMeasurementsRequest.Result;
+                    _allGroupings = allGroupingsRequest.Result;
+                    _allAutoSaveMeasurements = allAutoSavesRequest.Result;
+                    RestoreCount = restoreCountRequest.Result;
 
-                Refresh();
+                    Refresh();
+                }
 
                 // IsBusy is cleared only after Refresh has run and control has yielded once.
                 await Task.Yield();

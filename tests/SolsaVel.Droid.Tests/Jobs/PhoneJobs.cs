@@ -1,0 +1,67 @@
+// What every job test does with the phone: a start on its own data folder, typed lines, waits for what runs in the background,
+// sign-up and onboarding as a new user types them; afterwards the account goes, and the one simulated device with it.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using SolsaVel.Core.Tests.Data;
+using SolsaVel.Example;
+using Xunit;
+
+namespace SolsaVel.Droid.Tests.Jobs
+{
+    public abstract class PhoneJobs : IDisposable
+    {
+        protected readonly ServerFixture _server;
+        protected readonly StringWriter _out = new();
+        protected readonly string _email = $"{Guid.NewGuid():N}@example.com";
+        protected readonly string _data = Directory.CreateTempSubdirectory().FullName;
+        protected Phone _phone;
+
+        protected PhoneJobs(ServerFixture server) => _server = server;
+
+        public virtual void Dispose()
+        {
+            Environment.SetEnvironmentVariable("SOLSAVEL_DEVICE_RECORDING", null);
+            new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/delete_end_user", new { email = _email, password = "secret1" }).Wait();
+        }
+
+        protected async Task Start(string data = null)
+        {
+            Environment.SetEnvironmentVariable("SOLSAVEL_DATA_DIR", data ?? _data);
+            _phone = await Phone.Start(_out);
+        }
+
+        protected async Task Type(params string[] lines)
+        {
+            foreach (var line in lines) await _phone.Execute(line);
+        }
+
+        // Waits (as long as a loaded machine may need) for what the device, a request or a closing screen is still doing.
+        protected async Task Until(Func<bool> done, int seconds = 90)
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(seconds); !done() && DateTime.UtcNow < until;) await Type("wait 0.1");
+            Assert.True(done(), _out.ToString());
+        }
+
+        protected bool Said(string text) => _out.ToString().Contains(text);
+
+        protected T Screen<T>() => Assert.IsType<T>(_phone.Screen);
+
+        protected Task SignUpAndIn() => Type("do RegisterCommand", "set FullName Ann Smith", $"set Email {_email}", "set Password secret1",
+            "set PasswordConfirm secret1", "do PrimaryCTACommand", "press Ok", "do PrimaryCTACommand");
+
+        protected Task FinishOnboarding() => Type(Enumerable.Repeat("do OnFinishCommand", 10).ToArray());
+
+        // A new user signed up and through onboarding without a device: the measuring screen.
+        protected async Task Home()
+        {
+            await Start();
+            await SignUpAndIn();
+            await Type("do NotNewCommand");
+            await FinishOnboarding();
+        }
+    }
+}
