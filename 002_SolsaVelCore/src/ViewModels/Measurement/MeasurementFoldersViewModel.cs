@@ -764,6 +764,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                         // Every deleted item can be restored, so the restore count goes up.
                         // Deleting a folder adds one for the folder plus one for each measurement
                         // it held; a folder with 4 measurements adds 5.
+                        _listVersion++;
                         _allMeasurements.Remove(measurementLoadItem.Measurement);
                         RestoreCount++;
 
@@ -785,6 +786,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                     int success = await _fileService.DeleteGrouping(groupingLoadItem.Grouping);
                     if (success > 0)
                     {
+                        _listVersion++;
                         _allGroupings.Remove(groupingLoadItem.Grouping);
                         int totalRemoved = _allMeasurements.RemoveAll(x => x.Grouping is not null && x.Grouping.ID == groupingLoadItem.Grouping.ID);
 
@@ -1025,6 +1027,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                 bool success = await _measurementFoldersController.SaveGrouping(group.Grouping);
                 if (success)
                 {
+                    _listVersion++;
                     Grouping raw = _allGroupings.FirstOrDefault(x => x.ID == group.Grouping.ID);
                     if (raw is not null)
                     {
