@@ -68,6 +68,16 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Until(() => _phone.Screen is OnBoardingUnitsViewModel);
         }
 
+        // Onboarding without a device, then the simulated device picked where settings add one.
+        async Task PickDeviceInSettings()
+        {
+            CloseLink();
+            await Home();
+            await Type("do ShowSettingsCommand", "do AccountDeviceManagementCommand", "do RegisterBravodexCommand");
+            await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { HasFoundDevice: true });
+            await Type($"do DeviceSelectedCommand {Device}");
+        }
+
         async Task<BravodexDeviceDetailsViewModel> OpenDeviceDetails()
         {
             await Type("do MetricSelectedCommand", "do OnFinishCommand", "do ShowSettingsCommand", "do AccountDeviceManagementCommand", "do DeviceDetailsCommand");
@@ -105,12 +115,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task Job8_AddDeviceFromSettingsRegistersItToTheAccount()
         {
-            await StartSignedIn();
-            await Type("do NotNewCommand");
-            await FinishOnboarding();
-            await Type("do ShowSettingsCommand", "do AccountDeviceManagementCommand", "do RegisterBravodexCommand");
-            await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { HasFoundDevice: true });
-            await Type($"do DeviceSelectedCommand {Device}");
+            await PickDeviceInSettings();
             await Until(() => _phone.Screen is BravodexDeviceAddedViewModel);
             await Type("do ContinueCommand");
             Screen<TurnOnMethodInstructionViewModel>();
@@ -125,12 +130,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Post("app/register_module_for_user", new { user_id = (int)other["userId"], serial_no = Serial, module_name = Device, password = "123456" });
             try
             {
-                await StartSignedIn();
-                await Type("do NotNewCommand");
-                await FinishOnboarding();
-                await Type("do ShowSettingsCommand", "do AccountDeviceManagementCommand", "do RegisterBravodexCommand");
-                await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { HasFoundDevice: true });
-                await Type($"do DeviceSelectedCommand {Device}");
+                await PickDeviceInSettings();
                 await Until(() => Said("dialog: Verify_Bravodex_Device_Dialog_Failed_Title"));
                 Assert.Null(Mvx.IoCProvider.Resolve<ICalnoFen>().CurrentModule());
             }

@@ -10,10 +10,8 @@ using Microsoft.Maui.ApplicationModel.DataTransfer;
 using MvvmCross;
 using SkiaSharp;
 using SolsaVel.Core.Tests.Data;
-using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Services;
 using SolsaVel.Core.Services.Interfaces;
-using SolsaVel.Core.ViewModels.BravodexDevice;
 using SolsaVel.Core.ViewModels.Export;
 using SolsaVel.Core.ViewModels.Measurement;
 using SolsaVel.Core.ViewModels.Measurement.SettingOut;
@@ -29,12 +27,8 @@ namespace SolsaVel.Droid.Tests.Jobs
         // Home with a measurement of the simulated device (its recording: a 1 m square), then the export screen's format.
         async Task ExportMeasured(params string[] lines)
         {
-            await Home();
-            await Type("do StartMeasurementCommand", "do NoSelectedCommand", "back", "do StartMeasurementCommand", "do ReturnMeasurementType ClosedShape", "do AddDeviceCommand");
-            await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { HasFoundDevice: true });
-            await Type("do DeviceSelectedCommand 1");
-            await Until(() => (_phone.Screen as TakeMeasurementViewModel)?.LastMeasurementResult?.Result?.Points.Count(p => p.IsDefaultPoint()) >= 5);
-            await Type("do FinishMeasurementCommand", "do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export");
+            await Measure("ClosedShape");
+            await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export");
             await Type(lines);
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BravaFen;
 using SolsaVel.Core.Converters;
+using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Services.Models.Coach;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.Measurement;
@@ -18,22 +19,7 @@ namespace SolsaVel.Droid.Tests.Jobs
     {
         public MeasurementJobs(ServerFixture server) : base(server) { }
 
-        // Signs up, finishes onboarding, picks the measurement type, adds the simulated device and lets it stream
-        // until the given number of corners is measured (its recording has five).
-        async Task<MeasurementModeViewModel> Measure(string type, int corners = 5)
-        {
-            await Home();
-            await Type("do StartMeasurementCommand", "do NoSelectedCommand", "back", "do StartMeasurementCommand", $"do ReturnMeasurementType {type}", "do AddDeviceCommand");
-            await Until(() => _phone.Screen is SolsaVel.Core.ViewModels.BravodexDevice.RegisterBravodexDeviceViewModel { HasFoundDevice: true });
-            await Type("do DeviceSelectedCommand 1");
-            await Until(() => _phone.Screen is TakeMeasurementViewModel take && (take.LastMeasurementResult?.Result?.Points.Count(IsCorner) ?? 0) >= corners);
-            await Type("do FinishMeasurementCommand");
-            return Assert.IsType<MeasurementModeViewModel>(_phone.Screen);
-        }
-
-        static bool IsCorner(BravodexPoint point) => point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default;
-
-        static BravodexPoint[] Corners(BravodexResult result) => result.Points.Where(IsCorner).ToArray();
+        static BravodexPoint[] Corners(BravodexResult result) => result.Points.Where(p => p.IsDefaultPoint()).ToArray();
 
         [Fact]
         public async Task Job11_TheRecordedSquareComesBackAsAFourMetrePath()

@@ -6,7 +6,10 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
+using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Tests.Data;
+using SolsaVel.Core.ViewModels.BravodexDevice;
+using SolsaVel.Core.ViewModels.Measurement;
 using SolsaVel.Example;
 using Xunit;
 
@@ -62,6 +65,20 @@ namespace SolsaVel.Droid.Tests.Jobs
             await SignUpAndIn();
             await Type("do NotNewCommand");
             await FinishOnboarding();
+            Screen<MeasurementModeViewModel>();
+        }
+
+        // Home, then the measurement type picked and the simulated device added; it streams its recording (a 1 m square)
+        // until the given number of corners is measured (the recording has five), and the measurement is finished.
+        protected async Task<MeasurementModeViewModel> Measure(string type, int corners = 5)
+        {
+            await Home();
+            await Type("do StartMeasurementCommand", "do NoSelectedCommand", "back", "do StartMeasurementCommand", $"do ReturnMeasurementType {type}", "do AddDeviceCommand");
+            await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel { HasFoundDevice: true });
+            await Type("do DeviceSelectedCommand 1");
+            await Until(() => _phone.Screen is TakeMeasurementViewModel take && (take.LastMeasurementResult?.Result?.Points.Count(p => p.IsDefaultPoint()) ?? 0) >= corners);
+            await Type("do FinishMeasurementCommand");
+            return Screen<MeasurementModeViewModel>();
         }
     }
 }
