@@ -153,7 +153,11 @@ namespace BravaFen
 
         public static BravodexResult Import(string data, string passphrase, BravodexModes mode = BravodexModes.Points3D) => BravodexCodec.FromEncryptedJson(data, passphrase, mode);
 
-        public void AddTool(BravodexTool tool) => aol.Add(tool);
+        public void AddTool(BravodexTool tool)
+        {
+            aol.Add(tool);
+            CalculatePoints();
+        }
 
         public void RemoveToolsOfType(Type type) => aol.RemoveAll(t => t.GetType() == type);
 
@@ -199,6 +203,7 @@ namespace BravaFen
             {
                 tool.SetRange(angle);
             }
+            CalculatePoints();
         }
 
         public void AddTargetPoints(List<BravodexPoint> points)

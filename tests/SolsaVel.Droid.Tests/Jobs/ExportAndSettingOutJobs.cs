@@ -41,15 +41,20 @@ namespace SolsaVel.Droid.Tests.Jobs
             return file;
         }
 
+        // The room recording as a closed shape, completed and squared up: the area column is the area the rows enclose.
         [Fact]
         public async Task Job20_CsvExportWritesThePoints()
         {
-            await ExportMeasured("do ExportCSVCommand", "do MainButtonCommand");
+            Environment.SetEnvironmentVariable("SOLSAVEL_DEVICE_RECORDING", Path.Combine(AppContext.BaseDirectory, "recordings", "sample-room.txt"));
+            await Measure("ClosedShape", 11);
+            await Type("do Ribbon.ShowRibbonCommand Edit", "do Ribbon.SelectRibbonItemCommand Edit_CompleteTool", "do Ribbon.SelectRibbonItemCommand Edit_SquareUp",
+                "do Ribbon.RibbonItems.Edit_SquareUp.SelectSubItemCommand Edit_SquareUp_High", "do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export",
+                "do ExportCSVCommand", "do MainButtonCommand");
             var rows = File.ReadAllLines(await Shared(".csv")).Select(l => l.Split(',').Select(v => v.Trim('"')).ToArray()).ToList();
             Assert.Equal(new[] { "Layer", "Path", "Point", "X:m", "Y:m", "Z:m" }, rows[0].Take(6));
-            var corners = rows.Skip(1).Where(r => r[9] == "Default").Select(r => (X: double.Parse(r[3], CultureInfo.InvariantCulture), Y: double.Parse(r[4], CultureInfo.InvariantCulture))).ToList();
-            Assert.Contains(corners, c => Math.Abs(c.X - 1) < 0.05 && Math.Abs(c.Y - 1) < 0.05);
-            Assert.Contains(corners, c => Math.Abs(c.X) < 0.05 && Math.Abs(c.Y - 1) < 0.05);
+            var corners = rows.Skip(1).Select(r => (X: double.Parse(r[3], CultureInfo.InvariantCulture), Y: double.Parse(r[4], CultureInfo.InvariantCulture))).ToList();
+            var enclosed = Math.Abs(corners.Select((c, i) => c.X * corners[(i + 1) % corners.Count].Y - corners[(i + 1) % corners.Count].X * c.Y).Sum()) / 2;
+            Assert.All(rows.Skip(1), r => Assert.Equal(enclosed, double.Parse(r[10], CultureInfo.InvariantCulture), 0.01));
         }
 
         [Fact]
