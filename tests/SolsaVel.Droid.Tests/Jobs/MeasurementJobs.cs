@@ -1,15 +1,22 @@
 // Jobs 11, 12 and 15 from the program's start, typed as the example takes them: a measurement streamed from the simulated
 // device (the sample recording: a 1 m square), the tools that change its result, and its warnings, coach and rating.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BravaFen;
+using MvvmCross;
+using SolsaVel.Core.Audio;
 using SolsaVel.Core.Converters;
 using SolsaVel.Core.Extensions;
+using SolsaVel.Core.Logging;
 using SolsaVel.Core.Services.Models.Coach;
+using SolsaVel.Core.Settings;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.Measurement;
+using SolsaVel.Droid.Services;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
@@ -24,12 +31,43 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task Job11_TheRecordedSquareComesBackAsAFourMetrePath()
         {
-            var result = (await Measure("ClosedShape")).CurrentSkiaResult;
+            var home = await Measure("ClosedShape");
+            var result = home.CurrentSkiaResult;
             Assert.Equal(5, Corners(result.Result).Length);
             Assert.All(result.Result.Lengths, side => Assert.InRange(side.Length, 0.97, 1.03));
             Assert.InRange(result.Result.DistanceToDate, 3.95, 4.05);
             Assert.InRange(result.Result.DistanceClosed, 0, 0.02);
             Assert.Empty(result.Warnings);
+
+            // The display options' dimension label size draws the labels smaller (XSmall) or larger (Large) than Medium.
+            var medium = home.Renderer.Theme.LabelText.TextSize;
+            Task LabelSize(int option) => Type("do ShowSettingsCommand", "do DisplayOptionsCommand", $"do Settings.6.SelectedOptionCommand {option}", "back", "back");
+            await LabelSize(0);
+            Assert.True(home.Renderer.Theme.LabelText.TextSize < medium);
+            await LabelSize(3);
+            Assert.True(home.Renderer.Theme.LabelText.TextSize > medium);
+        }
+
+        // What the head's audio service plays, as the app logs it.
+        class Heard : BaseLoggingService
+        {
+            public readonly List<string> Played = [];
+            public Heard() : base(TraceLevel.Verbose) { }
+            public override void Log(TraceLevel level, string tag, string message, params object[] formats) { if (tag == nameof(AudioControlService)) Played.Add(message); }
+        }
+
+        [Fact]
+        public async Task MuteAudioPlaysNoEffect()
+        {
+            await Start();
+            var heard = new Heard();
+            Logger.Singleton.RegisterLoggingService(heard);
+            var audio = Mvx.IoCProvider.Resolve<IAudioControlService>();
+            audio.Play(BravodexSFX.EndConfirm);
+            MeasurementModeOptionSettings.MuteAudioEnabled = true;
+            audio.Play(BravodexSFX.ClearCancel);
+            Logger.Singleton.DeregisterLoggingService(heard);
+            Assert.Equal(["Play EndConfirm"], heard.Played);
         }
 
         [Fact]

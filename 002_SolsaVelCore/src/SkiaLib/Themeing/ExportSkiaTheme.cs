@@ -13,5 +13,6 @@ namespace SolsaVel.Core.SkiaLib.Themeing
         public override bool RenderBanner => true;
         public override bool RenderLogo => true;
         public override bool CheckEdgeIntersectionsForVisibility => false;
+        protected override float LabelFontSize => 14;
     }
 }

@@ -14,7 +14,8 @@ namespace SolsaVel.Core.SkiaLib.Themeing
         public static readonly SKColor PrimaryColourLightMode = SKColor.Parse("#00A38A");
         public static readonly SKColor PrimaryColourDarkMode = SKColor.Parse("#0DD7B5");
 
-        private float _deviceDensity, _scale = 1, _fontSize = 14;
+        private float _deviceDensity, _scale = 1;
+        private float? _fontSize;
         private float? _fixedDensity;
         private bool _isDark, _displayMissing;
         private SKBitmap _accountLogo, _bravodexLogo, _targetTick;
@@ -85,6 +86,15 @@ namespace SolsaVel.Core.SkiaLib.Themeing
         public float[] DashedLinePathEffect { get; private set; }
         public float ContourErrorFontSize { get; set; }
         public float MissingMeasurementFontSize { get; set; }
+
+        /// <summary>Label text size in dp before density: the dimension label size setting, Medium 14. PDF pages set their own.</summary>
+        protected virtual float LabelFontSize => Settings.MeasurementModeOptionSettings.MMO_Dimension_Label_Size switch
+        {
+            Settings.MeasurementModeOptionSettings.DimensionLabelXSmall => 10,
+            Settings.MeasurementModeOptionSettings.DimensionLabelSmall => 12,
+            Settings.MeasurementModeOptionSettings.DimensionLabelLarge => 18,
+            _ => 14
+        };
 
         // Strokes
         public SKPaint LinePaint { get; } = Stroke();
@@ -215,7 +225,7 @@ namespace SolsaVel.Core.SkiaLib.Themeing
 
         public void OnFontSizesChanged()
         {
-            LabelTextSize = ScaleByDensity(_fontSize);
+            LabelTextSize = ScaleByDensity(_fontSize ?? LabelFontSize);
             foreach (var p in new[] { LabelText, LabelLeftText, LabelRightText, BoldLabelText, BoldDarkLabelText, SelectedLabelText, UnselectedLayerLabelText, ErrorLabelText, BannerText, BannerCreatedText, BannerDistanceText, PDFEdgePageText, PDFEdgePageFooterSmallText, CutFillValueText, CutFillValueRedText, CutFillValueBlueText })
                 p.TextSize = LabelTextSize;
             LabelLeftSmallText.TextSize = ScaleMarkerText.TextSize = LabelTextSize * 0.8f;
