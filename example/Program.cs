@@ -15,6 +15,7 @@ using System.Windows.Input;
 using Android.App;
 using Android.Content;
 using Android.Runtime;
+using Android.Views;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using MvvmCross;
@@ -23,10 +24,13 @@ using MvvmCross.Navigation;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 using SkiaSharp;
+using SkiaSharp.Views.Android;
 using SolsaVel.Core.Services;
+using SolsaVel.Core.ViewModels.Imaging;
 using SolsaVel.Droid;
 using SolsaVel.Droid.Services;
 using SolsaVel.Droid.Views.AppStartup;
+using SolsaVel.Droid.Views.Imaging;
 
 namespace SolsaVel.Example
 {
@@ -36,6 +40,7 @@ namespace SolsaVel.Example
         readonly TextWriter _out;
         readonly List<Task> _running = new();
         object _shownScreen, _shownDialog, _shownToast;
+        SKCanvasView _canvas;
         readonly HashSet<object> _opened = new(new object[] { Microsoft.Maui.ApplicationModel.Browser.LastUri, Share.LastRequest, Email.LastMessage }, ReferenceEqualityComparer.Instance); // an earlier start's are not shown
 
         Phone(TextWriter output) => _out = output;
@@ -108,6 +113,9 @@ namespace SolsaVel.Example
                 await Task.Delay(20);
             }
             await Task.Delay(100);
+            // As Android does when a screen opens, its view is made (the one 003 view played here: the logo editor's); it is drawn as the phone settles.
+            if (Screen != _shownScreen) _canvas = Screen is ImageEditViewModel editor ? ((ViewGroup)new ImageEditFragment { ViewModel = editor }.OnCreateView(LayoutInflater.From(Application.Context), null, null)).GetChildAt(0) as SKCanvasView : null;
+            if (_canvas != null) { var size = new SKImageInfo(1080, 1920); using var frame = SKSurface.Create(size); Paint(frame, size); }
             if (Screen != _shownScreen) _out.WriteLine("screen: " + (_shownScreen = Screen)?.GetType().Name + (Screen?.InitializeTask?.Exception is { } failed ? " (error: " + failed.GetBaseException().Message + ")" : ""));
             var dialog = Dialogs.Current;
             if (dialog != _shownDialog && (_shownDialog = dialog) != null)
@@ -239,20 +247,25 @@ namespace SolsaVel.Example
             if (!dialog.Press(index)) _out.WriteLine("refused: " + dialog.Error);
         }
 
-        // As the screen's canvas view does: it tells the view model its size, then paints through the draw command.
+        // As the screen's canvas view does: it tells the view model its size, then paints through the draw command (or the shown view's canvas paints).
         void Draw(string file, string size)
         {
             var wh = (size ?? "1080 1920").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
             var info = new SKImageInfo(wh[0], wh[1]);
             ICommand Find<T>(Func<string, bool> named) => Screen.GetType().GetProperties().FirstOrDefault(p => typeof(T).IsAssignableFrom(p.PropertyType) && named(p.Name))?.GetValue(Screen) as ICommand;
             Find<IMvxCommand<Tuple<int, int>>>(n => n.Contains("Resize"))?.Execute(Tuple.Create(info.Width, info.Height));
-            var draw = Find<IMvxCommand<Tuple<SKCanvas, SKImageInfo>>>(n => true) ?? throw new InvalidOperationException($"{Screen?.GetType().Name} has no draw command");
+            var draw = _canvas != null ? null : Find<IMvxCommand<Tuple<SKCanvas, SKImageInfo>>>(n => true) ?? throw new InvalidOperationException($"{Screen?.GetType().Name} has no draw command");
             using var surface = SKSurface.Create(info);
-            draw.Execute(Tuple.Create(surface.Canvas, info));
+            if (draw == null) Paint(surface, info);
+            else draw.Execute(Tuple.Create(surface.Canvas, info));
             using var image = surface.Snapshot();
             using var data = image.Encode(SKEncodedImageFormat.Png, 100);
             File.WriteAllBytes(file, data.ToArray());
             _out.WriteLine($"drew {file} ({info.Width}x{info.Height})");
         }
+
+        // The shown view's canvas paints the surface, as Android has it do when the view is drawn.
+        void Paint(SKSurface surface, SKImageInfo info) => typeof(SKCanvasView).GetMethod("OnPaintSurface", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(_canvas, new object[] { new SKPaintSurfaceEventArgs(surface, info) });
     }
 }

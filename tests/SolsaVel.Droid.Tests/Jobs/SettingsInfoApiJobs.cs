@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Networking;
+using SkiaSharp;
 using SolsaVel.Core.Strings;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.OnBoarding;
@@ -66,7 +67,21 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task Job28_SettingsChangeAndPersistAfterARestart()
         {
-            await Home();
+            // A logo picked, turned and applied in the logo editor is saved as its crop and drawn in a PDF export's banner.
+            await Measure("ClosedShape");
+            var logo = Path.Combine(_data, "logo.png");
+            using (var picked = new SKBitmap(640, 360))
+            {
+                picked.Erase(SKColors.Teal);
+                File.WriteAllBytes(logo, picked.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            await Type("do ShowSettingsCommand", "pick " + logo, "do AddLogoCommand", "do RotateRightCommand", "do ApplyCommandAsync");
+            Assert.True(Screen<SettingsViewModel>().LogoDidChange);
+            using (var saved = SKBitmap.Decode(Screen<SettingsViewModel>().LogoPath)) Assert.Equal((1024, 1024), (saved.Width, saved.Height));
+            await Type("back", "do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export", "do ExportPDFCommand", "do MainButtonCommand", "do ExportCommand");
+            await Until(() => Share.LastRequest is ShareMultipleFilesRequest r && r.Files[0].FullPath.StartsWith(_data) && r.Files[0].FullPath.EndsWith(".pdf"));
+            Assert.Matches(@"/Width 1024\s+/Height 1024", File.ReadAllText(((ShareMultipleFilesRequest)Share.LastRequest).Files[0].FullPath));
+
             await Type("do ShowSettingsCommand", "do MeasuringUnitsCommand", "do SetMetricCommand false", "back",
                 "do MeasuringOptionsCommand", "do Settings.17.SelectedCommand", "do Settings.18.SelectedCommand", "do Settings.1.SelectedOptionCommand 3", "back",
                 "do TracePathElevationCommand", "do TrueHeightCommand", "do SaveCommand", "back",
