@@ -159,9 +159,17 @@ namespace BravaFen
             CalculatePoints();
         }
 
-        public void RemoveToolsOfType(Type type) => aol.RemoveAll(t => t.GetType() == type);
+        public void RemoveToolsOfType(Type type)
+        {
+            aol.RemoveAll(t => t.GetType() == type);
+            CalculatePoints();
+        }
 
-        public void RemoveToolWithID(int toolId) => aol.RemoveAll(t => t.InstanceId == toolId);
+        public void RemoveToolWithID(int toolId)
+        {
+            aol.RemoveAll(t => t.InstanceId == toolId);
+            CalculatePoints();
+        }
 
         public void ResetToolsAndIgnore()
         {
