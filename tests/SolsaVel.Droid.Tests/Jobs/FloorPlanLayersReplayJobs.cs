@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using SkiaSharp;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.Tests.Data;
@@ -61,6 +63,22 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(4, room.Walls.Count);
             Assert.Single(room.Walls.OfType<Window>());
             Assert.Equal(3.0, room.AreaMeterSquared, 0);
+
+            // Its exports draw that plan: the DXF's walls and openings, the image.
+            await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export", "do ExportCADCommand",
+                "do Settings.1.SelectedCommand", "do Items.DXF.SelectedCommand", "do MainButtonCommand");
+            var layers = File.ReadAllLines(await Shared(".dxf")).Select(l => l.Trim()).SkipWhile(l => l != "ENTITIES").Skip(1).Chunk(2).Where(p => p[0] == "8").Select(p => p[1]).ToList();
+            Assert.Equal(new[] { "Doors", "Walls", "Windows" }, layers.Distinct().Order());
+            Assert.Equal(2, layers.Count(l => l == "Walls")); // the two walls without an opening
+            await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export", "do ExportIMGCommand", "do MainButtonCommand");
+            using (var png = SKBitmap.Decode(await Shared(".png"))) Assert.True(png.Pixels.Count(p => p.Red < 100) > 1000, "the plan's walls are in the image");
+        }
+
+        // The file an export wrote and handed to the share sheet.
+        async Task<string> Shared(string extension)
+        {
+            await Until(() => Share.LastRequest is ShareMultipleFilesRequest r && r.Files[0].FullPath.EndsWith(extension));
+            return ((ShareMultipleFilesRequest)Share.LastRequest).Files[0].FullPath;
         }
 
         // A closed shape from the simulated device, its shape completed: the measuring screen.

@@ -1,7 +1,8 @@
-// Written from its caller (ExportService.StartExportProcess): builds the Free 3D copy of the measurement that the PDF's 3D pages and 3D sides draw.
+// Written from its caller (ExportService.StartExportProcess): builds the floor plan the floor-plan exports draw and the Free 3D copy of the measurement that the PDF's 3D pages and 3D sides draw.
 using BravaFen;
 using MvvmCross;
 using SolsaVel.Core.GarneRio;
+using SolsaVel.Core.GarneRio.Post;
 using SolsaVel.Core.Helpers;
 using SolsaVel.Core.SkiaLib;
 
@@ -9,11 +10,12 @@ namespace SolsaVel.Core.Services.Models.Export
 {
     public static class ExportParametersExtraData
     {
-        public static Task GenerateExtraExportDataNeeded(this ExportParameters parameters) => Task.Run(() =>
+        public static Task GenerateExtraExportDataNeeded(this ExportParameters parameters) => Task.Run(async () =>
         {
             var measurement = parameters.Measurement;
             if (measurement?.Result == null)
                 return;
+            parameters.FloorPlan = await Mvx.IoCProvider.Resolve<IMeasurementPostProcessingBridge>().GenerateFloorplanAsync(measurement);
             var handler = Mvx.IoCProvider.Resolve<IMeasurementResultHandler>();
             // The copy is the engine result exported and imported again, which the engine's string-table stand-in cannot read
             // back (README, known limits): without it there is no Free 3D copy.
