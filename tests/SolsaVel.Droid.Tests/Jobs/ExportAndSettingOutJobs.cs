@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Microsoft.Maui.ApplicationModel.DataTransfer;
 using MvvmCross;
 using SkiaSharp;
 using SolsaVel.Core.Tests.Data;
@@ -30,15 +29,6 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Measure("ClosedShape");
             await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export");
             await Type(lines);
-        }
-
-        // The file the export wrote and handed to the share sheet.
-        async Task<string> Shared(string extension)
-        {
-            await Until(() => Share.LastRequest is ShareMultipleFilesRequest r && r.Files[0].FullPath.StartsWith(_data) && r.Files[0].FullPath.EndsWith(extension));
-            var file = Assert.Single(Assert.IsType<ShareMultipleFilesRequest>(Share.LastRequest).Files).FullPath;
-            Assert.Equal(Path.Combine(_data, "cache", "Export", "Bravodex Export" + extension), file);
-            return file;
         }
 
         // The room recording as a closed shape, completed and squared up: the area column is the area the rows enclose.

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
-using Microsoft.Maui.ApplicationModel.DataTransfer;
 using SkiaSharp;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.GarneRio.Post;
@@ -72,13 +71,6 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(2, layers.Count(l => l == "Walls")); // the two walls without an opening
             await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export", "do ExportIMGCommand", "do MainButtonCommand");
             using (var png = SKBitmap.Decode(await Shared(".png"))) Assert.True(png.Pixels.Count(p => p.Red < 100) > 1000, "the plan's walls are in the image");
-        }
-
-        // The file an export wrote and handed to the share sheet.
-        async Task<string> Shared(string extension)
-        {
-            await Until(() => Share.LastRequest is ShareMultipleFilesRequest r && r.Files[0].FullPath.EndsWith(extension));
-            return ((ShareMultipleFilesRequest)Share.LastRequest).Files[0].FullPath;
         }
 
         // A closed shape from the simulated device, its shape completed: the measuring screen.

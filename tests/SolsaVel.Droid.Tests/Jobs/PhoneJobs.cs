@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
 using SolsaVel.Core.Extensions;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.BravodexDevice;
@@ -47,6 +48,15 @@ namespace SolsaVel.Droid.Tests.Jobs
         {
             for (var until = DateTime.UtcNow.AddSeconds(seconds); !done() && DateTime.UtcNow < until;) await Type("wait 0.1");
             Assert.True(done(), _out.ToString());
+        }
+
+        // The file the export wrote and handed to the share sheet.
+        protected async Task<string> Shared(string extension)
+        {
+            await Until(() => Share.LastRequest is ShareMultipleFilesRequest r && r.Files[0].FullPath.StartsWith(_data) && r.Files[0].FullPath.EndsWith(extension));
+            var file = Assert.Single(Assert.IsType<ShareMultipleFilesRequest>(Share.LastRequest).Files).FullPath;
+            Assert.Equal(Path.Combine(_data, "cache", "Export", "Bravodex Export" + extension), file);
+            return file;
         }
 
         protected bool Said(string text) => _out.ToString().Contains(text);

@@ -79,8 +79,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.True(Screen<SettingsViewModel>().LogoDidChange);
             using (var saved = SKBitmap.Decode(Screen<SettingsViewModel>().LogoPath)) Assert.Equal((1024, 1024), (saved.Width, saved.Height));
             await Type("back", "do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Export", "do ExportPDFCommand", "do MainButtonCommand", "do ExportCommand");
-            await Until(() => Share.LastRequest is ShareMultipleFilesRequest r && r.Files[0].FullPath.StartsWith(_data) && r.Files[0].FullPath.EndsWith(".pdf"));
-            Assert.Matches(@"/Width 1024\s+/Height 1024", File.ReadAllText(((ShareMultipleFilesRequest)Share.LastRequest).Files[0].FullPath));
+            Assert.Matches(@"/Width 1024\s+/Height 1024", File.ReadAllText(await Shared(".pdf")));
 
             await Type("do ShowSettingsCommand", "do MeasuringUnitsCommand", "do SetMetricCommand false", "back",
                 "do MeasuringOptionsCommand", "do Settings.17.SelectedCommand", "do Settings.18.SelectedCommand", "do Settings.1.SelectedOptionCommand 3", "back",
