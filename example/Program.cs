@@ -254,10 +254,9 @@ namespace SolsaVel.Example
             var info = new SKImageInfo(wh[0], wh[1]);
             ICommand Find<T>(Func<string, bool> named) => Screen.GetType().GetProperties().FirstOrDefault(p => typeof(T).IsAssignableFrom(p.PropertyType) && named(p.Name))?.GetValue(Screen) as ICommand;
             Find<IMvxCommand<Tuple<int, int>>>(n => n.Contains("Resize"))?.Execute(Tuple.Create(info.Width, info.Height));
-            var draw = _canvas != null ? null : Find<IMvxCommand<Tuple<SKCanvas, SKImageInfo>>>(n => true) ?? throw new InvalidOperationException($"{Screen?.GetType().Name} has no draw command");
             using var surface = SKSurface.Create(info);
-            if (draw == null) Paint(surface, info);
-            else draw.Execute(Tuple.Create(surface.Canvas, info));
+            if (_canvas != null) Paint(surface, info);
+            else (Find<IMvxCommand<Tuple<SKCanvas, SKImageInfo>>>(n => true) ?? throw new InvalidOperationException($"{Screen?.GetType().Name} has no draw command")).Execute(Tuple.Create(surface.Canvas, info));
             using var image = surface.Snapshot();
             using var data = image.Encode(SKEncodedImageFormat.Png, 100);
             File.WriteAllBytes(file, data.ToArray());
