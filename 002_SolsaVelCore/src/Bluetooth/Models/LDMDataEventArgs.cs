@@ -63,9 +63,9 @@ namespace SolsaVel.Core.Bluetooth.Models
             byte[] scaleBytes = new byte[] { ll_scale, l_scale, h_scale, hh_scale };
             byte[] biasBytes = new byte[] { ll_bias, l_bias, h_bias, hh_bias };
 
-            // Reversing only on little-endian hosts makes the decoded float the same on either
+            // Reversing only on big-endian hosts makes the decoded float the same on either
             // host byte order.
-            if (BitConverter.IsLittleEndian)
+            if (!BitConverter.IsLittleEndian)
             {
                 Array.Reverse(scaleBytes);
                 Array.Reverse(biasBytes);
