@@ -55,14 +55,16 @@ namespace SolsaVel.Core.Bluetooth.Services
             
             // Each attach gets a fresh completion source, so readers wait for this connection's
             // outcome and not an earlier one.
-            _attachCompletionSource = new TaskCompletionSource<bool>();
-            _connectCancellationSource = new CancellationTokenSource();
+            var attachCompletionSource = new TaskCompletionSource<bool>();
+            _attachCompletionSource = attachCompletionSource;
+            var connectCancellationSource = new CancellationTokenSource();
+            _connectCancellationSource = connectCancellationSource;
             _ = Task.Run(async () => await BluetoothTask.Run(
-                                            token: _connectCancellationSource.Token,
+                                            token: connectCancellationSource.Token,
                                             callingFunction: nameof(BluetoothBatteryService) + "." + nameof(Attach),
                                             task: async () =>
                                             {
-                                                var token = _connectCancellationSource?.Token ?? CancellationToken.None;
+                                                var token = connectCancellationSource.Token;
                                                 token.ThrowIfCancellationRequested();
                                                 _batteryHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.Battery, token) as BatteryCharacteristicHandler;
                                                 if (_batteryHandler == null)
@@ -88,8 +90,9 @@ namespace SolsaVel.Core.Bluetooth.Services
                                             {
                                                 // Records the attach outcome and releases any
                                                 // readers waiting for it.
-                                                _attached = succeeded;
-                                                _attachCompletionSource.TrySetResult(succeeded);
+                                                if (_attachCompletionSource == attachCompletionSource)
+                                                    _attached = succeeded;
+                                                attachCompletionSource.TrySetResult(succeeded);
                                             }
                                           ), _connectCancellationSource.Token);
         }
@@ -318,7 +321,11 @@ namespace SolsaVel.Core.Bluetooth.Services
                 if (token.IsCancellationRequested)
                     return null;
                 
-                var attachedSuccessfully = await _attachCompletionSource.Task;
+                var attachTask = _attachCompletionSource.Task;
+                await Task.WhenAny(attachTask, Task.Delay(Timeout.Infinite, token));
+                if (!attachTask.IsCompleted)
+                    return null;
+                var attachedSuccessfully = await attachTask;
                 if (!attachedSuccessfully)
                     return null;
 

@@ -106,28 +106,30 @@ namespace SolsaVel.Core.Bluetooth.Services
 
             // Fresh sources per attach keep a cancel or false result from an earlier Detach from
             // affecting this attach.
-            _attachCompletionSource = new TaskCompletionSource<bool>();
-            _cancellationTokenSource = new CancellationTokenSource();
+            var attachCompletionSource = new TaskCompletionSource<bool>();
+            _attachCompletionSource = attachCompletionSource;
+            var cancellationTokenSource = new CancellationTokenSource();
+            _cancellationTokenSource = cancellationTokenSource;
 
             // The four characteristic lookups run in sequence and stop at the first cancellation.
-            Task.Run(() => BluetoothTask.Run(_cancellationTokenSource.Token,
+            Task.Run(() => BluetoothTask.Run(cancellationTokenSource.Token,
                                             "BluetoothFirmwareStatusService.Attach",
                                             async () =>
                                             {
-                                                _cancellationTokenSource.Token.ThrowIfCancellationRequested();
-                                                var firmwareDataHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.FirmwareData, _cancellationTokenSource.Token);
+                                                cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                                                var firmwareDataHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.FirmwareData, cancellationTokenSource.Token);
                                                 _firmwareDataHandler = firmwareDataHandler as FirmwareDataCharacteristicHandler;
 
-                                                _cancellationTokenSource.Token.ThrowIfCancellationRequested();
-                                                var firmwareStatusHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.FirmwareStatus, _cancellationTokenSource.Token);
+                                                cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                                                var firmwareStatusHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.FirmwareStatus, cancellationTokenSource.Token);
                                                 _firmwareStatusHandler = firmwareStatusHandler as FirmwareStatusCharacteristicHandler;
 
-                                                _cancellationTokenSource.Token.ThrowIfCancellationRequested();
-                                                var commandHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.Command, _cancellationTokenSource.Token);
+                                                cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                                                var commandHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.Command, cancellationTokenSource.Token);
                                                 _commandHandler = commandHandler as CommandCharacteristicHandler;
 
-                                                _cancellationTokenSource.Token.ThrowIfCancellationRequested();
-                                                var serialNumberHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.SerialNumber, _cancellationTokenSource.Token);
+                                                cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                                                var serialNumberHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.SerialNumber, cancellationTokenSource.Token);
                                                 _serialNumberHandler = serialNumberHandler as SerialNumberCharacteristicHandler;
                                             },
                                             onError: (Exception e) =>
@@ -141,11 +143,12 @@ namespace SolsaVel.Core.Bluetooth.Services
                                             {
                                                 Logger.Singleton.Info("BluetoothFirmwareUpdateService", $"Attached ({succeeded})");
 
-                                                _attached = succeeded;
+                                                if (_attachCompletionSource == attachCompletionSource)
+                                                    _attached = succeeded;
                                                 // A new status handler needs StartUpdatesAsync
                                                 // again, so listening is reset on every attach.
                                                 _isListeningForStatusUpdates = false;
-                                                _attachCompletionSource.TrySetResult(succeeded);
+                                                attachCompletionSource.TrySetResult(succeeded);
                                             }), _cancellationTokenSource.Token);
         }
 

@@ -34,19 +34,20 @@ public class BluetoothKeepAliveService : BaseBluetoothCharacteristicService, IBl
     {
         if (device is null) return;
 
-        _cancellationTokenSource = new CancellationTokenSource();
+        var cancellationTokenSource = new CancellationTokenSource();
+        _cancellationTokenSource = cancellationTokenSource;
         // Runs in the background so Attach returns before the characteristic lookup finishes.
         Task.Run(async () =>
         {
             // Command Handler we are using to talk to the device (has a GATT characteristic to talk to)
-            await BluetoothTask.Run(_cancellationTokenSource.Token, "BluetoothKeepAliveService.Attach", async () =>
+            await BluetoothTask.Run(cancellationTokenSource.Token, "BluetoothKeepAliveService.Attach", async () =>
             {
-                _cancellationTokenSource?.Token.ThrowIfCancellationRequested();
+                cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
-                _commandHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.Command, _cancellationTokenSource?.Token ?? CancellationToken.None) as CommandCharacteristicHandler;
+                _commandHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.Command, cancellationTokenSource.Token) as CommandCharacteristicHandler;
 
                 // Bit hacky, but part of the API specification. We need to make sure we don't continue with the Keepalive if we are cancelled (Disconnected).
-                _cancellationTokenSource?.Token.ThrowIfCancellationRequested();
+                cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
                 Start();
             }, e => 

@@ -29,14 +29,16 @@ public class BluetoothMtuService : BaseBluetoothCharacteristicService, IBluetoot
 
 		// Each attach gets a fresh completion source so a finished one from an earlier connection
 		// is not reused. Detach resolves it with false.
-		_attachCompletionSource = new TaskCompletionSource<bool>();
-		_connectCancellationSource = new CancellationTokenSource();
+		var attachCompletionSource = new TaskCompletionSource<bool>();
+		_attachCompletionSource = attachCompletionSource;
+		var connectCancellationSource = new CancellationTokenSource();
+		_connectCancellationSource = connectCancellationSource;
 
 		Task.Run(async () => 
 		{
-			await BluetoothTask.Run(_connectCancellationSource.Token, nameof(BluetoothMtuService) + "." + nameof(Attach), async () =>
+			await BluetoothTask.Run(connectCancellationSource.Token, nameof(BluetoothMtuService) + "." + nameof(Attach), async () =>
 			{
-				var token = _connectCancellationSource?.Token ?? CancellationToken.None;
+				var token = connectCancellationSource.Token;
 				token.ThrowIfCancellationRequested();
 
 				var mtu = await device.RequestMtuAsync(RequestedMtuSize);
@@ -49,7 +51,7 @@ public class BluetoothMtuService : BaseBluetoothCharacteristicService, IBluetoot
 
 			continueWith: (bool succeeded) =>
 			{
-				_attachCompletionSource.TrySetResult(succeeded);
+				attachCompletionSource.TrySetResult(succeeded);
 			});
 		}, _connectCancellationSource.Token);
 	}

@@ -52,14 +52,16 @@ public class BluetoothRSSIService : BaseBluetoothCharacteristicService, IBluetoo
 	{
 		if(device == null || !FeatureToggle.MonitorRSSI) return;
 
-		_attachCompletionSource = new TaskCompletionSource<bool>();
-		_connectCancellationSource = new CancellationTokenSource();
+		var attachCompletionSource = new TaskCompletionSource<bool>();
+		_attachCompletionSource = attachCompletionSource;
+		var connectCancellationSource = new CancellationTokenSource();
+		_connectCancellationSource = connectCancellationSource;
 
 		Task.Run(async () => 
 		{
-			await BluetoothTask.Run(_connectCancellationSource.Token, nameof(BluetoothRSSIService) + "." + nameof(Attach), () =>
+			await BluetoothTask.Run(connectCancellationSource.Token, nameof(BluetoothRSSIService) + "." + nameof(Attach), () =>
 			{
-				var token = _connectCancellationSource?.Token ?? CancellationToken.None;
+				var token = connectCancellationSource.Token;
 				token.ThrowIfCancellationRequested();
 				_device = device;
 
@@ -78,8 +80,9 @@ public class BluetoothRSSIService : BaseBluetoothCharacteristicService, IBluetoo
 
 			continueWith: (bool succeeded) =>
 			{
-				_attached = succeeded;
-				_attachCompletionSource.TrySetResult(succeeded);
+				if (_attachCompletionSource == attachCompletionSource)
+					_attached = succeeded;
+				attachCompletionSource.TrySetResult(succeeded);
 			});
 		}, _connectCancellationSource.Token);
 	}

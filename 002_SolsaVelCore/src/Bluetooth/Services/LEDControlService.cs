@@ -46,13 +46,15 @@ public class LEDControlService : BaseBluetoothCharacteristicService, ILEDControl
 
         // A fresh completion source per attach keeps Set from reusing the previous connection's
         // result.
-        _attachCompletionSource = new();
-        _cancellationTokenSource = new();
+        TaskCompletionSource<bool> attachCompletionSource = new();
+        _attachCompletionSource = attachCompletionSource;
+        CancellationTokenSource cancellationTokenSource = new();
+        _cancellationTokenSource = cancellationTokenSource;
         _ = Task.Run(async () =>
         {
-            await BluetoothTask.Run(_cancellationTokenSource.Token, nameof(LEDControlService) + ".Attach", async () =>
+            await BluetoothTask.Run(cancellationTokenSource.Token, nameof(LEDControlService) + ".Attach", async () =>
             {
-                var token = _cancellationTokenSource?.Token ?? CancellationToken.None;
+                var token = cancellationTokenSource.Token;
                 token.ThrowIfCancellationRequested();
                 _handler = (await CharacteristicService.GetBravodexCharacteristic(device, Models.BravodexCharacteristic.Command, token)) as CommandCharacteristicHandler;
             },
@@ -65,8 +67,9 @@ public class LEDControlService : BaseBluetoothCharacteristicService, ILEDControl
             {
                 // Set before the result is published so resumed Set calls already see the attach
                 // outcome.
-                _attached = succeeded;
-                _attachCompletionSource.TrySetResult(succeeded);
+                if (_attachCompletionSource == attachCompletionSource)
+                    _attached = succeeded;
+                attachCompletionSource.TrySetResult(succeeded);
             });
         }, _cancellationTokenSource.Token);
     }
