@@ -186,18 +186,27 @@ namespace SolsaVel.Core.Bluetooth.Services
 
 
             // Waiters on an earlier disconnect are released by cancellation. The fresh source is
-            // completed only by the disconnected, lost or error handlers: true for a clean
-            // disconnect, false otherwise.
+            // completed by the disconnected, lost or error handlers, or below when the device is
+            // already gone or the disconnect call fails: true for a clean disconnect, false otherwise.
             DisconnectCompletionSource?.TrySetCanceled();
-            DisconnectCompletionSource = new TaskCompletionSource<bool>();
+            var completionSource = new TaskCompletionSource<bool>();
+            DisconnectCompletionSource = completionSource;
 
             return BluetoothTask.Run(CancellationToken.None, nameof(BluetoothConnectionService) + "." + nameof(Disconnect),
                 () =>
                 {
                     // The device can drop between the outer check and this delegate running, and
                     // the handler clears CurrentDevice, so it is checked again here.
-                    if (CurrentDevice == null) return Task.CompletedTask;
-                    return _bleAdapter.DisconnectDeviceAsync(CurrentDevice);
+                    if (CurrentDevice == null)
+                    {
+                        completionSource.TrySetResult(false);
+                        return Task.CompletedTask;
+                    }
+                    return _bleAdapter.DisconnectDeviceAsync(CurrentDevice).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted || t.IsCanceled) completionSource.TrySetResult(false);
+                        return t;
+                    }).Unwrap();
                 });
         }
 
