@@ -48,14 +48,16 @@ namespace SolsaVel.Core.Bluetooth.Services
             if (device == null) return;
             // Each attach gets a fresh completion source and token, so a result from an earlier
             // attach cannot satisfy this one.
-            _attachCompletionSource = new TaskCompletionSource<bool>();
-            _cancellationTokenSource = new CancellationTokenSource();
+            var attachCompletionSource = new TaskCompletionSource<bool>();
+            var cancellationTokenSource = new CancellationTokenSource();
+            _attachCompletionSource = attachCompletionSource;
+            _cancellationTokenSource = cancellationTokenSource;
 
             _ = Task.Run(async () =>
             {
-                await BluetoothTask.Run(_cancellationTokenSource.Token, nameof(BluetoothDeviceMeasureService) + ".Attach", async () =>
+                await BluetoothTask.Run(cancellationTokenSource.Token, nameof(BluetoothDeviceMeasureService) + ".Attach", async () =>
                 {
-                    CancellationToken commandAttachToken = _cancellationTokenSource?.Token ?? CancellationToken.None;
+                    CancellationToken commandAttachToken = cancellationTokenSource.Token;
                     commandAttachToken.ThrowIfCancellationRequested();
                     //Firmware Version Service
                     var firmwareHandler = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.FirmwareVersion, commandAttachToken);
@@ -106,6 +108,8 @@ namespace SolsaVel.Core.Bluetooth.Services
                 {
                     // Clears all handlers after a failed attach, so Start and Stop treat the
                     // device as not attached.
+                    if (_cancellationTokenSource != cancellationTokenSource)
+                        return;
                     IsActive = false;
                     _firmwareHandler = null;
                     _commandHandler = null;
@@ -114,8 +118,9 @@ namespace SolsaVel.Core.Bluetooth.Services
                 succeeded =>
                 {
                     // Records the outcome and releases any Start waiting on the attach.
-                    _attached = succeeded;
-                    _attachCompletionSource.TrySetResult(succeeded);
+                    if (_attachCompletionSource == attachCompletionSource)
+                        _attached = succeeded;
+                    attachCompletionSource.TrySetResult(succeeded);
                 });
                 
             }, _cancellationTokenSource.Token);
