@@ -79,18 +79,21 @@ namespace SolsaVel.Core.Bluetooth.Services
 
             // A fresh source per attach, so callers wait for this connection's result rather than
             // an earlier one.
-            _attachCompletionSource = new TaskCompletionSource<bool>();
+            var attachCompletionSource = new TaskCompletionSource<bool>();
+            _attachCompletionSource = attachCompletionSource;
 
-            _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            _cancellationTokenSource = cancellationTokenSource;
             // Runs in the background so Attach returns at once; callers learn the outcome through
             // _attachCompletionSource.
             Task.Run(async () =>
             {
-                await BluetoothTask.Run(_cancellationTokenSource.Token, "BluetoothFirmwareStatusService.Attach",
+                await BluetoothTask.Run(cancellationTokenSource.Token, "BluetoothFirmwareStatusService.Attach",
                     async () =>
                     {
-                        // Read from the field each time, so a cancellation from Detach is seen.
-                        var token = _cancellationTokenSource?.Token ?? CancellationToken.None;
+                        // This attach's own token, so a later Attach cannot replace it and the
+                        // Detach that cancels it stops this run.
+                        var token = cancellationTokenSource.Token;
                         token.ThrowIfCancellationRequested();
 
                         var firmwareCharacteristic = await CharacteristicService.GetBravodexCharacteristic(device, BravodexCharacteristic.FirmwareVersion, token);
@@ -142,10 +145,11 @@ namespace SolsaVel.Core.Bluetooth.Services
                     },
                     null, null, succeeded =>
                     {
-                        _attached = succeeded;
+                        if (attachCompletionSource == _attachCompletionSource)
+                            _attached = succeeded;
                         // TrySetResult keeps whichever result came first, so a false from an
                         // earlier Detach is not overwritten.
-                        _attachCompletionSource.TrySetResult(succeeded);
+                        attachCompletionSource.TrySetResult(succeeded);
                     });
             }, _cancellationTokenSource.Token);
         }
