@@ -227,7 +227,9 @@ namespace SolsaVel.Core.Bluetooth.Services
                 using var combinedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(_cancellationTokenSource.Token, token);
                 // Created before the request is sent so a fast reply still finds it; tied to the
                 // linked token, so it faults as cancelled once that token is cancelled.
-                _configCompletionSource = new TaskCompletionSource<DoubleTapLevel>(combinedTokenSource.Token);
+                var configCompletionSource = new TaskCompletionSource<DoubleTapLevel>();
+                _configCompletionSource = configCompletionSource;
+                using var configCancellation = combinedTokenSource.Token.Register(() => configCompletionSource.TrySetCanceled());
                 await BluetoothTask.Run(combinedTokenSource.Token, $"{nameof(BluetoothFirmwareStatusService)}.GetCurrentDoubleTapLevelAsync",
                 async () =>
                 {

@@ -42,20 +42,22 @@ namespace SolsaVel.Core.Bluetooth.Services
 
             bool ldmDeviceConnected = false;
 
-            // A fresh source per Attach, so a result from an earlier connection cannot answer
-            // waiters for this one.
-            _attachCompletionSource = new TaskCompletionSource<bool>();
+            // A fresh source per Attach once the previous one has completed, so a result from an
+            // earlier connection cannot answer waiters for this one.
+            if (_attachCompletionSource.Task.IsCompleted) _attachCompletionSource = new TaskCompletionSource<bool>();
             _cancellationTokenSource = new CancellationTokenSource();
+            var attachCompletionSource = _attachCompletionSource;
+            var cancellationTokenSource = _cancellationTokenSource;
 
             // Fire and forget that yes, this is indeed a task that we want to run,
             // and we will handle the exceptions internaly instead of handling it here.
             _ = Task.Run(async () =>
             {
-                await BluetoothTask.Run(_cancellationTokenSource.Token, nameof(BluetoothLDMService) + "." + nameof(Attach),
+                await BluetoothTask.Run(cancellationTokenSource.Token, nameof(BluetoothLDMService) + "." + nameof(Attach),
                     async () =>
                     {
-                        // Falls back to None if Detach has cleared the source before this runs.
-                        var token = _cancellationTokenSource?.Token ?? CancellationToken.None;
+                        // Uses this attach's own source, so a later Attach cannot change it.
+                        var token = cancellationTokenSource.Token;
                         token.ThrowIfCancellationRequested();
 
                         // If every one of the following handlers are not null then it means
@@ -109,6 +111,7 @@ namespace SolsaVel.Core.Bluetooth.Services
                     {
                         // Clears every handler on failure, so later commands find null handlers
                         // and do nothing or fail inside their own BluetoothTask.
+                        if (cancellationTokenSource != _cancellationTokenSource) return;
                         IsActive = false;
                         _firmwareHandler = null;
                         _ldmHandler = null;
@@ -117,9 +120,10 @@ namespace SolsaVel.Core.Bluetooth.Services
                     {
                         // True for a non-LDM unit as well. AssertAttached then rejects commands
                         // through IsActive.
+                        if (cancellationTokenSource != _cancellationTokenSource) return;
                         _attached = succeeded;
                         IsActive = succeeded && ldmDeviceConnected;
-                        _attachCompletionSource.TrySetResult(succeeded);
+                        attachCompletionSource.TrySetResult(succeeded);
                         OnLDMReady?.Invoke(this, IsActive);
                     });
             }, _cancellationTokenSource.Token);
@@ -135,6 +139,7 @@ namespace SolsaVel.Core.Bluetooth.Services
             _attached = false;
             _cancellationTokenSource?.Cancel();
             _attachCompletionSource?.TrySetResult(false);
+            _oneShotCompletionSource?.TrySetCanceled();
 
             _firmwareHandler = null;
             _ldmHandler = null;
@@ -278,7 +283,9 @@ namespace SolsaVel.Core.Bluetooth.Services
                     await _commandHandler.LDMOneShotMode(token);
 
                     // Completes when OnLDMDataValueUpdated receives the next reading.
-                    result = await _oneShotCompletionSource.Task;
+                    var oneShotCompletionSource = _oneShotCompletionSource;
+                    using (token.Register(() => oneShotCompletionSource.TrySetCanceled()))
+                        result = await oneShotCompletionSource.Task;
 
                 }, e =>
                 {
