@@ -67,7 +67,15 @@ public class BluetoothScanService : IBluetoothScanService
 			_bluetoothAdapter.ScanTimeout = timeoutMS;
 			Logger.Singleton.Info(nameof(BluetoothScanService), "Scan Starting");
 			// Only devices advertising one of BravodexServiceGuids are reported.
-			await _bluetoothAdapter.StartScanningForDevicesAsync(BluetoothConstants.BravodexServiceGuids, cancellationToken: cancellationToken);
+			try
+			{
+				await _bluetoothAdapter.StartScanningForDevicesAsync(BluetoothConstants.BravodexServiceGuids, cancellationToken: cancellationToken);
+			}
+			catch (Exception ex) when (ex is not OperationCanceledException)
+			{
+				Logger.Singleton.Warn(nameof(BluetoothScanService), $"Scan failed: {ex.Message}");
+				BluetoothScanTimedOut?.Invoke(this, EventArgs.Empty);
+			}
 		});
 	}
 
