@@ -559,9 +559,10 @@ namespace SolsaVel.Core.Controls.ImageEditor
                 _imageTranslationY = 0;
                 if (Image != null)
                     _workingImage = RotateImage(Image, Orientation);
-                // Reads the crop window and working image, so it expects an image and at least one
-                // render.
-                UpdateImageResult(); //puts rotated image on display
+                // Reads the crop window and working image, so it runs only once there is an image
+                // and at least one render.
+                if (_workingImage != null && _currentCropWindow != null)
+                    UpdateImageResult(); //puts rotated image on display
                 InvalidateSurface();
             }
             else if (propertyName == nameof(GridLineColor))
@@ -719,6 +720,8 @@ namespace SolsaVel.Core.Controls.ImageEditor
             _activeFingerTarget = AdjustableRect.RectRegion.None;
             _imageTranslationX = 0;
             _imageTranslationY = 0;
+            if (_workingImage == null || _currentCropWindow == null)
+                return;
             _scale = ScaleToFit(_currentCropWindow.Size);
             _isScaleDirty = true;
             FixCropWindow();
