@@ -69,10 +69,8 @@ namespace SolsaVel.Core.Database.Repositories
             else
             {
                 affectedRows += await _database.InsertAsync(tableModel);
-                // The new job's ID is taken from the row with the latest Created. This relies on
-                // the model's Created being newer than every stored job.
-                SettingOutTableModel justInserted = await _database.Table<SettingOutTableModel>().OrderByDescending(x => x.Created).FirstAsync();
-                tableModelPoints.ForEach(x => x.ParentID = justInserted.ID.Value);
+                // InsertAsync sets the new job's ID on the table model, whatever its Created date.
+                tableModelPoints.ForEach(x => x.ParentID = tableModel.ID.Value);
                 affectedRows += await _database.InsertAllAsync(tableModelPoints);
             }
 

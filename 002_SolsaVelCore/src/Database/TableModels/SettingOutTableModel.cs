@@ -17,10 +17,6 @@ namespace SolsaVel.Core.Database.TableModels
         public string Name { get; set; }
         [Column("Type")]
         public string Type { get; set; }
-        /// <summary>
-        /// The repository finds a newly inserted row by the latest Created, so a new job needs a
-        /// Created later than every stored one.
-        /// </summary>
         [Column("Created")]
         public DateTime Created { get; set; }
         [Column("Updated")]
