@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System.Numerics;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -124,9 +125,9 @@ namespace SolsaVel.Core.DeepLink.Exporters
 
         protected static string VectorToFlatString(Vector2 vector)
         {
-            // Floats go through string interpolation, so the current culture sets the decimal
-            // mark: (1.5, 2) gives "[1.5, 2]" when the decimal mark is '.'.
-            return $"[{vector.X}, {vector.Y}]";
+            // Floats are formatted with the invariant culture, so the decimal mark is always '.':
+            // (1.5, 2) gives "[1.5, 2]".
+            return $"[{vector.X.ToString(CultureInfo.InvariantCulture)}, {vector.Y.ToString(CultureInfo.InvariantCulture)}]";
         }
     }
 }
