@@ -44,11 +44,10 @@ namespace SolsaVel.Core.DeepLink.Exporters
                 {
                     if (measurement.Result.Points[i].ID == point.ID)
                     {
-                        targetPositions.Add(historyPosition);
-                        historyPosition++;
+                        targetPositions.Add(i);
+                        historyPosition = i + 1;
                         break;
                     }
-                    historyPosition++;
                 }
             }
 
