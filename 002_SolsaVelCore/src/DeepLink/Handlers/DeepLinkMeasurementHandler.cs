@@ -88,7 +88,8 @@ public class DeepLinkMeasurementHandler : DeepLinkHandler
         // A request that is still waiting gets cancelled, so its awaiting HandleAsync throws
         // TaskCanceledException.
         _measurementCompletionSource?.TrySetCanceled();
-        _measurementCompletionSource = new TaskCompletionSource<JObject>();
+        var completionSource = new TaskCompletionSource<JObject>();
+        _measurementCompletionSource = completionSource;
 
         await PrepareAppForDeeplink(query);
 
@@ -105,7 +106,7 @@ public class DeepLinkMeasurementHandler : DeepLinkHandler
 
         // There is no timeout. This waits until a result arrives or a later request cancels it,
         // and the result may be null.
-        var result = await _measurementCompletionSource.Task;
+        var result = await completionSource.Task;
 
         Logger.Singleton.Info(nameof(DeepLinkMeasurementHandler), $"Measurement Result returned [{result != null}]");
 
