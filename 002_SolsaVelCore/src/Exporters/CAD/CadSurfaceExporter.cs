@@ -173,7 +173,7 @@ namespace SolsaVel.Core.Exporters.CAD
                 // Setup our plotted points - Bit weird - but generates mesh faces that look 'ok'.
                 dxfPolyFaceMesh.Vertices.AddRange(points.Select(x => GenerateDXF_Vertex3D(unit, ToDoubleArray(x))));
                 // Add our mesh
-                for (short j = 0; j < points.Length; j += 3) dxfPolyFaceMesh.Faces.Add(new DxfMeshFace(EntityColor.ByLayer, j, (short)(j + 1), (short)(j + 2)));
+                for (int j = 0; j < points.Length; j += 3) dxfPolyFaceMesh.Faces.Add(new DxfMeshFace(EntityColor.ByLayer, (short)j, (short)(j + 1), (short)(j + 2)));
 
                 model.Entities.Add(dxfPolyFaceMesh);
             }
