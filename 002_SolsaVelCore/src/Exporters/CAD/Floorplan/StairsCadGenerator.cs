@@ -32,7 +32,8 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan
             _stairOrientations.Clear();
             _stairTypes.Clear();
             
-            var allStairs = plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<StairOpening>() ?? Enumerable.Empty<StairOpening>());
+            var allStairs = plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<StairOpening>() ?? Enumerable.Empty<StairOpening>())
+                            ?? Enumerable.Empty<StairOpening>();
             foreach (var stairs in allStairs)
             {
                 var orientation = data?.GetStairOrientation(stairs);

@@ -32,7 +32,8 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan
             _windowOrientations.Clear();
             _windowTypes.Clear();
             
-            var allWindows = plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<SytaRia.Model.Outputs.Walls.Window>() ?? Enumerable.Empty<SytaRia.Model.Outputs.Walls.Window>());
+            var allWindows = plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<SytaRia.Model.Outputs.Walls.Window>() ?? Enumerable.Empty<SytaRia.Model.Outputs.Walls.Window>())
+                             ?? Enumerable.Empty<SytaRia.Model.Outputs.Walls.Window>();
             foreach (var window in allWindows)
             {
                 var orientation = data?.GetWindowOrientation(window);
