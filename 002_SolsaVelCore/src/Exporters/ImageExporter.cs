@@ -123,16 +123,16 @@ public abstract class ImageExporter : BaseExporter
         ExportSettings settings)
     {
         var outpath = string.Empty;
+        // Projection, mode and the distance-projection option are changed below only for this
+        // render and put back afterwards. They belong to the measurement and to shared
+        // settings.
+        var oldProjection = measurement.Result.ProjectionMode;
+        var oldMode = measurement.Mode;
+        var oldVolumeOption = MeasurementModeOptionSettings.MMO_Distance_Projection;
+        var imageModeSelection = ConfigureImageSettings.GetRelevantViewType(measurement);
+        var wasSurfaceOrContour = false;
         try
         {
-            // Projection, mode and the distance-projection option are changed below only for this
-            // render and put back afterwards. They belong to the measurement and to shared
-            // settings.
-            var oldProjection = measurement.Result.ProjectionMode;
-            var oldMode = measurement.Mode;
-            var oldVolumeOption = MeasurementModeOptionSettings.MMO_Distance_Projection;
-            var imageModeSelection = ConfigureImageSettings.GetRelevantViewType(measurement);
-            var wasSurfaceOrContour = false;
             // Thumbnails keep the measurement's current projection and mode. Only a surface or
             // contour selection is swapped for Plan, and CreateSkiaRenderer reads that back
             // through GetRelevantViewType.
@@ -257,7 +257,14 @@ public abstract class ImageExporter : BaseExporter
                     canvasDrawing, settings.ViewInformation);
                 outpath = ExportAndSaveBitmap(format, measuredimage, filename);
             }
-
+        }
+        catch (Exception ex)
+        {
+            Logging.Logger.Singleton.Error("ImageExporter", $"Error generating image {ex.Message}");
+            Logging.Logger.Singleton.LogSilentException(ex);
+        }
+        finally
+        {
             // Restored only after the bitmap is saved, because the draw above reads the temporary
             // values.
             measurement.Result.ProjectionMode = oldProjection;
@@ -265,11 +272,6 @@ public abstract class ImageExporter : BaseExporter
             MeasurementModeOptionSettings.MMO_Distance_Projection = oldVolumeOption;
             // Only the thumbnail path changed the view type, so only it is restored.
             if (wasSurfaceOrContour) ConfigureImageSettings.SetViewType(imageModeSelection);
-        }
-        catch (Exception ex)
-        {
-            Logging.Logger.Singleton.Error("ImageExporter", $"Error generating image {ex.Message}");
-            Logging.Logger.Singleton.LogSilentException(ex);
         }
 
         return outpath;
