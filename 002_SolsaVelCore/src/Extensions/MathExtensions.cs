@@ -70,7 +70,7 @@ public static class MathExtensions
 
     public static bool Approx(this float a, float b)
     {
-        return Math.Abs(a - b) < float.Epsilon;
+        return Math.Abs(a - b) <= 1e-5f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
     }
 
     public static Vector2 MidPoint(this SizeF size)
