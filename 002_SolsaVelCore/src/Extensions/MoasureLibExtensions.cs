@@ -208,11 +208,11 @@ public static class MoasureLibExtensions
             return true;
         else if (point?.XYZ != null && diff?.XYZ == null)
             return true;
-        else if (Math.Abs(point?.XYZ?[0] ?? -diff?.XYZ?[0] ?? 0) > 0.00000001)
+        else if (Math.Abs(point?.XYZ?[0] - diff?.XYZ?[0] ?? 0) > 0.00000001)
             return true;
-        else if (Math.Abs(point?.XYZ?[1] ?? -diff?.XYZ?[1] ?? 0) > 0.00000001)
+        else if (Math.Abs(point?.XYZ?[1] - diff?.XYZ?[1] ?? 0) > 0.00000001)
             return true;
-        else if (Math.Abs(point?.XYZ?[2] ?? -diff?.XYZ?[2] ?? 0) > 0.00000001)
+        else if (Math.Abs(point?.XYZ?[2] - diff?.XYZ?[2] ?? 0) > 0.00000001)
             return true;
         return false;
     }

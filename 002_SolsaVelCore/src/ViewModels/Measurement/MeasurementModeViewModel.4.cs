@@ -349,8 +349,8 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
 
     /// <summary>
     /// Paths mode can always be finished. Start needs both points to be default or ignore points at
-    /// different indices. CrossSection needs two distinct point objects in approximately the same
-    /// place, both usable for orientation. Every other mode, including None and Fullscreen, is
+    /// different indices. CrossSection needs two distinct point objects in different places, both
+    /// usable for orientation. Every other mode, including None and Fullscreen, is
     /// never complete.
     /// </summary>
     protected bool IsEditModeComplete()
