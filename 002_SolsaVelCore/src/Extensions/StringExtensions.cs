@@ -10,7 +10,7 @@ public static class StringExtensions
 {
     public static bool IsNullOrWhiteSpace(this string s)
     {
-        return s != null && string.IsNullOrWhiteSpace(s);
+        return string.IsNullOrWhiteSpace(s);
     }
 
     /// <summary>
