@@ -92,9 +92,9 @@ namespace SolsaVel.Core.GarneRio
         /// <returns></returns>
         public async Task<bool> Start(MeasurementMode mode, CancellationToken token)
         {
-            // Set before any failure path, so the Stop calls below still save the last
-            // measurement.
-            _hasStarted = true;
+            // Cleared before any failure path, so the Stop calls below do not save the reset or
+            // missing engine over the last measurement.
+            _hasStarted = false;
 
             _firstRawPacket = false;
             _firstRealPacket = false;
@@ -135,6 +135,8 @@ namespace SolsaVel.Core.GarneRio
                 await Stop();
                 return false;
             }
+
+            _hasStarted = true;
 
             Logger.Singleton.Info(nameof(DeviceMeasurementEngine), $"Starting engine complete. Starting BLE timer");
             // Started only after BLE is up. If no packet is processed within _dataInterval, the
