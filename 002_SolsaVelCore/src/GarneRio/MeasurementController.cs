@@ -262,6 +262,9 @@ namespace SolsaVel.Core.GarneRio
 
             try
             {
+                if (!_isStarted)
+                    return;
+
                 // Cancels the LDM one-shot of any earlier event, then gives this event a fresh
                 // token.
                 if (_ldmCancellationTokenSource != null)
@@ -625,6 +628,7 @@ namespace SolsaVel.Core.GarneRio
             {
                 // With no running timer, movement starts a fresh cycle from zero in Green.
                 StartMeasurementTimer();
+                _isPaused = false;
             }
             else
             {
