@@ -100,10 +100,10 @@ namespace SolsaVel.Core.GarneRio.Post
 				int y = 0;
 
 				//Initialize grid indices by finding where v2 falls in the grid
-				while (Xs[x] < v2.X && x < Xs.Length - 1)
+				while (Xs[x] < v2.X - scalingFactor && x < Xs.Length - 1)
 					x++;
 
-				while (Ys[y] < v2.Y && y < Ys.Length - 1)
+				while (Ys[y] < v2.Y - scalingFactor && y < Ys.Length - 1)
 					y++;
 
 				//Process each edge of the polygon
@@ -125,10 +125,10 @@ namespace SolsaVel.Core.GarneRio.Post
 					//Adjust grid indices to reach end of current edge
 					if (deltaX > 0)
 					{
-						// Forward walks stop at the first line at or past the end coordinate, and
-						// backward walks at the first line at or before it. Both are clamped to
-						// the grid.
-						while (Xs[x] < v2_2.X && x < Xs.Length - 1)
+						// Forward walks stop at the first line at or past the end coordinate less
+						// the merge tolerance, and backward walks at the first line at or before
+						// it. Both are clamped to the grid.
+						while (Xs[x] < v2_2.X - scalingFactor && x < Xs.Length - 1)
 							x++;
 					}
 					else
@@ -140,7 +140,7 @@ namespace SolsaVel.Core.GarneRio.Post
 					//Same for Y axis movement
 					if (deltaY > 0)
 					{
-						while (Ys[y] < v2_2.Y && y < Ys.Length - 1)
+						while (Ys[y] < v2_2.Y - scalingFactor && y < Ys.Length - 1)
 							y++;
 					}
 					else
