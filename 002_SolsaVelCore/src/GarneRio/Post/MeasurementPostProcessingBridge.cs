@@ -105,12 +105,15 @@ namespace SolsaVel.Core.GarneRio.Post
 			{ 
 				Logger.Singleton.Error("MeasurementPostProcessingBridge.ProcessMeasurement", $"Error processing measurement -> {ex.Message}");
 				Logger.Singleton.LogSilentException(ex);
+				OnFloorplanFailed?.Invoke(this, ex.Message);
 			}
 		}
 
 		public async Task<FloorPlanEventArgs?> GenerateFloorplanAsync(MeasurementResult measurementResult)
 		{
 			if (measurementResult?.Mode != MeasurementMode.Floorplan)
+				return null;
+			if (!(measurementResult.Result is BravaFen.BravodexResult))
 				return null;
 			// An earlier caller still awaiting has its task cancelled, so its await throws
 			// TaskCanceledException.
@@ -193,7 +196,7 @@ namespace SolsaVel.Core.GarneRio.Post
 		void FloorplanGenerationFailed(object? sender, string e)
 		{
 			// Failure completes with null rather than an exception.
-			_floorplanGenerationCompletionSource?.SetResult(default(FloorPlanEventArgs));
+			_floorplanGenerationCompletionSource?.TrySetResult(default(FloorPlanEventArgs));
 		}
 	}
 }
