@@ -51,9 +51,9 @@ namespace SolsaVel.Core.Geometry
 				var c0 = controls[(int)knot * 2];
 				var c1 = controls[(int)knot * 2 + 1];
 
-				// Each segment adds three samples, at fractions 0.25, 0.5 and 0.75. Fraction 1 is
-				// not emitted, so the end knot itself is never added as a point.
-				for (int i = 1, nb_points_to_gen = 4; i < nb_points_to_gen; ++i)
+				// Each segment adds four samples, at fractions 0.25, 0.5, 0.75 and 1. Fraction 1 is
+				// emitted, so the end knot itself is added as a point.
+				for (int i = 1, nb_points_to_gen = 4; i <= nb_points_to_gen; ++i)
 				{
 					float fraction = (float)i / (float)nb_points_to_gen;
 
