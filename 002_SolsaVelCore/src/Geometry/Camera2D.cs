@@ -106,7 +106,7 @@ public class Camera2D : Camera
         // Unapply previous rotation
         // Apply new rotation
 
-        Apply(Matrix4x4.CreateRotationZ(-ScreenRotation) * Matrix4x4.CreateRotationZ(radians));
+        Apply(Matrix4x4.CreateRotationZ(-CurrentRotation) * Matrix4x4.CreateRotationZ(radians));
 
         // Do this after, it's used for calc.
         ScreenRotation = radians;
@@ -163,6 +163,7 @@ public class Camera2D : Camera
 
     public override void LookAt(BoxF bounds)
     {
+        Target = bounds.Centroid;
         var viewMatrix = GetViewMatrix();
         var screenMatrix = GetViewMatrix() * Matrix4x4.CreateRotationZ(ScreenRotation);
         // The rotation comes from the view without ScreenRotation, so PlaneBounds do not depend on
@@ -173,7 +174,6 @@ public class Camera2D : Camera
         PlaneBounds = bounds.GetPlaneBounds(rotation);
         ScaleFactor = CalculateScaleForBounds();
 
-        Target = bounds.Centroid;
         P = GetOrthographicMatrix(CanvasScale);
         V = screenMatrix;
                 
