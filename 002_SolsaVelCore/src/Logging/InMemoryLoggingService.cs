@@ -52,6 +52,7 @@ namespace SolsaVel.Core.Logging
 
                         if (File.Exists(file))
                         {
+                            var early = _lines.ToArray();
                             _lines.Clear();
                             _lines.AddRange(File.ReadAllLines(file));
                             
@@ -63,6 +64,7 @@ namespace SolsaVel.Core.Logging
                             _lines.Add($"****   {now:HH:mm:ss}  *****");
                             _lines.Add("**********************");
                             _lines.Add(string.Empty);
+                            _lines.AddRange(early);
                         }
                     }
                 }
@@ -94,6 +96,8 @@ namespace SolsaVel.Core.Logging
             
             IsFlushing = true;
 
+            try
+            {
             lock (FileLock)
             {
                 var file = Path.Combine(GetLogPath(), FileName);
@@ -101,8 +105,14 @@ namespace SolsaVel.Core.Logging
                 // header appears only when Dump is called with true.
                 File.WriteAllText(file, Dump(false).ToString(), Encoding.UTF8);
             }
-
-            IsFlushing = false;
+            }
+            catch (IOException)
+            {
+            }
+            finally
+            {
+                IsFlushing = false;
+            }
         }
 
         public override async Task FlushAsync(CancellationToken token)
@@ -131,12 +141,17 @@ namespace SolsaVel.Core.Logging
             var file = Path.Combine(GetLogPath(), FileName);
 
             // FileMode.Create truncates, so the file ends up equal to the snapshot.
-            using (FileStream fs = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.None, 4096, true))
+            try
             {
-                await fs.WriteAsync(encodedText, 0, encodedText.Length, token);
+                using (FileStream fs = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.None, 4096, true))
+                {
+                    await fs.WriteAsync(encodedText, 0, encodedText.Length, token);
+                }
             }
-
-            IsFlushing = false;
+            finally
+            {
+                IsFlushing = false;
+            }
         }
 
         public StringBuilder Dump(bool prependDeviceInfo = true)
