@@ -15,7 +15,7 @@ public class EditBasicSubRibbon : SubRibbon
     /// </summary>
     private readonly WeakReference<IRibbonEditBasic> _viewModel;
         
-    private IRibbonEditBasic ViewModel => _viewModel.TryGetTarget(out var target) ? target : null;
+    private IRibbonEditBasic ViewModel => _viewModel != null && _viewModel.TryGetTarget(out var target) ? target : null;
     protected MeasurementMode Mode => ViewModel?.Mode ?? default;
     protected bool CanToggleIgnorePoint => ViewModel?.CanToggleIgnorePoint ?? false;
     protected bool CurrentIgnorePoint => ViewModel?.CurrentIgnorePoint ?? false;

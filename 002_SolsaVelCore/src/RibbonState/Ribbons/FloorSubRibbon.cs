@@ -20,7 +20,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
         /// ViewModel yields null.
         /// </summary>
         private readonly WeakReference<IRibbonFloor> _viewModel;
-        private IRibbonFloor ViewModel => _viewModel.TryGetTarget(out var target) ? target : null;
+        private IRibbonFloor ViewModel => _viewModel != null && _viewModel.TryGetTarget(out var target) ? target : null;
 
         /// <summary>
         /// Adding a room starts from a selected door; any other selection, or none, keeps the item

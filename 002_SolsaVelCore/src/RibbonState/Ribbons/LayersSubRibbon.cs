@@ -13,7 +13,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
     public class LayersSubRibbon : SubRibbon
     {
         private readonly WeakReference<IRibbonLayers> _viewModel;
-        private IRibbonLayers ViewModel => _viewModel.TryGetTarget(out var target) ? target : null;
+        private IRibbonLayers ViewModel => _viewModel != null && _viewModel.TryGetTarget(out var target) ? target : null;
         public LayersSubRibbon(IRibbonViewModel viewModel)
         {
             if (viewModel is IRibbonLayers v)

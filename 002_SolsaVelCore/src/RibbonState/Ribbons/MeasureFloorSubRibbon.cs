@@ -14,7 +14,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
     public class MeasureFloorSubRibbon : SubRibbon
     {
         private readonly WeakReference<IRibbonMeasureFloor> _viewModel;
-        private IRibbonMeasureFloor ViewModel => _viewModel.TryGetTarget(out var target) ? target : null;
+        private IRibbonMeasureFloor ViewModel => _viewModel != null && _viewModel.TryGetTarget(out var target) ? target : null;
         /// <summary>
         /// Converts through int to FloorPlanMode; without a view model it falls back to the enum's
         /// zero value.
