@@ -20,7 +20,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
         {
             get
             {
-                if (_viewModel.TryGetTarget(out var ribbonEdit))
+                if (_viewModel != null && _viewModel.TryGetTarget(out var ribbonEdit))
                 {
                     return ribbonEdit;
                 }
