@@ -13,7 +13,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
     public class PathSubRibbon : SubRibbon
     {
         private readonly WeakReference<IRibbonPath> _viewModel;
-        private IRibbonPath ViewModel => _viewModel.TryGetTarget(out var target) ? target : null;
+        private IRibbonPath ViewModel => _viewModel != null && _viewModel.TryGetTarget(out var target) ? target : null;
 
         /// <summary>
         /// Without a view model this reports Dot2Dot, so the Dot2Dot button would show as selected.
