@@ -45,7 +45,10 @@ namespace SolsaVel.Core.RibbonState.Ribbons
         public ViewSubRibbon(IRibbonViewModel viewModel)
         {
             if (viewModel is not IRibbonView)
+            {
+                _viewModel = new WeakReference<IRibbonView>(null);
                 return;
+            }
 
             _viewModel = new WeakReference<IRibbonView>(viewModel as IRibbonView);
         }
@@ -168,7 +171,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
                 case RibbonTypeEnum.View_Contours:
                     // This only switches contours on. Choosing it again while contours are shown
                     // changes nothing.
-                    ToggleContoursView();
+                    if (!IsShowingContours) ViewModel?.ToggleContoursView();
                     DoCollapseAllItems();
                     break;
                 case RibbonTypeEnum.View_Help:
@@ -226,7 +229,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
 
         private void ToggleContoursView()
         {
-            if (ViewModel?.IsShowingContours != true)
+            if (ViewModel?.IsShowingContours == true)
                 ViewModel?.ToggleContoursView();
         }
 
