@@ -205,12 +205,12 @@ namespace SolsaVel.Core.RibbonState.Services
                             (AnalyticsConstants.Properties.StickUsedProperty, $"{currentSkiaArgs?.Measurement?.StickUsed}"),
                             (AnalyticsConstants.Properties.ContextProperty, duringMeasurement ? "Measurement" : "Post Measurement"));
 
-                    Logger.Singleton.Info(nameof(RibbonEditService), $"Toggling Ignore Point for Point ID {selectedPoint.ID} in layer {layer.Name}");
+                    Logger.Singleton.Info(nameof(RibbonEditService), $"Toggling Ignore Point for Point ID {selectedPoint?.ID} in layer {layer.Name}");
 
                     result.ToggleIgnorePoint(selectedPoint);
                     OnRebuildSkiaResult?.Invoke(this, false);
 
-                    Logger.Singleton.Info(nameof(RibbonEditService), $"Toggled Ignore Point for Point ID {selectedPoint.ID} in layer {layer.Name}");
+                    Logger.Singleton.Info(nameof(RibbonEditService), $"Toggled Ignore Point for Point ID {selectedPoint?.ID} in layer {layer.Name}");
 
                     // Marks the measurement from the drawing args, not layer.Result, as changed.
                     _saveStateService.MarkAsChanged(currentSkiaArgs?.Measurement);
@@ -361,6 +361,8 @@ namespace SolsaVel.Core.RibbonState.Services
                             Logger.Singleton.Info($"{nameof(RibbonEditService)}.{nameof(ToggleSquareUp)}", $"Removing Square Up tool for layer {layer.Name}");
 
                             layer.Result.RemoveToolsOfType(typeof(BravodexSquareUpTool));
+
+                            _saveStateService.MarkAsChanged(currentSkiaArgs?.Measurement);
                         }
                     }
                     else
