@@ -93,17 +93,21 @@ namespace SolsaVel.Core.RibbonState.Services
                 using (Stream stream = await result.OpenReadAsync())
                 {
                     _transferService.NotifyImportStarting();
-
-                    // No other branch is needed because the extension check above admits only
-                    // these two.
-                    if (resultInfo.Extension == ".mfile")
-                        await _transferService.ImportFile(stream, false);
-                    else if (resultInfo.Extension == ".mzip")
-                        await _transferService.HandleZipFileImport(stream);
-
-                    // When either import throws, this is skipped and control goes to the general
-                    // catch below.
-                    _transferService.NotifyImportEnded();
+                    try
+                    {
+                        // No other branch is needed because the extension check above admits only
+                        // these two.
+                        if (resultInfo.Extension == ".mfile")
+                            await _transferService.ImportFile(stream, false);
+                        else if (resultInfo.Extension == ".mzip")
+                            await _transferService.HandleZipFileImport(stream);
+                    }
+                    finally
+                    {
+                        // This runs even when either import throws, before control goes to the
+                        // general catch below.
+                        _transferService.NotifyImportEnded();
+                    }
                 }
             }
             catch (OperationCanceledException)
