@@ -126,7 +126,7 @@ namespace SolsaVel.Core.Services
                     var contentType = httpResponse.Content.Headers.ContentType;
                     // Replies that are not JSON leave Data null, though Code and Message are still
                     // set.
-                    if (contentType.MediaType == "application/json") {
+                    if (contentType?.MediaType == "application/json") {
                         var responseBody = await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
                         // These two types arrive unwrapped and carry their own Status and Warning,
                         // which are copied into the wrapper.
