@@ -208,7 +208,7 @@ namespace SolsaVel.Core.Services
         public async Task<FirmwareVersion> GetLatestFirmwareVersionAsync()
         {
             var versions = await _firmwareVersionRepository.GetAvailableFirmwareVersionsAsync(CancellationToken.None);
-            var latest = versions.OrderByDescending(x => x.Name).First();
+            var latest = versions.Aggregate((best, next) => Versions.IsGreaterThan(next.Name, best.Name) ? next : best);
             return latest;
         }
 
@@ -792,9 +792,15 @@ namespace SolsaVel.Core.Services
         {
             LogFirmwareUpdateProgressAsync($"Awaiting bluetooth dropout...");
             _awaitingBluetoothDropout = true;
-            // Completed by OnBluetoothServiceError while _awaitingBluetoothDropout is set. There
-            // is no timeout, so this waits until an error event arrives.
-            await _bluetoothDropoutTaskCompletionSource.Task;
+            // Completed by OnBluetoothServiceError while _awaitingBluetoothDropout is set. If no
+            // error event arrives within the scan timeout, the wait fails.
+            var dropoutTask = _bluetoothDropoutTaskCompletionSource.Task;
+            await Task.WhenAny(dropoutTask, Task.Delay(_bluetoothScanTimeout));
+            if (!dropoutTask.IsCompleted)
+            {
+                _awaitingBluetoothDropout = false;
+                throw new TimeoutException($"Bluetooth dropout was not detected. (Timeout: {_bluetoothScanTimeout}ms)");
+            }
             _bluetoothDropoutTaskCompletionSource = new TaskCompletionSource<bool>();
             LogFirmwareUpdateProgressAsync($"Bluetooth dropout occurred. Proceeding...");
         }
