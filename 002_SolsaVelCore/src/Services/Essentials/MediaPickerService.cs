@@ -66,7 +66,7 @@ namespace SolsaVel.Core.Services.Essentials
                 return false;
 
             using (var stream = await photo.OpenReadAsync())
-            using (var newStream = File.OpenWrite(outputPath))
+            using (var newStream = File.Create(outputPath))
                 await stream.CopyToAsync(newStream);
 
             return true;
