@@ -248,6 +248,7 @@ public class ExportService : BaseService, IExportService
     {
         const string exportFilename = "ExportFiles.mzip";
         var exportPath = Path.Combine(_fileSystem.ExportPath, exportFilename);
+        DirectoryInfo _tempfileDir = null;
         try
         {
             // Any earlier archive is removed first so it is not moved and packed into the new one.
@@ -255,7 +256,7 @@ public class ExportService : BaseService, IExportService
                 File.Delete(exportPath);
 
             var files = Directory.GetFiles(_fileSystem.ExportPath, "*");
-            var _tempfileDir = new DirectoryInfo(_fileSystem.ExportPath).Parent.CreateSubdirectory("TempFiles");
+            _tempfileDir = new DirectoryInfo(_fileSystem.ExportPath).Parent.CreateSubdirectory("TempFiles");
 
             foreach (var fileInfo in files.Select(f => new FileInfo(f)))
                 File.Move(fileInfo.FullName, Path.Combine(_tempfileDir.FullName, fileInfo.Name));
@@ -265,7 +266,23 @@ public class ExportService : BaseService, IExportService
             System.IO.Compression.ZipFile.CreateFromDirectory(_tempfileDir.FullName, exportPath, System.IO.Compression.CompressionLevel.Optimal, false);
             _tempfileDir.Delete(true);
         }
-        catch (Exception e) { Console.WriteLine($"Exception: {e.Message}"); }
+        catch (Exception e)
+        {
+            Console.WriteLine($"Exception: {e.Message}");
+            try
+            {
+                if (File.Exists(exportPath))
+                    File.Delete(exportPath);
+                if (_tempfileDir != null && Directory.Exists(_tempfileDir.FullName))
+                {
+                    foreach (var file in _tempfileDir.GetFiles())
+                        file.MoveTo(Path.Combine(_fileSystem.ExportPath, file.Name));
+                    _tempfileDir.Delete(true);
+                }
+            }
+            catch (Exception restoreError) { Console.WriteLine($"Exception: {restoreError.Message}"); }
+            exportPath = string.Empty;
+        }
 
         var result = Task.FromResult(new ExportResult()
         {
@@ -352,7 +369,11 @@ public class ExportService : BaseService, IExportService
         // For MZIP the individual results are dropped and replaced by one archive of the whole
         // export folder. That archive is built even when every item failed.
         if (format == ExportFormat.MZIP)
-            returnResults.Add(await ExportFilesToMZIP());
+        {
+            var archiveResult = await ExportFilesToMZIP();
+            if (!string.IsNullOrEmpty(archiveResult?.Path))
+                returnResults.Add(archiveResult);
+        }
         else
             returnResults.AddRange(exportResults);
 
