@@ -669,8 +669,10 @@ public class FileService : IFileService
         var dbo = new Grouping
         {
             ID = existing.Grouping.ID,
+            CreatedAt = existing.Grouping.CreatedAt,
             Name = name.Trim(),
-            Parent = existing.Grouping.Parent
+            Parent = existing.Grouping.Parent,
+            Color = existing.Grouping.Color
         };
 
         var save = await _database.SaveGroupingAsync(dbo);
