@@ -76,15 +76,19 @@ namespace SolsaVel.Core.Services
             {
                 StopListeningForReturnResults();
                 var didAddModule = message.GetResult<bool>(true);
-                // Either the returned flag or a fresh device check resumes the flow, after a 750
-                // ms pause between leaving the add-device screen and the next navigation.
+                // Either the returned flag or a fresh device check leads to a 750 ms pause between
+                // leaving the add-device screen and the next navigation; the flow resumes only if
+                // the device controller then reports a module.
                 if (didAddModule || _deviceController.HasBravodexModule())
                 {
                     await Task.Delay(750);
-                    await StartMeasurement();
-                    // Returning here skips the empty result event; the measurement screen's own
-                    // result raises it later.
-                    return;
+                    if (_deviceController.HasBravodexModule())
+                    {
+                        await StartMeasurement();
+                        // Returning here skips the empty result event; the measurement screen's own
+                        // result raises it later.
+                        return;
+                    }
                 }
                 // No device was added, so the flow ends with a result that carries no measurement.
                 var isLayer = _mainLayer != null;
