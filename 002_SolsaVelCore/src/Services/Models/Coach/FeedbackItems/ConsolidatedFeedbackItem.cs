@@ -40,12 +40,13 @@ namespace SolsaVel.Core.Services.Models.Coach.FeedbackItems
             // The list is stored by reference, not copied.
             FeedbackItemInstances = feedbackItemInstances;
 
-            // Context, type, flags, predicate and measurement id come from the first instance
-            // only. Values in later instances are ignored.
+            // Context, type, action, flags, predicate and measurement id come from the first
+            // instance only. Values in later instances are ignored.
             var firstInstance = feedbackItemInstances.First();
 
             FeedbackContext = firstInstance.FeedbackContext;
             FeedbackType = firstInstance.FeedbackType;
+            FeedbackAction = firstInstance.FeedbackAction;
             // Level and level detail take the maximum, so detail values 1 and 3 give 3.
             FeedbackLevel = feedbackItemInstances.Max(x => x.FeedbackLevel);
             FeedbackPeriod = Services.Models.Coach.FeedbackPeriod.WholeMeasurement;
