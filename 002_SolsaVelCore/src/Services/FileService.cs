@@ -882,7 +882,7 @@ public class FileService : IFileService
         var currentAutoSaves = await _database.GetAutoSaveMeasurementsAsync();
         // With no autosaves this returns null; otherwise the first row is restored, which is the
         // only one AutosaveMeasurement keeps.
-        if (currentAutoSaves?.Any() == false)
+        if (currentAutoSaves == null || !currentAutoSaves.Any())
             return null;
 
         var autosave = currentAutoSaves.FirstOrDefault();

@@ -551,7 +551,7 @@ namespace SolsaVel.Core.Services
         {
             sb.AppendLine("## Last 30 Measurement Debug Data ###");
             var data = await _fileService.GetAllDebugMeasurementData();
-            if (data?.Count == 0)
+            if (data == null || data.Count == 0)
             {
                 sb.AppendLine("    No Debug Measurement Data Found");
             }
