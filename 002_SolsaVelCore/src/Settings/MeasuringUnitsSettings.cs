@@ -292,6 +292,7 @@ namespace SolsaVel.Core.Settings
 			_depthImperialUnitSelection = null;
 			_settingOutUnitSelection = null;
 			_settingOutSeparatorSelection = null;
+			_settingOutAppUnitSelection = null;
 
 			// Keys are the same nameof strings that the properties pass to SettingsExtensions, so
 			// renaming a property also changes its key.
@@ -368,7 +369,7 @@ namespace SolsaVel.Core.Settings
 
 			// Example: in metric mode with linear ID 1002, 1002 is returned. A linear unit outside
 			// the list falls back to 1002 in metric mode or 3000 in imperial mode.
-			return AllowedContourUnits.Contains(unitLinear.Id) ? unitLinear.Id : (MetricSelected ? DefaultLinearMeters : DefaultLinearFeet);
+			return unitLinear != null && AllowedContourUnits.Contains(unitLinear.Id) ? unitLinear.Id : (MetricSelected ? DefaultLinearMeters : DefaultLinearFeet);
 		}
 
 		/// <summary>
