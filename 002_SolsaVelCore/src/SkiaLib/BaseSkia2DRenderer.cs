@@ -435,7 +435,7 @@ namespace SolsaVel.Core.SkiaLib
             if (SelectedPoint >= 0)
             {
                 var point = GetSelectedPoint();
-                var tag = point.UserTag;
+                var tag = point?.UserTag;
 
                 if (tag == null)
                 {
