@@ -279,7 +279,7 @@ namespace SolsaVel.Core.SkiaLib
                         // label sits beside the circle line rather than on it.
                         Double circumferencePathRadius = radius + (Theme.LinePaint.StrokeWidth * 2);
                         SKPath circumferencePath = new SKPath();
-                        circumferencePath.AddCircle((Single)x, (Single)(-y), (Single)circumferencePathRadius, SKPathDirection.Clockwise);
+                        circumferencePath.AddCircle((Single)x, (Single)y, (Single)circumferencePathRadius, SKPathDirection.Clockwise);
                         RenderTextOnPath(_circumferenceText, circumferencePath, canvas, (Single)(angleInRadians - Math.PI / 2), drawLetterUpright: true);
 
                         _projectedPointOne = CanvasMatrix.MapPoint((Single)circlePoint[0], -(Single)circlePoint[1]);
