@@ -73,8 +73,8 @@ namespace SolsaVel.Core.SkiaLib
 
             var zoomWidth = distance;
             // The points are centred, then divided by 1.4 times the distance, so each ends about
-            // 0.36 from the centre. Coincident points give zero here and produce NaN or infinity.
-            var boundingDivide = zoomWidth * 1.4f;
+            // 0.36 from the centre. Coincident points use a divisor of 1 so the values stay finite.
+            var boundingDivide = zoomWidth > 0 ? zoomWidth * 1.4f : 1f;
             _point1 -= center;
             _point2 -= center;
             _intersection -= center;
