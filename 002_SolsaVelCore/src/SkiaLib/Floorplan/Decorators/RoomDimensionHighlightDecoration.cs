@@ -157,8 +157,11 @@ namespace SolsaVel.Core.SkiaLib.Floorplan.Decorators
 
         internal static bool Overlaps(Wall a, Wall b, bool horizontal, float epsilon = 0.01f) => horizontal switch
         {
-            true => a.StartPoint.GetValueOrDefault().X >= b.EndPoint.X - epsilon && a.EndPoint.X <= b.EndPoint.X + epsilon,
-            _ => a.StartPoint.GetValueOrDefault().Y >= b.EndPoint.Y - epsilon && a.EndPoint.Y <= b.EndPoint.Y + epsilon
+            true => RangesOverlap(a.StartPoint.GetValueOrDefault().X, a.EndPoint.X, b.StartPoint.GetValueOrDefault().X, b.EndPoint.X, epsilon),
+            _ => RangesOverlap(a.StartPoint.GetValueOrDefault().Y, a.EndPoint.Y, b.StartPoint.GetValueOrDefault().Y, b.EndPoint.Y, epsilon)
         };
+
+        private static bool RangesOverlap(float a0, float a1, float b0, float b1, float epsilon) =>
+            MathF.Min(a0, a1) < MathF.Max(b0, b1) - epsilon && MathF.Min(b0, b1) < MathF.Max(a0, a1) - epsilon;
     }
 }
