@@ -31,7 +31,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
 
         // A null plan or room list yields an empty sequence, so nothing is restored and the
         // cleared maps stay empty.
-        foreach (var wall in plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<Door>()) ?? [])
+        foreach (var wall in plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<Door>() ?? Enumerable.Empty<Door>()) ?? [])
         {
             var orientation = data?.GetDoorOrientation(wall);
 
@@ -54,7 +54,7 @@ public class DoorRenderer : FloorDetailRenderer, IDoorRenderer
         // Only doors with an explicit choice are written; the others get their type back from
         // their length on restore. Entries are appended, and nothing already in the lists is
         // removed here.
-        foreach (var wall in plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<Door>()) ?? [])
+        foreach (var wall in plan?.Rooms?.SelectMany(room => room?.Walls?.OfType<Door>() ?? Enumerable.Empty<Door>()) ?? [])
         {
             if (_doorOrientations.TryGetValue(wall.Id, out var orientation))
             {

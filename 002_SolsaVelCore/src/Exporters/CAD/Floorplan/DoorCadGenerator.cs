@@ -25,7 +25,7 @@ public class DoorCadGenerator : FloorDetailCadGenerator
     {
         _doorOrientations.Clear();
         _doorTypes.Clear();
-        foreach (var door in plan?.Rooms?.SelectMany(room => room?.Walls).OfType<Door>() ?? [])
+        foreach (var door in plan?.Rooms?.SelectMany(room => room?.Walls ?? []).OfType<Door>() ?? [])
         {
             // Only doors with a stored value get an entry. Other doors fall back to defaults when
             // drawn.
