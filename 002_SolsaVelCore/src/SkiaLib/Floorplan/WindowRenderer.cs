@@ -27,7 +27,7 @@ public class WindowRenderer : FloorDetailRenderer, IWindowRenderer
         _windowOrientations.Clear();
         _windowTypes.Clear();
 
-        var windows = plan?.Rooms?.SelectMany(static room => room?.Walls?.OfType<Window>());
+        var windows = plan?.Rooms?.SelectMany(static room => room?.Walls?.OfType<Window>() ?? Enumerable.Empty<Window>()) ?? Enumerable.Empty<Window>();
         foreach (var window in windows)
         {
             var orientation = data?.GetWindowOrientation(window);
@@ -42,7 +42,7 @@ public class WindowRenderer : FloorDetailRenderer, IWindowRenderer
 
     public override void SaveToBundle(FloorplanInformation data, FloorPlan plan)
     {
-        var windows = plan?.Rooms?.SelectMany(static room => room?.Walls?.OfType<Window>());
+        var windows = plan?.Rooms?.SelectMany(static room => room?.Walls?.OfType<Window>() ?? Enumerable.Empty<Window>()) ?? Enumerable.Empty<Window>();
         foreach (var window in windows)
         {
             // Saved entries are keyed by the window's first point, not its Id, and a missing point
