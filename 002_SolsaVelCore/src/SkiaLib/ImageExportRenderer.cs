@@ -167,7 +167,7 @@ namespace SolsaVel.Core.SkiaLib
 							var metLetters = (int)Math.Floor(maxSpace / perLetter);
 
 							if (defFileName.Length > metLetters)
-								defFileName = defFileName.Substring(0, metLetters - 3) + "...";
+								defFileName = defFileName.Substring(0, Math.Max(0, metLetters - 3)) + "...";
 						}
 
 						canvas.DrawText(defFileName, point0, point1, Theme.BannerText);

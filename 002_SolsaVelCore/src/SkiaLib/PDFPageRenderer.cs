@@ -569,7 +569,7 @@ public class PDFPageRenderer : SkiaRenderer
             var charsMax = (int)Math.Floor(barRight / stringWidth);
             if (text2.Length > charsMax)
             {
-                text2 = text2.Substring(0, charsMax - 3) + "...";
+                text2 = text2.Substring(0, Math.Max(0, charsMax - 3)) + "...";
             }
         }
 
