@@ -338,9 +338,9 @@ namespace SolsaVel.Core.SkiaLib
         private void RenderBoxAroundMeasurement(SKCanvas canvas)
         {
             float minX = float.MaxValue;
-            float maxX = 0;
+            float maxX = float.MinValue;
             float minY = float.MaxValue;
-            float maxY = 0;
+            float maxY = float.MinValue;
             var paint = Theme.BoxLinePaint;
 
             foreach (var layer in Layers)
@@ -350,7 +350,7 @@ namespace SolsaVel.Core.SkiaLib
                 foreach (var p in layer.Points)
                 {
                     var x = (float)p.ProjXYZ_Display[0];
-                    var y = (float)p.ProjXYZ_Display[1];
+                    var y = -(float)p.ProjXYZ_Display[1];
 
                     minX = Math.Min(minX, x);
                     maxX = Math.Max(maxX, x);
@@ -1658,6 +1658,7 @@ namespace SolsaVel.Core.SkiaLib
             }
             for (int i = 0; i < _detachedEdgeSelectors.Count; i++)
             {
+                if (i >= _detachedEdgeLengths.Count) break;
                 if (!IsLayerInProgressInLayerMode(_detachedEdgeSelectors[i].Layer)) continue;
                 var paint = (_detachedEdgeSelectors[i].Layer != SelectedLayer && DimUnselectedLayers) ? Theme.UnselectedLayerLabelText : Theme.LabelText;
                 RenderTextOnEdge(_detachedEdgeLengths[i], _detachedEdgeSelectors[i].Start, _detachedEdgeSelectors[i].End, canvas, angleInRadians, paint);
