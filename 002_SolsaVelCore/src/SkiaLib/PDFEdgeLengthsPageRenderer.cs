@@ -152,7 +152,7 @@ namespace SolsaVel.Core.SkiaLib
 
                     // The footer is drawn first because its top is the lower limit for every
                     // column.
-                    var footerRowTop = RenderDefinitionsFooter(canvas, xMargin, ImageInfo.Height - footerHeight);
+                    var footerRowTop = RenderDefinitionsFooter(canvas, xMargin, paperHeight - footerHeight);
 
                     // The loop starts at CurrentIndex, not 0. On break, CurrentIndex points at the
                     // first undrawn entry, so callers reset it before starting a new list.
