@@ -555,7 +555,7 @@ public class PDFPageRenderer : SkiaRenderer
         var title1Width = Theme.BannerTitleText.MeasureText(text2);
         // Without a logo the title may use the width less twice left1; with a logo it stops left1
         // short of the logo.
-        var barRight = ImageInfo.Width - left1 * 2;
+        var barRight = bannerWidth - left1 * 2;
         if (foundLogo)
         {
             barRight = Theme.BannerAccountLogoRect.Left - left1;
