@@ -66,7 +66,7 @@ namespace SolsaVel.Core.SkiaLib
                         yPosition = (bannerHeight + textSize + lineSpacing);
                         xPosition = secondColumnXPosition;
                     }
-                    SkiaLibUtils.HandleFontFallback(Edges[CurrentIndex], Theme.LabelLeftText, Theme);
+                    SkiaLibUtils.HandleFontFallback(Edges[CurrentIndex], Theme.LabelLeftSmallText, Theme);
                     if (!String.IsNullOrEmpty(Edges[CurrentIndex]))
                     {
                         canvas.DrawText(Edges[CurrentIndex], xPosition, yPosition, Theme.LabelLeftSmallText);
