@@ -83,8 +83,8 @@ namespace SolsaVel.Core.SkiaLib
                         V[i] = points[i][1];
                     GetCubicBezierCoefficients(count_, Axis.Y);
 
-                    // NOTE: We're skipping the first point.
-                    for (int i = 1; i < count_ - 1; ++i)
+                    // NOTE: Segment i runs from point i to point i + 1.
+                    for (int i = 0; i < count_ - 1; ++i)
                     {
                         float[] control1 = new float[] { (float)Ax[i], (float)Ay[i] };
                         float[] control2 = new float[] { (float)Bx[i], (float)By[i] };
@@ -127,8 +127,8 @@ namespace SolsaVel.Core.SkiaLib
                         V[i] = points[i][1];
                     GetCubicBezierCoefficients(count, Axis.Y);
 
-                    // NOTE: We're skipping the first point.
-                    for (int i = 1; i < count - 1; ++i)
+                    // NOTE: Segment i runs from point i to point i + 1.
+                    for (int i = 0; i < count - 1; ++i)
                     {
                         // The segment keeps the caller's point arrays, not copies.
                         float[] startPoint = points[i];
@@ -189,7 +189,7 @@ namespace SolsaVel.Core.SkiaLib
                         {
                             modEndHandle = control2;
                         }
-                        var segment = new BezierSegment( startPoint, control1, control2, endPoint);
+                        var segment = new BezierSegment( startPoint, modStartHandle, modEndHandle, endPoint);
                         segments.Add(segment);
                     }
                 }
