@@ -49,7 +49,8 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PDF
             float x = padding;
             float baseline = textSize + padding;
 
-            SKPaint paint = Theme.LabelLeftText;
+            using SKPaint paint = Theme.LabelLeftText.Clone();
+            paint.TextSize = textSize;
             float lineHeight = paint.FontSpacing * 1.2f;
             // The second column starts after the wider of the run and rise texts, so gradient and
             // angle line up.
