@@ -152,6 +152,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
         private void GenerateLabelEdge(SkiaLayerData layer, double distance)
         {
             if (_edgeLabelController?.EdgeLabels == null) return;
+            if (_bezierLength < 2) return;
             // Needs at least two cached points, since index 1 is read. The label runs from the
             // first point to the second.
             if (_bezierLength <= 2)
