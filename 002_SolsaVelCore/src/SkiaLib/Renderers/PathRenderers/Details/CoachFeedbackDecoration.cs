@@ -73,7 +73,7 @@ public class CoachFeedbackDecoration : RendererDecoration
             {
                 if (_getPathRenderers?.Invoke()?.TryGetValue(path.PathType, out var pathRenderer) != true)
                 {
-                    return;
+                    continue;
                 }
 
                 BravodexPoint previousPoint = null;
