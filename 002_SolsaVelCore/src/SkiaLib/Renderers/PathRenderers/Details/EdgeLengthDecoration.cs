@@ -61,7 +61,7 @@ public class EdgeLengthDecoration : RendererDecoration
             var edgeLabel = labels[i];
             if (_layerIsVisible?.Invoke(edgeLabel.LayerIndex) != true)
             {
-                return;
+                continue;
             }
             
             // Restores the canvas transform after each label, so transforms never accumulate
