@@ -59,7 +59,7 @@ public class FinishPointDecoration : RendererDecoration
             var point = layer?.Result?.FinishPoint ?? null;
             if (point is null)
             {
-                return;
+                continue;
             }
 
             // The path is found by matching its last point's ID to the finish point's ID, and the
@@ -67,7 +67,7 @@ public class FinishPointDecoration : RendererDecoration
             var path = layer?.Paths?.FirstOrDefault(x => x.LastPoint?.ID == point?.ID);
             if(path is null || _getPathRenderers?.Invoke()?.TryGetValue(path.PathType, out var pathRenderer) != true)
             {
-                return;
+                continue;
             }
 
             // The layer is non-null here because it came from the list being iterated.
