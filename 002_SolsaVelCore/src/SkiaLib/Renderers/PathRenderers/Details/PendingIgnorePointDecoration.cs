@@ -61,6 +61,10 @@ public class PendingIgnorePointDecoration : RendererDecoration
                 ProjectionController.CurrentLayer = layer.LayerIndex;
 
                 var index = path.m_PointsPause.IndexOf(pendingIgnorePoint);
+                if (index < 1)
+                {
+                    continue;
+                }
                 
                 var pointBefore = path.m_PointsPause[index - 1];
                 var transBefore = ProjectionController.GetProjection(pointBefore, camera);;
