@@ -35,7 +35,7 @@ public class StartPointDecoration(
             var point = layer?.Result?.StartPoint;
             
             if (point == null)
-                break;
+                continue;
 
             var path = layer?.Paths?.FirstOrDefault(x => x.FirstPoint?.ID == point?.ID);
             var xy = ProjectionController.GetProjection(point, camera, false, layer.LayerIndex);
