@@ -73,9 +73,9 @@ public class UserTagDecoration : RendererDecoration
         
         var widthForX = boxWidth - 2 * labelPadding - 2 * verticalPadding;
         var minX = -verticalPadding - labelPadding;
-        // At the left edge the box shifts left by half of widthForX, at the right edge by 1.5
-        // times it, on top of the fixed padding shift.
-        minX -= widthForX * (proportion + 0.5f);
+        // At the left edge the box shifts left by none of widthForX, at the right edge by all
+        // of it, on top of the fixed padding shift.
+        minX -= widthForX * proportion;
         
         // The box top sits 2.5 × NodeSelectedRadius below the point, and the pointer rises
         // arrowHeight above that top.
