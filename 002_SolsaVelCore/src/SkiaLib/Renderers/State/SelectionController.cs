@@ -400,6 +400,8 @@ namespace SolsaVel.Core.SkiaLib.Renderers.State
                     loopLayerIndex += increment;
                 }
 
+                layer = allLayers[loopLayerIndex];
+
                 if (layer is not null)
                 {
                     BravodexPoint point = forward
