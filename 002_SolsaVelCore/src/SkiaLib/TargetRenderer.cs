@@ -782,7 +782,9 @@ public class TargetRenderer: SkiaRenderer, ISkiaTargetRenderer, ISkiaAnimateable
                 // We can assume if there was a lifted walk, it is an area unseen, so a quick toggle between the two
                 // paints a good picture
                 pointsInLayers.Add(lastPoint);
-                pointsInLayers.Add(targets.FirstOrDefault(x => TargetsStatus?.Find(y => y.TargetBravodexPoint == x)?.Status == false));
+                var nextTarget = targets.FirstOrDefault(x => TargetsStatus?.Find(y => y.TargetBravodexPoint == x)?.Status == false);
+                if (nextTarget != null)
+                    pointsInLayers.Add(nextTarget);
                 // Calculate on all points as well, to keep a smaller fov, otherwise we'll get slightly bigger bounds when target is hit
                 if (allPoints.Count > 1)
                     pointsInLayers.Add(allPoints[allPoints.Count - 2]);
