@@ -60,6 +60,7 @@ namespace SolsaVel.Core.SkiaLib.WarningExamples
 
         public override void Dispose()
         {
+            StopCycling();
             _camera?.Dispose();
             base.Dispose();
         }
