@@ -139,7 +139,7 @@ public abstract class GLModelData : MvxNotifyPropertyChanged, IGLModelData
         if (Math.Abs(SurfaceArea) <= float.Epsilon)
             CalculateSurfaceArea();
 
-        if(Center == default)
+        if(Center == default && Vertices?.Any() == true)
             CalculateCenter();
 
         if(Bounds == default)
