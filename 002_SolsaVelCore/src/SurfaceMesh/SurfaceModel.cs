@@ -40,6 +40,7 @@ namespace SolsaVel.Core.SurfaceMesh
         const int _logScale = 30;
         RenderMode _mode = RenderMode.Normal;
         CancellationTokenSource _volumeCancellationSource;
+        CancellationTokenSource _stockpileCancellationSource;
         float _depthVolume;
         float _cutVolume;
         float _fillVolume;
@@ -177,6 +178,7 @@ namespace SolsaVel.Core.SurfaceMesh
             // Unhooking the handlers stops the recognizer's delegates from keeping this instance
             // reachable.
             _volumeCancellationSource?.Dispose();
+            _stockpileCancellationSource?.Dispose();
             if (GestureRecognizer != null)
             {
                 GestureRecognizer.OnPan                -= TouchHandler_OnPan;
@@ -356,10 +358,10 @@ namespace SolsaVel.Core.SurfaceMesh
                                             MinHeight);
 
         /// <summary>
-        /// Only CutLevel is reset. _clampedCutLevel is kept, and SetupViewProjection reapplies it
-        /// to the plane.
+        /// CutLevel and _clampedCutLevel are both reset, so SetupViewProjection places the plane at
+        /// zero.
         /// </summary>
-        private void ResetCutLevel() => CutLevel = 0;
+        private void ResetCutLevel() => CutLevel = _clampedCutLevel = 0;
 
         void BuildCamera()
         {
@@ -570,9 +572,9 @@ namespace SolsaVel.Core.SurfaceMesh
         /// </summary>
         void CalculateStockpileVolume()
         {
-            _volumeCancellationSource?.Cancel();
-            _volumeCancellationSource = new CancellationTokenSource();
-            var token = _volumeCancellationSource.Token;
+            _stockpileCancellationSource?.Cancel();
+            _stockpileCancellationSource = new CancellationTokenSource();
+            var token = _stockpileCancellationSource.Token;
             Task.Run(async () =>
             {
                 try
@@ -581,7 +583,7 @@ namespace SolsaVel.Core.SurfaceMesh
                         return;
 
                     token.ThrowIfCancellationRequested();
-                    var volume = await Model.CalculateVolumeAsync(CutLevel, _volumeCancellationSource.Token);
+                    var volume = await Model.CalculateVolumeAsync(CutLevel, token);
                     token.ThrowIfCancellationRequested();
                 }
                 catch (OperationCanceledException)
