@@ -103,7 +103,8 @@ namespace SolsaVel.Core.Tracking.Providers
         private void OnSignOut(object sender, EventArgs e)
         {
             Logger.Singleton.Info(nameof(SegmentProvider), $"User {UserID} identify reverted");
-            UserID = null;
+            ClearAnonymousUserId();
+            UserID = AnonymousId.ToString();
             Identified = false;
             _analytics.Flush();
             _analytics.Reset();
