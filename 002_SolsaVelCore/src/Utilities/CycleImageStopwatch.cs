@@ -110,7 +110,7 @@ namespace SolsaVel.Core.Utilities
         }
 
         /// <summary>
-        /// Computes the amount of time until the next crossfade hold
+        /// Computes the amount of time left in the current crossfade hold
         /// </summary>
         /// <returns></returns>
         public long CrossfadeHoldTimeLeft()
@@ -118,7 +118,7 @@ namespace SolsaVel.Core.Utilities
             var currentMod = CurrentPointInLoop;
             if (currentMod < CrossfadeKeyframe)
             {
-                return Duration - (currentMod - CrossfadeKeyframe);
+                return CrossfadeKeyframe - currentMod;
             }
             else
             {
