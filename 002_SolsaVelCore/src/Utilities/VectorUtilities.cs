@@ -117,7 +117,7 @@ namespace SolsaVel.Core.Utilities
         /// normalized, and a zero input gives zero.
         /// </summary>
         public static Vector3 Perpendicular(this Vector3 vector3)
-            => vector3.Z < vector3.X ? new Vector3(vector3.Y, -vector3.X, 0) : new Vector3(0, -vector3.Z, vector3.Y);
+            => MathF.Abs(vector3.Z) < MathF.Abs(vector3.X) ? new Vector3(vector3.Y, -vector3.X, 0) : new Vector3(0, -vector3.Z, vector3.Y);
 
         /// <summary>
         /// A zero vector yields NaN components.
