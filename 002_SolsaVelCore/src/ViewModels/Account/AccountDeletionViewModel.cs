@@ -87,15 +87,16 @@ namespace SolsaVel.Core.ViewModels.Account
             Task.Run(async () =>
             {
                 // Manage Cancellation
-                if (_cancellationSource != null)
+                var source = new CancellationTokenSource();
+                var token = source.Token;
+                var previous = Interlocked.Exchange(ref _cancellationSource, source);
+                if (previous != null)
                 {
-                    _cancellationSource.Cancel();
-                    _cancellationSource.Dispose();
-                    _cancellationSource = null;
+                    previous.Cancel();
+                    previous.Dispose();
                 }
-                _cancellationSource = new CancellationTokenSource();
 
-                var request = await _accountController.DeleteAccount(Password, _cancellationSource.Token);
+                var request = await _accountController.DeleteAccount(Password, token);
                 if (request)
                 {
                     _confirmedPassword = true;
