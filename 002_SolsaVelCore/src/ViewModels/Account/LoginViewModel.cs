@@ -262,16 +262,17 @@ namespace SolsaVel.Core.ViewModels.Account
 			CancelAndDisposeSource();
 
 			_cancellationSource = new CancellationTokenSource();
+			CancellationToken token = _cancellationSource.Token;
 			bool success = false;
 			try
 			{
-				_cancellationSource.Token.ThrowIfCancellationRequested();
-				LoginResponse loginResponse = await _loginController.Login(Email?.Trim()?.ToLower(), Password, _cancellationSource.Token);
-				_cancellationSource.Token.ThrowIfCancellationRequested();
+				token.ThrowIfCancellationRequested();
+				LoginResponse loginResponse = await _loginController.Login(Email?.Trim()?.ToLower(), Password, token);
+				token.ThrowIfCancellationRequested();
 				// Holds the busy state for 2 seconds after the response arrives, before any result
 				// dialog. If Close cancels the token during this wait, the catch below shows the
 				// login-failed dialog.
-				await Task.Delay(2000, _cancellationSource.Token);
+				await Task.Delay(2000, token);
 				ProcessLoginResponse(loginResponse);
 				success = loginResponse == LoginResponse.Success;
 			}
