@@ -295,6 +295,10 @@ namespace SolsaVel.Core.ViewModels
             {
                 bundle.Data["close"] = bool.TrueString;
             }
+            else
+            {
+                bundle.Data[nameof(Parameter)] = JsonConvert.SerializeObject(Parameter);
+            }
         }
 
         public override void ViewAppeared()
