@@ -726,12 +726,12 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 
                 CommandCharacteristicHandler commandHandler = characteristic as CommandCharacteristicHandler;
 
-                if (_cancellationTokenSource?.IsCancellationRequested == true || _bluetoothService.Device == null)
+                if (commandHandler == null || _cancellationTokenSource?.IsCancellationRequested == true || _bluetoothService.Device == null)
                     return;
 
                 DataCharacteristicHandler dataHandler = await _bluetoothCharacteristicService.GetBravodexCharacteristic(_bluetoothService.Device, BravodexCharacteristic.Data, cancellationToken: _cancellationTokenSource.Token) as DataCharacteristicHandler;
 
-                if (_cancellationTokenSource?.IsCancellationRequested == true || _bluetoothService.Device == null)
+                if (dataHandler == null || _cancellationTokenSource?.IsCancellationRequested == true || _bluetoothService.Device == null)
                     return;
 
                 _dataCharacteristicHandler = dataHandler;
@@ -795,6 +795,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 return _dataCharacteristicHandler?.StopUpdatesAsync();
             }, onCompleted: () =>
             {
+                if (_dataCharacteristicHandler == null)
+                    return;
                 _dataCharacteristicHandler.OnValueUpdated -= OnDataValueUpdated;
                 _dataCharacteristicHandler.Mode = _previousDataMode;
                 _dataCharacteristicHandler = null;
