@@ -397,15 +397,16 @@ public class FirmwareUpdateViewModel : BaseViewModel<BravodexModule>
         // is live.
         _updateCancellationSource?.Cancel();
         _updateCancellationSource = new CancellationTokenSource();
+        var updateToken = _updateCancellationSource.Token;
         var task = Task.Run(async () =>
         {
             try
             {
                 // Yield so Update returns to its caller before the step runs. The step then stops
-                // if the current update source was cancelled in the meantime, for example by
-                // OnBluetoothError.
+                // if its own update source was cancelled in the meantime, for example by
+                // OnBluetoothError or a later Update call.
                 await Task.Yield();
-                if (_updateCancellationSource?.IsCancellationRequested ?? false) return;
+                if (updateToken.IsCancellationRequested) return;
                 
                 UpdateFirmwareCommand?.RaiseCanExecuteChanged();
                 

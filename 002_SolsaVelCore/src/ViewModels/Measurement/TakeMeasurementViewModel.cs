@@ -949,12 +949,13 @@ namespace SolsaVel.Core.ViewModels.Measurement
             // earlier action that has not started yet.
             _updateCancellationSource?.Cancel();
             _updateCancellationSource = new CancellationTokenSource();
+            var updateToken = _updateCancellationSource.Token;
 
             _ = Task.Run(async () =>
             {
                 await Task.Yield();
                 
-                if (_updateCancellationSource?.IsCancellationRequested == true) return;
+                if (updateToken.IsCancellationRequested) return;
 
                 // Only these three states have an action; every other state just gets its title.
                 switch (State)
