@@ -271,6 +271,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                     if (module.IsSelected)
                     {
                         OnModuleSelected(Modules.FirstOrDefault());
+                        if (!Modules.Any())
+                            CurrentModule = null;
                     }
 
                     AnalyticsService.Track(AnalyticsConstants.UserEvents.DeregisteredModuleEvent,
