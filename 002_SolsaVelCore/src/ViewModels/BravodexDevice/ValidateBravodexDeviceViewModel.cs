@@ -115,6 +115,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
         {
             base.ViewAppearing();
 
+            _didManuallyCancel = false;
+
             // Handlers are attached on every appearance and detached in ViewDisappeared. Keep the
             // two in step, or a handler will run twice per event.
             _bluetoothService.OnConnected += OnBluetootDeviceConnected;
