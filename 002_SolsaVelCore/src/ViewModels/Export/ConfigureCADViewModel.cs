@@ -99,7 +99,7 @@ public class ConfigureCADViewModel : BaseViewModel<(ExportFormat format, List<Ex
             });
 
         // If DXF Legacy is selected but a Floorplan is exported then force to use DXF New instead
-        if (Parameter.Item2?.FirstOrDefault()?.Measurement?.Mode == MeasurementMode.Floorplan
+        if (IsFloorplanSelected()
             && ConfigureCADSettings.CadFileType == CadFileType.DXF_Legacy)
             ConfigureCADSettings.CadFileType = CadFileType.DXF;
 
