@@ -255,6 +255,9 @@ namespace SolsaVel.Core.ViewModels.Measurement
             await SetIsEditingOpacity(false);
             // ImageSelected decides between Add and Change/Delete.
             await RaisePropertyChanged(() => ImageSelected);
+            _addImageCommand?.RaiseCanExecuteChanged();
+            _changeImageCommand?.RaiseCanExecuteChanged();
+            _deleteImageCommand?.RaiseCanExecuteChanged();
             await RaisePropertyChanged(() => Redraw);
             // BackgroundReset is raised on the main thread.
             await MainThread.InvokeOnMainThreadAsync(() => { BackgroundReset?.Invoke(this, EventArgs.Empty); });
