@@ -211,7 +211,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
             TotalWarnings = FilteredFeedbackItems.Count(x => x.FeedbackType != FeedbackType.Summary);
             // The position is 1-based for display. IndexOf gives -1 for an item not in the list,
             // which shows as 0.
-            CurrentWarningsNumber = FilteredFeedbackItems.IndexOf(ActiveFeedbackItem) + 1;
+            CurrentWarningsNumber = FilteredFeedbackItems.Where(x => x.FeedbackType != FeedbackType.Summary).ToList().IndexOf(ActiveFeedbackItem) + 1;
         }
 
         protected override Task Close()
