@@ -188,8 +188,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.Layers
 
 
             // Here SelectedLayer 0 means the base and k means sub layer k, with the background not
-            // counted. UpdateIndicesAndSelected instead compares it with the row position,
-            // background included.
+            // counted, as OnSelectedLayer stores it and UpdateIndicesAndSelected compares it.
             if (Measurement != null)
             {
                 Layers.Add(new MeasurementLayer(Measurement)
@@ -439,10 +438,10 @@ namespace SolsaVel.Core.ViewModels.Measurement.Layers
                         (AnalyticsConstants.Properties.NameProperty, Measurement?.Name),
                         (AnalyticsConstants.Properties.MeasurementTypeProperty, Measurement?.Mode.ToString()));
 
-                    // If the selected position now lies past the end, the last row is selected.
-                    // Example: rows are background, base and sub 1, with SelectedLayer 2. Deleting
-                    // sub 1 leaves 2 rows, and 2 >= 2, so the base at position 1 is selected.
-                    if (SelectedLayer >= Layers.Count)
+                    // If the selected layer now lies past the last layer, the last row is selected.
+                    // Example: rows are background, base and sub 1, with SelectedLayer 1. Deleting
+                    // sub 1 leaves 1 layer, and 1 >= 1, so the base is selected.
+                    if (SelectedLayer >= Layers.Count(x => !x.IsBackground))
                     {
                         OnSelectedLayer(Layers[Layers.Count - 1]);
                     }
@@ -554,18 +553,17 @@ namespace SolsaVel.Core.ViewModels.Measurement.Layers
             if (layer is null || layer.IsBackground || !layer.IsVisible)
                 return;
 
-            // Stored as the row position, background included, which is what
-            // UpdateIndicesAndSelected compares against.
-            Measurement.SelectedLayer = Layers.IndexOf(layer);
+            int layerIndex = Layers.IndexOf(layer);
 
-            UpdateIndicesAndSelected();
-
-            int layerIndex = Measurement.SelectedLayer;
-
-            // The message carries the position without the background row. Example: with rows
-            // background, base and sub 1, picking sub 1 stores 2 and sends 1.
+            // Stored and sent as the position without the background row, as Initialize and the
+            // measurement screen read it. Example: with rows background, base and sub 1, picking
+            // sub 1 stores and sends 1.
             if (Layers.FirstOrDefault(x => x.IsBackground) != null)
                 layerIndex--;
+
+            Measurement.SelectedLayer = layerIndex;
+
+            UpdateIndicesAndSelected();
 
             _messengerService.Publish(new SelectedLayersChangedMessage(this, layerIndex));
         }
@@ -591,7 +589,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.Layers
                 }
 
                 Layers[i].Index = index;
-                Layers[i].IsSelected = SelectedLayer == i;
+                Layers[i].IsSelected = SelectedLayer == index - 1;
 
                 index++;
             }
