@@ -107,7 +107,14 @@ namespace SolsaVel.Core.ViewModels.Measurement
         {
             // With no parent, this evaluates to !false, so the screen is treated as multi-layered.
             IsMultiLayered = !(Parameter?.Parent?.HasSingleVisibleLayer()).GetValueOrDefault();
-            SurfaceModelControl = new SurfaceModel(BravodexResultGLModelData.Create(SurfaceModel.RenderMode.CutFill, Parameter?.Parent, false));
+            try
+            {
+                SurfaceModelControl = new SurfaceModel(BravodexResultGLModelData.Create(SurfaceModel.RenderMode.CutFill, Parameter?.Parent, false));
+            }
+            catch (Exception ex)
+            {
+                Logger.Singleton.Error(nameof(MeasurementCutAndFillViewModel), $"Failed to create surface model: {ex}");
+            }
 
             // Falls back to 0 when there is no parent.
             var cutLevel = Parameter?.Parent?.CutAndFillLevel ?? default;

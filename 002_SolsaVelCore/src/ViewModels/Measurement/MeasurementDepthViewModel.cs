@@ -90,7 +90,14 @@ namespace SolsaVel.Core.ViewModels.Measurement
             var mode = SurfaceModel.RenderMode.Depth;
             // Greyscale is a flag added to Depth, not a replacement for it.
             if (AppDeviceSettings.ShowSurfaceInGreyscale) mode |= SurfaceModel.RenderMode.Greyscale;
-            SurfaceModelControl = new SurfaceModel(BravodexResultGLModelData.Create(mode, Parameter?.Parent));
+            try
+            {
+                SurfaceModelControl = new SurfaceModel(BravodexResultGLModelData.Create(mode, Parameter?.Parent));
+            }
+            catch (Exception ex)
+            {
+                Logger.Singleton.Error(nameof(MeasurementDepthViewModel), $"Failed to create surface model: {ex}");
+            }
             // With no parent, the cut starts at 0.
             var level = Parameter?.Parent?.DepthLevel ?? 0;
             SurfaceModelControl?.SetCutLevel(level);
