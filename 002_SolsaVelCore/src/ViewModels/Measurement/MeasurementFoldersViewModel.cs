@@ -276,7 +276,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
 
                 // The destination may be a folder created in the picker, so it is added locally if
                 // missing. A null-ID destination is never added.
-                if (!_allGroupings.Any(x => newFolder.ID is not null && x.ID == newFolder.ID))
+                if (newFolder.ID is not null && !_allGroupings.Any(x => x.ID == newFolder.ID))
                     _allGroupings.Add(newFolder);
             }
 
@@ -831,6 +831,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
         {
             await _dialogService.ShowOkAsync(Localisation.Load_Measurement_Dialog_File_Load_Error_Title,
                                              result?.Message ?? "");
+            IsBusy = false;
             return;
         }
 
@@ -1059,6 +1060,7 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
         IsBusy = true;
             
         int missingMeasurements = 0;
+        int previousCount = SelectedMeasurements.Count;
         // Folder contents are loaded into the same shared list as measurements picked one by one.
         foreach (GroupingLoadItem grouping in SelectedItems.OfType<GroupingLoadItem>())
         {
@@ -1078,7 +1080,12 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
             }
 
             // The export continues only if the dialog returns true.
-            if (!success) return;
+            if (!success)
+            {
+                SelectedMeasurements.RemoveRange(previousCount, SelectedMeasurements.Count - previousCount);
+                IsBusy = false;
+                return;
+            }
         }
         
         // A copy is handed back before the shared lists are cleared, so the receiver keeps its own
