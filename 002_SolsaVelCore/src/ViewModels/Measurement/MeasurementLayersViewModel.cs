@@ -319,11 +319,10 @@ namespace SolsaVel.Core.ViewModels.Measurement
                                                                   Measurement.Result.RemoveSubLayer(layer.Data.Result);
                                                                   Layers.Remove(layer);
                                                                   AnalyticsService.Track(AnalyticsConstants.UserEvents.DeletedLayerEvent, (AnalyticsConstants.Properties.MeasurementIdProperty, Measurement?.Id), (AnalyticsConstants.Properties.NameProperty, Measurement?.Name), (AnalyticsConstants.Properties.MeasurementTypeProperty, Measurement?.Mode.ToString()));
-                                                                  // If the stored selection now points past the end of
-                                                                  // Layers, which counts the background row, the last
-                                                                  // row is selected. Otherwise the rows are only
-                                                                  // renumbered.
-                                                                  if (SelectedLayer >= Layers.Count)
+                                                                  // If the stored selection now points past the last
+                                                                  // non-background row, the last row is selected.
+                                                                  // Otherwise the rows are only renumbered.
+                                                                  if (SelectedLayer >= Layers.Count(x => !x.IsBackground))
                                                                       OnSelectedLayer(Layers[Layers.Count - 1]);
                                                                   else
                                                                       UpdateIndicesAndSelected();
@@ -386,18 +385,17 @@ namespace SolsaVel.Core.ViewModels.Measurement
             if (layer == null) return;
             if (layer.IsBackground) return;
 
-            // This stores the row's position in Layers, and that position counts the background
-            // row when one is present. The published index below drops that row. With a
-            // background, tapping the base row (position 1) stores 1 and publishes 0.
-            Measurement.SelectedLayer = Layers.IndexOf(layer);
-            // Renumbering and the IsSelected flags read SelectedLayer, so they must run after it
-            // has been stored.
-            UpdateIndicesAndSelected();
-
-            var selectedIndex = Measurement.SelectedLayer;
+            // This stores the row's position among the non-background rows, as Initialize reads
+            // it, and the same index is published below. Tapping the base row stores and
+            // publishes 0.
+            var selectedIndex = Layers.IndexOf(layer);
             // Initialize adds at most one background row, and always first, so at most one is
             // subtracted.
             if (Layers.FirstOrDefault(x => x.IsBackground) != null) selectedIndex--;
+            Measurement.SelectedLayer = selectedIndex;
+            // Renumbering and the IsSelected flags read SelectedLayer, so they must run after it
+            // has been stored.
+            UpdateIndicesAndSelected();
 
             _messengerService.Publish(new SelectedLayersChangedMessage(this, selectedIndex));
         }
@@ -430,9 +428,9 @@ namespace SolsaVel.Core.ViewModels.Measurement
                 if (layer.IsBackground) continue;
 
                 layer.Index = visibleIndex;
-                // IsSelected is compared against the collection position i, which includes the
-                // background row, not against Index.
-                layer.IsSelected = SelectedLayer == i;
+                // IsSelected is compared against the position among non-background rows, which
+                // is Index minus one.
+                layer.IsSelected = SelectedLayer == visibleIndex - 1;
                 visibleIndex++;
             }
         }
