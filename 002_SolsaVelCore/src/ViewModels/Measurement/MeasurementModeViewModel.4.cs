@@ -613,6 +613,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
             if (success)
             {
                 RebuildSkiaResult(true);
+                _saveStateService.MarkAsChanged(CurrentSkiaResult);
                 // The selected point's split or join status changes after the edit, so the
                 // dependent button states are raised again.
                 await RaisePropertyChanged(() => CanSplitPath);
@@ -624,7 +625,7 @@ public partial class MeasurementModeViewModel : BaseSkiaViewModel, ISkiaResultVi
                     AnalyticsService.Track(AnalyticsConstants.UserEvents.SplitPathEvent);
                 }
             }
-            else
+            else if (!string.IsNullOrEmpty(errorMessage))
             {
                 Logger.Singleton.Error(nameof(MeasurementModeViewModel), errorMessage);
                 await _dialogService.ShowOkAsync(
