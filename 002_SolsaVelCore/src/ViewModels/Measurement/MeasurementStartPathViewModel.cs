@@ -32,6 +32,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 				// CanConfirm is derived from the selection, so it must be raised here;
 				// ConfirmCommand's can-execute reads it.
 				RaisePropertyChanged(() => CanConfirm);
+				_confirmCommand?.RaiseCanExecuteChanged();
 			}
 		}
 
