@@ -151,7 +151,8 @@ namespace SolsaVel.Core.ViewModels.Measurement
 			{
 				if (FeedbackItems == null)
 					FeedbackItems = new List<IFeedbackItem>();
-				FeedbackItems.Add(Parameter.SelectedFeedbackItem);
+				if (Parameter.SelectedFeedbackItem != null)
+					FeedbackItems.Add(Parameter.SelectedFeedbackItem);
 			}
 
 			var onlyFeedback = FeedbackItems.FirstOrDefault();
@@ -198,7 +199,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 			{
 				// The replacement is taken from the unfiltered parameter list, in its original
 				// order.
-				selectedFeedbackItem = Parameter.FeedbackItems.FirstOrDefault(x => x.FeedbackType != FeedbackType.Summary);
+				selectedFeedbackItem = Parameter.FeedbackItems.FirstOrDefault(x => x != null && x.FeedbackType != FeedbackType.Summary);
 			}
 			CurrentFeedbackItem = selectedFeedbackItem;
 
