@@ -136,6 +136,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.Models
                     MeasurementToggleOption.CompleteMeasurement,
                     MeasurementToggleOption.OpenMeasurement,
                 },
+                DisabledOptions = new List<bool> { !canJoinStartFinish, false },
             };
         }
 
