@@ -218,8 +218,8 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
         {
             ProcessingFile = true;
             await RaisePropertyChanged(Title);
-            // columnCount only grows. It keeps the widest row seen across all delimiter attempts,
-            // and any value other than 2 at the end leads to the error page.
+            // columnCount keeps the widest row seen across failed delimiter attempts and returns to 2
+            // when a pass succeeds. Any value other than 2 at the end leads to the error page.
             int columnCount = 2; // Default count before issue
             (int row, string column)? nonNumericError = null;
 
@@ -301,7 +301,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
 
                         // A successful pass keeps its targets. A failed pass clears any partial
                         // rows before the next delimiter is tried.
-                        if (success) break; 
+                        if (success) { columnCount = 2; break; }
 
                         targets?.Clear();
                     }
