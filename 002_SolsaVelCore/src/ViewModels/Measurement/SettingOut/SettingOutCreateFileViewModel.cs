@@ -265,6 +265,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
 
         Task OnEdit(Target target)
         {
+            StartListeningForReturnResults();
             var parameter = new AddCoordinateParameter
             {
                 Target = target,
