@@ -185,7 +185,13 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
         }
 
         private void OnCanvasResize(int width, int height) => Reset(width, height);
-        private void OnCanvasDoubleTap() => Reset(_skiaRenderer.ImageInfo.Width, _skiaRenderer.ImageInfo.Height);
+        private void OnCanvasDoubleTap()
+        {
+            // A double tap can arrive before Prepare has created the renderer.
+            if (_skiaRenderer == null) return;
+
+            Reset(_skiaRenderer.ImageInfo.Width, _skiaRenderer.ImageInfo.Height);
+        }
 
         protected virtual void Reset(int width, int height)
         {
