@@ -86,6 +86,7 @@ namespace SolsaVel.Core.ViewModels.Measurement.SettingOut
         public override void ViewDisappeared()
         {
             base.ViewDisappeared();
+            StopSpinUpTimer();
             // Only skipped after Continue, so the compass keeps running for the next screen with
             // the sampled datum.
             if(_stopCompassOnClose)
