@@ -118,7 +118,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 // The stage does not advance from Outro2. When opened from the help menu, only the
                 // button title changes.
                 case OnBoardingLayersStage.Outro2:
-                    if(Parameter.LaunchedFromHelpMenu)
+                    if(Parameter?.LaunchedFromHelpMenu ?? false)
                     {
                         PrimaryCTATitle = Localisation.Take_Measurement_Button_Finish;
                     }

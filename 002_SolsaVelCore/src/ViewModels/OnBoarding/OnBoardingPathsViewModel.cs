@@ -95,7 +95,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
 
             // When opened from the help menu, the button becomes Finish on moving onto the last
             // text. With six texts, that happens when leaving index 4.
-            if (Parameter.LaunchedFromHelpMenu && _bodyIndex == _bodyTexts?.Length - 2)
+            if (Parameter?.LaunchedFromHelpMenu == true && _bodyIndex == _bodyTexts?.Length - 2)
                 PrimaryCTATitle = Localisation.Take_Measurement_Button_Finish;
 
             RaisePropertyChanged(() => Redraw);
