@@ -53,11 +53,28 @@ public class OnBoardingPermissionsViewModel : BaseOnBoardingViewModel
     public override void ViewAppeared()
     {
         base.ViewAppeared();
+        _checkPermissionsTimer.Start();
         // The forced check runs only on the first appearance; later appearances rely on the timer.
         if (this.forcedPermissionTrigger)
             return;
         this.forcedPermissionTrigger = true;
         Task.Run(() => CheckPermissionsTimer_Elapsed(true));
+    }
+
+    public override void ViewDisappeared()
+    {
+        base.ViewDisappeared();
+        _checkPermissionsTimer.Stop();
+    }
+
+    public override void ViewDestroy(bool viewFinishing = true)
+    {
+        base.ViewDestroy(viewFinishing);
+        if (viewFinishing)
+        {
+            _checkPermissionsTimer.Stop();
+            _checkPermissionsTimer.Dispose();
+        }
     }
 
     private async Task CheckPermissionsTimer_Elapsed(bool forceTriggerEvent = false)
