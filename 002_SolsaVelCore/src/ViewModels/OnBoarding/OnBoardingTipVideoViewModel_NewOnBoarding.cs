@@ -75,12 +75,12 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
 
         /// <summary>
         /// Only OnBack sets this, and nothing resets it. Once Back has been used, OnFinish on this
-        /// instance returns without navigating.
+        /// instance returns without navigating, unless Back was used on the first stage.
         /// </summary>
         bool goingBack = false;
         protected Task OnBack()
         {
-            goingBack = true;
+            goingBack = CurrentStage != OnBoardingSettings.Stage_NewOnBoarding.MoveQuickly;
 
             switch (CurrentStage)
             {
