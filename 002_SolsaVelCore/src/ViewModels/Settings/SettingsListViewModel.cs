@@ -85,6 +85,7 @@ namespace SolsaVel.Core.ViewModels.Settings
             if (Parameter.TabEnumType != null)
             {
                 var tabValues = Enum.GetValues(Parameter.TabEnumType).OfType<Enum>();
+                TabItems.Clear();
                 TabItems.AddRange(tabValues.Select(x => _converter.Convert(x, null)));
                 // With no tab chosen, the first tab value is used, so the converter always gets a
                 // tab when tabs exist.
