@@ -77,6 +77,8 @@ namespace SolsaVel.Core.ViewModels.Settings
             base.ViewAppearanceChanged();
             // Swaps the body tag in the current HTML so the page follows a dark or light mode
             // change without reloading.
+            if (HTML == null)
+                return;
             HTML = await UpdateHTMLForTheming(HTML);
         }
         async Task<string> UpdateHTMLForTheming(string text)
@@ -88,7 +90,7 @@ namespace SolsaVel.Core.ViewModels.Settings
                 var colour = (DarkModeService?.IsDarkMode ?? false) ? DarkBackground : LightBackground;
                 var colourForeground = (DarkModeService?.IsDarkMode ?? false) ? DarkForeground : LightForeground;
 
-                var targetString = $"<body style=\"background-color:{colour};color:{colourForeground};\">";
+                var targetString = $"<body style=\"background-color:#{colour};color:{colourForeground};\">";
 
                 text = text.Replace(_currentThemeingString, targetString);
                 _currentThemeingString = targetString;
