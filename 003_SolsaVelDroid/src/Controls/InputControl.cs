@@ -478,7 +478,7 @@ namespace SolsaVel.Droid.Controls
             var selectionEnd = _inputEditText.SelectionEnd;
             // A password field ignores the configured InputType. _inputType is kept and applies
             // again when IsPassword becomes false.
-            _inputEditText.InputType = IsPassword ? InputTypes.TextVariationPassword : InputType;
+            _inputEditText.InputType = IsPassword ? InputTypes.ClassText | InputTypes.TextVariationPassword : InputType;
             _inputEditText.SetSelection(selectionStart, selectionEnd);
         }
 
