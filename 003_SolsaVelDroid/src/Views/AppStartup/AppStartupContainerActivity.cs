@@ -638,7 +638,7 @@ namespace SolsaVel.Droid.Views.AppStartup
 
         private async Task ImportFile(Stream fileStream, bool showViewModel = false)
         {
-            Logger.Singleton.Info(nameof(AppStartupContainerActivity), $"Importing from filestream of length: {fileStream.Length}...");
+            Logger.Singleton.Info(nameof(AppStartupContainerActivity), $"Importing from filestream of length: {(fileStream.CanSeek ? fileStream.Length.ToString() : "unknown")}...");
 
             byte[] result = null;
             using (MemoryStream ms = new MemoryStream())
