@@ -214,10 +214,11 @@ namespace BravaFen
                 // as they were.
                 return;
             }
-            // Switching the stick off restores the time and speed defaults but not
-            // AverageSpeedLowThreshold1, which keeps 0.4 if a stick was used before.
+            // Switching the stick off restores the time and speed defaults, including
+            // AverageSpeedLowThreshold1.
             this.DitheringThresholdTime = 1.5;
             this.DitheringThresholdSpeed = 0.02;
+            this.AverageSpeedLowThreshold1 = 0.6;
         }
 
         /// <summary>
