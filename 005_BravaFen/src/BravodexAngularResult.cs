@@ -439,7 +439,7 @@ namespace BravaFen
 
                 if (angle > 180)
                 {
-                    angle = 180 - angle;
+                    angle = 360 - angle;
                 }
 
                 if (!test)
