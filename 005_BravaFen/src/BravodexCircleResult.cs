@@ -334,7 +334,7 @@ namespace BravaFen
             double SA = Math.PI * Radius * Radius * ArcAngle / 360.0;
             // The sector area is πR²·angle/360. The chord term is then subtracted to leave the
             // area between the arc and the chord.
-            SegmentArea = SA - 0.5 * ChordLength * R * Math.Cos(ArcAngle * Math.PI / 180.0);
+            SegmentArea = SA - 0.5 * ChordLength * R * Math.Cos(ArcAngle * Math.PI / 360.0);
 
             // Sagitta = R - √(R² - c²/4). With R = 5 and chord 8, this gives 5 - 3 = 2. A chord of
             // 2R or more makes the root term non-positive, so the sagitta falls back to R.
