@@ -227,7 +227,7 @@ namespace BravaFen
             {
                 if (path.PathType == BravodexPath.BravodexPathType.Wall)
                 {
-                    ZToBumpNewPointBy = Math.Max(path.WallPoints.Max(a => a.ID), ZToBumpNewPointBy);
+                    ZToBumpNewPointBy = Math.Max(path.WallPoints.Max(a => a.ID) + 1, ZToBumpNewPointBy);
                     if (path.WallPoints.First().ID == pointToUseForExtrapolation.ID)
                     {
                         pointToUseForExtrapolation = path.WallPoints.First(); // use the wall point instead
