@@ -62,7 +62,7 @@ namespace BravaFen
                 }
             }
 
-            PointA2 = points.FindLast(a => (a.Timestamp < this.PointA.Timestamp && a.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default));
+            PointA2 = this.PointA == null ? null : points.FindLast(a => (a.Timestamp < this.PointA.Timestamp && a.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default));
             PointB2 = points.Find(a => (a.Timestamp > this.PointB.Timestamp && a.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default));
         }
 
@@ -245,18 +245,18 @@ namespace BravaFen
                         internalB.IsIgnored = true;
                     }
 
-                    // Either path may be null when no path held the point; the
-                    // NullReferenceException is then caught below and silently swallowed.
-                    pathWithPointA.m_PointsPause.Remove(A);
-                    pathWithPointB.m_PointsPause.Remove(B);
+                    // Either path may be null when no path held the point; only the
+                    // paths that were found are updated.
+                    pathWithPointA?.m_PointsPause.Remove(A);
+                    pathWithPointB?.m_PointsPause.Remove(B);
                     if (pathWithPointA == pathWithPointB)
                     {
-                        pathWithPointA.InsertPointByTimestamp(extrapolatedFlightPoint);
+                        pathWithPointA?.InsertPointByTimestamp(extrapolatedFlightPoint);
                     }
                     else
                     {
-                        pathWithPointA.InsertPointByTimestamp(extrapolatedFlightPoint);
-                        pathWithPointB.InsertPointByTimestamp(extrapolatedFlightPoint);
+                        pathWithPointA?.InsertPointByTimestamp(extrapolatedFlightPoint);
+                        pathWithPointB?.InsertPointByTimestamp(extrapolatedFlightPoint);
                     }
                 }
             }
