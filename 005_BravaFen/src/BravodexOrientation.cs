@@ -158,7 +158,7 @@ namespace BravaFen
                 wallNormal = QuaternionMath.Normalize(wallNormal);
                 // When the y part of the normal is tiny compared with its x part, the division
                 // above would blow up, so the wall is taken as running along y.
-                if (Math.Abs(wallNormal[1]) < 1e-05 * wallNormal[0])
+                if (Math.Abs(wallNormal[1]) < 1e-05 * Math.Abs(wallNormal[0]))
                 {
                     result.WallVector1 = new double[] { 0, 1 };
                 }
@@ -244,7 +244,7 @@ namespace BravaFen
                 double[] WallV1 = QuaternionMath.Cross(rm, lm);
                 WallV1[2] = 0;
                 WallV1 = QuaternionMath.Normalize(WallV1);
-                if (Math.Abs(WallV1[1]) < 1e-05 * WallV1[0])
+                if (Math.Abs(WallV1[1]) < 1e-05 * Math.Abs(WallV1[0]))
                 {
                     result.WallVector2 = new double[] { 0, 1 };
                 }
@@ -345,7 +345,7 @@ namespace BravaFen
                 //Looking into "View vector point -> XY plain"
                 DawnUp1[2] = 0;
                 DawnUp1 = QuaternionMath.Normalize(DawnUp1);
-                if (Math.Abs(DawnUp1[1]) < 1e-05 * DawnUp1[0])
+                if (Math.Abs(DawnUp1[1]) < 1e-05 * Math.Abs(DawnUp1[0]))
                 {
                     result.WallVector1 = new double[] { 0, 1 };
                 }
@@ -382,7 +382,7 @@ namespace BravaFen
                     double[] WallV1 = QuaternionMath.Cross(rm, lm);
                     WallV1[2] = 0;
                     WallV1 = QuaternionMath.Normalize(WallV1);
-                    if (Math.Abs(WallV1[1]) < 1e-05 * WallV1[0])
+                    if (Math.Abs(WallV1[1]) < 1e-05 * Math.Abs(WallV1[0]))
                     {
                         result.WallVector2 = new double[] { 0, 1 };
                     }
@@ -512,7 +512,8 @@ namespace BravaFen
             // A zero or NaN sweep means the walls cannot form an arc, so PIPoint is left null.
             if (sweepAngle != 0 && double.IsNaN(sweepAngle) != true)
             {
-                result.PIPoint = new BravodexPoint(Geometry.IntersectRayLine(result.Point1.XYZ, result.WallVector1, result.Point2.XYZ, result.WallVector2), BravodexPoint.BravodexPointTypeEnum.Default, 0);
+                double[] crossing = Geometry.IntersectRayLine(result.Point1.XYZ, result.WallVector1, result.Point2.XYZ, result.WallVector2);
+                result.PIPoint = crossing == null ? null : new BravodexPoint(crossing, BravodexPoint.BravodexPointTypeEnum.Default, 0);
                 if (result.PIPoint != null)
                 {
                     double dist1 = QuaternionMath.Distance(result.PIPoint.XYZ, result.Point1.XYZ);
@@ -684,7 +685,8 @@ namespace BravaFen
             double sweepAngle = BravodexAngularResult.AngularAngle_cossinequation(p1.Quat, p2.Quat);
             if (sweepAngle != 0)
             {
-                result.PIPoint = new BravodexPoint(Geometry.IntersectRayLine(result.Point1.XYZ, result.WallVector1, result.Point2.XYZ, result.WallVector2), BravodexPoint.BravodexPointTypeEnum.Default, 0);
+                double[] crossing = Geometry.IntersectRayLine(result.Point1.XYZ, result.WallVector1, result.Point2.XYZ, result.WallVector2);
+                result.PIPoint = crossing == null ? null : new BravodexPoint(crossing, BravodexPoint.BravodexPointTypeEnum.Default, 0);
                 if (result.PIPoint != null)
                 {
                     double dist1 = QuaternionMath.Distance(result.PIPoint.XYZ, result.Point1.XYZ);
