@@ -127,7 +127,12 @@ namespace BravaFen
                         {
                             wallExtrapolations[wsi].correctedWarnings.Add(item);
                             // Copied warnings are moved to the new segment's corner ID, and that
-                            // corner is flagged as having warnings.
+                            // corner is flagged as having warnings. Flip-back segments have no
+                            // corner of their own.
+                            if (wallExtrapolations[wsi].isFlipBack)
+                            {
+                                continue;
+                            }
                             item.PointID = wallExtrapolations[wsi].ID;
                             var p1 = WallPoints.Find(x => x.ID == wallExtrapolations[wsi].ID);
                             p1.HasWarnings = true;
@@ -446,6 +451,10 @@ namespace BravaFen
             else
             {
                 wallExtrapolations.Clear();
+                foreach (var wp in WallPoints)
+                {
+                    Result.Points.Remove(wp);
+                }
                 WallPoints.Clear();
             }
 
@@ -1462,7 +1471,7 @@ namespace BravaFen
                         retVal.AddRange(BravodexPoints);
                         break;
                     case BravodexPath.BravodexPathType.Wall:
-                        var warningPoints = p.WallPoints;
+                        var warningPoints = p.WallPoints.ToList();
                         if (retVal.Count > 0)
                         {
                             if (retVal.Last().ID == warningPoints.First().ID)
@@ -1499,7 +1508,7 @@ namespace BravaFen
                         break;
                     case BravodexPath.BravodexPathType.Arc:
                     case BravodexPath.BravodexPathType.Circle:
-                        var arcpoints = p.ArcResult.ArcPoints;
+                        var arcpoints = p.ArcResult.ArcPoints.ToList();
                         if (retVal.Count > 0)
                         {
                             if (retVal.Last().ID == arcpoints.First().ID)
