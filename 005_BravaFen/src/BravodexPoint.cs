@@ -410,15 +410,21 @@ namespace BravaFen
         /// <param name="point">Other instance of Datapoint.</param>
         internal BravodexPoint(BravodexPoint point)
         {
-            // Only XYZ gets its own new array. Quat, Normal, UserTag, TargetRadius and the
-            // projections are not copied, so the copy starts with no orientation.
+            // Every array is copied into a new one, so the copy shares no data with the source,
+            // and orientation, normal, tag, radius and projections are carried over.
             XYZ = new[] { point.XYZ[0], point.XYZ[1], point.XYZ[2] };
-            ProjXYZ = new double[3];
-            GroundXYZ = new double[3];
-            ProjGroundXYZ = new double[3];
-            ProjXYZ_Display = new double[3];
-            ProjGroundXYZ_Display = new double[3];
-            WorkXYZ = new double[3];
+            ProjXYZ = (double[])point.ProjXYZ?.Clone() ?? new double[3];
+            GroundXYZ = (double[])point.GroundXYZ?.Clone() ?? new double[3];
+            ProjGroundXYZ = (double[])point.ProjGroundXYZ?.Clone() ?? new double[3];
+            ProjXYZ_Display = (double[])point.ProjXYZ_Display?.Clone() ?? new double[3];
+            ProjGroundXYZ_Display = (double[])point.ProjGroundXYZ_Display?.Clone() ?? new double[3];
+            WorkXYZ = (double[])point.WorkXYZ?.Clone() ?? new double[3];
+            Quat = (double[])point.Quat?.Clone();
+            Normal = (double[])point.Normal?.Clone();
+            UserTag = point.UserTag;
+            TargetRadius = point.TargetRadius;
+            Angle = point.Angle;
+            TracerRiserLine = point.TracerRiserLine;
             BravodexPointType = point.BravodexPointType;
             ID = point.ID;
             Tag = point.Tag;
