@@ -58,8 +58,8 @@ namespace BravaFen
                 if (pnt.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.FlightPoint)
                 {
                     // A crossing on a flight point is reported on the next default point with a
-                    // higher ID; if no such point exists flightPoint is null.
-                    BravodexPoint flightPoint = points.Find(pnt1 => pnt1.ID > pnt.ID && pnt1.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default);
+                    // higher ID; if no such point exists it is reported on the flight point itself.
+                    BravodexPoint flightPoint = points.Find(pnt1 => pnt1.ID > pnt.ID && pnt1.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default) ?? pnt;
                     Warnings.Add(new BravodexWarning()
                     {
                         PointID = flightPoint.ID,
