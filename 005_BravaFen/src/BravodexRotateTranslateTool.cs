@@ -64,10 +64,10 @@ namespace BravaFen
             // also stay zero.
             if (splitParams.Length == 5)
             {
-                double.TryParse(splitParams[1], out rotation);
-                double.TryParse(splitParams[2], out translateXYZ[0]);
-                double.TryParse(splitParams[3], out translateXYZ[1]);
-                double.TryParse(splitParams[4], out translateXYZ[2]);
+                double.TryParse(splitParams[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rotation);
+                double.TryParse(splitParams[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out translateXYZ[0]);
+                double.TryParse(splitParams[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out translateXYZ[1]);
+                double.TryParse(splitParams[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out translateXYZ[2]);
             }
  
             return new BravodexRotateTranslateTool(rotation, translateXYZ);
