@@ -30,7 +30,7 @@ namespace BravaFen.Delaunay {
         /// <returns></returns>
         public static List<ContourLine> BuildContours(List<Triangle> triangles, float z) {
             // An empty triangle list leaves minZ above maxZ, so BuildLevels gets no levels and
-            // then fails on Last.
+            // no contours are built.
             float minZ = float.MaxValue;
             float maxZ = float.MinValue;
             foreach (Triangle item in triangles) {
@@ -349,6 +349,9 @@ namespace BravaFen.Delaunay {
             while (z < maxZ) {
                 z = RoundUpLevel(z, resolution);
                 result.Insert(0, z);
+            }
+            if (result.Count == 0) {
+                return result;
             }
             float lastZ = result.Last();
 
