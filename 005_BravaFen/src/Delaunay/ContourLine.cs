@@ -139,7 +139,7 @@ namespace BravaFen.Delaunay {
                 Points.Insert(0, seed.SecondVertex.XYZ);
             }
             // Remaining edges that touch any point already reached become child lines. Edges
-            // touching none of them stay unused and are dropped.
+            // touching none of them start a new child line.
             while (cache.Count > 0) {
                 bool found = false;
                 Edge cacheEdge = null;
@@ -153,9 +153,11 @@ namespace BravaFen.Delaunay {
                         break;
                     }
                 }
-                // No remaining edge connects to a reached vertex.
+                // No remaining edge connects to a reached vertex, so a disjoint piece starts here.
                 if (!found) {
-                    break;
+                    cacheEdge = Edge.TakeFirstEdge(cache);
+                    firstVertex = cacheEdge.FirstVertex;
+                    visited.Add(firstVertex);
                 }
                 ContourLine geomSegment = new ContourLine(Z);
                 geomSegment.Points.Add(firstVertex.XYZ);
