@@ -429,7 +429,7 @@ namespace BravaFen.Delaunay
             //distance between the same height points
             float ac = (levelPoint1 - levelPoint2).Length();
             //distance of single point from a and b. equivalent of height going up
-            float bc = DistanceToSegmentXY(apex, levelPoint1, levelPoint2);
+            float bc = ac > 0f ? Math.Abs(new Vector2(levelPoint2.X - levelPoint1.X, levelPoint2.Y - levelPoint1.Y).Cross2D(new Vector2(apex.X - levelPoint1.X, apex.Y - levelPoint1.Y))) / ac : 0f;
             float height = levelPoint1.Z - apex.Z;
 
             // The volume between the sloped triangle and the horizontal plane through the apex
@@ -589,7 +589,7 @@ namespace BravaFen.Delaunay
                 // upward makes each vertex belong to just one edge.
                 if (y == start.Y || y == end.Y)
                 {
-                    y += 0.0000001f; // must not use same y axis for point and intception
+                    y += Math.Max(0.0000001f, Math.Abs(y) * 0.0000001f); // must not use same y axis for point and intception
                 }
 
                 if (y > Math.Max(start.Y, end.Y)) { continue; }
