@@ -54,7 +54,8 @@ namespace BravaFen.Delaunay
                 float slopeA = dir2.X / dir2.Y;
                 float slopeB = dir2.Y / dir2.X;
 
-                if (slopeA != slope1 || slopeB != slope2)
+                if ((slopeA != slope1 && !(float.IsInfinity(slopeA) && float.IsInfinity(slope1)))
+                    || (slopeB != slope2 && !(float.IsInfinity(slopeB) && float.IsInfinity(slope2))))
                 {
                     return false;
                 }
@@ -257,8 +258,11 @@ namespace BravaFen.Delaunay
             }
             else if (d < -0.999999)
             {
-                // For opposite vectors, a half turn about Z is returned.
-                return new Quaternion(0.0f, 0.0f, 1.0f, 0.0f);
+                // For opposite vectors, a half turn about the part of Z perpendicular to them is
+                // returned, or about X when they lie along Z.
+                Vector3 axis = Vector3.UnitZ - from * from.Z;
+                if (axis.LengthSquared() < 1e-6f) axis = Vector3.UnitX;
+                return new Quaternion(Vector3.Normalize(axis), 0.0f);
             }
 
 
