@@ -65,11 +65,12 @@ namespace BravaFen.Delaunay
         }
 
         /// <summary>
-        /// Flat is not set here, so it stays zero until assigned elsewhere.
+        /// Flat is set from the measured point's XY.
         /// </summary>
         internal Vertex(BravodexPoint mpeasurePoint)
         {
             XYZ = new Vector3((float)mpeasurePoint.XYZ[0], (float)mpeasurePoint.XYZ[1], (float)mpeasurePoint.XYZ[2]);
+            Flat = new Vector2(XYZ.X, XYZ.Y);
             IsFlat = false;
         }
 
