@@ -37,6 +37,18 @@ namespace BravaFen
             Depth = model.Depth;
             accelStaticThresh = model.accelStaticThresh;
             gyroStaticThresh = model.gyroStaticThresh;
+            accelNearStaticThresh = model.accelNearStaticThresh;
+            gyroNearStaticThresh = model.gyroNearStaticThresh;
+            gyroDtTolerance = model.gyroDtTolerance;
+            accelDtTolerance = model.accelDtTolerance;
+            SampleFreq_Gyro = model.SampleFreq_Gyro;
+            SampleFreq_Accel = model.SampleFreq_Accel;
+            MaxGyroDPS = model.MaxGyroDPS;
+            MaxAccelMS2 = model.MaxAccelMS2;
+            IsBravodexOne = model.IsBravodexOne;
+            IsBravodex2 = model.IsBravodex2;
+            IsPro = model.IsPro;
+            FlagBravodexStick = model.FlagBravodexStick;
 
             // Copies the values into this instance's own arrays, so the copy shares no arrays with
             // model. The private constructor leaves these fields initialized, which is what makes
