@@ -261,13 +261,16 @@ namespace BravaFen.DraviTra {
         }
 
         /// <summary>
-        /// Count is always decreased, even when item is not in the tree and nothing was removed.
+        /// Count is decreased only when item is in the tree and is removed.
         /// </summary>
         public void Remove(T item) {
             if (root == null) {
                 throw new InvalidOperationException("cannot remove the item from empty tree.");
             }
             DisposeEunumiratorQueue();
+            if (FindZNodeByItem(root, item) == null) {
+                return;
+            }
             root = RemoveItem(root, item);
             --DraviTraCount;
         }
