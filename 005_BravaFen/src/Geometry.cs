@@ -282,11 +282,11 @@ namespace BravaFen
             double detZ = sumXX * sumYY - sumXY * sumXY;
 
             // A forced axis is used even when its determinant is 0, which then divides by zero.
-            if ((detX >= detY && detX >= detZ && detX >= NON_ZERO_DOUBLE) || axis == 1)
+            if ((detX >= detY && detX >= detZ && detX >= NON_ZERO_DOUBLE && axis != 2 && axis != 3) || axis == 1)
             {
                 normal = new double[] { 1, -(sumXY * sumZZ - sumXZ * sumYZ) / detX, -(sumXZ * sumYY - sumXY * sumYZ) / detX };
             }
-            else if ((detY >= detZ && detY >= detX && detY >= NON_ZERO_DOUBLE) || axis == 2)
+            else if ((detY >= detZ && detY >= detX && detY >= NON_ZERO_DOUBLE && axis != 3) || axis == 2)
             {
                 normal = new double[] { -(sumXY * sumZZ - sumYZ * sumXZ) / detY, 1, -(sumXX * sumYZ - sumXZ * sumXY) / detY };
             }
