@@ -1,7 +1,7 @@
 namespace MPFitLib
 {
     /// <summary>
-    /// Holds the outcome of one fit. Parameters and ParamErrors stay null until something assigns
+    /// Holds the outcome of one fit. Parameters and Residuals stay null until something assigns
     /// them.
     /// </summary>
     internal class FitResult
@@ -21,12 +21,12 @@ namespace MPFitLib
         public string ErrorMessage = null;
 
         /// <summary>
-        /// Residuals is sized by the numParam argument, so that array's length is whatever the
+        /// ParamErrors is sized by the numParam argument, so that array's length is whatever the
         /// caller passes here.
         /// </summary>
         public FitResult(int numParam)
         {
-            Residuals = new double[numParam];
+            ParamErrors = new double[numParam];
         }
     }
 }
