@@ -608,9 +608,9 @@ namespace BravaFen
             double[] centre;
             if (Result.CentrePoint != null)
             {
-                // With a centre point, its unprojected XYZ is subtracted from projected
+                // With a centre point, its projected XYZ is subtracted from projected
                 // coordinates; otherwise the centre comes from the projected points themselves.
-                centre = Result.CentrePoint.XYZ;
+                centre = Result.CentrePoint.ProjXYZ;
             }
             else
             {
@@ -711,8 +711,11 @@ namespace BravaFen
             {
                 point.ProjXYZ[0] = point.XYZ[0];
                 point.ProjXYZ[1] = point.XYZ[1];
-                // Plan view drops height entirely. Ground projections are not written here.
+                // Plan view drops height entirely. Ground projections are flattened the same way.
                 point.ProjXYZ[2] = 0.0;
+                point.ProjGroundXYZ[0] = point.GroundXYZ[0];
+                point.ProjGroundXYZ[1] = point.GroundXYZ[1];
+                point.ProjGroundXYZ[2] = 0.0;
             }
 
             // Apply scaling
