@@ -52,7 +52,7 @@ namespace BravaFen
         }
 
         /// <summary>
-        /// Returns qA - qB, or -qA - qB when the plain difference has norm above 1, since q and -q
+        /// Returns qA - qB, or -qA - qB when the plain difference has the larger norm, since q and -q
         /// are the same rotation and the shorter of the two differences is wanted.
         /// </summary>
         public static double[] Difference(double[] qA, double[] qB)
@@ -62,7 +62,7 @@ namespace BravaFen
             {
                 result[i] = qA[i] - qB[i];
             }
-            if (Norm(result) > 1)
+            if (Norm(result) > Norm(Add(qA, qB)))
             {
                 for (int i = 0; i < 4; i++)
                 {
@@ -180,9 +180,15 @@ namespace BravaFen
             }
             if (v1Dotv2 < -0.999999) // opposite vetor
             {
-                // For antiparallel vectors this returns a half turn about z, which maps v1 to v2
-                // only when v1 is perpendicular to z.
-                return new double[] { 0, 0, 0, 1 };
+                // For antiparallel vectors this returns a half turn about an axis perpendicular to
+                // v1, which is z when v1 is perpendicular to z.
+                double[] halfTurnAxis = SubtractVectors(UnitZVector, ScaleVector(v1Unit, v1Unit[2]));
+                if (Norm(halfTurnAxis) < 0.5)
+                {
+                    halfTurnAxis = SubtractVectors(new double[] { 1, 0, 0 }, ScaleVector(v1Unit, v1Unit[0]));
+                }
+                halfTurnAxis = Normalize(halfTurnAxis);
+                return new double[] { 0, halfTurnAxis[0], halfTurnAxis[1], halfTurnAxis[2] };
             }
             double[] v1Crossv2 = Cross(v1Unit, v2Unit);
             for (int i = 0; i < 3; i++)
@@ -456,9 +462,9 @@ namespace BravaFen
 
         public static double[] Reject(double[] A, double[] B)
         {
-            // Normalizes at every step, so the result is a unit vector; A parallel to B gives a
+            // The result is normalized to a unit vector; A parallel to B gives a
             // zero vector and then NaN.
-            double[] A_on_B = Normalize(Project(Normalize(A), B));
+            double[] A_on_B = Project(Normalize(A), B);
             return Normalize(SubtractVectors(Normalize(A), A_on_B));
         }
 
@@ -1072,7 +1078,7 @@ namespace BravaFen
             for (int i = 1; i < Evec.Length; i++)
             {
                 int axis = 0;
-                if (direction[axis] == 0)
+                while (direction[axis] == 0 && axis < direction.Length - 1)
                 {
                     axis++;
                 }
