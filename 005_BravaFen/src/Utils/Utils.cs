@@ -229,7 +229,7 @@ namespace BravaFen.Utils
                             string[] vectorStrSplit = rawJson[StringTable.Lookup(15299)].ToString().Split(',');
                             for (int ii = 0; ii < 3; ii++)
                             {
-                                double.TryParse(vectorStrSplit[ii], out td.ImuToMeasPoint[ii]);
+                                double.TryParse(vectorStrSplit[ii], NumberStyles.Any, CultureInfo.InvariantCulture, out td.ImuToMeasPoint[ii]);
                             }
                         }
 
@@ -273,7 +273,7 @@ namespace BravaFen.Utils
                                     else if (parts[0].StartsWith(StringTable.Lookup(13915)))
                                     {
                                         double pointTimestamp = 0;
-                                        double.TryParse(parts[2], out pointTimestamp);
+                                        double.TryParse(parts[2], NumberStyles.Any, CultureInfo.InvariantCulture, out pointTimestamp);
                                         request.AsyncRequestType = AsyncRequest.EnumAsyncRequestType.IgnorePoint;
                                         // The ignore flag comes from the fourth field and defaults
                                         // to false if it does not parse.
@@ -300,7 +300,7 @@ namespace BravaFen.Utils
                                     // An unrecognised prefix still gets added, with the enum
                                     // default ChangePathType.
                                     double timestamp = 0;
-                                    double.TryParse(parts[1], out timestamp);
+                                    double.TryParse(parts[1], NumberStyles.Any, CultureInfo.InvariantCulture, out timestamp);
                                     request.Timestamp = timestamp;
 
                                     td.AsyncRequests.Add(request);
@@ -569,7 +569,7 @@ namespace BravaFen.Utils
 
             // Split on \r, which is our delimiter, and get number of lines
             string[] Lines = fileContents.Split('\r');
-            int dataRows = Lines.Length - 1;
+            int dataRows = Lines.Length;
 
             // Which index contains the X value?
             int dataCols = Lines[1].Split(',').Length;
