@@ -101,7 +101,7 @@ internal class CurvePoints
 
         // Confidence is 100 times one minus the largest residual relative to the radius, e.g. max
         // residual 0.05 on radius 1 gives 95; a relative residual of 1 or more gives 0.
-        double maxRes = rser.Weights.Max() / radius;
+        double maxRes = rser.Weights.Max(w => Math.Abs(w)) / radius;
         float fitQuality = 0f;
         if (maxRes == 0f)
         {
@@ -185,7 +185,7 @@ internal class CurvePoints
         ChordLength = (endPos - startPos).Length();
 
         float sector = Area * AbsSweepAngle / 360;
-        SegmentArea = sector - 0.5f * ChordLength * rad * MathF.Cos(AbsSweepAngle.ToRadians());
+        SegmentArea = sector - 0.5f * ChordLength * rad * MathF.Cos((AbsSweepAngle / 2).ToRadians());
         // Half chord squared subtracted from radius squared; zero or negative means the chord
         // spans the diameter.
         float rad2 = Radius * Radius - ChordLength * ChordLength / 4;
