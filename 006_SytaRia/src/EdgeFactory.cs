@@ -41,12 +41,13 @@ internal static class EdgeFactory
     }
 
     /// <summary>
-    /// True when every node of the feature lies between the two junctions along the outline.
+    /// True when every node of the feature lies between the two junctions along the outline; a span
+    /// whose end lies before its start runs on through the outline's start.
     /// </summary>
     public static bool e(PlanEdge feature, Dictionary<ISegmentGroup, float> positions, Junction start, Junction end)
     {
-        float from = MathF.Min(positions[start], positions[end]) - 1e-4f, to = MathF.Max(positions[start], positions[end]) + 1e-4f;
-        return feature.Nodes.All(n => positions.TryGetValue(n, out var p) && p >= from && p <= to);
+        float from = positions[start] - 1e-4f, to = positions[end] + 1e-4f;
+        return feature.Nodes.All(n => positions.TryGetValue(n, out var p) && (from <= to ? p >= from && p <= to : p >= from || p <= to));
     }
 
     /// <summary>

@@ -549,9 +549,9 @@ class FeatureResolver
         Dictionary<ISegmentGroup, float> positions = EdgeFactory.a(points, _room.Outline, null, null);
 
         var result = new List<PlanEdge>();
-        // Stops at Count - 1, so the span from the last junction back to the first is not visited;
+        // Visits every span, including the one from the last junction back to the first;
         // with fewer than two junctions the result is empty.
-        for (int index = 0; index < junctions.Count - 1; index++)
+        for (int index = 0; index < (junctions.Count < 2 ? 0 : junctions.Count); index++)
         {
             Junction start = CircularListExtensions.WrapItem(junctions, index);
             Junction end = CircularListExtensions.NextItem(junctions, index);
