@@ -209,8 +209,9 @@ internal class GesturesTool : ITool
     public Dictionary<Edge, IGestureAction?> MapGesturesToActions(IDictionary<Edge, GestureSample> edges)
     {
         var gestures = new Dictionary<Edge, IGestureAction?>();
-        // Items are fetched by position with wraparound, so the first and last entries are always
-        // treated as neighbours here, even for an open chain.
+        // Items are fetched by position with wraparound, so the first and last entries are only
+        // treated as neighbours when the edges form a closed loop.
+        var isClosedLoop = SegmentSorter.IsClosedLoop(edges.Keys.ToList());
         for (var index = 0; index < edges.Count; index++)
         {
             var (key, gesture) = edges.WrapItem(index);
@@ -225,12 +226,14 @@ internal class GesturesTool : ITool
                 continue;
             }
 
+            var hasPrevious = isClosedLoop || index != 0;
+            var hasNext = isClosedLoop || index != edges.Count - 1;
             var (key1, gesture1) = edges.PreviousItem(index);
             var (key2, gesture2) = edges.NextItem(index);
 
             // Two adjacent gestures would both try to rewrite the shared neighbour edge, so that
             // case is rejected.
-            if (gesture1.Gesture != GestureType.None || gesture2.Gesture != GestureType.None)
+            if ((hasPrevious && gesture1.Gesture != GestureType.None) || (hasNext && gesture2.Gesture != GestureType.None))
                 throw new InvalidOperationException($"Could not process gesture ({gesture.Gesture}) at index {index}: neighbouring gesture contradicts this one.");
 
             switch (gesture.Gesture)
@@ -257,7 +260,13 @@ internal class GesturesTool : ITool
                     Vector2 start;
                     // A short neighbour is treated as a wall return and absorbed into the opening.
                     // A long neighbour is trimmed back by the offset instead.
-                    if (key1.Length2D() < FloorPlanSettings.MaximumOpeningThreshold)
+                    if (!hasPrevious)
+                    {
+                        start = key.StartXy ??
+                                throw new InvalidOperationException(
+                                    "Cannot interpret gesture if StartPoint is null");
+                    }
+                    else if (key1.Length2D() < FloorPlanSettings.MaximumOpeningThreshold)
                     {
                         // We want to extend the originating wall
                         start = key1.StartXy ??
@@ -273,7 +282,11 @@ internal class GesturesTool : ITool
 
                     Vector2 end;
 
-                    if (key2.Length2D() < FloorPlanSettings.MaximumOpeningThreshold)
+                    if (!hasNext)
+                    {
+                        end = key.EndXy;
+                    }
+                    else if (key2.Length2D() < FloorPlanSettings.MaximumOpeningThreshold)
                     {
                         end = key2.EndXy;
                         gestures[key2] = new RemoveEdgeAction();
