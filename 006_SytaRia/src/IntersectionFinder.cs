@@ -199,8 +199,9 @@ internal class IntersectionFinder
                     {
                         EventPoint tempP = new EventPoint {Location = intercept.Value};
 
-                        // A crossing already queued receives the pair rather than a second event.
-                        EventPoint? main = EventQueue.FindItemLike(tempP);
+                        // A crossing already queued, or already passed and reported, receives the
+                        // pair rather than a second event.
+                        EventPoint? main = EventQueue.FindItemLike(tempP) ?? output.Find(o => o.Location == tempP.Location);
                         if (main == null)
                         {
                             tempP.Intersections.Add(closest.Item1);

@@ -69,7 +69,7 @@ namespace BravaFen.BentleyOttmann
           if (crossing != null)
           {
             SweepEvent candidate = new SweepEvent { X = crossing[0], Y = crossing[1] };
-            SweepEvent existing = this.eventQueue.FindItemLike(candidate);
+            SweepEvent existing = this.eventQueue.FindItemLike(candidate) ?? intersections.Find(i => i.MatchesPoint(crossing));
             if (existing == null)
             {
               candidate.IntersectingSegments.Add(neighbours.Item1);
