@@ -217,8 +217,8 @@ internal static class LayerEdgeBuilder
                             list4.Add(VectorExtensions2.Intersections(xYZ_R));
                         }
                         CurvePoints ef = new CurvePoints();
-                        // A failed fit adds nothing, so the run's edges are dropped from the
-                        // output; only a thrown exception keeps them.
+                        // A failed fit or a thrown exception keeps the run's edges as they
+                        // are.
                         if (ef.FitPoints(list4, quaternion, isCircle))
                         {
                             // The merged edge links to the list neighbours just outside the run,
@@ -256,6 +256,7 @@ internal static class LayerEdgeBuilder
                             list.Add(edge5);
                             continue;
                         }
+                        list.AddRange(list2);
                     }
                     catch (Exception)
                     {
