@@ -16,8 +16,8 @@ internal static class LegacyEdgeConverter
         for (int i = 0; i < count; i++)
         {
             var coreEdge = layer.LayerEntries[i];
-            // Pooled edges are neither added to GuideEdges nor returned, so only their field
-            // values are set here.
+            // Pooled edges are filled here and added to GuideEdges; they are not returned
+            // to the pool.
             Edge edge = EdgePool.RentEdge();
             edge.Type = coreEdge.EdgeKind;
             edge.Id = coreEdge.Id;
@@ -39,6 +39,7 @@ internal static class LegacyEdgeConverter
                 case Edge.EdgeType.Hidden:
                         break;
             }
+            layer.GuideEdges.Add(edge);
         }
     }
     [Obsolete]
