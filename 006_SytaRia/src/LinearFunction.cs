@@ -195,10 +195,12 @@ internal class LinearFunction : IHasKind
         Slope = -CoefficientA / CoefficientB;
         ComputeUnitNormal();
         ComputeUnitDirection();
-        StartPoint = Vector2.Zero;
-        StartAuxPoint = Vector2.Zero;
-        EndPoint = UnitNormal;
-        EndAuxPoint = UnitNormal;
+        Vector2 pointOnLine = new Vector2(CoefficientA, CoefficientB)
+            * (-CoefficientC / (CoefficientA * CoefficientA + CoefficientB * CoefficientB));
+        StartPoint = pointOnLine;
+        StartAuxPoint = pointOnLine;
+        EndPoint = pointOnLine + UnitNormal;
+        EndAuxPoint = pointOnLine + UnitNormal;
     }
 
     public float? XIntercept()
