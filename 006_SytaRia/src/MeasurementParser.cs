@@ -146,6 +146,7 @@ internal static class MeasurementParser
                 if (pathType != lastPathType)
                 {
                     gestureId = VisitStamp.NextStamp;
+                    lastPathType = pathType.Value;
                 }
 
                 var startPointId = path.GetInt("StartID", -1);
