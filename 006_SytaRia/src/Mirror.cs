@@ -83,7 +83,7 @@ class Mirror
     /// </summary>
     public void UpdateStartFromRay(ControlPoint v1, ControlPoint v0)
     {
-        var temp = SegmentGeometry.LineIntersectionPoint(v1.Position, v0.Position - v1.Position, StartPoint, EndPoint);
+        var temp = SegmentGeometry.LineIntersectionPoint(v1.Position, v0.Position - v1.Position, StartPoint, EndPoint - StartPoint);
         if (temp.HasValue)
         {
             StartPoint = temp.Value;
@@ -91,8 +91,7 @@ class Mirror
     }
 
     /// <summary>
-    /// Distance along the mirror from StartPoint to where the Next segment's line crosses it. The
-    /// call passes EndPoint in the argument place where UpdateStartFromRay passes a direction.
+    /// Distance along the mirror from StartPoint to where the Next segment's line crosses it.
     /// </summary>
     public float GetDistanceToIntercept()
     {
@@ -101,7 +100,7 @@ class Mirror
             throw new NullReferenceException("Wall2 cannot be null here");
         }
 
-        var temp = SegmentGeometry.LineIntersectionPoint(StartPoint, EndPoint, Next.Start.Position, Next.End.Position - Next.Start.Position);
+        var temp = SegmentGeometry.LineIntersectionPoint(StartPoint, EndPoint - StartPoint, Next.Start.Position, Next.End.Position - Next.Start.Position);
         if (!temp.HasValue)
         {
             throw new InvalidDataException("Intercept could be calculated");
