@@ -153,6 +153,7 @@ internal static class SegmentSorter
         }
         T? first = null;
         T? lastOptional = null;
+        int openEnds = 0;
         // Dictionary<item = { previous item, next item }>
         Dictionary<T, (T?, T?)> connectionMap = new Dictionary<T, (T?, T?)>();
         foreach (T item in list)
@@ -216,16 +217,24 @@ internal static class SegmentSorter
                 }
             }
             connectionMap[item] = (previous, next);
-            // The head is only the piece with no link at its start end. A chain whose open end is
-            // at an EndPoint is therefore started from the other side.
-            if (previous == null)
+            // The head is a piece with a free end at either side. A single open chain has exactly
+            // two free ends, so more than two means more than one shape.
+            if (previous == null || next == null)
             {
-                if (first != null)
+                openEnds += (previous == null ? 1 : 0) + (next == null ? 1 : 0);
+                if (openEnds > 2)
                 {
                     throw new MultipleShapesException();
                 }
-                first = item;
+                first ??= item;
             }
+        }
+        // A head whose free end is its EndPoint is flipped so the walk can leave from it.
+        if (first != null && first != lastOptional && connectionMap[first].Item1 != null)
+        {
+            first.Reverse();
+            (T?, T?) headTuple = connectionMap[first];
+            connectionMap[first] = (headTuple.Item2, headTuple.Item1);
         }
         if (lastOptional != null)
         {
