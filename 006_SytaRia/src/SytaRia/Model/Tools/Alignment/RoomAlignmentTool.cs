@@ -125,7 +125,7 @@ namespace SytaRia.Model.Tools.Alignment
             else
             {
                 var targetEdgeNotNull = (Edge)targetEdge;
-                Diagnostics.LogDetailed($"Target edge: {targetEdgeNotNull.Id} {targetEdgeNotNull.StartXyz.Value:0.000} to {targetEdgeNotNull.EndXyz:0.000} requested type {targetEdgeNotNull.WallFeature}");
+                Diagnostics.LogDetailed($"Target edge: {targetEdgeNotNull.Id} {targetEdgeNotNull.StartXyz:0.000} to {targetEdgeNotNull.EndXyz:0.000} requested type {targetEdgeNotNull.WallFeature}");
                 var snapPoint = CreateAnchorPoint(targetEdgeNotNull, anchor);
                 return ((Edge)targetEdge, snapPoint);
             }
