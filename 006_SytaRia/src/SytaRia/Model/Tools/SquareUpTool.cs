@@ -321,7 +321,7 @@ public class SquareUpTool : ITool
             {
                 Diagnostics.LogDetailed($"Edge {currentEdge.Id} Current:{angleInDegrees:0.00}° Target:{correctionInDegrees:0.00}° Correction: {correctionInDegreesDelta:0.00}°");
 
-                var fromPoint = VectorExtensions2.Intersections(currentEdge.EndXyz);
+                var fromPoint = VectorExtensions2.Intersections(currentEdge.StartXyz ?? currentEdge.EndXyz);
                 // Built with CreateFromYawPitchRoll rather than FromZAxisRadians; the two must
                 // agree on axis and sign for both branches to snap the same way.
                 var correctorRotation = Quaternion.CreateFromYawPitchRoll(0f, 0f, AngleExtensions.ToRadians(correctionInDegreesDelta));
