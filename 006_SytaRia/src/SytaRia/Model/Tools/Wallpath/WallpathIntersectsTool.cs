@@ -255,7 +255,7 @@ public class WallpathIntersectsTool : ITool
                         EdgeNormal = sideWall1.EdgeNormal,
                         WallFeature = null,
                         SourcePoints = [],
-                        Previous = null,
+                        Previous = sideWall1.Previous,
                         Next = sideWall1,
                     };
                     // The new wall goes before side wall 1, and i is advanced so the loop keeps
@@ -265,6 +265,7 @@ public class WallpathIntersectsTool : ITool
                     
                     sideWall1.StartXyz = VectorExtensions2.ToVector3(nextPointsIntersection.Value, 0);
                     sideWall1.StartXy  = nextPointsIntersection;
+                    if (sideWall1.Previous != null) sideWall1.Previous.Next = newWall;
                     sideWall1.Previous = newWall;
                     
                 }
@@ -307,9 +308,9 @@ public class WallpathIntersectsTool : ITool
                         EndXy = sideWall2.EndXy,
                         EdgeNormal = sideWall2.EdgeNormal,
                         WallFeature = sideWall2.WallFeature,
-                        SourcePoints = [..new List<Point>(){sideWall2.SourcePoints.Last()}], // we must remove this from sidewall2, since they don't intersect anymore
+                        SourcePoints = [..sideWall2.SourcePoints.TakeLast(1)], // we must remove this from sidewall2, since they don't intersect anymore
                         Previous = sideWall2,
-                        Next = null,
+                        Next = sideWall2.Next,
                     };
                     // This is inserted after side wall 2 (i + 2). The earlier insert has already
                     // moved i forward.
@@ -319,7 +320,8 @@ public class WallpathIntersectsTool : ITool
                     sideWall2.WallFeature = null;
                     // The moved point must leave side wall 2 so each sample point belongs to one
                     // wall.
-                    sideWall2.SourcePoints.Remove(newWall.SourcePoints[0]);
+                    if (newWall.SourcePoints.Count > 0) sideWall2.SourcePoints.Remove(newWall.SourcePoints[0]);
+                    if (sideWall2.Next != null) sideWall2.Next.Previous = newWall;
                     sideWall2.Next = newWall;
                 }
                 else if (distAfter > distBevore + 0.01f && sideWall2.Next == null) {
