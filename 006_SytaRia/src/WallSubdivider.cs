@@ -11,7 +11,7 @@ internal static class WallSubdivider
         foreach (Edge wall in edges)
         {
             Vector2 wallend = wall.EndXy;
-            Vector2 wallstart = Vector2.Zero;
+            Vector2 wallstart = wall.StartXy.HasValue ? wall.StartXy.Value : Vector2.Zero;
             if (!wall.StartXy.HasValue)
             {
                 if(wall.StartXyz.HasValue) {
