@@ -32,9 +32,8 @@ class WorkQueue
 
     internal void ProcessItems() // main logic to monitor the queue
     {
-        // The loop exits once adding is completed, so items still queued at that point may never
-        // be applied.
-        while (!pending.IsAddingCompleted) // check that we're not finished adding jobs to the queue
+        // The loop exits once adding is completed and every queued item has been taken.
+        while (!pending.IsCompleted) // check that we're not finished adding jobs and the queue is drained
         {
             try
             {
@@ -44,10 +43,10 @@ class WorkQueue
                 work.Apply();
                 ProcessedCount++; // report progress
             }
-            catch (InvalidOperationException) { break; }
+            catch (InvalidOperationException) when (pending.IsCompleted) { break; }
             catch (Exception)
             {
-                break;
+                continue;
             }
         }
     }
