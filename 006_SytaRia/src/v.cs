@@ -277,7 +277,7 @@ internal class MergeEdges : LayerOperation
 		{
 			// Finds the layer whose id range holds the start edge; this assumes entry ids rise
 			// within each layer.
-			if (this.StartEdgeId >= layer.LayerEntries.First().Id && this.StartEdgeId <= layer.LayerEntries.Last().Id)
+			if (layer.LayerEntries.Count > 0 && this.StartEdgeId >= layer.LayerEntries.First().Id && this.StartEdgeId <= layer.LayerEntries.Last().Id)
 			{
 				start = layer.LayerEntries.Find(IsStartEdge);
 				break;
@@ -359,7 +359,7 @@ internal class DetachEdge : LayerOperation
 		CoreEdge? start = null;
 		foreach (var layer in this.Measurement.Layers)
 		{
-			if (this.EdgeId >= layer.LayerEntries.First().Id && this.EdgeId <= layer.LayerEntries.Last().Id)
+			if (layer.LayerEntries.Count > 0 && this.EdgeId >= layer.LayerEntries.First().Id && this.EdgeId <= layer.LayerEntries.Last().Id)
 			{
 				start = layer.LayerEntries.Find(IsDetachedEdge);
 				break;
