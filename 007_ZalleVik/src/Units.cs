@@ -691,7 +691,7 @@ namespace ZalleVik
                     Roundings = new float[] {  1.0f, 1f, 1f },
                     MaxDigits = new int[] { 0, 3, 6 },
                     DXFLengthUnit = DXFLengthUnit.Meters,                    
-                    BaseIdx = 2,
+                    BaseIdx = 1,
                     Digits = 3
                 });
                 // Imperial dynamic unit with in/ft/yd/mi multipliers from metres. BaseIdx 1 is
