@@ -116,11 +116,12 @@ namespace SolsaVel.Droid.Tests.Jobs
         public async Task Job29_InfoScreensShowTextLicencesShareAndLog()
         {
             await Home();
-            await Type("do ShowSettingsCommand", "do ViewAppInfoCommand");
+            await Type("do ShowSettingsCommand", "do DisplayOptionsCommand", "do Settings.3.SelectedOptionCommand 1", "back", "do ViewAppInfoCommand");
             Assert.Equal(Localisation.About_Copyright1, Screen<AppInfoViewModel>().CopyrightText);
             await Type("do ShowSoftwareLicensesCommand");
             await Until(() => !Screen<SoftwareLicensesViewModel>().Loading);
             Assert.Contains("<li>Newtonsoft.Json &ndash; MIT</li>", Screen<SoftwareLicensesViewModel>().HTML);
+            Assert.Contains("<body style=\"background-color:#141218;color:white;\">", Screen<SoftwareLicensesViewModel>().HTML);
             await Type("back", "back", "do ViewTellAFriendCommand", "do ShowEmailCommand");
             Assert.Equal(Localisation.TellFriend_ShareText, Email.LastMessage.Body);
             await Type("do ShowFacebookCommand");
