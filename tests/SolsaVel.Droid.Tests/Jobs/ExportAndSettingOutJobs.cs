@@ -114,6 +114,16 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(new[] { (0f, 0f), (3f, 4f), (1f, 2f) }, screen.Targets.Select(t => (t.X, t.Y)));
         }
 
+        // With decimal commas, a list split by pipes is read on the last delimiter tried, after the comma split it in three.
+        [Fact]
+        public async Task SettingOutImportsAPipeDelimitedCsvWithDecimalCommas()
+        {
+            await PickForSettingOut("points.csv", "0,5|0,5\n1,5|2\n", "CSV");
+            await Type("do LegacySeparatorSelectionCommand", "press Comma", "do ContinueCommand");
+            var screen = Assert.IsType<SettingOutCreateFileViewModel>(_phone.Screen);
+            Assert.Equal(new[] { (0.5f, 0.5f), (1.5f, 2f) }, screen.Targets.Select(t => (t.X, t.Y)));
+        }
+
         [Fact]
         public async Task SettingOutRefusesACsvWithThreeColumns()
         {
