@@ -73,6 +73,16 @@ namespace SolsaVel.Droid.Tests.Jobs
             using (var png = SKBitmap.Decode(await Shared(".png"))) Assert.True(png.Pixels.Count(p => p.Red < 100) > 1000, "the plan's walls are in the image");
         }
 
+        // While a floor plan is measured, Edit opens the floor ribbon.
+        [Fact]
+        public async Task EditWhileMeasuringAFloorPlanOpensTheFloorRibbon()
+        {
+            await StartMeasuring("StartFloorPlanMeasurementCommand", "sample-room.txt");
+            await Taken(2);
+            await Type("do Ribbon.ShowRibbonCommand Edit");
+            Assert.True(Screen<TakeMeasurementViewModel>().Ribbon.IsFloorRibbonOpen);
+        }
+
         // A closed shape from the simulated device, its shape completed: the measuring screen.
         async Task<MeasurementModeViewModel> ClosedShape()
         {
