@@ -119,6 +119,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             var home = Screen<MeasurementModeViewModel>();
             Assert.Null(home.CurrentSkiaResult);
             Assert.False(home.IsBusy || Mvx.IoCProvider.Resolve<ITransferService>().PendingImport);
+            Assert.False(home.ImportInProgress);
         }
     }
 }
