@@ -139,6 +139,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Type("do BravodexCoachViewCommand Summary");
             var coach = Assert.IsType<BravodexCoachViewModel>(_phone.Screen);
             Assert.Equal(1, coach.TotalWarnings);
+            Assert.Equal(1, coach.CurrentWarningsNumber);
             await Type("do ShowWarningDetailCommand LowSpeed");
             var detail = Assert.IsType<MeasurementWarningDetailViewModel>(_phone.Screen);
             Assert.Equal(FeedbackType.LowSpeed, detail.CurrentFeedbackItem.FeedbackType);
