@@ -112,6 +112,22 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(2, Screen<TargetModeSettingsViewModel>().TargetList.Count);
         }
 
+        // A logo turned in the editor and then cancelled goes back to the picked image, unturned.
+        [Fact]
+        public async Task CancellingATurnedLogoKeepsThePickedImage()
+        {
+            await Home();
+            var logo = Path.Combine(_data, "logo.png");
+            using (var picked = new SKBitmap(640, 360))
+            {
+                picked.Erase(SKColors.Teal);
+                File.WriteAllBytes(logo, picked.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            await Type("do ShowSettingsCommand", "pick " + logo, "do AddLogoCommand", "do RotateRightCommand", "do CancelCommand");
+            Assert.DoesNotContain("error: ", _out.ToString());
+            Assert.Equal(640, Screen<Core.ViewModels.Imaging.ImageEditViewModel>().ImageToEdit.Width);
+        }
+
         [Fact]
         public async Task Job29_InfoScreensShowTextLicencesShareAndLog()
         {
