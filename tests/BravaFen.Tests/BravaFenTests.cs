@@ -107,6 +107,23 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void WallPathThatDoublesBackPastAWarningIsRecalculated()
+    {
+        // Along one face of a thin wall and back along the other; the turning point carries a warning.
+        double[] Facing(double yawDeg) => QuaternionMath.Multiply(new[] { Math.Cos(yawDeg * Math.PI / 360), 0, 0, Math.Sin(yawDeg * Math.PI / 360) }, new[] { Math.Cos(Math.PI / 4), Math.Sin(Math.PI / 4), 0, 0 });
+        var at = new (double x, double y, double yaw)[] { (0.5, 0, 0), (1.5, 0, 0), (3, 0, 0), (2.5, 0.2, 180), (1.5, 0.2, 180), (0.5, 0.2, 180) };
+        var r = new BravodexResult();
+        for (int i = 0; i < at.Length; i++)
+            r.aoj.Add(new BravodexInternalPoint { ID = i + 1, Timestamp = i + 1, IsPausePoint = true, Quat = Facing(at[i].yaw), XYZ_LF = new[] { at[i].x, at[i].y, 0 } });
+        r.aoj[2].Warnings.Add(new BravodexWarning { PointID = 3, WarningType = BravodexWarning.BravodexWarningType.LowSpeed, Level = BravodexWarning.WarningLevel.Warning });
+        r.CalculatePoints(false);
+        Assert.Equal(BravodexResult.AddPathResult.Success, r.ChangePathType(r.Paths[0], BravodexPath.BravodexPathType.Wall));
+        r.CalculatePoints(false);
+        var corners = r.Paths.Single().WallPoints.Select(p => (Math.Round(p.XYZ[0], 6), Math.Round(p.XYZ[1], 6)));
+        Assert.Equal(new[] { (0.5, 0.0), (3.0, 0.0), (0.5, 0.2) }, corners);
+    }
+
+    [Fact]
     public void SavedToolsAndPathsRebuildTheSameResult()
     {
         var r = Shape(P(0, 0), P(1, 0), P(2, 0), P(3, 1), P(3, 2));
