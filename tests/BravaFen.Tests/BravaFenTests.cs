@@ -88,6 +88,8 @@ public class BravaFenTests
         var r = Shape(pts);
         Assert.Equal(BravodexResult.AddPathResult.Success, r.ChangePathType(r.Paths[0], BravodexPath.BravodexPathType.Arc));
         Assert.Equal(2.0, r.Paths[0].ArcResult.Radius, 3);
+        // The segment between the 135 degree arc and its chord is R^2/2 (θ - sin θ).
+        Assert.Equal(2 * (3 * Math.PI / 4 - Math.Sin(3 * Math.PI / 4)), r.Paths[0].ArcResult.SegmentArea, 3);
     }
 
     [Fact]
