@@ -126,6 +126,14 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void VolumeUnderARampSurfaceIsTheIntegralOfItsHeight()
+    {
+        // Rising 1 m over 1 m from a 4 m wide foot to a 2 m wide top: the integral of y (4 - 2y) is 4/3 m³.
+        var ramp = new BravaFen.Delaunay.BravodexSurface(new List<BravodexPoint> { new(new[] { 0.0, 0, 0 }), new(new[] { 4.0, 0, 0 }), new(new[] { 3.0, 1, 1 }), new(new[] { 1.0, 1, 1 }) });
+        Assert.Equal(4.0 / 3, ramp.CalculateVolume(0f, null).CutVolume, 4);
+    }
+
+    [Fact]
     public void SavedToolsAndPathsRebuildTheSameResult()
     {
         var r = Shape(P(0, 0), P(1, 0), P(2, 0), P(3, 1), P(3, 2));
