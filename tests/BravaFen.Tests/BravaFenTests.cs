@@ -134,6 +134,13 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void LevelSurfaceHasNoContourLines()
+    {
+        var level = new BravaFen.Delaunay.BravodexSurface(new List<BravodexPoint> { new(new[] { 0.0, 0, 0 }), new(new[] { 1.0, 0, 0 }), new(new[] { 1.0, 1, 0 }), new(new[] { 0.0, 1, 0 }) });
+        Assert.Empty(level.CalculateContourLines(0.1f));
+    }
+
+    [Fact]
     public void SavedToolsAndPathsRebuildTheSameResult()
     {
         var r = Shape(P(0, 0), P(1, 0), P(2, 0), P(3, 1), P(3, 2));
