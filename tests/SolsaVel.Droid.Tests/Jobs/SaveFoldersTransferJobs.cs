@@ -65,8 +65,11 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Until(() => Listed().Contains("Default"));
             await Type("do AddFolderCommand", "set InputValue Garden", "do ContinueCommand");
             await Until(() => Listed().Contains("Garden"));
+            var folders = Mvx.IoCProvider.Resolve<IFileService>();
+            var created = Assert.NotNull((await folders.GetAllGroupings()).Single(g => g.Name == "Garden").CreatedAt);
             await Type("do RenameItemCommand Garden", "set InputValue Yard", "do ContinueCommand");
             await Until(() => Listed().Contains("Yard") && !Listed().Contains("Garden"));
+            Assert.Equal(created, (await folders.GetAllGroupings()).Single(g => g.Name == "Yard").CreatedAt);
             await Type("do ItemSelectedCommand Default");
             await Until(() => Listed().Contains("Patio"));
             await Type("do MoveItemCommand Patio", "do SelectGroupingCommand Yard");
