@@ -105,6 +105,20 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(("points.csv", 3), (saved.Name, saved.PointData.Count));
         }
 
+        // Back from the intro and started again: each job the two starts save keeps the three points.
+        [Fact]
+        public async Task SettingOutStartedAgainKeepsEachSavedJobsPoints()
+        {
+            await PickForSettingOut("points.csv", "0.5,0.5\n1.5,0.5\n1.5,2\n", "CSV");
+            await Type("do ContinueCommand", "do PreviewCommand", "do StartMeasuringCommand");
+            await Until(() => _phone.Screen is SettingOutIntroViewModel);
+            await Type("back", "do StartMeasuringCommand");
+            await Until(() => _phone.Screen is SettingOutIntroViewModel);
+            var saved = await Mvx.IoCProvider.Resolve<ISettingOutService>().GetSettingOutModelsAsync();
+            Assert.NotEmpty(saved);
+            Assert.All(saved, job => Assert.Equal(3, job.PointData.Count));
+        }
+
         [Fact]
         public async Task SettingOutTakesTheDrawingsLineEndsAndPoints()
         {
