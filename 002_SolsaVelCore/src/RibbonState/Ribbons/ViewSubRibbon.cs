@@ -26,7 +26,7 @@ namespace SolsaVel.Core.RibbonState.Ribbons
         private readonly WeakReference<IRibbonView> _viewModel;
 
         private IRibbonView ViewModel => _viewModel.TryGetTarget(out var viewModel) ? viewModel : null;
-        protected MeasurementMode Mode => (MeasurementMode)(ViewModel?.Mode ?? default);
+        protected MeasurementMode Mode => ViewModel?.Mode ?? default;
         private ProjectionModeEnum ProjectionMode => ViewModel?.ProjectionMode ?? ProjectionModeEnum.PlanView;
         private MeasurementToggleOption CurrentArcCircleMode => ViewModel?.CurrentArcCircleMode ?? MeasurementToggleOption.Arc;
         private MeasurementToggleOption CurrentAnglesLinesMode => ViewModel?.CurrentAnglesLinesMode ?? MeasurementToggleOption.AnglesLines;

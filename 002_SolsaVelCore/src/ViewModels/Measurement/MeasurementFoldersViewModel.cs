@@ -438,9 +438,9 @@ public class MeasurementFoldersViewModel : MeasurementFolderManagementViewModel<
                 // null, so a folder with no passing members falls back to its CreatedAt.
                 DateTime? lastModified = _allMeasurements
                                              .Where(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters))
-                                             .Max(m => (DateTime?)m.MeasurementDto?.GetDate(CurrentSort)) ?? g.CreatedAt;
-                DateTime? created = _allMeasurements.Where(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters)).Max(m => (DateTime?)m.MeasurementDto?.GetCreatedAt()) ?? g.CreatedAt;
-                DateTime? modified = _allMeasurements.Where(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters)).Max(m => (DateTime?)m.MeasurementDto?.GetLastModified()) ?? g.CreatedAt;
+                                             .Max(m => m.MeasurementDto?.GetDate(CurrentSort)) ?? g.CreatedAt;
+                DateTime? created = _allMeasurements.Where(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters)).Max(m => m.MeasurementDto?.GetCreatedAt()) ?? g.CreatedAt;
+                DateTime? modified = _allMeasurements.Where(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters)).Max(m => m.MeasurementDto?.GetLastModified()) ?? g.CreatedAt;
                 int count = _allMeasurements.Count(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters));
                 bool hasLayers = _allMeasurements.Any(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters) && m.MeasurementDto is { HasLayers: true });
                 bool hasFloorplan = _allMeasurements.Any(m => m.Grouping is not null && m.Grouping.ID == g.ID && ValidateFilters(m.MeasurementDto, CurrentFilters) && m.MeasurementDto is { IsFloorplan: true });

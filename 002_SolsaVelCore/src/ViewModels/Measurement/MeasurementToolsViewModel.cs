@@ -759,7 +759,7 @@ namespace SolsaVel.Core.ViewModels.Measurement
 
             for (int i = 0; i < strengths.Length; i++)
             {
-                if (angle <= (double)strengths[i])
+                if (angle <= strengths[i])
                 {
                     return i;
                 }

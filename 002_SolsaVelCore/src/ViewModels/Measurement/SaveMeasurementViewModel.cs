@@ -120,9 +120,9 @@ namespace SolsaVel.Core.ViewModels.Measurement {
             selectableGroupings.AddRange(allGroupings.Select(g => {
                 // Max over nullable dates gives null for a folder with no files, so all three
                 // dates fall back to the folder's CreatedAt.
-                DateTime? lastUpdated = ((DateTime?)_allMeasurements.Where(m => m.Grouping?.ID == g.ID).Max(m => m.MeasurementDto?.GetDate())) ?? g.CreatedAt;
-                DateTime? lastModified = ((DateTime?)_allMeasurements.Where(m => m.Grouping?.ID == g.ID).Max(m => m.MeasurementDto?.GetCreatedAt())) ?? g.CreatedAt;
-                DateTime? lastSynced = ((DateTime?)_allMeasurements.Where(m => m.Grouping?.ID == g.ID).Max(m => m.MeasurementDto?.GetLastModified())) ?? g.CreatedAt;
+                DateTime? lastUpdated = _allMeasurements.Where(m => m.Grouping?.ID == g.ID).Max(m => m.MeasurementDto?.GetDate()) ?? g.CreatedAt;
+                DateTime? lastModified = _allMeasurements.Where(m => m.Grouping?.ID == g.ID).Max(m => m.MeasurementDto?.GetCreatedAt()) ?? g.CreatedAt;
+                DateTime? lastSynced = _allMeasurements.Where(m => m.Grouping?.ID == g.ID).Max(m => m.MeasurementDto?.GetLastModified()) ?? g.CreatedAt;
                 int measurements = _allMeasurements.Count(m => m.Grouping?.ID == g.ID);
                 bool containsBlueprints = _allMeasurements.Any(m => m.Grouping?.ID == g.ID && m.MeasurementDto?.HasLayers == true);
                 bool containsFloorplans = _allMeasurements.Any(m => m.Grouping?.ID == g.ID && m.MeasurementDto?.IsFloorplan == true);

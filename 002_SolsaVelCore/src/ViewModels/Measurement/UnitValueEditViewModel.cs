@@ -46,7 +46,7 @@ public class UnitValueEditViewModel : BaseViewModelReturn<UnitValueEditParameter
     /// Evaluated on every read against the global linear-unit setting, so a change there switches
     /// between the metric and imperial depth lists.
     /// </summary>
-    public bool UnitsAreMetric => ((Unit)Units.FindLinearWithID(MeasuringUnitsSettings.LinearId)).IsMetric;
+    public bool UnitsAreMetric => Units.FindLinearWithID(MeasuringUnitsSettings.LinearId).IsMetric;
 
     private IMvxCommand _updateCommand;
     public IMvxCommand UpdateCommand => _updateCommand ??= new MvxCommand(OnUpdate);

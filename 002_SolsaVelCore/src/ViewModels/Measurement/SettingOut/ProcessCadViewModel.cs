@@ -75,7 +75,7 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
             // RadiusSize setter and SetAppUnitSelection both raise RadiusString.
             var tmp = SettingOutConversionHelper.RadiusSizeToConvertedFloat(RadiusSize, MeasuringUnitsSettings.SettingOutAppUnitSelection).ToString();
             // Metric display gets a " cm" suffix, and any other unit gets an inch mark.
-            var appended = (int)MeasuringUnitsSettings.SettingOutAppUnitSelection == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? tmp + " cm" : tmp + "\"";
+            var appended = MeasuringUnitsSettings.SettingOutAppUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? tmp + " cm" : tmp + "\"";
             return appended;
         }
     }
@@ -122,8 +122,8 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
         InvokeOnMainThread(() => WW.WWLicense.SetLicense("<WW_CAD_LICENSE_KEY>"));
 
         // Labels are rebuilt from the stored settings, because the settings outlive this screen.
-        CadUnitText = (int)MeasuringUnitsSettings.SettingOutCadUnitSelection == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
-        AppUnitText = (int)MeasuringUnitsSettings.SettingOutAppUnitSelection == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
+        CadUnitText = MeasuringUnitsSettings.SettingOutCadUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
+        AppUnitText = MeasuringUnitsSettings.SettingOutAppUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
         RaisePropertyChanged(() => ProcessingFile);
     }
 
@@ -132,14 +132,14 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
         // The persisted setting is written first, and the label is then derived from the chosen
         // unit.
         MeasuringUnitsSettings.SettingOutCadUnitSelection = unit;
-        CadUnitText = (int)unit == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
+        CadUnitText = unit == MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
         _analyticsService.Track(AnalyticsConstants.UserEvents.CadUnitSelectionChanged, (AnalyticsConstants.Properties.Units, unit.ToString()));
     }
 
     public void SetAppUnitSelection(MeasuringUnitsSettings.SettingOutUnits unit)
     {
         MeasuringUnitsSettings.SettingOutAppUnitSelection = unit;
-        AppUnitText = (int)unit == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
+        AppUnitText = unit == MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet;
         RaisePropertyChanged(() => RadiusString);
         _analyticsService.Track(AnalyticsConstants.UserEvents.AppUnitSelectionChanged, (AnalyticsConstants.Properties.Units, unit.ToString()));
     }
@@ -277,7 +277,7 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
     {
         // This picker command does nothing on iOS 14 and later.
         if (OperatingSystem.IsIOSVersionAtLeast(14,0)) return;
-        string picked = await DialogService.ShowPicker(Localisation.Common_Unit, string.Empty, [Localisation.Meters, Localisation.Feet], (int)MeasuringUnitsSettings.SettingOutCadUnitSelection == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet, s => s);
+        string picked = await DialogService.ShowPicker(Localisation.Common_Unit, string.Empty, [Localisation.Meters, Localisation.Feet], MeasuringUnitsSettings.SettingOutCadUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet, s => s);
 
         // Any result that matches neither label leaves the setting unchanged.
         if (picked == Localisation.Meters)
@@ -325,7 +325,7 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
     private async Task OnLegacyAppUnitSelectionCommand()
     {
         if (OperatingSystem.IsIOSVersionAtLeast(14,0)) return;
-        string picked = await DialogService.ShowPicker(Localisation.Common_Unit, string.Empty, [Localisation.Meters, Localisation.Feet], (int)MeasuringUnitsSettings.SettingOutAppUnitSelection == (int)MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet, s => s);
+        string picked = await DialogService.ShowPicker(Localisation.Common_Unit, string.Empty, [Localisation.Meters, Localisation.Feet], MeasuringUnitsSettings.SettingOutAppUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? Localisation.Meters : Localisation.Feet, s => s);
 
         if (picked == Localisation.Meters)
         {
@@ -340,7 +340,7 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
     private async Task OnLegacyRelativismSelectionCommand()
     {
         if (OperatingSystem.IsIOSVersionAtLeast(14,0)) return;
-        string picked = await DialogService.ShowPicker<string>(Localisation.Setting_Out_Create_Show_Numbers, string.Empty, [Localisation.Setting_Out_ViewMode_Origin, Localisation.Setting_Out_ViewMode_Relative], (int)MeasuringUnitsSettings.SettingOutPointRelativism == (int)MeasuringUnitsSettings.SettingOutRelativism.Origin ? Localisation.Setting_Out_ViewMode_Origin : Localisation.Setting_Out_ViewMode_Relative, s => s);
+        string picked = await DialogService.ShowPicker<string>(Localisation.Setting_Out_Create_Show_Numbers, string.Empty, [Localisation.Setting_Out_ViewMode_Origin, Localisation.Setting_Out_ViewMode_Relative], MeasuringUnitsSettings.SettingOutPointRelativism == MeasuringUnitsSettings.SettingOutRelativism.Origin ? Localisation.Setting_Out_ViewMode_Origin : Localisation.Setting_Out_ViewMode_Relative, s => s);
 
         if (picked == Localisation.Setting_Out_ViewMode_Origin)
         {
