@@ -39,8 +39,8 @@ namespace SolsaVel.Droid.Controls
         {
             // Only API 21 and 22 get the application context; every other version keeps the
             // caller's context, such as an activity theme wrapper.
-            if ((int)Android.OS.Build.VERSION.SdkInt == (int)Android.OS.BuildVersionCodes.Lollipop ||
-                (int)Android.OS.Build.VERSION.SdkInt == (int)Android.OS.BuildVersionCodes.LollipopMr1)
+            if (Android.OS.Build.VERSION.SdkInt == Android.OS.BuildVersionCodes.Lollipop ||
+                Android.OS.Build.VERSION.SdkInt == Android.OS.BuildVersionCodes.LollipopMr1)
             {
                 return context.ApplicationContext;
             }

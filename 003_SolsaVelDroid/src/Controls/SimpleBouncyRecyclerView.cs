@@ -163,8 +163,8 @@ namespace SolsaVel.Droid.Controls
                     var windowMetrics = CrossCurrentActivity.Current.Activity.WindowManager.CurrentWindowMetrics;
                     var insets = windowMetrics.WindowInsets.GetInsetsIgnoringVisibility(WindowInsets.Type.SystemBars());
 
-                    width = (int)(windowMetrics.Bounds.Width() - insets.Left - insets.Right);
-                    height = (int)(windowMetrics.Bounds.Height() - insets.Top - insets.Bottom);
+                    width = windowMetrics.Bounds.Width() - insets.Left - insets.Right;
+                    height = windowMetrics.Bounds.Height() - insets.Top - insets.Bottom;
                 }
                 else
                 {

@@ -378,7 +378,7 @@ namespace SolsaVel.Droid.Views.Measurement
                 var lightPurple = new Color(ContextCompat.GetColor(Context, Resource.Color.black));
                 var purple = new Color(ContextCompat.GetColor(Context, Resource.Color.black));
                 // 0x80 sets the alpha to about half opacity; the colour channels stay the same.
-                purple.A = (byte)0x80;
+                purple.A = 0x80;
 
                 var normalStroke = Dimensions.DPtoPX(1);
                 var largerStroke = Dimensions.DPtoPX(4);
@@ -399,8 +399,8 @@ namespace SolsaVel.Droid.Views.Measurement
 
                 // The selected icon background is 0xAA opaque, and the others are 0x55, which is
                 // lighter.
-                darkPurple.A = (byte)0xAA;
-                iconbackgroundDark.A = (byte)0x55;
+                darkPurple.A = 0xAA;
+                iconbackgroundDark.A = 0x55;
 
                 AnimateIconBackgroundColor(currentIcon, darkPurple.ToArgb(), iconbackgroundDark.ToArgb());
                 AnimateIconBackgroundColor(newIcon, iconbackgroundDark.ToArgb(), darkPurple.ToArgb());
@@ -533,8 +533,8 @@ namespace SolsaVel.Droid.Views.Measurement
             var darkPurple = new Color(ContextCompat.GetColor(Context, Resource.Color.purple));
             var iconbackgroundDark = new Color(ContextCompat.GetColor(Context, Resource.Color.black));
 
-            darkPurple.A = (byte)0xAA;
-            iconbackgroundDark.A = (byte)0x55;
+            darkPurple.A = 0xAA;
+            iconbackgroundDark.A = 0x55;
 
             ViewCompat.SetElevation(_optionOneRoot, CurrentSelection == 0 ? largeElevation : normalElevation);
             ViewCompat.SetElevation(_optionTwoRoot, CurrentSelection == 1 ? largeElevation : normalElevation);
@@ -565,7 +565,7 @@ namespace SolsaVel.Droid.Views.Measurement
 
             var lightPurple = new Color(ContextCompat.GetColor(Context, Resource.Color.black));
             var purple = new Color(ContextCompat.GetColor(Context, Resource.Color.black));
-            purple.A = (byte)0x80;
+            purple.A = 0x80;
 
             var normalStroke = Dimensions.DPtoPX(1);
             var largerStroke = Dimensions.DPtoPX(4);
