@@ -121,7 +121,7 @@ namespace SolsaVel.Example
             if (dialog != _shownDialog && (_shownDialog = dialog) != null)
                 _out.WriteLine($"dialog: {dialog.Title} | {dialog.Message} | {string.Join(" | ", dialog.Buttons.Select(b => $"[{b}]"))}{(dialog.CheckBox == null ? "" : $" | check box: {dialog.CheckBox}")}{(dialog.Text == null ? "" : $" | text: {dialog.Text}")}");
             if (Toasts.Current != (string)_shownToast && (_shownToast = Toasts.Current) != null) _out.WriteLine("toast: " + Toasts.Current);
-            foreach (var (kind, shown) in new[] { ("browser", (object)Microsoft.Maui.ApplicationModel.Browser.LastUri), ("share", Share.LastRequest), ("email", Email.LastMessage) })
+            foreach (var (kind, shown) in new[] { ("browser", Microsoft.Maui.ApplicationModel.Browser.LastUri), ("share", Share.LastRequest), ("email", Email.LastMessage) })
                 if (shown != null && _opened.Add(shown)) _out.WriteLine($"{kind}: " + (shown switch
                 {
                     EmailMessage m => $"to {string.Join(", ", m.To)} | {m.Subject} | {m.Body?.ReplaceLineEndings(" / ")} | attachments: {string.Join(", ", m.Attachments.Select(a => a.FullPath))}",
