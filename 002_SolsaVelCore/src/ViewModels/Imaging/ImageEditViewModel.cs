@@ -224,13 +224,13 @@ public class ImageEditViewModel : BaseViewModelReturn<ImageEditViewModelParamete
     {
         // ImageToEdit is cleared first so the view releases the old bitmap. The old bitmap is
         // disposed only if the reload succeeded; otherwise it is kept and shown again.
-        var tmp = ImageToEdit;
+        var oldImage = ImageToEdit;
         ImageToEdit = null;
         IsEditing = false;
         
         var replacedImage = _bitmapHandler.GetBitmap(Parameter.SourcePath);
-        if (replacedImage != null) tmp?.Dispose();
-        ImageToEdit = replacedImage ?? tmp;
+        if (replacedImage != null) oldImage?.Dispose();
+        ImageToEdit = replacedImage ?? oldImage;
     }
 
     protected override Task Close()

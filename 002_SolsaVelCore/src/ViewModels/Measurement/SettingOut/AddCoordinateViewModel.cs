@@ -78,15 +78,15 @@ public class AddCoordinateViewModel : BaseViewModelReturn<AddCoordinateParameter
         {
             // Parsing uses the current culture. Unparseable text is ignored and the previous value
             // stays.
-            bool result = float.TryParse(value, out var foo);
+            bool result = float.TryParse(value, out var parsed);
             if (!result) return;
             if (CurrentUnit == SettingOutUnits.Metres)
             {
-                XMetricValue = foo;
+                XMetricValue = parsed;
             }
             else
             {
-                XMetricValue = SettingOutConversionHelper.FeetToMeters(foo);
+                XMetricValue = SettingOutConversionHelper.FeetToMeters(parsed);
             }
         }
     }
@@ -102,15 +102,15 @@ public class AddCoordinateViewModel : BaseViewModelReturn<AddCoordinateParameter
         get => CurrentUnit == SettingOutUnits.Metres ? YMetricValue.ToString("0.##") : SettingOutConversionHelper.MetersToFeet(YMetricValue).ToString("0.##");
         set
         {
-            bool result = float.TryParse(value, out var foo);
+            bool result = float.TryParse(value, out var parsed);
             if (!result) return;
             if (CurrentUnit == SettingOutUnits.Metres)
             {
-                YMetricValue = foo;
+                YMetricValue = parsed;
             }
             else
             {
-                YMetricValue = SettingOutConversionHelper.FeetToMeters(foo);
+                YMetricValue = SettingOutConversionHelper.FeetToMeters(parsed);
             }
         }
 

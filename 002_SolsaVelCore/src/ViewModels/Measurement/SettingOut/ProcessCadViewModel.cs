@@ -73,9 +73,9 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
         {
             // The converted radius depends on both the size and the display unit. That is why the
             // RadiusSize setter and SetAppUnitSelection both raise RadiusString.
-            var tmp = SettingOutConversionHelper.RadiusSizeToConvertedFloat(RadiusSize, MeasuringUnitsSettings.SettingOutAppUnitSelection).ToString();
+            var radius = SettingOutConversionHelper.RadiusSizeToConvertedFloat(RadiusSize, MeasuringUnitsSettings.SettingOutAppUnitSelection).ToString();
             // Metric display gets a " cm" suffix, and any other unit gets an inch mark.
-            var appended = MeasuringUnitsSettings.SettingOutAppUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? tmp + " cm" : tmp + "\"";
+            var appended = MeasuringUnitsSettings.SettingOutAppUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? radius + " cm" : radius + "\"";
             return appended;
         }
     }
