@@ -96,7 +96,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task Job14_LayersCutAndFillDepthAndCrossSectionAreComputed()
         {
-            var home = await ClosedShape();
+            await ClosedShape();
             await Type("do Ribbon.ShowRibbonCommand Layers", "do GoToLayersCalculatorCommand");
             Assert.Contains("dialog: Layers_Calculator_1_Layer_Dialog_Title", _out.ToString());
             await Type("press Ok", "do AddLayerCommand", "press Save_Prompt_Dont_Save_Button");

@@ -78,8 +78,7 @@ public class AddCoordinateViewModel : BaseViewModelReturn<AddCoordinateParameter
         {
             // Parsing uses the current culture. Unparseable text is ignored and the previous value
             // stays.
-            bool result = float.TryParse(value, out var parsed);
-            if (!result) return;
+            if (!float.TryParse(value, out var parsed)) return;
             if (CurrentUnit == SettingOutUnits.Metres)
             {
                 XMetricValue = parsed;
@@ -102,8 +101,7 @@ public class AddCoordinateViewModel : BaseViewModelReturn<AddCoordinateParameter
         get => CurrentUnit == SettingOutUnits.Metres ? YMetricValue.ToString("0.##") : SettingOutConversionHelper.MetersToFeet(YMetricValue).ToString("0.##");
         set
         {
-            bool result = float.TryParse(value, out var parsed);
-            if (!result) return;
+            if (!float.TryParse(value, out var parsed)) return;
             if (CurrentUnit == SettingOutUnits.Metres)
             {
                 YMetricValue = parsed;

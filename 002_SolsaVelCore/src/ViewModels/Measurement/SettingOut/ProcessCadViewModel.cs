@@ -75,8 +75,7 @@ public class ProcessCadViewModel : BaseViewModel<FileResult>
             // RadiusSize setter and SetAppUnitSelection both raise RadiusString.
             var radius = SettingOutConversionHelper.RadiusSizeToConvertedFloat(RadiusSize, MeasuringUnitsSettings.SettingOutAppUnitSelection).ToString();
             // Metric display gets a " cm" suffix, and any other unit gets an inch mark.
-            var appended = MeasuringUnitsSettings.SettingOutAppUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? radius + " cm" : radius + "\"";
-            return appended;
+            return MeasuringUnitsSettings.SettingOutAppUnitSelection == MeasuringUnitsSettings.SettingOutUnits.Metres ? radius + " cm" : radius + "\"";
         }
     }
 
