@@ -1109,7 +1109,7 @@ public class FirmwareUpdateViewModel : BaseViewModel<BravodexModule>
         {
             PrimaryCTATitle = IsRecovering ? Strings.Localisation.Update_Firmware_RecoverButtonText : Strings.Localisation.Update_Firmware_ButtonText;
 
-            // Quick Fix for QA-1076. There should be a better solution.
+            // Quick fix. There should be a better solution.
             if (_hasFirmwareFailedNeedingReboot)
             {
                 _hasFirmwareFailedNeedingReboot = false;
