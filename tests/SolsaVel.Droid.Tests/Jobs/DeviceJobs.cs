@@ -1,4 +1,4 @@
-// Jobs 7–10 from the program's start, typed as the example takes them: find and connect the simulated device, register it,
+// Jobs from the program's start, typed as the example takes them: find and connect the simulated device, register it,
 // its details (battery, firmware, turn-on method, PIN, removal) and a firmware update run to the device.
 using System;
 using System.Linq;
@@ -87,7 +87,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job7_OnboardingFindsConnectsAndReadsTheDevice()
+        public async Task OnboardingFindsConnectsAndReadsTheDevice()
         {
             await OnboardWithDevice();
             var module = Mvx.IoCProvider.Resolve<ICalnoFen>().CurrentModule();
@@ -113,7 +113,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job8_AddDeviceFromSettingsRegistersItToTheAccount()
+        public async Task AddDeviceFromSettingsRegistersItToTheAccount()
         {
             await PickDeviceInSettings();
             await Until(() => _phone.Screen is BravodexDeviceAddedViewModel);
@@ -138,7 +138,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job9_DeviceDetailsShowTheDeviceAndChangeIt()
+        public async Task DeviceDetailsShowTheDeviceAndChangeIt()
         {
             await OnboardWithDevice();
             var details = await OpenDeviceDetails();
@@ -174,7 +174,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job10_FirmwareUpdateRunsToTheDeviceAndAppliesTheCalibration()
+        public async Task FirmwareUpdateRunsToTheDeviceAndAppliesTheCalibration()
         {
             SimulatedDevice.Current.UsbConnected = true;
             await OnboardWithDevice();

@@ -1,5 +1,5 @@
-// Jobs 20–23 and 25 from the program's start, typed as the example takes them: exports of a measurement (CSV, CAD, image,
-// PDF) and setting out from an imported point list or drawing. (Job 24's gate has no caller in the code, so no test.)
+// Jobs from the program's start, typed as the example takes them: exports of a measurement (CSV, CAD, image, PDF) and
+// setting out from an imported point list or drawing. (The export subscription gate has no caller in the code, so no test.)
 using System;
 using System.Globalization;
 using System.IO;
@@ -33,7 +33,7 @@ namespace SolsaVel.Droid.Tests.Jobs
 
         // The room recording as a closed shape, completed and squared up: the area column is the area the rows enclose.
         [Fact]
-        public async Task Job20_CsvExportWritesThePoints()
+        public async Task CsvExportWritesThePoints()
         {
             Environment.SetEnvironmentVariable("SOLSAVEL_DEVICE_RECORDING", Path.Combine(AppContext.BaseDirectory, "recordings", "sample-room.txt"));
             await Measure("ClosedShape", 11);
@@ -48,7 +48,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job21_CadExportWritesTheLayerAndItsLinesIn3D()
+        public async Task CadExportWritesTheLayerAndItsLinesIn3D()
         {
             await ExportMeasured("do ExportCADCommand", "do Settings.1.SelectedCommand", "do Items.DXF.SelectedCommand",
                 "do Settings.2.SelectedCommand", "do Items.3D.SelectedCommand", "do MainButtonCommand");
@@ -60,7 +60,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job22_ImageExportDrawsThePngAtTheAskedSize()
+        public async Task ImageExportDrawsThePngAtTheAskedSize()
         {
             await ExportMeasured("do ExportIMGCommand", "do Settings.5.SelectedCommand", "do Items.800*600.SelectedCommand", "do MainButtonCommand");
             using var png = SKBitmap.Decode(await Shared(".png"));
@@ -69,7 +69,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job23_PdfExportRendersThePreviewedPages()
+        public async Task PdfExportRendersThePreviewedPages()
         {
             await ExportMeasured("do ExportPDFCommand", "do MainButtonCommand");
             var pages = Assert.IsType<PreviewPdfViewModel>(_phone.Screen).PreviewPages.Count;
@@ -90,7 +90,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job25_SettingOutImportsTheCsvAndHandsItsTargetsToTheMeasurement()
+        public async Task SettingOutImportsTheCsvAndHandsItsTargetsToTheMeasurement()
         {
             await PickForSettingOut("points.csv", "0.5,0.5\n1.5,0.5\n1.5,2\n", "CSV");
             Assert.IsType<ProcessCsvViewModel>(_phone.Screen);

@@ -1,5 +1,5 @@
-// Jobs 13, 14 and 19 from the program's start, typed as the example takes them: floor plan, layers and surfaces, background image.
-// Job 18 (replay) has none: the floor ribbon offers Replay only while FeatureToggle.CanReplayMeasurement, which is off.
+// Jobs from the program's start, typed as the example takes them: floor plan, layers and surfaces, background image.
+// Replay has no test: the floor ribbon offers Replay only while FeatureToggle.CanReplayMeasurement, which is off.
 using System;
 using System.IO;
 using System.Linq;
@@ -34,9 +34,9 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Type("do DeviceSelectedCommand 1");
         }
 
-        // Job 13: a room walked along its walls, a door and a window marked while measuring; the door's style is then picked.
+        // A room walked along its walls, a door and a window marked while measuring; the door's style is then picked.
         [Fact]
-        public async Task Job13_FloorPlanBuildsTheRoomWithItsDoorAndWindow()
+        public async Task FloorPlanBuildsTheRoomWithItsDoorAndWindow()
         {
             await StartMeasuring("StartFloorPlanMeasurementCommand", "sample-room.txt");
             await Taken(2);
@@ -92,9 +92,9 @@ namespace SolsaVel.Droid.Tests.Jobs
             return Assert.IsType<MeasurementModeViewModel>(_phone.Screen);
         }
 
-        // Job 14: a second layer measured over the first, their areas summed; cut and fill, depth and a cross section of the surface.
+        // A second layer measured over the first, their areas summed; cut and fill, depth and a cross section of the surface.
         [Fact]
-        public async Task Job14_LayersCutAndFillDepthAndCrossSectionAreComputed()
+        public async Task LayersCutAndFillDepthAndCrossSectionAreComputed()
         {
             await ClosedShape();
             await Type("do Ribbon.ShowRibbonCommand Layers", "do GoToLayersCalculatorCommand");
@@ -132,9 +132,9 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Until(() => _phone.Screen is MeasurementModeViewModel);
         }
 
-        // Job 19: a photo put behind the measurement, turned, placed at the drawing's scale and saved with it.
+        // A photo put behind the measurement, turned, placed at the drawing's scale and saved with it.
         [Fact]
-        public async Task Job19_BackgroundImageIsPlacedScaledAndSavedWithTheMeasurement()
+        public async Task BackgroundImageIsPlacedScaledAndSavedWithTheMeasurement()
         {
             var home = await ClosedShape();
             var photo = Path.Combine(Directory.CreateTempSubdirectory().FullName, "photo.png");

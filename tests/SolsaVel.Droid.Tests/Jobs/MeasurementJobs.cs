@@ -1,4 +1,4 @@
-// Jobs 11, 12 and 15 from the program's start, typed as the example takes them: a measurement streamed from the simulated
+// Jobs from the program's start, typed as the example takes them: a measurement streamed from the simulated
 // device (the sample recording: a 1 m square), the tools that change its result, and its warnings, coach and rating.
 using System;
 using System.Collections.Generic;
@@ -29,7 +29,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         static BravodexPoint[] Corners(BravodexResult result) => result.Points.Where(p => p.IsDefaultPoint()).ToArray();
 
         [Fact]
-        public async Task Job11_TheRecordedSquareComesBackAsAFourMetrePath()
+        public async Task TheRecordedSquareComesBackAsAFourMetrePath()
         {
             var home = await Measure("ClosedShape");
             var result = home.CurrentSkiaResult;
@@ -87,7 +87,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job12_ToolsChangeTheResult()
+        public async Task ToolsChangeTheResult()
         {
             var home = await Measure("ClosedShape");
             var result = home.CurrentSkiaResult;
@@ -129,7 +129,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job15_ASlowSideIsWarnedWithAdviceAndTheAdviceIsRated()
+        public async Task ASlowSideIsWarnedWithAdviceAndTheAdviceIsRated()
         {
             Environment.SetEnvironmentVariable("SOLSAVEL_DEVICE_RECORDING", SlowFirstSide());
             var home = await Measure("ClosedShape");

@@ -1,4 +1,4 @@
-// Jobs 16, 17 and 26 from the program's start, typed as the example takes them: save a measurement from the simulated device,
+// Jobs from the program's start, typed as the example takes them: save a measurement from the simulated device,
 // manage folders and the measurement list, import a transfer file through the ribbon.
 using System;
 using System.IO;
@@ -39,7 +39,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         string[] Listed() => Screen<MeasurementFoldersViewModel>().Items.Select(x => x.Name).Where(x => x != "").ToArray();
 
         [Fact]
-        public async Task Job16_SavedMeasurementAndItsCopyAreListedAfterARestart()
+        public async Task SavedMeasurementAndItsCopyAreListedAfterARestart()
         {
             await MeasureAndSave();
             await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Save", "do SaveAsCommand");
@@ -58,7 +58,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job17_FoldersAreCreatedRenamedSortedFilteredAndDeletedAndMeasurementsMoved()
+        public async Task FoldersAreCreatedRenamedSortedFilteredAndDeletedAndMeasurementsMoved()
         {
             await MeasureAndSave();
             await Type("do Ribbon.ShowRibbonCommand File", "do Ribbon.SelectRibbonItemCommand File_Open");
@@ -98,7 +98,7 @@ namespace SolsaVel.Droid.Tests.Jobs
 
         // Blocked: Import reads the keys Export wrote through BravaFen's hidden string table, which the stand-in gives one token per id.
         [Fact(Skip = "BravodexResult.Import cannot read what Export wrote without BravaFen's hidden string table (README, Known limits)")]
-        public async Task Job26_AnExportedMFileIsImportedAndSavedIntoTheList()
+        public async Task AnExportedMFileIsImportedAndSavedIntoTheList()
         {
             await MeasureAndSave();
             var measured = Screen<MeasurementModeViewModel>().CurrentSkiaResult;

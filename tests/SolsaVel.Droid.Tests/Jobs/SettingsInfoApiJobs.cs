@@ -1,4 +1,4 @@
-// Jobs 27–30 from the program's start, typed as the example takes them: the app API (another app's intents), the settings
+// Jobs from the program's start, typed as the example takes them: the app API (another app's intents), the settings
 // screens and their persistence, the info screens, and the support request that falls back to an e-mail.
 using System;
 using System.IO;
@@ -35,7 +35,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job27_AppApiAnswersTheDeviceListAndAMeasurement()
+        public async Task AppApiAnswersTheDeviceListAndAMeasurement()
         {
             await HomeWithDevice();
             await Type("intent com.bravodex.solsavel.DevList");
@@ -65,7 +65,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job28_SettingsChangeAndPersistAfterARestart()
+        public async Task SettingsChangeAndPersistAfterARestart()
         {
             // A logo picked, turned and applied in the logo editor is saved as its crop and drawn in a PDF export's banner.
             await Measure("ClosedShape");
@@ -129,7 +129,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job29_InfoScreensShowTextLicencesShareAndLog()
+        public async Task InfoScreensShowTextLicencesShareAndLog()
         {
             await Home();
             await Type("do ShowSettingsCommand", "do DisplayOptionsCommand", "do Settings.3.SelectedOptionCommand 1", "back", "do ViewAppInfoCommand");
@@ -150,7 +150,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job30_SupportRequestOfflineIsComposedAsAnEmailWithSettingsAndLog()
+        public async Task SupportRequestOfflineIsComposedAsAnEmailWithSettingsAndLog()
         {
             await Home();
             await Type("do ShowSettingsCommand", "do EmailSupportCommand", "set SupportMessage It stopped", "do SetCategoryCommand Device");

@@ -1,4 +1,4 @@
-// Jobs 1–6 from the program's start, typed as the example takes them: app start, onboarding, sign in/out, account, reset, deletion.
+// Jobs from the program's start, typed as the example takes them: app start, onboarding, sign in/out, account, reset, deletion.
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -36,7 +36,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             new HttpClient().PostAsJsonAsync(_server.BaseUrl + "app/login_user", new { email = _email, password });
 
         [Fact]
-        public async Task Job1_RelaunchSignedInAfterOnboardingOpensHome()
+        public async Task RelaunchSignedInAfterOnboardingOpensHome()
         {
             await Start();
             await SignUpAndIn();
@@ -58,7 +58,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job2_OnboardingStoresTheUnitsAndFinishes()
+        public async Task OnboardingStoresTheUnitsAndFinishes()
         {
             await Start();
             await SignUpAndIn();
@@ -73,7 +73,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job3_SignInStoresTheTokenAndSignOutDropsIt()
+        public async Task SignInStoresTheTokenAndSignOutDropsIt()
         {
             await Start();
             await SignUpAndIn();
@@ -134,7 +134,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job4_SignUpCreatesTheAccountOnTheServer()
+        public async Task SignUpCreatesTheAccountOnTheServer()
         {
             await Start();
             await Type("do WhyDoINeedAccountCommand");
@@ -145,7 +145,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job5_ForgotPasswordRefusesABadEmailAndSendsTheReset()
+        public async Task ForgotPasswordRefusesABadEmailAndSendsTheReset()
         {
             await SignUpOnServer();
             await Start();
@@ -159,7 +159,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         }
 
         [Fact]
-        public async Task Job6_DeletionRemovesTheAccountOnTheServer()
+        public async Task DeletionRemovesTheAccountOnTheServer()
         {
             await Start();
             await SignUpAndIn();
