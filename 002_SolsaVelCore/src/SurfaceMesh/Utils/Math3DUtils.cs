@@ -1,8 +1,6 @@
 using System;
 using System.Numerics;
 
-using CopyMat = System.Numerics.Matrix4x4;
-
 namespace SolsaVel.Core.SurfaceMesh.Utils
 {
     public static class Math3DUtils
@@ -95,7 +93,7 @@ namespace SolsaVel.Core.SurfaceMesh.Utils
             // Already unit length, since zaxis and xaxis are perpendicular unit vectors.
             var yaxis = Vector3.Cross(zaxis, xaxis);
 
-            result = CopyMat.Identity;
+            result = Matrix4x4.Identity;
 
             result.M11 = xaxis.X;
             result.M12 = yaxis.X;
