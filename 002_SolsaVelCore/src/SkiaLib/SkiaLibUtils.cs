@@ -8,7 +8,6 @@ using ZalleVik;
 using SkiaSharp;
 using System.Numerics;
 using System.Reflection;
-using CorrectedFeedbackItem = SolsaVel.Core.Services.Models.Coach.FeedbackItems.IFeedbackItem;
 
 namespace SolsaVel.Core.SkiaLib
 {
@@ -141,13 +140,13 @@ namespace SolsaVel.Core.SkiaLib
         /// Relies on more severe levels having larger enum values. A null list or no matches gives
         /// None.
         /// </summary>
-        public static FeedbackLevel HighestWarningLevelForPoint(BravodexPoint point, List<CorrectedFeedbackItem> warnings)
+        public static FeedbackLevel HighestWarningLevelForPoint(BravodexPoint point, List<IFeedbackItem> warnings)
         {
             FeedbackLevel level = FeedbackLevel.None;
             if (warnings is null)
                 return level;
 
-            foreach (CorrectedFeedbackItem item in warnings)
+            foreach (IFeedbackItem item in warnings)
             {
                 if (item.FeedbackLevel == FeedbackLevel.None)
                     continue;
@@ -163,14 +162,14 @@ namespace SolsaVel.Core.SkiaLib
         /// A match needs point.HasWarnings and an item with the same point ID, type and level. Null
         /// or empty input gives false.
         /// </summary>
-        public static bool DoesWarningApplyToPoint(BravodexPoint point, CorrectedFeedbackItem feedbackItem, List<IFeedbackItem> feedbackItems)
+        public static bool DoesWarningApplyToPoint(BravodexPoint point, IFeedbackItem feedbackItem, List<IFeedbackItem> feedbackItems)
         {
             if (feedbackItem is null || feedbackItems is null || feedbackItems.Count == 0 || point is null)
                 return false;
 
             if (point.HasWarnings)
             {
-                foreach (CorrectedFeedbackItem item in feedbackItems)
+                foreach (IFeedbackItem item in feedbackItems)
                 {
                     if (item.PointId == point.ID &&
                         item.FeedbackType == feedbackItem.FeedbackType &&
