@@ -22,15 +22,15 @@ namespace SolsaVel.Core.SurfaceMesh
                 var stopWatch = Stopwatch.StartNew();
                 // Data is semicolon-separated x;y;z triples. A count that isn't a multiple of 3
                 // throws here, and the exception is stored in Error.
-                var yeahy = Data.Split(';');
+                var coordinates = Data.Split(';');
                 var bounds = new List<BravodexPoint>();
-                for (var x = 0; x < yeahy.Length; x += 3)
+                for (var x = 0; x < coordinates.Length; x += 3)
                 {
                     // Text that fails to parse becomes 0. TryParse uses the current culture for
                     // the decimal separator.
-                    double.TryParse(yeahy[x], out var a);
-                    double.TryParse(yeahy[x + 1], out var b);
-                    double.TryParse(yeahy[x + 2], out var c);
+                    double.TryParse(coordinates[x], out var a);
+                    double.TryParse(coordinates[x + 1], out var b);
+                    double.TryParse(coordinates[x + 2], out var c);
                     bounds.Add(new BravodexPoint(new[] { a, b, c }, BravodexPoint.BravodexPointTypeEnum.Default));
                 }
 

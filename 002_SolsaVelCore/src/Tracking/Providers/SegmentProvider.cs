@@ -148,7 +148,7 @@ namespace SolsaVel.Core.Tracking.Providers
             Logger.Singleton.Info(nameof(SegmentProvider), $"User {UserID} Identified");
             // Alias only when the id changed and the old id parses as a GUID, as the anonymous id
             // does. This links the signed-in user to earlier anonymous activity.
-            if (oldUserId != newUserId && Guid.TryParse(oldUserId, out Guid bla))
+            if (oldUserId != newUserId && Guid.TryParse(oldUserId, out _))
             {
                 _analytics.Alias(newUserId);
                 Logger.Singleton.Info(nameof(SegmentProvider), $"User {oldUserId} aliased to new id {newUserId}");
@@ -191,19 +191,19 @@ namespace SolsaVel.Core.Tracking.Providers
             var module = DeviceController?.CurrentModule();
             if (module != null)
             {
-                var townington = new Dictionary<string, object>();
+                var activeModuleProperties = new Dictionary<string, object>();
 
-                townington.Add(AnalyticsConstants.Properties.ActiveDeviceID, module.ID);
-                townington.Add(AnalyticsConstants.Properties.ActiveDeviceName, module.Name);
-                townington.Add(AnalyticsConstants.Properties.ActiveDeviceMac, module.MacAddress);
-                townington.Add(AnalyticsConstants.Properties.ActiveDeviceSerial, module.SerialNumber);
-                townington.Add(AnalyticsConstants.Properties.ActiveDeviceModelID, module.ModelID);
+                activeModuleProperties.Add(AnalyticsConstants.Properties.ActiveDeviceID, module.ID);
+                activeModuleProperties.Add(AnalyticsConstants.Properties.ActiveDeviceName, module.Name);
+                activeModuleProperties.Add(AnalyticsConstants.Properties.ActiveDeviceMac, module.MacAddress);
+                activeModuleProperties.Add(AnalyticsConstants.Properties.ActiveDeviceSerial, module.SerialNumber);
+                activeModuleProperties.Add(AnalyticsConstants.Properties.ActiveDeviceModelID, module.ModelID);
                 
                 // The firmware key is left out when the version is unknown.
                 if (module.LastKnownFirmwareVersion != null)
-                    townington.Add(AnalyticsConstants.Properties.ActiveDeviceFirmware, module.LastKnownFirmwareVersion.ToString());
+                    activeModuleProperties.Add(AnalyticsConstants.Properties.ActiveDeviceFirmware, module.LastKnownFirmwareVersion.ToString());
 
-                r.TryAdd(AnalyticsConstants.Properties.ActiveModule, townington);
+                r.TryAdd(AnalyticsConstants.Properties.ActiveModule, activeModuleProperties);
             }
 
             return r;
