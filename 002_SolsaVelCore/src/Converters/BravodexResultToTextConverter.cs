@@ -60,7 +60,7 @@ public class BravodexResultToTextConverter : MvxValueConverter<MeasurementResult
     /// The flag reaches the main conversion boxed as the parameter, where it turns off the
     /// closing-error suffix.
     /// </summary>
-    public SolsaVel.Core.Converters.Models.BravodexTextConverterResult Convert(SolsaVel.Core.GarneRio.Models.MeasurementResultLayer? value, bool param = false) => Convert(value, typeof (string), (object) param, CultureInfo.CurrentCulture);
+    public SolsaVel.Core.Converters.Models.BravodexTextConverterResult Convert(SolsaVel.Core.GarneRio.Models.MeasurementResultLayer? value, bool param = false) => Convert(value, typeof (string), param, CultureInfo.CurrentCulture);
 
     protected override SolsaVel.Core.Converters.Models.BravodexTextConverterResult Convert(MeasurementResultLayer? value, Type targetType, object parameter, CultureInfo culture)
     {

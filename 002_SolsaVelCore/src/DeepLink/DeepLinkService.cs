@@ -267,7 +267,7 @@ namespace SolsaVel.Core.DeepLink
             var error = new JObject
             {
                 {"ErrorCode", (int)code},
-                {"Message", (string)message}
+                {"Message", message}
             };
 
             error.Add("Status", code switch

@@ -152,7 +152,7 @@ public abstract class BaseExporter : IExporter
         BravodexResultToTextConverter converter = new();
         // Title stays unchanged when the converter's summary is blank; otherwise extra text is
         // appended after a space.
-        BravodexTextConverterResult resultString = converter.Convert((MeasurementResultLayer)result, true);
+        BravodexTextConverterResult resultString = converter.Convert(result, true);
         return new ExportResult()
         {
             Title = string.IsNullOrWhiteSpace(resultString.SummaryString) ? title : $"{title} {resultString}",

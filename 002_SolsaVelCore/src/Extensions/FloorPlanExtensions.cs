@@ -32,7 +32,7 @@ public static class FloorPlanExtensions
 
         foreach (var door in doors)
         {
-            var doorPosition = (Vector3) door.Midpoint();
+            var doorPosition = door.Midpoint();
             var distance = Vector3.Distance(anchor.Value.XYZ, doorPosition);
             // Strict comparison, so on equal distances the door met first in the wall list wins.
             if (distance >= minDist)
@@ -414,11 +414,10 @@ public static class FloorPlanExtensions
         const float SQUARED_ERROR_MARGIN = ERROR_MARGIN * ERROR_MARGIN;
 
         var wallStart = wall.StartXyz ?? Vector3.Zero;
-        // The casts throw if an end point is missing, so both walls need XYZ_1 set.
-        var wallEnd = (Vector3) wall.EndXyz!;
+        var wallEnd = wall.EndXyz;
 
         var otherStart = other.StartXyz ?? Vector3.Zero;
-        var otherEnd = (Vector3) other.EndXyz!;
+        var otherEnd = other.EndXyz;
 
         // Start is compared with start and end with end, so the same wall stored reversed does not
         // match.

@@ -79,7 +79,7 @@ public static class MeasurementResultExtensions
 
             var targetPointInfo = new TargetPointInformation(target)
             {
-                TargetBravodexPoint = (BravaFen.BravodexPoint) targetPoint,
+                TargetBravodexPoint = targetPoint,
             };
 
             if (isTargetPointOutsideRange == false)

@@ -379,11 +379,11 @@ namespace SolsaVel.Core.GarneRio
 
 
             _analyticsService?.Track(analyticsEvent,
-                            (AnalyticsConstants.Properties.DeviceManufacturerProperty, (object)_deviceInfoService?.Manufacturer),
-                            (AnalyticsConstants.Properties.DeviceModelProperty, (object)_deviceInfoService?.Model),
-                            (AnalyticsConstants.Properties.OsProperty, (object)$"{_deviceInfoService?.Platform} - {_deviceInfoService?.OSVersion}"),
-                            (AnalyticsConstants.Properties.AppVersionProperty, (object)_appVersionService?.GetVersionString()),
-                            (AnalyticsConstants.Properties.LibraryVersionProperty, (object)_appVersionService?.GetBravodexLibVersionString())
+                            (AnalyticsConstants.Properties.DeviceManufacturerProperty, _deviceInfoService?.Manufacturer),
+                            (AnalyticsConstants.Properties.DeviceModelProperty, _deviceInfoService?.Model),
+                            (AnalyticsConstants.Properties.OsProperty, $"{_deviceInfoService?.Platform} - {_deviceInfoService?.OSVersion}"),
+                            (AnalyticsConstants.Properties.AppVersionProperty, _appVersionService?.GetVersionString()),
+                            (AnalyticsConstants.Properties.LibraryVersionProperty, _appVersionService?.GetBravodexLibVersionString())
                            );
 
             if (showErrorMessageToAppUser)

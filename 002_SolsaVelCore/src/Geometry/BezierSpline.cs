@@ -45,17 +45,17 @@ namespace SolsaVel.Core.Geometry
 			// That pair is the outgoing control of knot k and the incoming control of knot k+1.
 			for (int knot = 0; knot < count - 1; knot++)
 			{
-				var p0 = knots[(int)knot];
-				var p1 = knots[(int)knot + 1];
+				var p0 = knots[knot];
+				var p1 = knots[knot + 1];
 
-				var c0 = controls[(int)knot * 2];
-				var c1 = controls[(int)knot * 2 + 1];
+				var c0 = controls[knot * 2];
+				var c1 = controls[knot * 2 + 1];
 
 				// Each segment adds four samples, at fractions 0.25, 0.5, 0.75 and 1. Fraction 1 is
 				// emitted, so the end knot itself is added as a point.
 				for (int i = 1, nb_points_to_gen = 4; i <= nb_points_to_gen; ++i)
 				{
-					float fraction = (float)i / (float)nb_points_to_gen;
+					float fraction = (float)i / nb_points_to_gen;
 
 					var z = BezierInterp(p0, p1, c0, c1, fraction);
 

@@ -136,9 +136,9 @@ namespace SolsaVel.Core.Services
             if (_deviceController.HasBravodexModule())
             {
                 _analyticsService.Track(AnalyticsConstants.UserEvents.StartedMeasurementEvent,
-                    (AnalyticsConstants.Properties.MeasurementTypeProperty, (object)_type.ToFriendlyString()),
-                    (AnalyticsConstants.Properties.PathTypeProperty, (object)MeasurementModeOptionSettings.DefaultPathType.ToString()),
-                    (AnalyticsConstants.Properties.StickUsedProperty, (object)MeasurementModeOptionSettings.UseBravodexStick));
+                    (AnalyticsConstants.Properties.MeasurementTypeProperty, _type.ToFriendlyString()),
+                    (AnalyticsConstants.Properties.PathTypeProperty, MeasurementModeOptionSettings.DefaultPathType.ToString()),
+                    (AnalyticsConstants.Properties.StickUsedProperty, MeasurementModeOptionSettings.UseBravodexStick));
                 // If we are currently measuring an object - force the do anything to object mode!
                 if (_mode == MeasurementMode.Object)
                 {

@@ -261,7 +261,7 @@ namespace SolsaVel.Core.SkiaLib
                     var paint = isPerimeter ? perimeterPaint : normalPaint;
                     // The perimeter uses a quarter of the dashed stroke width and half alpha.
                     paint.StrokeWidth = isPerimeter ? perimeterThickness / 4 : normalThickness;
-                    paint.Color = isPerimeter ? contour.Colour.WithAlpha((byte)128) : contour.Colour;
+                    paint.Color = isPerimeter ? contour.Colour.WithAlpha(128) : contour.Colour;
 
                     // Consecutive points are joined as an open polyline. The last point is not
                     // joined back to the first, and a contour with a single point draws nothing.

@@ -284,7 +284,7 @@ namespace SolsaVel.Core.SkiaLib
 					{
 						var logoScaledHeight = textLogoHeight;
 						var logoScaledWidth = logoScaledHeight * 2f;
-						var logoRatio = (float)logo.Height / (float)logo.Width;
+						var logoRatio = (float)logo.Height / logo.Width;
 						// Logos at least twice as wide as tall get a box 2h wide, with the height
 						// reduced to fit. All others get full height. For example, with h = 60, a
 						// 300x100 logo gives 120x40 and a 150x100 logo gives 90x60.

@@ -199,7 +199,7 @@ public abstract class
 
             // Layer 0 is the measurement itself and sublayers follow from index 1, so each
             // LayerIndex equals its position in Layers. LayerIsVisible relies on that.
-            Layers.Add(new SkiaLayerData(0, (MeasurementResultLayer)e.Measurement));
+            Layers.Add(new SkiaLayerData(0, e.Measurement));
             if (e.Measurement?.Layers != null)
             {
                 for (var i = 0; i < e.Measurement?.Layers?.Count; i++)

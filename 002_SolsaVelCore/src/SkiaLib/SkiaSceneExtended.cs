@@ -23,7 +23,7 @@ namespace SolsaVel.Core.SkiaLib
             var matrix = SKMatrix.CreateTranslation(width / 2f, height / 2f);
             if (width > 0 && height > 0)
             {
-                var scale = System.Math.Clamp((float)System.Math.Min(width, height), MinScale, MaxScale);
+                var scale = System.Math.Clamp(System.Math.Min(width, height), MinScale, MaxScale);
                 matrix = matrix.PreConcat(SKMatrix.CreateScale(scale, scale));
             }
             Matrix = matrix;

@@ -45,7 +45,7 @@ public class SurfaceImageRenderer : SkiaRenderer, IExportResultProvider
         canvas.ResetMatrix();
 
         //now scale the bitmap to be big enough to fit the screen
-        var imageAspectRatio = ((float)SurfaceImage!.Width) / ((float)SurfaceImage.Height);
+        var imageAspectRatio = ((float)SurfaceImage!.Width) / SurfaceImage.Height;
 
         // Fills the full view width and centres the image vertically. For example, a 1000x600 view
         // with an image of aspect 2 draws it 500 high, starting at y = 50.

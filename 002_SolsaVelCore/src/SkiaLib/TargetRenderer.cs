@@ -457,7 +457,7 @@ public class TargetRenderer: SkiaRenderer, ISkiaTargetRenderer, ISkiaAnimateable
     /// </summary>
     private void RenderSingleTargetRadius(SKCanvas canvas, Vector2 tp, float radius)
     {
-        var defaultRadius = MeasurementInProgress ? Theme.NodeSelectedRadius : (float) 0; 
+        var defaultRadius = MeasurementInProgress ? Theme.NodeSelectedRadius : 0; 
         
         var r = System.MathF.Max(defaultRadius, _camera.UnitLength * radius);
         // Each crosshair tick is a quarter of the radius long and centred on the ring. For r = 40,
@@ -483,7 +483,7 @@ public class TargetRenderer: SkiaRenderer, ISkiaTargetRenderer, ISkiaAnimateable
         if (!MeasurementInProgress)
             return;
 
-        var defaultRadius = MeasurementInProgress ? Theme.NodeSelectedRadius : (float) 0; 
+        var defaultRadius = MeasurementInProgress ? Theme.NodeSelectedRadius : 0; 
         foreach (var target in TargetsStatus)
         {
             if (target?.SkipDuringMeasurement ?? true)
@@ -523,7 +523,7 @@ public class TargetRenderer: SkiaRenderer, ISkiaTargetRenderer, ISkiaAnimateable
 
     private void RenderTargetBullseyes(SKCanvas canvas)
     {
-        var defaultRadius = MeasurementInProgress ? Theme.NodeSelectedRadius : (float) 0; 
+        var defaultRadius = MeasurementInProgress ? Theme.NodeSelectedRadius : 0; 
         var targets = Layers?.FirstOrDefault()?.Result?.TargetPoints;
         if (!targets?.Any() ?? true)
             return;

@@ -58,8 +58,8 @@ namespace SolsaVel.Core.Bluetooth.Models
                         for (int j = 0; j < 3; j++)
                         {
                             // BitConverter reads in host byte order.
-                            acc_tmpSample.data[j] = (float)(BitConverter.ToSingle(Data, offset + 12 + 4 * j));
-                            gyr_tmpSample.data[j] = (float)(BitConverter.ToSingle(Data, offset + 4 * j));
+                            acc_tmpSample.data[j] = BitConverter.ToSingle(Data, offset + 12 + 4 * j);
+                            gyr_tmpSample.data[j] = BitConverter.ToSingle(Data, offset + 4 * j);
                         }
 
                     }

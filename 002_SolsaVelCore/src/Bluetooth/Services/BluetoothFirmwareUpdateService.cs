@@ -966,7 +966,7 @@ namespace SolsaVel.Core.Bluetooth.Services
                     // Page progress spans 4 to 48, so it stays below Rebooting (49). For example,
                     // page 1 of 100 gives 1/100*44+4 = 4.44, which becomes 4, and page 100 of 100
                     // gives 48.
-                    progress = (int)((((double)page!.Value) / (double)totalPages!.Value) * 44.0 + 4.0);
+                    progress = (int)((((double)page!.Value) / totalPages!.Value) * 44.0 + 4.0);
                     break;
                 case FirmwareUpdateStatus.Rebooting:
                     progress = 49;
@@ -984,7 +984,7 @@ namespace SolsaVel.Core.Bluetooth.Services
                     // Callers pass the zero-based sensor index with 48 as the total. Sensor 0
                     // gives 53 and sensor 47 gives 47/48*45+53 = 97.06, which becomes 97, below
                     // FlashingCalibration (99).
-                    progress = (int)((((double)page!.Value) / (double)totalPages!.Value) * 45.0 + 53.0);
+                    progress = (int)((((double)page!.Value) / totalPages!.Value) * 45.0 + 53.0);
                     break;
                 case FirmwareUpdateStatus.FlashingCalibration:
                     progress = 99;

@@ -41,7 +41,7 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan
                     _stairOrientations.Update(stairs.Id, orientation.Value);
                 var stairsType = data?.GetWallType(stairs);
                 if (stairsType.HasValue) 
-                    _stairTypes.Update(stairs.Id, (FloorPlanFeatureType) stairsType.Value);
+                    _stairTypes.Update(stairs.Id, stairsType.Value);
             }
         }
 

@@ -41,7 +41,7 @@ namespace SolsaVel.Core.Exporters.CAD.Floorplan
                     _windowOrientations.Update(window.Id, orientation.Value);
                 var windowType = data?.GetWallType(window);
                 if (windowType.HasValue) 
-                    _windowTypes.Update(window.Id, (FloorPlanFeatureType) windowType.Value);
+                    _windowTypes.Update(window.Id, windowType.Value);
             }
         }
 

@@ -41,7 +41,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PDF
 
             // Maps image height to device size. For example, an 800x600 image in a 1600-wide clip
             // gives scale 2, height 1200 and, with no banner, text size 75.
-            float scaleCanvas = (float)canvas.DeviceClipBounds.Width / (float)ImageInfo.Width;
+            float scaleCanvas = (float)canvas.DeviceClipBounds.Width / ImageInfo.Width;
             float height = ImageInfo.Height * scaleCanvas;
 
             float textSize = (BannerHeight) ?? (height / 16f);

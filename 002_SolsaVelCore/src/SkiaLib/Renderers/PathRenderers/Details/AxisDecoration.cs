@@ -27,7 +27,7 @@ public class AxisDecoration : RendererDecoration
         base.OnDataUpdated(bounds);
         float extent = MathF.Max(bounds.Width, bounds.Height) * 1.1f;
         int divisions = 6;
-        float step = extent / (float)divisions;
+        float step = extent / divisions;
         float axisLength = step * 0.25f;
         _axisX = Vector3.UnitX * axisLength;
         _axisY = Vector3.UnitY * axisLength;
