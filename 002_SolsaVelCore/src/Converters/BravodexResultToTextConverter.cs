@@ -140,16 +140,16 @@ public class BravodexResultToTextConverter : MvxValueConverter<MeasurementResult
                         // enabled, is shown.
                         switch (circleDisplay)
                         {
-                            case 0:
+                            case MeasurementModeOptionSettings.CircleDisplayRadius:
                                 circleOutputText = GetDistanceString(circleResult.Radius);
                                 break;
-                            case 1:
+                            case MeasurementModeOptionSettings.CircleDisplayDiameter:
                                 circleOutputText = GetDistanceString(circleResult.Diameter);
                                 break;
-                            case 2:
+                            case MeasurementModeOptionSettings.CircleDisplayCircumference:
                                 circleOutputText = GetDistanceString(circleResult.Circumference);
                                 break;
-                            case 3:
+                            case MeasurementModeOptionSettings.CircleDisplayArea:
                                 circleOutputText = GetAreaString(circleResult.Area);
                                 break;
                         }
@@ -164,19 +164,19 @@ public class BravodexResultToTextConverter : MvxValueConverter<MeasurementResult
                         // length or radius. Other values leave the text empty.
                         switch (arcDisplay)
                         {
-                            case 0:
+                            case MeasurementModeOptionSettings.ArcDisplayArcLength:
                                 arcOutputText = GetDistanceString(circleResult.ArcLength);
                                 break;
-                            case 1:
+                            case MeasurementModeOptionSettings.ArcDisplayArcAngle:
                                 arcOutputText = GetAngleString(circleResult.ArcAngle);
                                 break;
-                            case 2:
+                            case MeasurementModeOptionSettings.ArcDisplaySegmentArea:
                                 arcOutputText = GetAreaString(circleResult.SegmentArea);
                                 break;
-                            case 3:
+                            case MeasurementModeOptionSettings.ArcDisplayChordLength:
                                 arcOutputText = GetDistanceString(circleResult.ChordLength);
                                 break;
-                            case 4:
+                            case MeasurementModeOptionSettings.ArcDisplayRadius:
                                 arcOutputText = GetDistanceString(circleResult.Radius);
                                 break;
                         }

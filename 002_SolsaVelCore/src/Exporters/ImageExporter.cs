@@ -175,10 +175,10 @@ public abstract class ImageExporter : BaseExporter
                     case ImageViewType.DistanceGradient:
                         // The distance views change only the shared option, not the measurement
                         // itself.
-                        MeasurementModeOptionSettings.MMO_Distance_Projection = 1;
+                        MeasurementModeOptionSettings.MMO_Distance_Projection = MeasurementModeOptionSettings.DistanceProjectionGradient;
                         break;
                     case ImageViewType.DistancePlan:
-                        MeasurementModeOptionSettings.MMO_Distance_Projection = 0;
+                        MeasurementModeOptionSettings.MMO_Distance_Projection = MeasurementModeOptionSettings.DistanceProjectionPlan;
                         break;
                 }
             }

@@ -410,7 +410,7 @@ namespace SolsaVel.Core.Exporters
             // here and written back at the end of this method.
             var origP2PView = MeasurementModeOptionSettings.MMO_Distance_Projection;
             if (measurement.Mode == MeasurementMode.Object)
-                MeasurementModeOptionSettings.MMO_Distance_Projection = 1;
+                MeasurementModeOptionSettings.MMO_Distance_Projection = MeasurementModeOptionSettings.DistanceProjectionGradient;
             
             // The "Default" folder produces no project name in the header.
             var projectName = settings.FolderName != "Default" ? settings.FolderName : null;

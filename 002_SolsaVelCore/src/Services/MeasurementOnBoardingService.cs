@@ -143,7 +143,7 @@ namespace SolsaVel.Core.Services
                 if (_mode == MeasurementMode.Object)
                 {
                     // This global setting keeps the value 1 after the measurement ends.
-                    MeasurementModeOptionSettings.MMO_Distance_Projection = 1;
+                    MeasurementModeOptionSettings.MMO_Distance_Projection = MeasurementModeOptionSettings.DistanceProjectionGradient;
                 }
 
                 if (_mode == MeasurementMode.AngleBetweenLines)

@@ -474,7 +474,7 @@ namespace SolsaVel.Core.SkiaLib
 
             measKind = distMode switch
             {
-                1 => BravodexOrientationView.GradientView,// XY
+                Settings.MeasurementModeOptionSettings.DistanceProjectionGradient => BravodexOrientationView.GradientView,// XY
                 _ => BravodexOrientationView.PlanView,// XYZ
             };
 
@@ -494,7 +494,7 @@ namespace SolsaVel.Core.SkiaLib
 
             measKind = distMode switch
             {
-                1 => BravodexOrientationView.GradientView,// XY
+                Settings.MeasurementModeOptionSettings.DistanceProjectionGradient => BravodexOrientationView.GradientView,// XY
                 _ => BravodexOrientationView.PlanView,// XYZ
             };
 
