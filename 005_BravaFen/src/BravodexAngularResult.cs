@@ -77,10 +77,10 @@ namespace BravaFen
                     // Within FreeThreshold degrees, the surface angle is small. The measurement is
                     // then treated as controlled only if the two ends were not moved apart along
                     // the start facing.
-                    double[] UpVector = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Results.aok.ImuBFCorrectQ, true);
+                    double[] UpVector = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Results.DevModel.ImuBFCorrectQ, true);
                     double[] Flatten = new double[] { 0.0, 0.0, 1.0, 0.0 };
 
-                    double[] StartDir = QuaternionMath.RotateVector(QuaternionMath.RotateVector(UpVector, Results.aoj.First().Quat, false), Flatten, false);
+                    double[] StartDir = QuaternionMath.RotateVector(QuaternionMath.RotateVector(UpVector, Results.InternalPoints.First().Quat, false), Flatten, false);
 
                     double[] AB = QuaternionMath.SubtractVectors(Results.Points.Last().XYZ, Results.Points.First().XYZ);
                     // This is the offset along the start facing direction. At or above
@@ -115,13 +115,13 @@ namespace BravaFen
             //
             // related to gradients
             //
-            if (Results.aop.Count > 0)
+            if (Results.GravityVectors.Count > 0)
             {
                 // The last DMM sample is passed as EndQ. The flat and notch angles depend only on
                 // it.
-                AngleFlat = AngularAngle_flat(Results.aoi, Results.aop.Last(), Results.UseBodyFrame);
+                AngleFlat = AngularAngle_flat(Results.StartQuat, Results.GravityVectors.Last(), Results.UseBodyFrame);
 
-                AngleNotch = AngularAngle_notch(Results.aoi, Results.aop.Last(), Results.UseBodyFrame);
+                AngleNotch = AngularAngle_notch(Results.StartQuat, Results.GravityVectors.Last(), Results.UseBodyFrame);
             }
             else
             {
@@ -155,10 +155,10 @@ namespace BravaFen
                 //
                 if (Math.Abs(AngleSurface) < FreeThreshold)
                 {
-                    double[] UpVector = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Results.aok.ImuBFCorrectQ, true);
+                    double[] UpVector = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Results.DevModel.ImuBFCorrectQ, true);
                     double[] Flatten = new double[] { 0.0, 0.0, 1.0, 0.0 };
 
-                    double[] StartDir = QuaternionMath.RotateVector(QuaternionMath.RotateVector(UpVector, Results.aoj.First().Quat, false), Flatten, false);
+                    double[] StartDir = QuaternionMath.RotateVector(QuaternionMath.RotateVector(UpVector, Results.InternalPoints.First().Quat, false), Flatten, false);
 
                     double[] AB = QuaternionMath.SubtractVectors(Results.Points.Last().XYZ, Results.Points.First().XYZ);
                     double[] SAB = QuaternionMath.Project(AB, StartDir);
@@ -190,11 +190,11 @@ namespace BravaFen
             //
             // related to gradients
             //
-            if (Results.aop.Count > 0)
+            if (Results.GravityVectors.Count > 0)
             {
-                AngleFlat = AngularAngle_flat(Results.aoi, Results.aop.Last(), Results.UseBodyFrame);
+                AngleFlat = AngularAngle_flat(Results.StartQuat, Results.GravityVectors.Last(), Results.UseBodyFrame);
 
-                AngleNotch = AngularAngle_notch(Results.aoi, Results.aop.Last(), Results.UseBodyFrame);
+                AngleNotch = AngularAngle_notch(Results.StartQuat, Results.GravityVectors.Last(), Results.UseBodyFrame);
             }
             else
             {
@@ -259,7 +259,7 @@ namespace BravaFen
                         //
                         //Within time range
                         //
-                        BravodexInternalPoint Pt = Results.aoj.Find(x => x.ID == ipts.ID);
+                        BravodexInternalPoint Pt = Results.InternalPoints.Find(x => x.ID == ipts.ID);
                         // Points with no matching internal point add nothing.
                         if (Pt != null)
                         {

@@ -80,7 +80,7 @@ namespace BravaFen
 
             if (result.StartPoint.Quat != null && finish.Quat != null)
             {
-                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.aok.ImuBFCorrectQ, true);
+                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.DevModel.ImuBFCorrectQ, true);
 
                 double[] qRot0 = QuaternionMath.UnitYQuaternion;
                 result.StartPoint.Normal = BravodexPoint.ToWorldPosition(result.StartPoint, fwdDir, qRot0);
@@ -173,7 +173,7 @@ namespace BravaFen
                             // these results are very good, we can allow merge to automatically do it's thing
                             if (result.StartPoint.Quat != null && finish.Quat != null)
                             {
-                                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.aok.ImuBFCorrectQ, true);
+                                double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.DevModel.ImuBFCorrectQ, true);
 
                                 double[] qRot0 = new double[] { 0, 0, 1, 0 };
                                 result.StartPoint.Normal = BravodexPoint.ToWorldPosition(result.StartPoint, fwdDir, qRot0);

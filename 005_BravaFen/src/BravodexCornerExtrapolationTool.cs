@@ -82,8 +82,8 @@ namespace BravaFen
                 && int.TryParse(variables[1], out int pointAID)
                 && int.TryParse(variables[2], out int pointBID))
             {
-                BravodexInternalPoint mA = r.aoj.Find(a => (a.ID == pointAID));
-                BravodexInternalPoint mB = r.aoj.Find(a => (a.ID == pointBID));
+                BravodexInternalPoint mA = r.InternalPoints.Find(a => (a.ID == pointAID));
+                BravodexInternalPoint mB = r.InternalPoints.Find(a => (a.ID == pointBID));
                 if (mA != null && mB != null)
                 {
                     return new BravodexCornerExtrapolationTool(new BravodexPoint(mA), new BravodexPoint(mB), r);
@@ -233,13 +233,13 @@ namespace BravaFen
                     A.BravodexPointType = BravodexPoint.BravodexPointTypeEnum.IgnorePoint;
                     B.BravodexPointType = BravodexPoint.BravodexPointTypeEnum.IgnorePoint;
 
-                    BravodexInternalPoint internalA = result.aoj.Find(a => a.ID == A.ID);
+                    BravodexInternalPoint internalA = result.InternalPoints.Find(a => a.ID == A.ID);
                     if (internalA != null)
                     {
                         internalA.IsIgnored = true;
                     }
 
-                    BravodexInternalPoint internalB = result.aoj.Find(a => a.ID == B.ID);
+                    BravodexInternalPoint internalB = result.InternalPoints.Find(a => a.ID == B.ID);
                     if (internalB != null)
                     {
                         internalB.IsIgnored = true;
@@ -273,8 +273,8 @@ namespace BravaFen
             int IDA = PointA != null ? PointA.ID : 0;
             int IDB = PointB != null ? PointB.ID : 0;
 
-            BravodexInternalPoint internalA = result.aoj.Find(a => a.ID == IDA);
-            BravodexInternalPoint internalB = result.aoj.Find(a => a.ID == IDB);
+            BravodexInternalPoint internalA = result.InternalPoints.Find(a => a.ID == IDA);
+            BravodexInternalPoint internalB = result.InternalPoints.Find(a => a.ID == IDB);
             if (internalA != null) internalA.IsIgnored = false;
             if (internalB != null) internalB.IsIgnored = false;
         }

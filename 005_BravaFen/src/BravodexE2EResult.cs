@@ -47,17 +47,17 @@ namespace BravaFen
             // The difference vector is first turned by the fixed flattening rotation, then into
             // the start orientation. The device dimensions are then applied along the device's own
             // axes.
-            P = QuaternionMath.RotateVector(P, Result.aoi, true);
+            P = QuaternionMath.RotateVector(P, Result.StartQuat, true);
 
             //
             // E2E Error handling
             //
-            Distance = GetErrorCorrectedDistance(P, Result.aok, Result.EdgeCorrectionMode, Result.aoj.Last().Timestamp, Result.aoj.Count-1);
+            Distance = GetErrorCorrectedDistance(P, Result.DevModel, Result.EdgeCorrectionMode, Result.InternalPoints.Last().Timestamp, Result.InternalPoints.Count-1);
 
             //
             // Set warning if the device was not pointed at the start point at time of measuring the second point.
             // 
-            if(!QuaternionMath.IsStationary(QuaternionMath.Divide(Result.aoi, Result.Points.Last().Quat), 0.95, 0.20))
+            if(!QuaternionMath.IsStationary(QuaternionMath.Divide(Result.StartQuat, Result.Points.Last().Quat), 0.95, 0.20))
             {
                 //
                 // Not a big issue, just a warning.
@@ -68,8 +68,8 @@ namespace BravaFen
                     WarningType = BravodexWarning.BravodexWarningType.UnexpectedMovement,
                     LevelDetail = BravodexWarning.BravodexWarningDetail.PointedAtTarget,
                     Level = BravodexWarning.WarningLevel.Warning,
-                    Timestamp = Result.aoj.Last().Timestamp,
-                    Step = Result.aoj.Count - 1,
+                    Timestamp = Result.InternalPoints.Last().Timestamp,
+                    Step = Result.InternalPoints.Count - 1,
                     FromSpecificResult = true
                 });
             }

@@ -104,7 +104,7 @@ namespace BravaFen
 
             // Forward axis of the device frame, rotated by the correction quaternion, used for
             // every normal computed below.
-            double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.aok.ImuBFCorrectQ, true);
+            double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.DevModel.ImuBFCorrectQ, true);
             double[] qRot0 = new double[] { 0, 0, 1, 0 };
 
             // Yaw correction only runs when both start and finish normals pass the slope check.
@@ -176,7 +176,7 @@ namespace BravaFen
         /// </summary>
         internal static double ComputeYawError(BravodexResult result, BravodexPoint start, BravodexPoint end)
         {
-            double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.aok.ImuBFCorrectQ, true);
+            double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.DevModel.ImuBFCorrectQ, true);
             double[] qRot0 = new double[] { 0, 0, 1, 0 };
 
             start.Normal = BravodexPoint.ToWorldPosition(start, fwdDir, qRot0);
@@ -259,7 +259,7 @@ namespace BravaFen
             }
 
             // Normals are rebuilt from the corrected quaternions for later callers.
-            double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.aok.ImuBFCorrectQ, true);
+            double[] fwdDir = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, result.DevModel.ImuBFCorrectQ, true);
             double[] qRot0 = new double[] { 0, 0, 1, 0 };
             for (int i = 1; i < inFlight.Count; i++)
             {

@@ -79,7 +79,7 @@ namespace BravaFen
             //Relative quarternion
             double[] RelQ1 = new double[] { 1, 0, 0, 0 };
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(point2.XYZ, point1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.aok.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.DevModel.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
 
             // Both modules are placed with the first module's correction quaternion, so their
@@ -105,8 +105,8 @@ namespace BravaFen
 
             result.ViewVector = new double[] { 0, 0, 1 };
 
-            result.ModuleAtPoint1.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, point1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, AfterPlace2);
+            result.ModuleAtPoint1.TransformByTwoVectors(mm1.DevModel.ImuBFCorrectQ, point1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(mm1.DevModel.ImuBFCorrectQ, AfterPlace2);
             //Point of Intersection
             double[] X11 = new double[] { point1.XYZ[0], point1.XYZ[1], point1.XYZ[2] };
             double[] X22 = new double[] { point2.XYZ[0], point2.XYZ[1], point2.XYZ[2] };
@@ -275,7 +275,7 @@ namespace BravaFen
             //Relative quarternion
             double[] RelQ1 = new double[] { 1, 0, 0, 0 };
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(point2.XYZ, point1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.aok.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, mm1.DevModel.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
             double[] AfterPlace = point1.Quat;
             double[] AfterPlace2 = QuaternionMath.Multiply(point2.Quat, RelQ1);
@@ -299,8 +299,8 @@ namespace BravaFen
             result.P2P = QuaternionMath.Norm(Point1_to_Point2_vec_XYZ);
             // The gradient figures are taken from the raw input points, before any rotation below.
             result.GradientResult = new BravodexGradientResult(mm1, point1, point2);
-            result.ModuleAtPoint1.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, point1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(mm1.aok.ImuBFCorrectQ, AfterPlace2);
+            result.ModuleAtPoint1.TransformByTwoVectors(mm1.DevModel.ImuBFCorrectQ, point1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(mm1.DevModel.ImuBFCorrectQ, AfterPlace2);
             //Point of Intersection
             double[] X11 = new double[] { point1.XYZ[0], point1.XYZ[1], point1.XYZ[2] };
             double[] X22 = new double[] { point2.XYZ[0], point2.XYZ[1], point2.XYZ[2] };
@@ -445,7 +445,7 @@ namespace BravaFen
         internal static BravodexOrientation CreateAngularOrientation(BravodexResult imu, BravodexPoint p1, BravodexPoint p2, double radiusFromCross = 0.3)
         {
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(p2.XYZ, p1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.aok.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.DevModel.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
             double[] normal1 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p1.Quat, false), upQuat, false);
             double[] normal2 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p2.Quat, false), upQuat, false);
@@ -464,8 +464,8 @@ namespace BravaFen
             // The angle figures are taken from the raw, unrotated points. The values 5 and 0.02
             // are passed as they stand.
             result.AngularResult = new BravodexAngularResult(imu, p1, p2, 5, 0.02d);
-            result.ModuleAtPoint1.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p2.Quat);
+            result.ModuleAtPoint1.TransformByTwoVectors(imu.DevModel.ImuBFCorrectQ, p1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(imu.DevModel.ImuBFCorrectQ, p2.Quat);
             //previous X11, X22
             double[] X11 = new double[] { p1.XYZ[0], p1.XYZ[1], p1.XYZ[2] };
             double[] X22 = new double[] { p2.XYZ[0], p2.XYZ[1], p2.XYZ[2] };
@@ -610,7 +610,7 @@ namespace BravaFen
         internal static BravodexOrientation CreateAngularOrientationAlt(BravodexResult imu, BravodexPoint p1, BravodexPoint p2, double radiusFromCross = 0.3)
         {
             double[] Point1_to_Point2_vec_XYZ = QuaternionMath.SubtractVectors(p2.XYZ, p1.XYZ);
-            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.aok.ImuBFCorrectQ, true);
+            double[] baseOrientation = QuaternionMath.RotateVector(QuaternionMath.UnitZVector, imu.DevModel.ImuBFCorrectQ, true);
             double[] upQuat = QuaternionMath.UnitYQuaternion;
             double[] normal1 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p1.Quat, false), upQuat, false);
             double[] normal2 = QuaternionMath.RotateVector(QuaternionMath.RotateVector(baseOrientation, p2.Quat, false), upQuat, false);
@@ -627,8 +627,8 @@ namespace BravaFen
             result.Relative_XYZ_LF = Point1_to_Point2_vec_XYZ;
             result.P2P = QuaternionMath.Norm(Point1_to_Point2_vec_XYZ);
             result.AngularResult = new BravodexAngularResult(imu, p1, p2, 5, 0.02d);
-            result.ModuleAtPoint1.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p1.Quat);
-            result.ModuleAtPoint2.TransformByTwoVectors(imu.aok.ImuBFCorrectQ, p2.Quat);
+            result.ModuleAtPoint1.TransformByTwoVectors(imu.DevModel.ImuBFCorrectQ, p1.Quat);
+            result.ModuleAtPoint2.TransformByTwoVectors(imu.DevModel.ImuBFCorrectQ, p2.Quat);
             //previous X11, X22
             double[] X11 = new double[] { p1.XYZ[0], p1.XYZ[1], p1.XYZ[2] };
             double[] X22 = new double[] { p2.XYZ[0], p2.XYZ[1], p2.XYZ[2] };

@@ -218,7 +218,7 @@ namespace BravaFen
             this.Result = Result;
             // The up axis is rotated into the corrected frame. Wall slope tests and surface
             // projection use it.
-            alignedUp = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Result.aok.ImuBFCorrectQ, true);
+            alignedUp = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Result.DevModel.ImuBFCorrectQ, true);
             referenceQuat = new double[] { 0, 0, 1, 0 };
             if (Result.Points.Count > 0)
             {

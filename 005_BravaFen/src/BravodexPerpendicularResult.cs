@@ -36,7 +36,7 @@ namespace BravaFen
             //
             // Get vector Orientation
             //
-            double[] UpVector = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Result.aoi, false);
+            double[] UpVector = QuaternionMath.RotateVector(new double[] { 0, 0, 1 }, Result.StartQuat, false);
 
             //
             // Normalise to XY plane

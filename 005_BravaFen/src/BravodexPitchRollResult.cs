@@ -47,9 +47,9 @@ namespace BravaFen
         {
             // This uses only the last gravity sample. With no samples, all values stay zero
             // instead of throwing.
-            if (Result.aop.Count > 0)
+            if (Result.GravityVectors.Count > 0)
             {
-                double[] G = Result.aop.Last();
+                double[] G = Result.GravityVectors.Last();
 
                 // Roll is atan2(Gy, Gz). Pitch is atan2(-Gx, √(Gy²+Gz²)). A gravity vector of (0,
                 // 0, 1) gives 0 for both.

@@ -66,8 +66,8 @@ namespace BravaFen
                         WarningType = BravodexWarning.BravodexWarningType.ShapeCrossover,
                         LevelDetail = 4,
                         Level = BravodexWarning.WarningLevel.Warning,
-                        Timestamp = inResult.aoj.Last().Timestamp,
-                        Step = inResult.aoj.Count - 1,
+                        Timestamp = inResult.InternalPoints.Last().Timestamp,
+                        Step = inResult.InternalPoints.Count - 1,
                         FromSpecificResult = true
                     });
                     flightPoint.HasWarnings = true;
@@ -80,8 +80,8 @@ namespace BravaFen
                         WarningType = BravodexWarning.BravodexWarningType.ShapeCrossover,
                         LevelDetail = 4,
                         Level = BravodexWarning.WarningLevel.Warning,
-                        Timestamp = inResult.aoj.Last().Timestamp,
-                        Step = inResult.aoj.Count - 1,
+                        Timestamp = inResult.InternalPoints.Last().Timestamp,
+                        Step = inResult.InternalPoints.Count - 1,
                         FromSpecificResult = true
                     });
                     pnt.HasWarnings = true;

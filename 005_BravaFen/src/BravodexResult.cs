@@ -30,23 +30,23 @@ namespace BravaFen
 
         internal readonly object Lock_Pose = new object();
 
-        internal List<BravodexInternalPoint> aoj = new List<BravodexInternalPoint>();
-        internal DeviceModel aok = DeviceModel.CreateBravodexONE();
-        internal List<BravodexTool> aol = new List<BravodexTool>();
-        internal PlanarProjector aph;
-        internal double[] aoi = new double[] { 1, 0, 0, 0 };
-        internal List<double[]> aop = new List<double[]>();
-        internal List<int> aoh = new List<int>();
-        internal List<BravodexPath> aoc;
-        internal BravodexPoint aod;
-        internal BravodexPoint aoe;
-        internal List<BravodexResult> api;
-        internal BravodexResult apj;
-        internal string apk = string.Empty;
-        internal bool anz;
-        internal bool aon;
-        internal double aor;
-        internal double aos;
+        internal List<BravodexInternalPoint> InternalPoints = new List<BravodexInternalPoint>();
+        internal DeviceModel DevModel = DeviceModel.CreateBravodexONE();
+        internal List<BravodexTool> Tools = new List<BravodexTool>();
+        internal PlanarProjector Projector;
+        internal double[] StartQuat = new double[] { 1, 0, 0, 0 };
+        internal List<double[]> GravityVectors = new List<double[]>();
+        internal List<int> AutoIgnoredPointIds = new List<int>();
+        internal List<BravodexPath> PathsBeforeWalls;
+        internal BravodexPoint StartPointBeforeWalls;
+        internal BravodexPoint FinishPointBeforeWalls;
+        internal List<BravodexResult> SubLayers;
+        internal BravodexResult ParentLayer;
+        internal string ToolCommandsJson = string.Empty;
+        internal bool NeedsOrientationAlignment;
+        internal bool HasLoadedCompleteTool;
+        internal double Latitude;
+        internal double Altitude;
 
         public DateTime UtcTime { get; set; } = DateTime.UtcNow;
         public BravodexModes Mode { get; set; } = BravodexModes.NotSet;
@@ -71,7 +71,7 @@ namespace BravaFen
         public BravodexPoint DatumPoint { get; set; }
         public BravodexPoint CentrePoint { get; internal set; }
         public BravodexPath LastLegPath { get; internal set; }
-        public List<BravodexResult> Results => api;
+        public List<BravodexResult> Results => SubLayers;
 
         internal List<BravodexPath> PathsFollowedOrder;
         internal BravodexPoint alternateEndPointToJoinTo;
@@ -85,13 +85,13 @@ namespace BravaFen
 
         public BravodexResult()
         {
-            aph = new PlanarProjector(this);
+            Projector = new PlanarProjector(this);
         }
 
         public ProjectionModeEnum ProjectionMode
         {
-            get => aph.ProjectionMode;
-            set => aph.ProjectionMode = value;
+            get => Projector.ProjectionMode;
+            set => Projector.ProjectionMode = value;
         }
 
         public double DistanceToDate => Paths.Select(p => p.GetPathLength(true)).Where(l => !double.IsNaN(l)).Sum();
@@ -129,23 +129,23 @@ namespace BravaFen
 
         public double FirstZ => GetFirstPoint()?.XYZ[2] ?? 0;
 
-        public bool HasSubLayers() => api != null && api.Count > 0;
+        public bool HasSubLayers() => SubLayers != null && SubLayers.Count > 0;
 
-        public bool IsSubLayer() => apj != null;
+        public bool IsSubLayer() => ParentLayer != null;
 
-        public List<BravodexResult> GetSubLayers() => api ?? new List<BravodexResult>();
+        public List<BravodexResult> GetSubLayers() => SubLayers ?? new List<BravodexResult>();
 
         public void AddSubLayer(BravodexResult layer)
         {
-            (api ??= new List<BravodexResult>()).Add(layer);
-            layer.apj = this;
+            (SubLayers ??= new List<BravodexResult>()).Add(layer);
+            layer.ParentLayer = this;
         }
 
         public void RemoveSubLayer(BravodexResult layer)
         {
-            if (api != null && api.Remove(layer))
+            if (SubLayers != null && SubLayers.Remove(layer))
             {
-                layer.apj = null;
+                layer.ParentLayer = null;
             }
         }
 
@@ -155,26 +155,26 @@ namespace BravaFen
 
         public void AddTool(BravodexTool tool)
         {
-            aol.Add(tool);
+            Tools.Add(tool);
             CalculatePoints();
         }
 
         public void RemoveToolsOfType(Type type)
         {
-            aol.RemoveAll(t => t.GetType() == type);
+            Tools.RemoveAll(t => t.GetType() == type);
             CalculatePoints();
         }
 
         public void RemoveToolWithID(int toolId)
         {
-            aol.RemoveAll(t => t.InstanceId == toolId);
+            Tools.RemoveAll(t => t.InstanceId == toolId);
             CalculatePoints();
         }
 
         public void ResetToolsAndIgnore()
         {
-            aol.Clear();
-            foreach (var point in aoj)
+            Tools.Clear();
+            foreach (var point in InternalPoints)
             {
                 point.IsIgnored = false;
             }
@@ -183,7 +183,7 @@ namespace BravaFen
 
         public void ToggleIgnorePoint(BravodexPoint point)
         {
-            var internalPoint = aoj.Find(p => p.ID == point.ID);
+            var internalPoint = InternalPoints.Find(p => p.ID == point.ID);
             if (internalPoint == null) return;
             internalPoint.IsIgnored = !internalPoint.IsIgnored;
             CalculatePoints();
@@ -203,11 +203,11 @@ namespace BravaFen
             StartPoint = Relink(StartPoint) ?? Paths.FirstOrDefault()?.FirstPoint ?? Points.FirstOrDefault();
         }
 
-        public double GetSquareUpAngle() => aol.OfType<BravodexSquareUpTool>().FirstOrDefault()?.Range ?? 0;
+        public double GetSquareUpAngle() => Tools.OfType<BravodexSquareUpTool>().FirstOrDefault()?.Range ?? 0;
 
         public void UpdateSquareUpToAngle(double angle)
         {
-            foreach (var tool in aol.OfType<BravodexSquareUpTool>())
+            foreach (var tool in Tools.OfType<BravodexSquareUpTool>())
             {
                 tool.SetRange(angle);
             }
@@ -228,7 +228,7 @@ namespace BravaFen
         public void SetUserTag(BravodexPoint point, string tag)
         {
             point.UserTag = tag;
-            var measured = aoj.Find(p => p.ID == point.ID);
+            var measured = InternalPoints.Find(p => p.ID == point.ID);
             if (measured != null)
             {
                 measured.UserTag = tag;
@@ -312,7 +312,7 @@ namespace BravaFen
         {
             lock (Lock_Pose)
             {
-                aoc = null;
+                PathsBeforeWalls = null;
                 Paths = Points.Count > 0 ? new List<BravodexPath> { new BravodexPath(this, pathType, Points.First(), Points.Last()) } : new List<BravodexPath>();
             }
             if (recalculate)
@@ -367,7 +367,7 @@ namespace BravaFen
             }
         }
 
-        public bool HasToolOfType(Type type) => aol.Any(t => t.GetType() == type);
+        public bool HasToolOfType(Type type) => Tools.Any(t => t.GetType() == type);
 
         public void AddTargetPoint(BravodexPoint point)
         {
@@ -377,17 +377,17 @@ namespace BravaFen
             }
         }
 
-        internal void SetOrbitAndElevation(double orbit, double elevation) => aph.SetAngles(orbit, elevation);
+        internal void SetOrbitAndElevation(double orbit, double elevation) => Projector.SetAngles(orbit, elevation);
 
         internal void Upd8Projection() => GroundPlane = null;
 
         public void ResetAutoIgnore()
         {
-            foreach (var point in aoj)
+            foreach (var point in InternalPoints)
             {
                 point.IsAutoIgnored = false;
             }
-            aoh.Clear();
+            AutoIgnoredPointIds.Clear();
             FlagAutoIgnore = false;
         }
 
@@ -395,10 +395,10 @@ namespace BravaFen
         {
             lock (Lock_Pose)
             {
-                if (aoc != null)
+                if (PathsBeforeWalls != null)
                 {
-                    Paths = aoc;
-                    aoc = null;
+                    Paths = PathsBeforeWalls;
+                    PathsBeforeWalls = null;
                 }
                 Paths.RemoveAll(p => p.PathType == BravodexPath.BravodexPathType.LastLeg || p.NumberOfPoints == 0);
                 alternateEndPointToJoinTo = null;
@@ -411,12 +411,12 @@ namespace BravaFen
                 {
                     AutoIgnore();
                 }
-                Points = aoj.Select(p => new BravodexPoint(p)).ToList();
-                foreach (var point in Points.Where(p => aoh.Contains(p.ID)))
+                Points = InternalPoints.Select(p => new BravodexPoint(p)).ToList();
+                foreach (var point in Points.Where(p => AutoIgnoredPointIds.Contains(p.ID)))
                 {
                     point.BravodexPointType = BravodexPoint.BravodexPointTypeEnum.IgnorePoint;
                 }
-                Warnings = aoj.SelectMany(p => p.Warnings).ToList();
+                Warnings = InternalPoints.SelectMany(p => p.Warnings).ToList();
                 Paths = Paths.Select(Rebuild).ToList();
                 if (Paths.Count == 0 && Points.Count > 1)
                 {
@@ -426,7 +426,7 @@ namespace BravaFen
                 FinishPoint = Paths.LastOrDefault()?.LastPoint ?? Points.LastOrDefault();
                 DatumPoint = Relink(DatumPoint);
                 CentrePoint = Paths.FirstOrDefault(p => p.ArcResult != null && (p.PathType == BravodexPath.BravodexPathType.Arc || p.PathType == BravodexPath.BravodexPathType.Circle))?.ArcResult.CentrePoint;
-                foreach (var tool in aol.OrderBy(t => t.Limit()).ToList())
+                foreach (var tool in Tools.OrderBy(t => t.Limit()).ToList())
                 {
                     try
                     {
@@ -440,7 +440,7 @@ namespace BravaFen
             }
             if (Points.Count > 0)
             {
-                aph.Reproject(Points);
+                Projector.Reproject(Points);
             }
         }
 
@@ -459,13 +459,13 @@ namespace BravaFen
 
         private void AutoIgnore()
         {
-            for (int i = 1; i < aoj.Count - 1; i++)
+            for (int i = 1; i < InternalPoints.Count - 1; i++)
             {
-                var point = aoj[i];
-                if (!point.IsFlightPoint && point.Warnings.Any(w => w.Level == BravodexWarning.WarningLevel.Error) && !aoh.Contains(point.ID))
+                var point = InternalPoints[i];
+                if (!point.IsFlightPoint && point.Warnings.Any(w => w.Level == BravodexWarning.WarningLevel.Error) && !AutoIgnoredPointIds.Contains(point.ID))
                 {
                     point.IsAutoIgnored = true;
-                    aoh.Add(point.ID);
+                    AutoIgnoredPointIds.Add(point.ID);
                 }
             }
         }

@@ -143,7 +143,7 @@ namespace BravaFen
             // The device's Z axis is turned into world space by the IMU correction.
             double[] deviceDirection = QuaternionMath.RotateVector(
                     new double[] { 0.0, 0.0, 1.0 },
-                    results.aok.ImuBFCorrectQ,
+                    results.DevModel.ImuBFCorrectQ,
                     true);
             double[] deviceType = new double[] { 0.0, 0.0, 1.0, 0.0 };
 

@@ -25,7 +25,7 @@ namespace BravaFen
             //
             // Do warning checks now (because not all the data is available during the result)
             //
-            double[] UpVector = Result.aoi;
+            double[] UpVector = Result.StartQuat;
             // Compares the start orientation with the orientation at the last point. A change
             // beyond the level tolerances only raises a warning, and the result has no value
             // fields.
@@ -44,8 +44,8 @@ namespace BravaFen
                     WarningType = BravodexWarning.BravodexWarningType.UnexpectedRotation,
                     LevelDetail = BravodexWarning.BravodexWarningDetail.PointedAtTarget,
                     Level = BravodexWarning.WarningLevel.Warning,
-                    Timestamp = Result.aoj.Last().Timestamp,
-                    Step = Result.aoj.Count - 1,
+                    Timestamp = Result.InternalPoints.Last().Timestamp,
+                    Step = Result.InternalPoints.Count - 1,
                     FromSpecificResult = true
                 });
             }

@@ -59,12 +59,12 @@ namespace BravaFen
             {
                 return;
             }
-            result.aoc = result.Paths;
-            result.aod = result.StartPoint;
-            result.aoe = result.FinishPoint;
+            result.PathsBeforeWalls = result.Paths;
+            result.StartPointBeforeWalls = result.StartPoint;
+            result.FinishPointBeforeWalls = result.FinishPoint;
             result.CompleteionMethod = WallMode;
             var walls = new List<BravodexPath>();
-            foreach (var path in result.aoc)
+            foreach (var path in result.PathsBeforeWalls)
             {
                 walls.Add(path.PathType == BravodexPath.BravodexPathType.Null || path.PathType == BravodexPath.BravodexPathType.LastLeg
                     ? path

@@ -148,7 +148,7 @@ namespace BravaFen
 			isStick = true;
 			result = new BravodexResult();
 			result.Mode = engine.options.MeasurementType;
-			result.aok = engine.options.DevModel;
+			result.DevModel = engine.options.DevModel;
 			result.ProjectionMode = engine.options.ProjectionMode;
 			if (engine.options.FlightPointsEnabled)
 			{
@@ -1084,8 +1084,8 @@ namespace BravaFen
 				segment.Row = startIndex + deadBandSamples;
 				segments.Add(segment);
 				double[] direction = GetAverage(segments.Last().Row, Count);
-				result.aop.Add(direction);
-				result.aoi = QuaternionMath.ApplyYawRotation(direction, 0.0, 1, false);
+				result.GravityVectors.Add(direction);
+				result.StartQuat = QuaternionMath.ApplyYawRotation(direction, 0.0, 1, false);
 				SetStickFrom(segment.Row, false, status);
 				break;
 			case StatusFlag.Waiting_for_valid_pause_location:
@@ -1312,11 +1312,11 @@ namespace BravaFen
 			status = ((!engine.useAlternateMode) ? StatusFlag.Waiting_for_valid_first_location : StatusFlag.Waiting_for_valid_calibration_location);
 			isStick = true;
 			BravodexResult bravodexResult = new BravodexResult();
-			bravodexResult.aok = engine.options.DevModel;
+			bravodexResult.DevModel = engine.options.DevModel;
 			bravodexResult.ProjectionMode = engine.options.ProjectionMode;
-			bravodexResult.anz = true;
+			bravodexResult.NeedsOrientationAlignment = true;
 			bravodexResult.FlagGimbal = true;
-			bravodexResult.aol = result.aol;
+			bravodexResult.Tools = result.Tools;
 			bravodexResult.Mode = engine.options.MeasurementType;
 			result = bravodexResult;
 			segments.Clear();
@@ -2119,23 +2119,23 @@ namespace BravaFen
 
 		internal void UpdateResult(bool Interface = false)
 		{
-			// Reassigning aoj to measuredPoints is what isFirst tests, so the first-result check
+			// Reassigning InternalPoints to measuredPoints is what isFirst tests, so the first-result check
 			// must run before it.
 			result.UtcTime = DateTime.UtcNow;
-			result.anz = false;
+			result.NeedsOrientationAlignment = false;
 			result.TotalTime = 0.0;
 			bool isFirst = false;
-			if (result.aoj.Count == 0)
+			if (result.InternalPoints.Count == 0)
 			{
 				isFirst = true;
 			}
 
-			result.aoi = Points[segments[0].Column].GyroBuffers.Quaternion;
-			result.aoj = measuredPoints;
+			result.StartQuat = Points[segments[0].Column].GyroBuffers.Quaternion;
+			result.InternalPoints = measuredPoints;
 			result.FlagFlightPoints = engine.options.FlightPointsEnabled;
 			if (Interface)
 			{
-				result.aop.Add(GetAverage(segments.Last().Row, segments.Last().Column));
+				result.GravityVectors.Add(GetAverage(segments.Last().Row, segments.Last().Column));
 				if (isFirst)
 				{
 					result.StartPoint = new BravodexPoint
@@ -2180,8 +2180,8 @@ namespace BravaFen
 				}
 			}
 
-			result.aoe = null;
-			result.aod = null;
+			result.FinishPointBeforeWalls = null;
+			result.StartPointBeforeWalls = null;
 			result.CalculatePoints(false);
 			resultChanged = true;
 		}
@@ -2657,9 +2657,9 @@ namespace BravaFen
 							if (facesCalibrated.All((bool face) => face))
 							{
 								status = StatusFlag.Calibration_data_complete;
-								result.aoj = measuredPoints;
-								result.aor = engine.options.Latitude;
-								result.aos = engine.options.Altitude;
+								result.InternalPoints = measuredPoints;
+								result.Latitude = engine.options.Latitude;
+								result.Altitude = engine.options.Altitude;
 							}
 						}
 

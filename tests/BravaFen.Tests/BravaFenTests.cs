@@ -29,7 +29,7 @@ public class BravaFenTests
     {
         var r = new BravodexResult();
         for (int i = 0; i < xy.Length; i++)
-            r.aoj.Add(new BravodexInternalPoint { ID = i + 1, Timestamp = i + 1, IsPausePoint = true, Quat = new double[] { 1, 0, 0, 0 }, XYZ_LF = new double[] { xy[i][0], xy[i][1], 0 } });
+            r.InternalPoints.Add(new BravodexInternalPoint { ID = i + 1, Timestamp = i + 1, IsPausePoint = true, Quat = new double[] { 1, 0, 0, 0 }, XYZ_LF = new double[] { xy[i][0], xy[i][1], 0 } });
         r.CalculatePoints(false);
         return r;
     }
@@ -100,7 +100,7 @@ public class BravaFenTests
         var at = new (double x, double y, double yaw)[] { (0.5, 0, 0), (1.5, 0, 0), (3, 0, 0), (4, 0.5, 90), (4, 2, 90), (3.5, 3, 180), (1, 3, 180) };
         var r = new BravodexResult();
         for (int i = 0; i < at.Length; i++)
-            r.aoj.Add(new BravodexInternalPoint { ID = i + 1, Timestamp = i + 1, IsPausePoint = true, Quat = Facing(at[i].yaw), XYZ_LF = new[] { at[i].x, at[i].y, 0 } });
+            r.InternalPoints.Add(new BravodexInternalPoint { ID = i + 1, Timestamp = i + 1, IsPausePoint = true, Quat = Facing(at[i].yaw), XYZ_LF = new[] { at[i].x, at[i].y, 0 } });
         r.AddTool(new BravodexWallExtrapolationTool());
         r.CalculatePoints(false);
         var corners = r.Paths.Single().WallPoints.Select(p => (Math.Round(p.XYZ[0], 6), Math.Round(p.XYZ[1], 6)));
@@ -116,8 +116,8 @@ public class BravaFenTests
         var at = new (double x, double y, double yaw)[] { (0.5, 0, 0), (1.5, 0, 0), (3, 0, 0), (2.5, 0.2, 180), (1.5, 0.2, 180), (0.5, 0.2, 180) };
         var r = new BravodexResult();
         for (int i = 0; i < at.Length; i++)
-            r.aoj.Add(new BravodexInternalPoint { ID = i + 1, Timestamp = i + 1, IsPausePoint = true, Quat = Facing(at[i].yaw), XYZ_LF = new[] { at[i].x, at[i].y, 0 } });
-        r.aoj[2].Warnings.Add(new BravodexWarning { PointID = 3, WarningType = BravodexWarning.BravodexWarningType.LowSpeed, Level = BravodexWarning.WarningLevel.Warning });
+            r.InternalPoints.Add(new BravodexInternalPoint { ID = i + 1, Timestamp = i + 1, IsPausePoint = true, Quat = Facing(at[i].yaw), XYZ_LF = new[] { at[i].x, at[i].y, 0 } });
+        r.InternalPoints[2].Warnings.Add(new BravodexWarning { PointID = 3, WarningType = BravodexWarning.BravodexWarningType.LowSpeed, Level = BravodexWarning.WarningLevel.Warning });
         r.CalculatePoints(false);
         Assert.Equal(BravodexResult.AddPathResult.Success, r.ChangePathType(r.Paths[0], BravodexPath.BravodexPathType.Wall));
         r.CalculatePoints(false);
@@ -146,12 +146,12 @@ public class BravaFenTests
         var r = Shape(P(0, 0), P(1, 0), P(2, 0), P(3, 1), P(3, 2));
         r.AddTool(new BravodexRotateTranslateTool(0.5, new double[] { 1, 0.25, 0 }));
         r.CalculatePoints(false);
-        var copy = new BravodexResult { apk = Newtonsoft.Json.JsonConvert.SerializeObject(r.aol.Select(t => t.Describe())) };
-        copy.aoj = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BravodexInternalPoint>>(Newtonsoft.Json.JsonConvert.SerializeObject(r.aoj));
+        var copy = new BravodexResult { ToolCommandsJson = Newtonsoft.Json.JsonConvert.SerializeObject(r.Tools.Select(t => t.Describe())) };
+        copy.InternalPoints = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BravodexInternalPoint>>(Newtonsoft.Json.JsonConvert.SerializeObject(r.InternalPoints));
         copy.Paths.AddRange(r.Paths.Select(p => BravodexPath.FromJson(copy, p.ToJson())));
         BravaFen.Utils.BravodexCodec.NormalizeResult(copy, 200, 3);
         copy.CalculatePoints(false);
-        Assert.Single(copy.aol);
+        Assert.Single(copy.Tools);
         Assert.Equal(r.DistanceToDate, copy.DistanceToDate, 9);
         Assert.Equal(r.Points.Select(p => p.XYZ[1]), copy.Points.Select(p => p.XYZ[1]), new Tol());
     }

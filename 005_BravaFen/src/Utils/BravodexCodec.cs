@@ -282,7 +282,7 @@ namespace BravaFen.Utils
             }
             if (result.HasSubLayers())
             {
-                foreach (BravodexResult item in result.api)
+                foreach (BravodexResult item in result.SubLayers)
                 {
                     BravodexCodec.NormalizeResult(item, libraryVersion, formatVersion);
                 }
@@ -293,13 +293,13 @@ namespace BravaFen.Utils
         }
         public static void NormalizeResult(BravodexResult result, int version, int formatVersion)
         {
-            if (!result.FlagFlightPoints && result.aoj.Find((BravodexInternalPoint x) => x.IsFlightPoint) != null)
+            if (!result.FlagFlightPoints && result.InternalPoints.Find((BravodexInternalPoint x) => x.IsFlightPoint) != null)
             {
                 result.FlagFlightPoints = true;
             }
             if (result.FlagFlightPoints)
             {
-                foreach (BravodexInternalPoint point in result.aoj)
+                foreach (BravodexInternalPoint point in result.InternalPoints)
                 {
                     foreach (BravodexWarning warning in point.Warnings)
                     {
@@ -311,7 +311,7 @@ namespace BravaFen.Utils
             if (version <= 101 && result.FlagFlightPoints)
             {
                 int newId = 0;
-                foreach (BravodexInternalPoint point in result.aoj)
+                foreach (BravodexInternalPoint point in result.InternalPoints)
                 {
                     foreach (BravodexWarning warning in result.Warnings.FindAll((BravodexWarning w) => w.PointID == point.ID))
                     {
@@ -321,7 +321,7 @@ namespace BravaFen.Utils
                     point.ID = newId;
                     newId++;
                 }
-                foreach (BravodexInternalPoint point in result.aoj)
+                foreach (BravodexInternalPoint point in result.InternalPoints)
                 {
                     if (point.Warnings.Count <= 0)
                     {
@@ -339,7 +339,7 @@ namespace BravaFen.Utils
             }
             if (formatVersion == 3 && version < 57)
             {
-                foreach (BravodexInternalPoint point in result.aoj)
+                foreach (BravodexInternalPoint point in result.InternalPoints)
                 {
                     foreach (BravodexWarning warning in point.Warnings)
                     {
@@ -349,30 +349,30 @@ namespace BravaFen.Utils
             }
             if (version < 19 || formatVersion == 2)
             {
-                if (result.aoj.Count > 0 && !result.FlagFlightPoints)
+                if (result.InternalPoints.Count > 0 && !result.FlagFlightPoints)
                 {
                     BravodexInternalPoint startPoint = new BravodexInternalPoint();
-                    startPoint.ID = result.aoj[0].ID - 1;
+                    startPoint.ID = result.InternalPoints[0].ID - 1;
                     startPoint.IsPausePoint = true;
                     startPoint.MovementTime = 0.0;
-                    startPoint.Timestamp = result.aoj[0].Timestamp - result.aoj[0].MovementTime;
-                    startPoint.Quat = result.aoi;
-                    startPoint.Quat_PreHS = result.aoi;
+                    startPoint.Timestamp = result.InternalPoints[0].Timestamp - result.InternalPoints[0].MovementTime;
+                    startPoint.Quat = result.StartQuat;
+                    startPoint.Quat_PreHS = result.StartQuat;
                     startPoint.XYZ_BF = new double[3];
                     startPoint.XYZ_LF = new double[3];
                     startPoint.XYZ_RawPreHS = new double[3];
-                    result.aoj.Insert(0, startPoint);
+                    result.InternalPoints.Insert(0, startPoint);
                 }
             }
-            if (result.anz)
+            if (result.NeedsOrientationAlignment)
             {
                 BravodexCodec.AlignOrientation(result);
             }
-            if (formatVersion == 3 && !string.IsNullOrEmpty(result.apk))
+            if (formatVersion == 3 && !string.IsNullOrEmpty(result.ToolCommandsJson))
             {
                 try
                 {
-                    List<string> commands = JsonConvert.DeserializeObject<List<string>>(result.apk);
+                    List<string> commands = JsonConvert.DeserializeObject<List<string>>(result.ToolCommandsJson);
                     if (commands != null)
                     {
                         foreach (string command in commands)
@@ -380,9 +380,9 @@ namespace BravaFen.Utils
                             BravodexTool tool = BravodexTool.CreateFromCommand(command, result);
                             if (tool is BravodexCompleteTool)
                             {
-                                result.aon = true;
+                                result.HasLoadedCompleteTool = true;
                             }
-                            result.aol.Add(tool);
+                            result.Tools.Add(tool);
                         }
                     }
                 }
@@ -390,22 +390,22 @@ namespace BravaFen.Utils
                 {
                 }
             }
-            result.apk = string.Empty;
+            result.ToolCommandsJson = string.Empty;
         }
         internal static void AlignOrientation(BravodexResult result)
         {
             double[] halfTurnInverse = QuaternionMath.ScaleVector(QuaternionMath.HalfTurnXY, -1.0);
-            QuaternionMath.Multiply(result.aok.ImuBFCorrectQ, halfTurnInverse);
-            BravodexInternalPoint first = result.aoj.First();
+            QuaternionMath.Multiply(result.DevModel.ImuBFCorrectQ, halfTurnInverse);
+            BravodexInternalPoint first = result.InternalPoints.First();
             double[] firstQuat = new double[4] { first.Quat[0], first.Quat[1], first.Quat[2], first.Quat[3] };
             double[] measOffset = new double[3]
             {
-                result.aok.ImuToMeasPoint[1],
-                result.aok.ImuToMeasPoint[0],
-                -result.aok.ImuToMeasPoint[2]
+                result.DevModel.ImuToMeasPoint[1],
+                result.DevModel.ImuToMeasPoint[0],
+                -result.DevModel.ImuToMeasPoint[2]
             };
             double[] flipZ = new double[4] { 0.0, 0.0, 1.0, 0.0 };
-            foreach (BravodexInternalPoint item in result.aoj)
+            foreach (BravodexInternalPoint item in result.InternalPoints)
             {
                 double[] quat = item.Quat;
                 double[] firstOffset = QuaternionMath.RotateVector(measOffset, firstQuat, false);
@@ -426,11 +426,11 @@ namespace BravaFen.Utils
                 double[] rotatedOffset = QuaternionMath.RotateVector(measOffset, delta, false);
                 double[] offsetShift = QuaternionMath.SubtractVectors(measOffset, rotatedOffset);
                 double[] localFrame = QuaternionMath.RotateVector(QuaternionMath.SubtractVectors(QuaternionMath.RotateVector(QuaternionMath.RotateVector(item.XYZ_LF, flipZ, true), firstQuat, true), offsetShift), firstQuat, false);
-                DeviceGeometryExtensions.AssignFrameCoordinates(result.aok, item, localFrame, firstQuat, quat, true);
+                DeviceGeometryExtensions.AssignFrameCoordinates(result.DevModel, item, localFrame, firstQuat, quat, true);
                 item.Quat = QuaternionMath.ConjugateSandwich(item.Quat);
                 item.Quat_PreHS = QuaternionMath.ConjugateSandwich(item.Quat_PreHS);
             }
-            result.anz = false;
+            result.NeedsOrientationAlignment = false;
         }
         public static JObject ToJObject(this BravodexResult result)
         {
@@ -438,19 +438,19 @@ namespace BravaFen.Utils
             jObject[StringTable.Lookup(12749)] = result.UtcTime;
             jObject[StringTable.Lookup(12695)] = result.Mode.ToString();
             jObject[StringTable.Lookup(12681)] = result.TotalTime;
-            jObject[StringTable.Lookup(12581)] = result.anz;
-            jObject[StringTable.Lookup(12570)] = JsonConvert.SerializeObject(result.aoi);
-            jObject[StringTable.Lookup(12003)] = JsonConvert.SerializeObject(result.aoj);
-            jObject[StringTable.Lookup(12013)] = JsonConvert.SerializeObject(result.aok);
+            jObject[StringTable.Lookup(12581)] = result.NeedsOrientationAlignment;
+            jObject[StringTable.Lookup(12570)] = JsonConvert.SerializeObject(result.StartQuat);
+            jObject[StringTable.Lookup(12003)] = JsonConvert.SerializeObject(result.InternalPoints);
+            jObject[StringTable.Lookup(12013)] = JsonConvert.SerializeObject(result.DevModel);
             List<string> tools = new List<string>();
-            foreach (BravodexTool tool in result.aol)
+            foreach (BravodexTool tool in result.Tools)
             {
                 tools.Add(tool.Describe());
             }
             jObject[StringTable.Lookup(11958)] = JsonConvert.SerializeObject(tools);
             jObject[StringTable.Lookup(11943)] = result.ProjectionMode.ToString();
-            jObject[StringTable.Lookup(11901)] = result.aph.EffectiveAzimuth;
-            jObject[StringTable.Lookup(11879)] = result.aph.EffectiveElevation;
+            jObject[StringTable.Lookup(11901)] = result.Projector.EffectiveAzimuth;
+            jObject[StringTable.Lookup(11879)] = result.Projector.EffectiveElevation;
             List<string> targets = new List<string>();
             foreach (BravodexPoint targetPoint in result.TargetPoints)
             {
@@ -460,9 +460,9 @@ namespace BravaFen.Utils
             List<string> paths = new List<string>();
             List<BravodexPath> sourcePaths = result.Paths;
             bool hasWalls = false;
-            if (result.aoc != null && result.HasToolOfType(typeof(BravodexWallExtrapolationTool)) && result.aoc.Count > 0)
+            if (result.PathsBeforeWalls != null && result.HasToolOfType(typeof(BravodexWallExtrapolationTool)) && result.PathsBeforeWalls.Count > 0)
             {
-                sourcePaths = result.aoc;
+                sourcePaths = result.PathsBeforeWalls;
                 hasWalls = true;
             }
             foreach (BravodexPath item in sourcePaths)
@@ -481,15 +481,15 @@ namespace BravaFen.Utils
             }
             else
             {
-                jObject[StringTable.Lookup(11848)] = result.aod?.ID ?? -1;
-                jObject[StringTable.Lookup(11829)] = result.aoe?.ID ?? -1;
+                jObject[StringTable.Lookup(11848)] = result.StartPointBeforeWalls?.ID ?? -1;
+                jObject[StringTable.Lookup(11829)] = result.FinishPointBeforeWalls?.ID ?? -1;
             }
             jObject[StringTable.Lookup(11811)] = result.DatumPoint?.ID ?? -1;
             jObject[StringTable.Lookup(11792)] = result.FlagFlightPoints;
             if (result.HasSubLayers())
             {
                 List<string> subLayers = new List<string>();
-                foreach (BravodexResult subLayer in result.api)
+                foreach (BravodexResult subLayer in result.SubLayers)
                 {
                     subLayers.Add(subLayer.ToJObject().ToString());
                 }
@@ -505,11 +505,11 @@ namespace BravaFen.Utils
                 result.Mode = defaultMode;
             }
             result.TotalTime = (int)json[StringTable.Lookup(11785)];
-            result.anz = (bool)json[StringTable.Lookup(12275)];
-            result.aoi = JsonConvert.DeserializeObject<double[]>(json[StringTable.Lookup(12257)].ToString());
-            result.aoj = JsonConvert.DeserializeObject<List<BravodexInternalPoint>>(BravodexInternalPoint.PrepDeserialization(json[StringTable.Lookup(12264)].ToString()));
-            result.aok = JsonConvert.DeserializeObject<DeviceModel>(json[StringTable.Lookup(12267)].ToString());
-            foreach (BravodexInternalPoint item in result.aoj)
+            result.NeedsOrientationAlignment = (bool)json[StringTable.Lookup(12275)];
+            result.StartQuat = JsonConvert.DeserializeObject<double[]>(json[StringTable.Lookup(12257)].ToString());
+            result.InternalPoints = JsonConvert.DeserializeObject<List<BravodexInternalPoint>>(BravodexInternalPoint.PrepDeserialization(json[StringTable.Lookup(12264)].ToString()));
+            result.DevModel = JsonConvert.DeserializeObject<DeviceModel>(json[StringTable.Lookup(12267)].ToString());
+            foreach (BravodexInternalPoint item in result.InternalPoints)
             {
                 foreach (BravodexWarning warning in item.Warnings)
                 {
@@ -518,7 +518,7 @@ namespace BravaFen.Utils
                 }
                 if (item.IsAutoIgnored)
                 {
-                    result.aoh.Add(item.ID);
+                    result.AutoIgnoredPointIds.Add(item.ID);
                 }
             }
             if (json.ContainsKey(StringTable.Lookup(12242)))
@@ -526,9 +526,9 @@ namespace BravaFen.Utils
                 result.FlagFlightPoints = (bool)json[StringTable.Lookup(12242)];
             }
             result.ProjectionMode = (ProjectionModeEnum)Enum.Parse(typeof(ProjectionModeEnum), json[StringTable.Lookup(12255)].ToString(), ignoreCase: true);
-            result.aph.ProjectionMode = result.ProjectionMode;
-            double orbit = result.aph.EffectiveAzimuth;
-            double elevation = result.aph.EffectiveElevation;
+            result.Projector.ProjectionMode = result.ProjectionMode;
+            double orbit = result.Projector.EffectiveAzimuth;
+            double elevation = result.Projector.EffectiveElevation;
             try
             {
                 if (json.ContainsKey(StringTable.Lookup(12238)) && json.ContainsKey(StringTable.Lookup(12216)))
@@ -579,20 +579,20 @@ namespace BravaFen.Utils
             if (json.ContainsKey(StringTable.Lookup(12038)))
             {
                 List<string> subLayers = JsonConvert.DeserializeObject<List<string>>(json[StringTable.Lookup(12038)].ToString());
-                result.api = new List<BravodexResult>();
+                result.SubLayers = new List<BravodexResult>();
                 foreach (string subLayerJson in subLayers)
                 {
                     BravodexResult subLayer = new BravodexResult();
                     subLayer.UtcTime = result.UtcTime;
                     JObject subJson = JObject.Parse(subLayerJson);
                     subLayer.PopulateFromJson(subJson, result.Mode);
-                    subLayer.apj = result;
-                    result.api.Add(subLayer);
+                    subLayer.ParentLayer = result;
+                    result.SubLayers.Add(subLayer);
                 }
             }
             if (json.ContainsKey(StringTable.Lookup(11482)))
             {
-                result.apk = json[StringTable.Lookup(11482)].ToString();
+                result.ToolCommandsJson = json[StringTable.Lookup(11482)].ToString();
             }
         }
         public static void PopulateLegacyFromJson(this BravodexResult result, JObject json, BravodexModes mode)
@@ -601,12 +601,12 @@ namespace BravaFen.Utils
             result.Mode = mode;
             result.ProjectionMode = ProjectionModeEnum.PlanView;
             result.TotalTime = (double)json[StringTable.Lookup(11396)];
-            result.anz = (bool)json[StringTable.Lookup(11377)];
-            result.aoi = JsonConvert.DeserializeObject<double[]>(json[StringTable.Lookup(11391)].ToString());
-            result.aok = JsonConvert.DeserializeObject<DeviceModel>(json[StringTable.Lookup(11366)].ToString());
+            result.NeedsOrientationAlignment = (bool)json[StringTable.Lookup(11377)];
+            result.StartQuat = JsonConvert.DeserializeObject<double[]>(json[StringTable.Lookup(11391)].ToString());
+            result.DevModel = JsonConvert.DeserializeObject<DeviceModel>(json[StringTable.Lookup(11366)].ToString());
             List<JObject> pointObjects = JsonConvert.DeserializeObject<List<JObject>>(json[StringTable.Lookup(11373)].ToString());
             result.FlagFlightPoints = pointObjects.Count > 0;
-            result.aoj = new List<BravodexInternalPoint>();
+            result.InternalPoints = new List<BravodexInternalPoint>();
             int pointCount = (int)json[StringTable.Lookup(11354)];
             double timestamp = 0.0;
             double segmentTime = result.TotalTime / (double)pointCount;
@@ -621,7 +621,7 @@ namespace BravaFen.Utils
             int tag = 0;
             if (mode == BravodexModes.DigitalLevel)
             {
-                result.aop = bodyPositions;
+                result.GravityVectors = bodyPositions;
                 for (int i = 0; i < pointCount; i++)
                 {
                     BravodexInternalPoint point = new BravodexInternalPoint();
@@ -635,13 +635,13 @@ namespace BravaFen.Utils
                     point.XYZ_RawPreHS = new double[3];
                     point.XYZ_BF = new double[3];
                     point.XYZ_LF = new double[3];
-                    result.aoj.Add(point);
+                    result.InternalPoints.Add(point);
                 }
                 return;
             }
             if (result.FlagFlightPoints)
             {
-                quats.Insert(0, result.aoi);
+                quats.Insert(0, result.StartQuat);
                 double[] flip = new double[4] { 0.0, 0.0, 1.0, 0.0 };
                 int pointId = 0;
                 int flightIndex = 0;
@@ -670,7 +670,7 @@ namespace BravaFen.Utils
                     else
                     {
                         point.IsFlightPoint = true;
-                        point.Timestamp = timestamp + flightIndex / result.aok.SampleFreq_Accel;
+                        point.Timestamp = timestamp + flightIndex / result.DevModel.SampleFreq_Accel;
                         flightIndex++;
                     }
                     point.ID = pointId;
@@ -680,8 +680,8 @@ namespace BravaFen.Utils
                     point.XYZ_RawPreHS = new double[3];
                     point.XYZ_LF = xYZ_LF;
                     double[] rotated = QuaternionMath.RotateVector(xYZ_LF, flip, true);
-                    point.XYZ_BF = QuaternionMath.RotateVector(rotated, result.aoi, true);
-                    result.aoj.Add(point);
+                    point.XYZ_BF = QuaternionMath.RotateVector(rotated, result.StartQuat, true);
+                    result.InternalPoints.Add(point);
                     if (point.IsPausePoint)
                     {
                         pointId++;
@@ -702,10 +702,10 @@ namespace BravaFen.Utils
                 point.Quat = quats[j];
                 point.XYZ_RawPreHS = new double[3];
                 point.XYZ_BF = bodyPositions[j];
-                double[] corrected = QuaternionMath.RotateVector(QuaternionMath.RotateVector(bodyPositions[j], result.aok.ImuBFCorrectQ, true), result.aoi, false);
+                double[] corrected = QuaternionMath.RotateVector(QuaternionMath.RotateVector(bodyPositions[j], result.DevModel.ImuBFCorrectQ, true), result.StartQuat, false);
                 point.XYZ_LF = QuaternionMath.RotateVector(corrected, flipZ, false);
-                result.aoj.Add(point);
-                if (segments != null && segmentIndex < segments.Count && (int)segments[segmentIndex][StringTable.Lookup(11766)] + 1 == result.aoj.Count)
+                result.InternalPoints.Add(point);
+                if (segments != null && segmentIndex < segments.Count && (int)segments[segmentIndex][StringTable.Lookup(11766)] + 1 == result.InternalPoints.Count)
                 {
                     tag++;
                     segmentIndex++;
