@@ -8,18 +8,18 @@ internal static class EdgeFactory
     /// <summary>
     /// True when the two nodes lie within threshold of each other.
     /// </summary>
-    public static bool f(ISegmentGroup a, ISegmentGroup b, float threshold) => Vector2.Distance(a.Position, b.Position) <= threshold;
+    public static bool AreNear(ISegmentGroup a, ISegmentGroup b, float threshold) => Vector2.Distance(a.Position, b.Position) <= threshold;
 
     /// <summary>
     /// One position for two nodes that stand for the same place.
     /// </summary>
-    public static Vector2 g(ISegmentGroup a, ISegmentGroup b) => (a.Position + b.Position) / 2;
+    public static Vector2 Midpoint(ISegmentGroup a, ISegmentGroup b) => (a.Position + b.Position) / 2;
 
     /// <summary>
     /// How far along the outline each node lies, measured from vertex startIndex (default 0) to the
     /// nearest outline point of the node. The outline closes on itself unless closed is false.
     /// </summary>
-    public static Dictionary<ISegmentGroup, float> a(List<ISegmentGroup> points, List<Vector2> outline, int? startIndex, bool? closed)
+    public static Dictionary<ISegmentGroup, float> PositionsAlongOutline(List<ISegmentGroup> points, List<Vector2> outline, int? startIndex, bool? closed)
     {
         var ring = Enumerable.Range(0, outline.Count).Select(i => outline.WrapItem(i + (startIndex ?? 0))).ToList();
         if (closed ?? true) ring.Add(ring[0]);
@@ -44,7 +44,7 @@ internal static class EdgeFactory
     /// True when every node of the feature lies between the two junctions along the outline; a span
     /// whose end lies before its start runs on through the outline's start.
     /// </summary>
-    public static bool e(PlanEdge feature, Dictionary<ISegmentGroup, float> positions, Junction start, Junction end)
+    public static bool LiesBetween(PlanEdge feature, Dictionary<ISegmentGroup, float> positions, Junction start, Junction end)
     {
         float from = positions[start] - 1e-4f, to = positions[end] + 1e-4f;
         return feature.Nodes.All(n => positions.TryGetValue(n, out var p) && (from <= to ? p >= from && p <= to : p >= from || p <= to));

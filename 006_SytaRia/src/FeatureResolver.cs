@@ -86,10 +86,10 @@ class FeatureResolver
     public static FeaturePair ClassifyPair(PlanEdge edge, PlanEdge e2)
     {
         float threshold = FloorPlanSettings.FeatureAgreementThreshold;
-        bool edge01 = EdgeFactory.f(edge.Nodes[0], e2.Nodes[0], threshold) ||
-                        EdgeFactory.f(edge.Nodes[0], e2.Nodes[1], threshold);
-        bool eq1 = EdgeFactory.f(edge.Nodes[1], e2.Nodes[0], threshold) ||
-                        EdgeFactory.f(edge.Nodes[1], e2.Nodes[1], threshold);
+        bool edge01 = EdgeFactory.AreNear(edge.Nodes[0], e2.Nodes[0], threshold) ||
+                        EdgeFactory.AreNear(edge.Nodes[0], e2.Nodes[1], threshold);
+        bool eq1 = EdgeFactory.AreNear(edge.Nodes[1], e2.Nodes[0], threshold) ||
+                        EdgeFactory.AreNear(edge.Nodes[1], e2.Nodes[1], threshold);
 
         LinearFunction temp = new(e2.Nodes[0].Position, e2.Nodes[1].Position);
         bool p01eq = LineIntersections.IsOnLine(edge.Nodes[0].Position, temp, true);
@@ -226,7 +226,7 @@ class FeatureResolver
         {
             // Each node of the first feature is matched to the node of the second within the
             // threshold; if both nodes qualify, the later one is used.
-            if (EdgeFactory.f(p01, p, FloorPlanSettings.FeatureAgreementThreshold))
+            if (EdgeFactory.AreNear(p01, p, FloorPlanSettings.FeatureAgreementThreshold))
             {
                 p02 = p;
             }
@@ -239,13 +239,13 @@ class FeatureResolver
 
         // Merged endpoint built from the two matched nodes; the merged edge runs from this point
         // to the second one.
-        Vector2 averagePoint1 = EdgeFactory.g(p01, p02);
+        Vector2 averagePoint1 = EdgeFactory.Midpoint(p01, p02);
 
         ISegmentGroup p11 = pair.Features[0].Nodes[1];
         ISegmentGroup? p12 = null;
         foreach(ISegmentGroup p in pair.Features[1].Nodes)
         {
-            if(EdgeFactory.f(p11, p, FloorPlanSettings.FeatureAgreementThreshold))
+            if(EdgeFactory.AreNear(p11, p, FloorPlanSettings.FeatureAgreementThreshold))
             {
                 p12 = p;
             }
@@ -256,7 +256,7 @@ class FeatureResolver
             throw new InvalidOperationException("Features marked as agreement do not, in fact, agree");
         }
 
-        Vector2 averagePoint2 = EdgeFactory.g(p11, p12);
+        Vector2 averagePoint2 = EdgeFactory.Midpoint(p11, p12);
 
         // The merged edge uses new PlanNode instances, not the measured nodes.
         var composite = new FeatureGroup(_room, averagePoint1, averagePoint2, type0);
@@ -308,7 +308,7 @@ class FeatureResolver
         ISegmentGroup? p02 = null;
         foreach(ISegmentGroup outerPo in pair.Features[1].Nodes)
         {
-            if (EdgeFactory.f(p01, outerPo, FloorPlanSettings.FeatureAgreementThreshold))
+            if (EdgeFactory.AreNear(p01, outerPo, FloorPlanSettings.FeatureAgreementThreshold))
             {
                 p02 = outerPo;
             }
@@ -319,13 +319,13 @@ class FeatureResolver
             throw new InvalidOperationException("Features marked as agreement do not, in fact, agree");
         }
 
-        Vector2 averagePoint = EdgeFactory.g(p01, p02);
+        Vector2 averagePoint = EdgeFactory.Midpoint(p01, p02);
 
         ISegmentGroup p11 = pair.Features[0].Nodes[1];
         ISegmentGroup? p12 = null;
         foreach(ISegmentGroup p1 in pair.Features[1].Nodes)
         {
-            if(EdgeFactory.f(p11, p1, FloorPlanSettings.FeatureAgreementThreshold))
+            if(EdgeFactory.AreNear(p11, p1, FloorPlanSettings.FeatureAgreementThreshold))
             {
                 p12 = p1;
             }
@@ -336,7 +336,7 @@ class FeatureResolver
             throw new InvalidOperationException("Features marked as agreement do not, in fact, agree");
         }
 
-        Vector2 averagePoint1 = EdgeFactory.g(p11, p12);
+        Vector2 averagePoint1 = EdgeFactory.Midpoint(p11, p12);
 
         List<FeatureType> edgeTypes = new();
         foreach (PlanEdge edge in pair.Features)
@@ -546,7 +546,7 @@ class FeatureResolver
 
         // Positions of all points along the room outline, used to test which features lie between
         // two junctions.
-        Dictionary<ISegmentGroup, float> positions = EdgeFactory.a(points, _room.Outline, null, null);
+        Dictionary<ISegmentGroup, float> positions = EdgeFactory.PositionsAlongOutline(points, _room.Outline, null, null);
 
         var result = new List<PlanEdge>();
         // Visits every span, including the one from the last junction back to the first;
@@ -560,7 +560,7 @@ class FeatureResolver
 
             foreach (PlanEdge feature in features)
             {
-                if (EdgeFactory.e(feature, positions, start, end) && !between.Contains(feature))
+                if (EdgeFactory.LiesBetween(feature, positions, start, end) && !between.Contains(feature))
                 {
                     between.Add(feature);
                 }
@@ -568,7 +568,7 @@ class FeatureResolver
 
             foreach (PlanEdge feature in contradictions)
             {
-                if (EdgeFactory.e(feature, positions, start, end))
+                if (EdgeFactory.LiesBetween(feature, positions, start, end))
                 {
                     contradicted = true;
                     break;
