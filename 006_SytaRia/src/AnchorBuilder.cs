@@ -43,14 +43,14 @@ internal static class AnchorBuilder
         
         if (anchorType == AnchorType.Continuation)
         {
-            Vector2 pRAl = VectorExtensions2.Intersections(al.StartPoint.XYZ);
-            Vector2 pEAl = VectorExtensions2.Intersections(al.EndPoint!.XYZ);
+            Vector2 pRAl = VectorExtensions2.ToVector2(al.StartPoint.XYZ);
+            Vector2 pEAl = VectorExtensions2.ToVector2(al.EndPoint!.XYZ);
 
             LinearFunction lineAl = new(pRAl, pEAl);
 
             Vector2 distAl =        lineAl.MidPoint;
 
-            Vector2 normalAlMean =  VectorExtensions2.Centroid2D(new Vector2[] { VectorExtensions2.Intersections(al.StartPoint.Normal), VectorExtensions2.Intersections(al.EndPoint!.Normal) });
+            Vector2 normalAlMean =  VectorExtensions2.Centroid2D(new Vector2[] { VectorExtensions2.ToVector2(al.StartPoint.Normal), VectorExtensions2.ToVector2(al.EndPoint!.Normal) });
             // The normal is the wall direction turned to face the same way as the mean of the two
             // reading normals, so it points along the averaged sensor normal.
             Vector2 normalEdgeMean =      VectorExtensions2.OrientLike(lineAl.UnitDirection, normalAlMean);
@@ -66,12 +66,12 @@ internal static class AnchorBuilder
         {
             LinearFunction lineR = new
             (
-                VectorExtensions2.Intersections(al.StartPoint.XYZ), al.StartPoint.Normal                
+                VectorExtensions2.ToVector2(al.StartPoint.XYZ), al.StartPoint.Normal                
             );
             
             LinearFunction lineE = new
             (
-                VectorExtensions2.Intersections(al.EndPoint!.XYZ), al.EndPoint.Normal
+                VectorExtensions2.ToVector2(al.EndPoint!.XYZ), al.EndPoint.Normal
             );
 
             // Parallel normal lines have no intersection, so two readings facing the same way
@@ -85,14 +85,14 @@ internal static class AnchorBuilder
             // line intersection.
             float dist = EdgeConverter.ToDirection2D(edge).Length() / 2;
 
-            Vector2 normalEAl = VectorExtensions2.Normalized2D(VectorExtensions2.Intersections(al.EndPoint.Normal));
+            Vector2 normalEAl = VectorExtensions2.Normalized2D(VectorExtensions2.ToVector2(al.EndPoint.Normal));
             Vector2 toCorner = normalEAl * dist;
             Vector2 cornerPos = intersectionLine.Value + toCorner;
 
             Quaternion q = QuaternionExtensions.QuarterTurnZ;
             // The end normal turned a quarter turn gives the wall direction at the corner, then
             // flipped to face like the start normal.
-            Vector2 normalEdgeMean = VectorExtensions2.OrientLike(VectorExtensions2.RotateAroundPoint2D(normalEAl, Vector2.Zero, q), VectorExtensions2.Intersections(al.StartPoint.Normal));
+            Vector2 normalEdgeMean = VectorExtensions2.OrientLike(VectorExtensions2.RotateAroundPoint2D(normalEAl, Vector2.Zero, q), VectorExtensions2.ToVector2(al.StartPoint.Normal));
 
             retAnchor = new(-1)
             {
@@ -116,8 +116,8 @@ internal static class AnchorBuilder
         if (als.StartPoint == null)
             return AnchorType.None2;
         
-        var a1Dist = (VectorExtensions2.Intersections(als.StartPoint.XYZ) - VectorExtensions2.Intersections(als.EndPoint!.XYZ)).Length();
-        var a1Angle = MathF.Abs(VectorExtensions2.SignedAngle2D(VectorExtensions2.Intersections(als.StartPoint.Normal), VectorExtensions2.Intersections(als.EndPoint.Normal)).ToDegrees(false).Normalize180());
+        var a1Dist = (VectorExtensions2.ToVector2(als.StartPoint.XYZ) - VectorExtensions2.ToVector2(als.EndPoint!.XYZ)).Length();
+        var a1Angle = MathF.Abs(VectorExtensions2.SignedAngle2D(VectorExtensions2.ToVector2(als.StartPoint.Normal), VectorExtensions2.ToVector2(als.EndPoint.Normal)).ToDegrees(false).Normalize180());
         
         // A pair under 10 degrees but 3 or more apart falls through to None2.
         if (a1Angle < 10 && a1Dist < 3)
@@ -159,7 +159,7 @@ internal static class AnchorBuilder
     internal static bool IsSamePoint(CorePoint c1, CorePoint c2, float accXYZ = 0.001f, float accNorm = 0.001f)
     {
         bool isXYZ = VectorExtensions2.ApproximatelyEquals3D(c1.XYZ, c2.XYZ, accXYZ);
-        bool isNorm = VectorExtensions2.ApproximatelyEquals2D(VectorExtensions2.Intersections(c1.Normal), VectorExtensions2.Intersections(c2.Normal), accNorm);
+        bool isNorm = VectorExtensions2.ApproximatelyEquals2D(VectorExtensions2.ToVector2(c1.Normal), VectorExtensions2.ToVector2(c2.Normal), accNorm);
 
         return isXYZ & isNorm;
     }

@@ -168,12 +168,12 @@ class CalculateAction : LayerOperation
             // projected every time.
             if (item.StartXyz.HasValue)
             {
-                var newVal = VectorExtensions2.Intersections(item.StartXyz.Value);
+                var newVal = VectorExtensions2.ToVector2(item.StartXyz.Value);
                 item.StartXy = newVal;
                 item.Layer?.GuidePoints.Add((newVal, item.Id));
             }
 
-            item.EndXy = VectorExtensions2.Intersections(item.EndXyz);
+            item.EndXy = VectorExtensions2.ToVector2(item.EndXyz);
             item.Layer?.GuidePoints.Add((item.EndXy, item.Id));
 
             // A curve array of length zero still gives a new empty 2D array, while null leaves
@@ -183,7 +183,7 @@ class CalculateAction : LayerOperation
                 item.CurvePoints_XY = new System.Numerics.Vector2[item.CurvePoints_XYZ.Length];
                 for (int i = 0; i < item.CurvePoints_XYZ.Length; i++)
                 {
-                    var newVal = VectorExtensions2.Intersections(item.CurvePoints_XYZ[i]);
+                    var newVal = VectorExtensions2.ToVector2(item.CurvePoints_XYZ[i]);
                     item.CurvePoints_XY[i] = newVal;
                     item.Layer?.GuidePoints.Add((newVal, item.Id));
                 }

@@ -134,7 +134,7 @@ internal class CurvePoints
         Diameter = 2f * rad;
         Circumference = 2f * MathF.PI * rad;
         Area = MathF.PI * rad * rad;
-        var origin = VectorExtensions2.Intersections(Center);
+        var origin = VectorExtensions2.ToVector2(Center);
         var ray = new Vector2(origin.X + rad, origin.Y);
 
         Vector2 startVal = points.First();

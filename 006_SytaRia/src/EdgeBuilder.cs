@@ -238,7 +238,7 @@ internal static class EdgeBuilder
         {
             int inputPointEdgeId = ignorePoint.Value;
             CorePoint ignorablePoint = ignorePoint.Key;
-            Edge new_Cooredge = new Edge(inputPointEdgeId, default(Vector2?), VectorExtensions2.Intersections(ignorablePoint.XYZ), Edge.EdgeType.IgnorePoint);
+            Edge new_Cooredge = new Edge(inputPointEdgeId, default(Vector2?), VectorExtensions2.ToVector2(ignorablePoint.XYZ), Edge.EdgeType.IgnorePoint);
             new_Cooredge.SourcePoints = new List<Point>() { Point.FromCorePoint(ignorablePoint) };
             lstPointWalls.Add(new_Cooredge);
         }

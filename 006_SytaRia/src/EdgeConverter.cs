@@ -48,9 +48,9 @@ internal static class EdgeConverter
     {
         var edge = new Edge { Measurement = measurement, Layer = layer, WallFeature = entry.WallFeature };
         edge.LoadFrom(entry);
-        edge.StartXy = edge.StartXyz?.Intersections();
-        edge.EndXy = edge.EndXyz.Intersections();
-        edge.CurvePoints_XY = edge.CurvePoints_XYZ?.Select(p => p.Intersections()).ToArray();
+        edge.StartXy = edge.StartXyz?.ToVector2();
+        edge.EndXy = edge.EndXyz.ToVector2();
+        edge.CurvePoints_XY = edge.CurvePoints_XYZ?.Select(p => p.ToVector2()).ToArray();
         return edge;
     }
 
@@ -59,7 +59,7 @@ internal static class EdgeConverter
     /// </summary>
     public static Edge CreateEdgeBoilerplates(int id, Vector3 centre, Vector3 normal) => new()
     {
-        Id = id, Type = Edge.EdgeType.Wall, StartXyz = centre, EndXyz = centre, StartXy = centre.Intersections(), EndXy = centre.Intersections(), EdgeNormal = normal,
+        Id = id, Type = Edge.EdgeType.Wall, StartXyz = centre, EndXyz = centre, StartXy = centre.ToVector2(), EndXy = centre.ToVector2(), EdgeNormal = normal,
     };
 
     /// <summary>
@@ -76,7 +76,7 @@ internal static class EdgeConverter
     /// <summary>
     /// A flat copy of the wall for export: z dropped from its ends and normal.
     /// </summary>
-    public static Edge ApplyIfcVector(Edge edge) => new(edge.Id, GetStart(edge).Intersections(), edge.EndXy, edge.Type)
+    public static Edge ApplyIfcVector(Edge edge) => new(edge.Id, GetStart(edge).ToVector2(), edge.EndXy, edge.Type)
     {
         EdgeNormal = edge.EdgeNormal.FlattenZ(), WallFeature = edge.WallFeature,
     };
@@ -88,18 +88,18 @@ internal static class EdgeConverter
 
     public static Vector3 Centroid(Edge edge) => (GetStart(edge) + edge.EndXyz) / 2;
 
-    public static Vector2 ToDirection2D(Edge edge) => edge.EndXy - (edge.StartXy ?? GetStart(edge).Intersections());
+    public static Vector2 ToDirection2D(Edge edge) => edge.EndXy - (edge.StartXy ?? GetStart(edge).ToVector2());
 
-    public static LinearFunction ToLine(Edge edge) => new(edge.StartXy ?? GetStart(edge).Intersections(), edge.EndXy);
+    public static LinearFunction ToLine(Edge edge) => new(edge.StartXy ?? GetStart(edge).ToVector2(), edge.EndXy);
 
     /// <summary>
     /// The wall surface the samples were taken on: through their centre, square to the normal.
     /// </summary>
     public static LinearFunction VecFromSurfaceSample(Edge edge) =>
-        new(edge.SourcePoints is { Count: > 0 } points ? points.Select(p => p.XYZ.Intersections()).Centroid2D() : edge.EndXy, edge.EdgeNormal);
+        new(edge.SourcePoints is { Count: > 0 } points ? points.Select(p => p.XYZ.ToVector2()).Centroid2D() : edge.EndXy, edge.EdgeNormal);
 
     public static EdgeSide GetSide(Edge edge) =>
-        SegmentGeometry.Cross(ToDirection2D(edge), edge.EdgeNormal.Intersections()) > 0 ? EdgeSide.Left : EdgeSide.Right;
+        SegmentGeometry.Cross(ToDirection2D(edge), edge.EdgeNormal.ToVector2()) > 0 ? EdgeSide.Left : EdgeSide.Right;
 
     /// <summary>
     /// Sets the normal square to the edge, on the side the old normal faced.
@@ -107,7 +107,7 @@ internal static class EdgeConverter
     public static void CalcEdgeNormal(Edge edge)
     {
         var d = ToDirection2D(edge);
-        edge.EdgeNormal = Vector2.Normalize(new Vector2(-d.Y, d.X)).OrientLike(edge.EdgeNormal.Intersections()).ToVector3();
+        edge.EdgeNormal = Vector2.Normalize(new Vector2(-d.Y, d.X)).OrientLike(edge.EdgeNormal.ToVector2()).ToVector3();
     }
 
     /// <summary>
@@ -122,7 +122,7 @@ internal static class EdgeConverter
         return d == Vector3.Zero ? (point - start).Length() : Vector3.Cross(point - start, d).Length() / d.Length();
     }
 
-    public static Vector2 PointAtOffsetFromStart(Edge edge, float distance) => (edge.StartXy ?? GetStart(edge).Intersections()) + ToDirection2D(edge).Normalized2D() * distance;
+    public static Vector2 PointAtOffsetFromStart(Edge edge, float distance) => (edge.StartXy ?? GetStart(edge).ToVector2()) + ToDirection2D(edge).Normalized2D() * distance;
 
     public static Vector2 PointAtOffsetFromEnd(Edge edge, float distance) => edge.EndXy - ToDirection2D(edge).Normalized2D() * distance;
 
@@ -132,7 +132,7 @@ internal static class EdgeConverter
     /// </summary>
     public static MeasurementDirection GetMeasurementDirection(List<Edge> edges)
     {
-        var area = AreaCalculator.SignedArea(edges.Select(e => e.StartXy ?? GetStart(e).Intersections()).Append(edges.LastOrDefault()?.EndXy ?? default).ToList());
+        var area = AreaCalculator.SignedArea(edges.Select(e => e.StartXy ?? GetStart(e).ToVector2()).Append(edges.LastOrDefault()?.EndXy ?? default).ToList());
         if (MathF.Abs(area) < 1e-6f) return MeasurementDirection.None;
         return area > 0 ? MeasurementDirection.AntiClockwise : MeasurementDirection.Clockwise;
     }
@@ -148,7 +148,7 @@ internal static class EdgeConverter
     /// True when the last edge ends where the first starts.
     /// </summary>
     public static bool IsMeasurementClosed(List<Edge> edges) =>
-        edges.Count > 0 && (edges[0].StartXy ?? GetStart(edges[0]).Intersections()).ApproximatelyEquals2D(edges[^1].EndXy, 0.001f);
+        edges.Count > 0 && (edges[0].StartXy ?? GetStart(edges[0]).ToVector2()).ApproximatelyEquals2D(edges[^1].EndXy, 0.001f);
 
     /// <summary>
     /// Links the edges in list order as an open chain.
@@ -207,7 +207,7 @@ internal static class EdgeConverter
 
     public static void TranslateEdge(Edge edge, Vector3 translation)
     {
-        var flat = translation.Intersections();
+        var flat = translation.ToVector2();
         edge.StartXyz += translation;
         edge.StartXy += flat;
         edge.EndXyz += translation;

@@ -39,7 +39,7 @@ internal class FeatureOpeningAction : IGestureAction
         // Recompute the normal for the new direction, but keep it facing the same side as the old
         // normal.
         var direction = EdgeConverter.ToLine(edge).UnitDirection.Normalized2D();
-        direction = direction.OrientLike(edge.EdgeNormal.Intersections());
+        direction = direction.OrientLike(edge.EdgeNormal.ToVector2());
         edge.EdgeNormal = direction.ToVector3(0f);
         edge.WallFeature = Feature;
 

@@ -73,8 +73,8 @@ internal class FloorPlanComplianceValidator : IFloorPlanStage
     {
         // A start with neither 3D nor 2D point counts as flat.
         var startFlat = (a.StartXyz == null && a.StartXy == null) ||
-                        (a.StartXyz?.Z == 0 && a.StartXyz?.Intersections() == a.StartXy);
-        var endFlat = a.EndXyz.Z == 0 && a.EndXyz.Intersections() == a.EndXy;
+                        (a.StartXyz?.Z == 0 && a.StartXyz?.ToVector2() == a.StartXy);
+        var endFlat = a.EndXyz.Z == 0 && a.EndXyz.ToVector2() == a.EndXy;
         var normalFlat = a.EdgeNormal.Z == 0;
 
         // Non-short-circuit & evaluates all three parts; the result is the same as &&.
@@ -141,8 +141,8 @@ internal class FloorPlanComplianceValidator : IFloorPlanStage
     {
         List<Edge> edges = layer.Rooms.SelectMany(ls => ls.Edges).ToList();
         List<Edge> features = edges.Select(e => new Edge(
-            EdgeConverter.Centroid(e).Intersections(),
-            EdgeConverter.Centroid(e).Intersections() + e.EdgeNormal.Intersections(),
+            EdgeConverter.Centroid(e).ToVector2(),
+            EdgeConverter.Centroid(e).ToVector2() + e.EdgeNormal.ToVector2(),
             Edge.EdgeType.StraightLine)).ToList();
 
         // External points and nodes are always returned empty.

@@ -113,7 +113,7 @@ internal static class FloorPlanPhases
                 // The opening spans the pieces that carry the wall's feature.
                 var centre = wall.CenterFunction;
                 var ends = plan.RoomWalls.Where(w => w.Id == wall.Id && w.Feature == wall.Feature)
-                    .SelectMany(w => new[] { EdgeConverter.GetStart(w.SourceEdge).Intersections(), w.SourceEdge.EndXy })
+                    .SelectMany(w => new[] { EdgeConverter.GetStart(w.SourceEdge).ToVector2(), w.SourceEdge.EndXy })
                     .Select(p => LineIntersections.ProjectOnto(p, centre))
                     .OrderBy(p => Vector2.Dot(p - centre.StartPoint, centre.EndPoint - centre.StartPoint)).ToList();
                 centre.SetAuxEndpoints(ends[0], ends[^1]);

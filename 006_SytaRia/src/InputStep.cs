@@ -73,8 +73,8 @@ internal class InputStep : IFloorPlanStage
         // Draws each normal as a unit-offset segment from the edge start so its direction can be
         // checked visually.
         var innerLine = centerLine
-            .Select(edge => new Edge(VectorExtensions2.Intersections(EdgeConverter.GetStart(edge)),
-                VectorExtensions2.Intersections(EdgeConverter.GetStart(edge)) + VectorExtensions2.Intersections(edge.EdgeNormal),
+            .Select(edge => new Edge(VectorExtensions2.ToVector2(EdgeConverter.GetStart(edge)),
+                VectorExtensions2.ToVector2(EdgeConverter.GetStart(edge)) + VectorExtensions2.ToVector2(edge.EdgeNormal),
                 Edge.EdgeType.StraightLine))
             .ToList();
 

@@ -214,7 +214,7 @@ internal static class LayerEdgeBuilder
                         foreach (Vector3 item in list3)
                         {
                             Vector3 xYZ_R = VectorExtensions2.RotateBy(item, quaternion);
-                            list4.Add(VectorExtensions2.Intersections(xYZ_R));
+                            list4.Add(VectorExtensions2.ToVector2(xYZ_R));
                         }
                         CurvePoints ef = new CurvePoints();
                         // A failed fit or a thrown exception keeps the run's edges as they

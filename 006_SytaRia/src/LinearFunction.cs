@@ -173,7 +173,7 @@ internal class LinearFunction : IHasKind
     {
         // The direction is the normal turned a quarter turn clockwise, so the line runs through
         // point perpendicular to the polar normal.
-        Vector2 normal = VectorExtensions2.Intersections(polar);
+        Vector2 normal = VectorExtensions2.ToVector2(polar);
         Vector2 direction = new Vector2(normal.Y, -normal.X);
 
         StartPoint = point;

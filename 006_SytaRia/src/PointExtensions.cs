@@ -38,7 +38,7 @@ internal static class PointExtensions {
   /// </summary>
   public static bool IsAnyPointNearEdge(this List<Point> p, Edge wall, float distance) {
     foreach (Point point in p) {
-      if (IsWithinDistanceOfEdge(VectorExtensions2.Intersections(point.XYZ), wall, distance)) {
+      if (IsWithinDistanceOfEdge(VectorExtensions2.ToVector2(point.XYZ), wall, distance)) {
         return true;
       }
     }
@@ -50,7 +50,7 @@ internal static class PointExtensions {
     LinearFunction wallLine = EdgeConverter.ToLine(wall);
     // The test line runs from the point along the wall normal, so its crossing with the wall line
     // is the foot of the perpendicular.
-    LinearFunction testLine = new LinearFunction(p, p + VectorExtensions2.Intersections(wall.EdgeNormal));
+    LinearFunction testLine = new LinearFunction(p, p + VectorExtensions2.ToVector2(wall.EdgeNormal));
 
     Vector2? intersection = LineIntersections.Intersect(wallLine, testLine);
 

@@ -26,7 +26,7 @@ internal class SetEndPointAction : IGestureAction
         // The normal is rebuilt because the direction may have changed; it keeps the side of the
         // old normal.
         var direction = EdgeConverter.ToLine(edge).UnitDirection.Normalized2D();
-        direction = direction.OrientLike(edge.EdgeNormal.Intersections());
+        direction = direction.OrientLike(edge.EdgeNormal.ToVector2());
         edge.EdgeNormal = direction.ToVector3(0f);
 
         return edge;

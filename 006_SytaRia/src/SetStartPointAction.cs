@@ -26,7 +26,7 @@ internal class SetStartPointAction : IGestureAction
         // Moving an endpoint can change the direction, so the normal is rebuilt on the original
         // side.
         var direction = EdgeConverter.ToLine(edge).UnitDirection.Normalized2D();
-        direction = direction.OrientLike(edge.EdgeNormal.Intersections());
+        direction = direction.OrientLike(edge.EdgeNormal.ToVector2());
         edge.EdgeNormal = direction.ToVector3(0f);
 
         return edge;

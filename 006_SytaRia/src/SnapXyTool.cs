@@ -41,7 +41,7 @@ internal class SnapXyTool : ToolBase, ITool
         if (edges[0].Type == Edge.EdgeType.Wall)
         {
             // Only a wall as first edge can serve as reference; any other type throws.
-            referenceVector = VectorExtensions2.Intersections(edges[0].EdgeNormal);
+            referenceVector = VectorExtensions2.ToVector2(edges[0].EdgeNormal);
         }
         else
         {
@@ -103,16 +103,16 @@ internal class SnapXyTool : ToolBase, ITool
         // edge direction.
         if (edge.Type==Edge.EdgeType.Wall && edge.EdgeNormal.LengthSquared() > 0.0001f)
         {
-            referenceVector = VectorExtensions2.Intersections(edge.EdgeNormal);
+            referenceVector = VectorExtensions2.ToVector2(edge.EdgeNormal);
         }
         else if (edge.StartXyz != null)
         {
-            referenceVector = VectorExtensions2.Intersections(edge.EndXyz - (Vector3)edge.StartXyz);
+            referenceVector = VectorExtensions2.ToVector2(edge.EndXyz - (Vector3)edge.StartXyz);
         }
         else if (edge.Previous != null)
         {
             // With no stored start point the edge runs from the end of the previous edge.
-            referenceVector = VectorExtensions2.Intersections(edge.EndXyz - (Vector3)edge.Previous.EndXyz);
+            referenceVector = VectorExtensions2.ToVector2(edge.EndXyz - (Vector3)edge.Previous.EndXyz);
         }
         else
         {

@@ -35,7 +35,7 @@ internal class ThickWallAction : IGestureAction
 
         // The old normal decides which side the recomputed perpendicular faces.
         var direction = EdgeConverter.ToLine(edge).UnitDirection.Normalized2D();
-        direction = direction.OrientLike(edge.EdgeNormal.Intersections());
+        direction = direction.OrientLike(edge.EdgeNormal.ToVector2());
         edge.EdgeNormal = direction.ToVector3(0f);
         edge.WallThicknessOffset = Thickness;
         

@@ -12,7 +12,7 @@ internal static class VectorExtensions
     /// </summary>
     public static float AngleBetweenXY(Vector3 a, Vector3 b) => MathF.Atan2(a.X * b.Y - a.Y * b.X, a.X * b.X + a.Y * b.Y);
 
-    public static Vector2 ToVector2Rotated(Vector3 a, Quaternion rotation) => Vector3.Transform(a, rotation).Intersections();
+    public static Vector2 ToVector2Rotated(Vector3 a, Quaternion rotation) => Vector3.Transform(a, rotation).ToVector2();
 
     /// <summary>
     /// The plane through three points: its unit normal and the rotation that turns it onto +Z.

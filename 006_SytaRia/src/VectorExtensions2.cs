@@ -147,7 +147,7 @@ internal static class VectorExtensions2
         return Vector2.Normalize((a + b) / 2);
     }
 
-    public static Vector2 Intersections(this Vector3 a)
+    public static Vector2 ToVector2(this Vector3 a)
     {
         return new(a.X, a.Y);
     }

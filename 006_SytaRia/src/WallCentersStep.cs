@@ -54,7 +54,7 @@ internal class WallCentersStep : IFloorPlanStage
             // check reports them.
             if (edge.CenterFunction is null || edge.SourceEdge is null) continue;
             var start = edge.CenterFunction.StartPoint;
-            var normal = VectorExtensions2.Intersections(edge.SourceEdge.EdgeNormal);
+            var normal = VectorExtensions2.ToVector2(edge.SourceEdge.EdgeNormal);
 
             // A negative cosine means the start point and the normal point more than 90 degrees
             // apart, e.g. (1,0) against (-1,0.1); that normal is treated as facing outward.

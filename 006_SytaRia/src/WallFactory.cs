@@ -21,7 +21,7 @@ internal class WallFactory : IEdgeFactory
 			throw new ArgumentException("Cannot create a wall from no points", nameof(pausePoints));
 
 		// The centre is the 2D centroid of the projected points, placed at height 0.
-		Vector3 wallCentre = VectorExtensions2.ToVector3(VectorExtensions2.Centroid2D(pausePoints.Select(rp => VectorExtensions2.Intersections(rp.XYZ))), 0f);
+		Vector3 wallCentre = VectorExtensions2.ToVector3(VectorExtensions2.Centroid2D(pausePoints.Select(rp => VectorExtensions2.ToVector2(rp.XYZ))), 0f);
 		Vector3 averageNormals = AverageNormalOf(pausePoints);
 
 		Edge newEdge = EdgeConverter.CreateEdgeBoilerplates(newId, wallCentre, averageNormals);

@@ -15,7 +15,7 @@ internal static class WallSubdivider
             if (!wall.StartXy.HasValue)
             {
                 if(wall.StartXyz.HasValue) {
-                    wallstart = VectorExtensions2.Intersections(wall.StartXyz.Value);
+                    wallstart = VectorExtensions2.ToVector2(wall.StartXyz.Value);
                 }
                 else {
                     throw new NullReferenceException("wall.XY_0 can't be null here");

@@ -299,11 +299,11 @@ public class MeasurementLayer
     {
         // The anchor and target are each drawn as a short edge from the point along its normal,
         // only for the diagnostics output.
-        Edge anchorEdge = new Edge(VectorExtensions2.Intersections(AnchorPoint.XYZ), VectorExtensions2.Intersections(AnchorPoint.XYZ) + VectorExtensions2.Intersections(AnchorPoint.Normal), Edge.EdgeType.StraightLine);
-        Edge pointEdge = new Edge(VectorExtensions2.Intersections(point.XYZ), VectorExtensions2.Intersections(point.XYZ) + VectorExtensions2.Intersections(point.Normal), Edge.EdgeType.StraightLine);
+        Edge anchorEdge = new Edge(VectorExtensions2.ToVector2(AnchorPoint.XYZ), VectorExtensions2.ToVector2(AnchorPoint.XYZ) + VectorExtensions2.ToVector2(AnchorPoint.Normal), Edge.EdgeType.StraightLine);
+        Edge pointEdge = new Edge(VectorExtensions2.ToVector2(point.XYZ), VectorExtensions2.ToVector2(point.XYZ) + VectorExtensions2.ToVector2(point.Normal), Edge.EdgeType.StraightLine);
 
         Measurement.RaiseDiagnostics(
-            [VectorExtensions2.Intersections(AnchorPoint.XYZ), VectorExtensions2.Intersections(point.XYZ)],
+            [VectorExtensions2.ToVector2(AnchorPoint.XYZ), VectorExtensions2.ToVector2(point.XYZ)],
             new List<Edge>(),
             [pointEdge, anchorEdge],
             new List<Edge>());
@@ -333,20 +333,20 @@ public class MeasurementLayer
     {
         foreach (Edge edge in LeadEdges)
         {
-            EdgeConverter.RotateEdge(edge, VectorExtensions2.Intersections(transformation.Origin), transformation.Rotation);
+            EdgeConverter.RotateEdge(edge, VectorExtensions2.ToVector2(transformation.Origin), transformation.Rotation);
             EdgeConverter.TranslateEdge(edge, transformation.Translation);
         }
         foreach (Edge edge in TrailEdges)
         {
-            EdgeConverter.RotateEdge(edge, VectorExtensions2.Intersections(transformation.Origin), transformation.Rotation);
+            EdgeConverter.RotateEdge(edge, VectorExtensions2.ToVector2(transformation.Origin), transformation.Rotation);
             EdgeConverter.TranslateEdge(edge, transformation.Translation);
         }
 
-        Diagnostics.LogDetailed($"Anchor point before: {VectorExtensions2.Intersections(AnchorPoint.XYZ):0.00}");
+        Diagnostics.LogDetailed($"Anchor point before: {VectorExtensions2.ToVector2(AnchorPoint.XYZ):0.00}");
         // The anchor gets the same transformation so it keeps matching the edges it was measured
         // with.
         PointExtensions.TransformPoint(AnchorPoint, transformation);
-        Diagnostics.LogDetailed($"Anchor point after: {VectorExtensions2.Intersections(AnchorPoint.XYZ):0.00}");
+        Diagnostics.LogDetailed($"Anchor point after: {VectorExtensions2.ToVector2(AnchorPoint.XYZ):0.00}");
     }
 
     /// <summary>

@@ -161,10 +161,10 @@ namespace SytaRia.Model.Outputs
         internal void RefreshPlanarCoordinates()
         {
             StartXyz = StartXyz.HasValue ? VectorExtensions2.FlattenZ(StartXyz.Value) : null;
-            StartXy = StartXyz.HasValue ? VectorExtensions2.Intersections(StartXyz.Value) : null;
+            StartXy = StartXyz.HasValue ? VectorExtensions2.ToVector2(StartXyz.Value) : null;
 
             EndXyz = VectorExtensions2.FlattenZ(EndXyz);
-            EndXy = VectorExtensions2.Intersections(EndXyz);
+            EndXy = VectorExtensions2.ToVector2(EndXyz);
 
             EdgeNormal = VectorExtensions2.FlattenZ(EdgeNormal);
         }
@@ -455,7 +455,7 @@ namespace SytaRia.Model.Outputs
             {
                 if (this.m_linked_points is null || this.m_linked_points.Count != 1) return;
                 var point = m_linked_points.Single();
-                var lineDir = VectorExtensions2.Intersections(point.Normal);
+                var lineDir = VectorExtensions2.ToVector2(point.Normal);
 
                 // Rotating by identity leaves lineDir unchanged.
                 var projectionQuaternion = Quaternion.Identity;
@@ -486,7 +486,7 @@ namespace SytaRia.Model.Outputs
             {
                 if (this.m_linked_points is null || this.m_linked_points.Count != 1) return;
                 var point = m_linked_points.Single();
-                var lineDir = VectorExtensions2.Intersections(point.Normal);
+                var lineDir = VectorExtensions2.ToVector2(point.Normal);
 
                 var projectionQuaternion = Quaternion.Identity;
                 a_xy = VectorExtensions2.RotateAroundPoint2D(lineDir, Vector2.Zero, projectionQuaternion);

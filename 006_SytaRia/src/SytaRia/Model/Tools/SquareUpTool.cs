@@ -225,7 +225,7 @@ public class SquareUpTool : ITool
                 
                 // Pivot is the end point, so the edge and everything before it swing around the
                 // corner shared with the next edge.
-                var fromPoint = VectorExtensions2.Intersections(currentEdge.EndXyz);
+                var fromPoint = VectorExtensions2.ToVector2(currentEdge.EndXyz);
                 var correctorRotation = QuaternionExtensions.FromZAxisRadians(AngleExtensions.ToRadians(correctionInDegreesDelta));
                 
                 // Rotates this edge and all further-away preceding edges rigidly, keeping their
@@ -278,7 +278,7 @@ public class SquareUpTool : ITool
 
                 // Pivot is the start point, the corner shared with the previous edge; falls back
                 // to the end when no start exists.
-                var fromPoint = VectorExtensions2.Intersections(currentEdge.StartXyz ?? currentEdge.EndXyz);
+                var fromPoint = VectorExtensions2.ToVector2(currentEdge.StartXyz ?? currentEdge.EndXyz);
                 var correctorRotation = QuaternionExtensions.FromZAxisRadians(AngleExtensions.ToRadians(correctionInDegreesDelta));
                 
                 // Cascades the rotation to every later edge so the chain stays connected.
@@ -321,7 +321,7 @@ public class SquareUpTool : ITool
             {
                 Diagnostics.LogDetailed($"Edge {currentEdge.Id} Current:{angleInDegrees:0.00}° Target:{correctionInDegrees:0.00}° Correction: {correctionInDegreesDelta:0.00}°");
 
-                var fromPoint = VectorExtensions2.Intersections(currentEdge.StartXyz ?? currentEdge.EndXyz);
+                var fromPoint = VectorExtensions2.ToVector2(currentEdge.StartXyz ?? currentEdge.EndXyz);
                 // Built with CreateFromYawPitchRoll rather than FromZAxisRadians; the two must
                 // agree on axis and sign for both branches to snap the same way.
                 var correctorRotation = Quaternion.CreateFromYawPitchRoll(0f, 0f, AngleExtensions.ToRadians(correctionInDegreesDelta));
@@ -357,8 +357,8 @@ public class SquareUpTool : ITool
         if (!firstEdge.StartXyz.HasValue)
             return;
         
-        var firstPointOfFirstEdgeXy = VectorExtensions2.Intersections(firstEdge.SourcePoints[0].XYZ);
-        var xyzXyZeroOfFirstEdgeXy = VectorExtensions2.Intersections(firstEdge.StartXyz.Value);
+        var firstPointOfFirstEdgeXy = VectorExtensions2.ToVector2(firstEdge.SourcePoints[0].XYZ);
+        var xyzXyZeroOfFirstEdgeXy = VectorExtensions2.ToVector2(firstEdge.StartXyz.Value);
 
         if (firstPointOfFirstEdgeXy != xyzXyZeroOfFirstEdgeXy)
             return; // We cannot move-back Edges!

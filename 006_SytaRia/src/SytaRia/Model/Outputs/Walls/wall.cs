@@ -112,7 +112,7 @@ namespace SytaRia.Model.Outputs.Walls
 
             LinearFunction wallLine = new LinearFunction(this.StartPoint.Value, this.EndPoint);
 
-            LinearFunction normalLine = new LinearFunction(VectorExtensions2.Intersections(xyz), VectorExtensions2.Intersections(xyz + normal));
+            LinearFunction normalLine = new LinearFunction(VectorExtensions2.ToVector2(xyz), VectorExtensions2.ToVector2(xyz + normal));
 
             Vector2? intersection = LineIntersections.Intersect(wallLine, normalLine);
 

@@ -29,9 +29,9 @@ public class OriginAlignmentTool : ToolBase, ITool
             return (edges, ignoreEdges);
         }
 
-        var position = origin.XYZ.Intersections();
+        var position = origin.XYZ.ToVector2();
         var rotation = origin.Quat;
-        Diagnostics.LogDetailed($"Aligning layer (Position: {position:0.00} Rotation: {origin.Normal.Intersections():0.00})");
+        Diagnostics.LogDetailed($"Aligning layer (Position: {position:0.00} Rotation: {origin.Normal.ToVector2():0.00})");
 
         // The angle is used only for logging; the rotation below applies the full quaternion.
         var angle = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(AngleExtensions.GetYaw(rotation), false));

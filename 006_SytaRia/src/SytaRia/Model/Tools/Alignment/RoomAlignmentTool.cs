@@ -49,7 +49,7 @@ namespace SytaRia.Model.Tools.Alignment
 
                     // Only the horizontal part of the anchor normal is kept, so the reference
                     // vector lives in the XY plane.
-                    var referenceVector = VectorExtensions2.Intersections(layer.AnchorPoint.Normal);
+                    var referenceVector = VectorExtensions2.ToVector2(layer.AnchorPoint.Normal);
 
                     Diagnostics.LogDetailed($"Setting layer reference vector: {referenceVector:0.00}");
 
@@ -62,10 +62,10 @@ namespace SytaRia.Model.Tools.Alignment
                     layer.AlignAnchorTo(snapPoint);
                     layer.AlignmentStatus = MeasurementLayer.AlignmentStatusEnum.Aligned;
                     // For debugging only
-                    float expectedAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(VectorExtensions2.Intersections(snapPoint.Normal), VectorExtensions2.UnitX2D), false));
+                    float expectedAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(VectorExtensions2.ToVector2(snapPoint.Normal), VectorExtensions2.UnitX2D), false));
                     // The first lead edge normal is negated because it faces the opposite way to
                     // the snap point normal once aligned; the two angles should then agree.
-                    float rotationAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(-VectorExtensions2.Intersections(layer.LeadEdges[0].EdgeNormal), VectorExtensions2.UnitX2D), false));
+                    float rotationAngleDeg = AngleExtensions.Normalize360(AngleExtensions.ToDegrees(VectorExtensions2.SignedAngle2D(-VectorExtensions2.ToVector2(layer.LeadEdges[0].EdgeNormal), VectorExtensions2.UnitX2D), false));
                     // A wrap-around difference such as 359.9° against 0.1° shows as 359.8° here,
                     // not 0.2°.
                     float errDeg = MathF.Abs(expectedAngleDeg - rotationAngleDeg);

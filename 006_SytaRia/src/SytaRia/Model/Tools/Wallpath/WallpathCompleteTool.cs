@@ -85,8 +85,8 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         var first = collectionEdges.First();
         var last = collectionEdges.Last();
 
-        var n0 = first.EdgeNormal.Intersections();
-        var nn = last.EdgeNormal.Intersections();
+        var n0 = first.EdgeNormal.ToVector2();
+        var nn = last.EdgeNormal.ToVector2();
         // Total yaw drift in degrees, normalised into [-180,180] so a near-full-turn difference
         // counts as a small drift of the opposite sign.
         var yawError = AngleExtensions.Normalize180(AngleExtensions.ToDegrees(n0.SignedAngle2D(nn), false));
@@ -143,8 +143,8 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         }
 
 
-        var nf1 = first.EdgeNormal.Intersections();
-        var nfn = last.EdgeNormal.Intersections();
+        var nf1 = first.EdgeNormal.ToVector2();
+        var nfn = last.EdgeNormal.ToVector2();
         // Recomputed only for logging, as a check on how much drift remains after the rotations.
         yawError = AngleExtensions.Normalize180(AngleExtensions.ToDegrees(nf1.SignedAngle2D(nfn), false));
         Diagnostics.LogDetailed($"Final Yaw error: {yawError:0.00}°");
@@ -159,7 +159,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
         // correction. Only its component along the normal of l is corrected, so the walls are not
         // stretched along their own length.
         var correction = EdgeConverter.Centroid(f) - EdgeConverter.Centroid(l);
-        var correctionDisplacement = -correction.ProjectOnto(l.EdgeNormal).Intersections();
+        var correctionDisplacement = -correction.ProjectOnto(l.EdgeNormal).ToVector2();
         Diagnostics.LogDetailed($"Total Correction: {correction}");
         Diagnostics.LogDetailed($"Displacement correction (perpendicular): {correctionDisplacement}");
 
@@ -212,7 +212,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
 
         // Check final displacement vector is zero along the joining wall.
         correction = EdgeConverter.Centroid(fS) - EdgeConverter.Centroid(l);
-        correctionDisplacement = -correction.ProjectOnto(l.EdgeNormal).Intersections();
+        correctionDisplacement = -correction.ProjectOnto(l.EdgeNormal).ToVector2();
         Diagnostics.LogDetailed($"Total Correction: {correction}");
         Diagnostics.LogDetailed($"Displacement correction (perpendicular): {correctionDisplacement}");
 
@@ -343,7 +343,7 @@ public class WallpathCompleteTool : WallpathEditTool, ITool
             for (var pointIndex = 0; pointIndex < edge.SourcePoints.Count; pointIndex++)
             {
                 var point = edge.SourcePoints[pointIndex];
-                var position = point.XYZ.Intersections();
+                var position = point.XYZ.ToVector2();
                 // Builds a second line through the point and intersects it with the wall to find
                 // where the point falls along the wall.
                 var normalLine = new LinearFunction(position, position + line.UnitDirection);

@@ -172,7 +172,7 @@ public class WallpathIntersectsTool : ITool
                 continue;
             }
 
-            var angleBetweenSideWalls = AngleExtensions.ToDegrees(VectorExtensions2.AngleTo2D(VectorExtensions2.Intersections(sideWall1.EdgeNormal), VectorExtensions2.Intersections(sideWall2.EdgeNormal)), false);
+            var angleBetweenSideWalls = AngleExtensions.ToDegrees(VectorExtensions2.AngleTo2D(VectorExtensions2.ToVector2(sideWall1.EdgeNormal), VectorExtensions2.ToVector2(sideWall2.EdgeNormal)), false);
             // An angle inside (-90, 90) is moved by 180 so that halving gives the bisecting
             // direction, e.g. 60 becomes 240 and then 120.
             if(angleBetweenSideWalls < 90 && angleBetweenSideWalls > -90) {
@@ -200,9 +200,9 @@ public class WallpathIntersectsTool : ITool
             var dist2 = VectorExtensions2.ProjectionFactor(p2.XYZ, inferredWall.EdgeNormal);
             // The point with the smaller projection onto the new normal anchors the wall line.
             if (dist1 <= dist2) {
-                sideXY = VectorExtensions2.Intersections(p1.XYZ);
+                sideXY = VectorExtensions2.ToVector2(p1.XYZ);
             } else {
-                sideXY = VectorExtensions2.Intersections(p2.XYZ);
+                sideXY = VectorExtensions2.ToVector2(p2.XYZ);
             }
             var inferredWallFormula = new LinearFunction(sideXY, inferredWall.EdgeNormal);
 
@@ -239,8 +239,8 @@ public class WallpathIntersectsTool : ITool
             }
             
             if (nextPointsIntersection.HasValue) {
-                var distBevore = (VectorExtensions2.Intersections(sideWall1.EndXyz) - VectorExtensions2.Intersections(sideWall1.StartXyz.Value)).Length();
-                var distAfter = (VectorExtensions2.Intersections(sideWall1.EndXyz) - nextPointsIntersection.Value).Length();
+                var distBevore = (VectorExtensions2.ToVector2(sideWall1.EndXyz) - VectorExtensions2.ToVector2(sideWall1.StartXyz.Value)).Length();
+                var distAfter = (VectorExtensions2.ToVector2(sideWall1.EndXyz) - nextPointsIntersection.Value).Length();
                 // A 1 cm margin stops tiny extra walls forming from rounding.
                 if (distBevore > distAfter + 0.01f)
                 {
@@ -295,8 +295,8 @@ public class WallpathIntersectsTool : ITool
                 }
             }
             if (prevPointsIntersection.HasValue) {
-                var distBevore = (VectorExtensions2.Intersections(sideWall2.StartXyz.Value) - VectorExtensions2.Intersections(sideWall2.EndXyz)).Length();
-                var distAfter = (VectorExtensions2.Intersections(sideWall2.StartXyz.Value) - prevPointsIntersection.Value).Length();
+                var distBevore = (VectorExtensions2.ToVector2(sideWall2.StartXyz.Value) - VectorExtensions2.ToVector2(sideWall2.EndXyz)).Length();
+                var distAfter = (VectorExtensions2.ToVector2(sideWall2.StartXyz.Value) - prevPointsIntersection.Value).Length();
                 if (distBevore > distAfter + 0.01f) {
                     // insert a wall between sideWall2 and its successor
                     var newWall = new Edge {
@@ -463,7 +463,7 @@ public class WallpathIntersectsTool : ITool
         
         // Throws when there are no points. An empty list fails on index 0.
         firstWall.StartXyz = firstWall.SourcePoints[0].XYZ;
-        firstWall.StartXy = VectorExtensions2.Intersections(firstWall.SourcePoints[0].XYZ);
+        firstWall.StartXy = VectorExtensions2.ToVector2(firstWall.SourcePoints[0].XYZ);
     }
 
     internal static void LineIntersection(Edge lastWall)
@@ -474,7 +474,7 @@ public class WallpathIntersectsTool : ITool
         }
 
         lastWall.EndXyz = lastWall.SourcePoints[lastWall.SourcePoints.Count - 1].XYZ;
-        lastWall.EndXy = VectorExtensions2.Intersections(lastWall.SourcePoints[lastWall.SourcePoints.Count - 1].XYZ);
+        lastWall.EndXy = VectorExtensions2.ToVector2(lastWall.SourcePoints[lastWall.SourcePoints.Count - 1].XYZ);
     }
     /// <summary>
     /// Edge 0 starts at its first sample and the last edge ends at its last sample. Each interior
