@@ -146,7 +146,7 @@ internal static class AnchorBuilder
     internal static CoreTransformation3 GetTransformation(this CorePoint cp, CorePoint cpTo)
     {
         Vector3 t = cp.XYZ;
-        Quaternion rq = QuaternionExtensions.EdgeGeometry(cp, cpTo);
+        Quaternion rq = QuaternionExtensions.RotationBetweenNormals(cp, cpTo);
         Vector3 scale = VectorExtensions2.VectorTo(cp, cpTo);
 
         return new(t, rq, scale);

@@ -43,7 +43,7 @@ internal static class QuaternionExtensions {
     return QuaternionExtensions.Normalized(new Quaternion(a, real));
   }
 
-  public static Quaternion EdgeGeometry(this CorePoint from, CorePoint to) {
+  public static Quaternion RotationBetweenNormals(this CorePoint from, CorePoint to) {
     Vector2 fromValue = VectorExtensions2.ToPlanar2D(VectorExtensions2.Normalized3D(from.Normal));
     Vector2 toValue = VectorExtensions2.ToPlanar2D(VectorExtensions2.Normalized3D(to.Normal));
 

@@ -170,15 +170,15 @@ namespace SytaRia.Model.Outputs
             // component at 1 and solves for the other two.
             if (detA0 >= detAX && detA0 >= detAY && detA0 >= epsilon)
             {
-                normal = new Vector3((float)1.0, (float)(-(cp.SumXY * cp.SumZZ - cp.EdgeGeometry * cp.SumYZ) / detA0), (float)(-(cp.EdgeGeometry * cp.SumYY - cp.SumXY * cp.SumYZ) / detA0));
+                normal = new Vector3((float)1.0, (float)(-(cp.SumXY * cp.SumZZ - cp.SumXZ * cp.SumYZ) / detA0), (float)(-(cp.SumXZ * cp.SumYY - cp.SumXY * cp.SumYZ) / detA0));
             }
             else if (detAX >= detA0 && detAX >= detAY && detAX >= epsilon)
             {
-                normal = new Vector3((float)(-(cp.SumXY * cp.SumZZ - cp.SumYZ * cp.EdgeGeometry) / detAX), (float)1.0, (float)(-(cp.SumXX * cp.SumYZ - cp.EdgeGeometry * cp.SumXY) / detAX));
+                normal = new Vector3((float)(-(cp.SumXY * cp.SumZZ - cp.SumYZ * cp.SumXZ) / detAX), (float)1.0, (float)(-(cp.SumXX * cp.SumYZ - cp.SumXZ * cp.SumXY) / detAX));
             }
             else if (detAY >= detA0 && detAY >= detAX && detAY >= epsilon)
             {
-                normal = new Vector3((float)((cp.SumYZ * cp.SumXY - cp.EdgeGeometry * cp.SumYY) / detAY), (float)((cp.SumXY * cp.EdgeGeometry - cp.SumXX * cp.SumYZ) / detAY), (float)1.0);
+                normal = new Vector3((float)((cp.SumYZ * cp.SumXY - cp.SumXZ * cp.SumYY) / detAY), (float)((cp.SumXY * cp.SumXZ - cp.SumXX * cp.SumYZ) / detAY), (float)1.0);
             }
             else
 			{
@@ -190,7 +190,7 @@ namespace SytaRia.Model.Outputs
         }
         /// <summary>
         /// Sums of products of point offsets from the centroid, kept in double to limit rounding
-        /// over many points; EdgeGeometry holds the sum of x times z.
+        /// over many points.
         /// </summary>
         internal struct CovarianceAccumulator
         {
@@ -199,13 +199,13 @@ namespace SytaRia.Model.Outputs
             public double SumZZ;
             public double SumXY;
             public double SumYZ;
-            public double EdgeGeometry;
+            public double SumXZ;
             public (double,double,double) ComputeCofactors()
             {
                 // The three determinants of the 2x2 minors, one for each axis whose normal
                 // component is fixed at 1.
                 var detA0 = SumYY * SumZZ - SumYZ * SumYZ;
-                var detAX = SumXX * SumZZ - EdgeGeometry * EdgeGeometry;
+                var detAX = SumXX * SumZZ - SumXZ * SumXZ;
                 var detAY = SumXX * SumYY - SumXY * SumXY;
                 return (detA0,detAX,detAY);
             }
@@ -217,7 +217,7 @@ namespace SytaRia.Model.Outputs
                 SumZZ += v.Z * v.Z;
                 SumXY += v.X * v.Y;
                 SumYZ += v.Y * v.Z;
-                EdgeGeometry += v.X * v.Z;
+                SumXZ += v.X * v.Z;
             }
         }
     }

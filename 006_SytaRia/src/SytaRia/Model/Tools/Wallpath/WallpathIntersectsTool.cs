@@ -365,7 +365,7 @@ public class WallpathIntersectsTool : ITool
     {
         if (layerDirection == MeasurementDirection.None) return false;
         foreach (Edge edge in edges) {
-            if (!EdgeGeometry(EdgeConverter.GetSide(edge), layerDirection)) return false;
+            if (!SideFitsDirection(EdgeConverter.GetSide(edge), layerDirection)) return false;
         }
         return true;
     }
@@ -400,7 +400,7 @@ public class WallpathIntersectsTool : ITool
         }
         int numFalseNormals = 0;
         foreach (Edge edge in edges) {
-            if(!EdgeGeometry(EdgeConverter.GetSide(edge), layerDirection)) {
+            if(!SideFitsDirection(EdgeConverter.GetSide(edge), layerDirection)) {
                 numFalseNormals++;
             }
         }
@@ -417,7 +417,7 @@ public class WallpathIntersectsTool : ITool
         // Any edges still disagreeing after the check get their normal negated.
         if (numFalseNormals > 0) {
             foreach (Edge edge in edges) {
-                if (!EdgeGeometry(EdgeConverter.GetSide(edge), layerDirection)) {
+                if (!SideFitsDirection(EdgeConverter.GetSide(edge), layerDirection)) {
                     edge.EdgeNormal = -edge.EdgeNormal;
                 }
             }
@@ -427,7 +427,7 @@ public class WallpathIntersectsTool : ITool
     /// A convex edge fits anticlockwise and a concave edge fits clockwise. Any other pairing gives
     /// false.
     /// </summary>
-    internal static bool EdgeGeometry(EdgeConverter.EdgeSide measurementLayerCp_ClockwiseOrCounterclockwise, MeasurementDirection layerDirection)
+    internal static bool SideFitsDirection(EdgeConverter.EdgeSide measurementLayerCp_ClockwiseOrCounterclockwise, MeasurementDirection layerDirection)
     {
         if (measurementLayerCp_ClockwiseOrCounterclockwise == EdgeConverter.EdgeSide.Convex && layerDirection == MeasurementDirection.AntiClockwise) {
             return true;
