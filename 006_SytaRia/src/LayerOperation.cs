@@ -174,9 +174,9 @@ internal class AddWarning : LayerOperation
 	}
 
 	/// <summary>
-	/// Hides the base Measurement, so here it holds the Warning, and base.Apply is not called.
+	/// The warning to add; base.Apply is not called.
 	/// </summary>
-	public new Warning Measurement
+	public Warning Warning
 	{
 		get => this.warning;
 		set => this.warning = value;
@@ -185,9 +185,9 @@ internal class AddWarning : LayerOperation
 	public override void Apply()
 	{
 		if (this.Layer == null) throw new NullReferenceException("Layer must not be null");
-		if (this.Measurement == null) throw new NullReferenceException("Warning must not be null");
+		if (this.Warning == null) throw new NullReferenceException("Warning must not be null");
 
-		Warning warning = this.Measurement;
+		Warning warning = this.Warning;
 		this.Layer.StoredWarningList.Add(warning);
 		if (this.Point != null)
 		{
@@ -243,10 +243,9 @@ internal class MergeEdges : LayerOperation
 	private EdgeType? edgeType;
 
 	/// <summary>
-	/// Hides the base Measurement to hold the optional new edge kind; the base property still holds
-	/// the measurement.
+	/// The optional new edge kind; Measurement holds the measurement.
 	/// </summary>
-	public new EdgeType? Measurement
+	public EdgeType? NewEdgeKind
 	{
 		get => this.edgeType;
 		set => this.edgeType = value;
@@ -264,7 +263,7 @@ internal class MergeEdges : LayerOperation
 			this.EndEdgeId = first.Id;
 		}
 
-		this.Measurement = edgeType;
+		this.NewEdgeKind = edgeType;
 	}
 
 	public override void Apply()
@@ -322,9 +321,9 @@ internal class MergeEdges : LayerOperation
 			}
 			foreach (CoreEdge e in selected)
 			{
-				if (this.Measurement.HasValue)
+				if (this.NewEdgeKind.HasValue)
 				{
-					e.EdgeKind = this.Measurement.Value;
+					e.EdgeKind = this.NewEdgeKind.Value;
 				}
 
 				e.Segment = newGroup;

@@ -243,7 +243,7 @@ public class MeasurementLayer
         AddWarning command = new AddWarning();
         ((LayerOperation)command).Measurement = Measurement;
         command.Layer = this;
-        command.Measurement = warning;
+        command.Warning = warning;
         command.Point = corePoint;
 
         Measurement.Commands.Enqueue(command);
