@@ -71,16 +71,16 @@ internal class CurvePoints
         ScanRecord[]? pars = null;
 
         LayoutMetrics config = new();
-        config.StartIndex = 100;
+        config.MaxIterations = 100;
 
         SampleBuffer rser = new(m);
-        rser.Weights = new double[n];
+        rser.FinalResiduals = new double[n];
 
         // Residuals cover every point except the first and last, hence Count minus 2.
         var ctx = new OptimizerContext(alVals, mitte, normMid, alVals.Count - 2);
 
-        config.Height = 9.999999960041972E-12;
-        config.Left = 9.999999717180685E-10;
+        config.CostTolerance = 9.999999960041972E-12;
+        config.StepTolerance = 9.999999717180685E-10;
         config.Top = 9.999999717180685E-10;
         config.Right = 9.999999717180685E-10;
         config.Bottom = 9.999999717180685E-10;
@@ -94,14 +94,14 @@ internal class CurvePoints
         Vector2 dist = alVals[0] - center;
         float radius = dist.Length();
 
-        if (rser.Weights == null)
+        if (rser.FinalResiduals == null)
         {
             throw new NullReferenceException("Result.resid can't be null here");
         }
 
         // Confidence is 100 times one minus the largest residual relative to the radius, e.g. max
         // residual 0.05 on radius 1 gives 95; a relative residual of 1 or more gives 0.
-        double maxRes = rser.Weights.Max(w => Math.Abs(w)) / radius;
+        double maxRes = rser.FinalResiduals.Max(w => Math.Abs(w)) / radius;
         float fitQuality = 0f;
         if (maxRes == 0f)
         {

@@ -1,15 +1,16 @@
 /// <summary>
-/// Plain field bag for layout bounds, index range and nesting; no field is checked here.
+/// Plain field bag; the optimizer reads MaxIterations, CostTolerance and StepTolerance. No field
+/// is checked here.
 /// </summary>
 internal class LayoutMetrics
 {
-    public double Left;
+    public double StepTolerance;
     public double Top;
     public double Right;
     public double Bottom;
     public double Width;
-    public double Height;
-    public int StartIndex;
+    public double CostTolerance;
+    public int MaxIterations;
     public int EndIndex;
     public int Depth;
     public int Level;

@@ -1,5 +1,5 @@
 /// <summary>
-/// Samples is sized at construction and never null; Weights and Residuals may stay null.
+/// Samples is sized at construction and never null; FinalResiduals and Residuals may stay null.
 /// </summary>
 internal class SampleBuffer
 {
@@ -12,7 +12,7 @@ internal class SampleBuffer
     public int EndOffset;
     public int Mode;
     public int Version;
-    public double[]? Weights;
+    public double[]? FinalResiduals;
     public double[] Samples;
     public double[]? Residuals;
     public string? Name;

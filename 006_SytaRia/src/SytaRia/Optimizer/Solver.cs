@@ -7,17 +7,18 @@ namespace SytaRia.Optimizer;
 internal static class Solver
 {
     /// <summary>
-    /// m residuals, n parameters in x (changed in place). config.StartIndex caps the iterations,
-    /// config.Height is the relative cost change and config.Left the parameter step that count as
-    /// converged. The final residuals go to result.Weights. Returns 1 when the cost settles, 2 when
-    /// the step does, 5 at the iteration cap, -1 when the callback fails.
+    /// m residuals, n parameters in x (changed in place). config.MaxIterations caps the iterations,
+    /// config.CostTolerance is the relative cost change and config.StepTolerance the parameter
+    /// step that count as converged. The final residuals go to result.FinalResiduals. Returns 1
+    /// when the cost settles, 2 when the step does, 5 at the iteration cap, -1 when the callback
+    /// fails.
     /// </summary>
     public static int mp_lm(mp_func f, int m, int n, double[] x, ScanRecord[] pars, LayoutMetrics config, object prv, ref SampleBuffer result, Action<string> log)
     {
         var r = new double[m];
         if (f(x, r, null, prv) != 0) return -1;
         double cost = r.Sum(v => v * v), lambda = 1e-3;
-        int status = 5, iterations = config?.StartIndex > 0 ? config.StartIndex : 200, iteration = 0;
+        int status = 5, iterations = config?.MaxIterations > 0 ? config.MaxIterations : 200, iteration = 0;
         for (; iteration < iterations && status == 5; iteration++)
         {
             var jacobian = new double[m, n];
@@ -45,8 +46,8 @@ internal static class Solver
             var nextCost = trial.Sum(v => v * v);
             if (nextCost < cost)
             {
-                if ((cost - nextCost) <= (config?.Height ?? 1e-10) * cost) status = 1;
-                else if (step.Max(Math.Abs) <= (config?.Left ?? 1e-10) * Math.Max(1, x.Max(Math.Abs))) status = 2;
+                if ((cost - nextCost) <= (config?.CostTolerance ?? 1e-10) * cost) status = 1;
+                else if (step.Max(Math.Abs) <= (config?.StepTolerance ?? 1e-10) * Math.Max(1, x.Max(Math.Abs))) status = 2;
                 Array.Copy(next, x, n);
                 Array.Copy(trial, r, m);
                 cost = nextCost;
@@ -54,7 +55,7 @@ internal static class Solver
             }
             else if ((lambda *= 10) > 1e16) status = 2;
         }
-        result.Weights = r;
+        result.FinalResiduals = r;
         log?.Invoke($"mp_lm: status {status} after {iteration} iterations, cost {cost}");
         return status;
     }
