@@ -143,7 +143,7 @@ namespace BravaFen
 
             Tuple<List<double[]>, double[], double[], int, CancellationToken> tuple = new Tuple<List<double[]>, double[], double[], int, CancellationToken>(points, focus, normal, points.Count - 2, token);
 
-            Fitter.Solve(new mp_func(MyFunck), p, n, initU, parameterInfos, config, tuple, ref result, null);
+            Fitter.Solve(new mp_func(BisectorCircleResiduals), p, n, initU, parameterInfos, config, tuple, ref result, null);
 
             double[] c = new double[] { focus[0] + (normal[0] * initU[0]), focus[1] + (normal[1] * initU[0]) };
             double xx = points[0][0] - c[0];
@@ -336,7 +336,7 @@ namespace BravaFen
         }
 
         // Cost function: distance of each point from the circle whose centre lies on the bisector at parameter p[0].
-        private static int MyFunck(double[] p, double[] fvec, IList<double>[] fjac, object userData)
+        private static int BisectorCircleResiduals(double[] p, double[] fvec, IList<double>[] fjac, object userData)
         {
             System.Tuple<List<double[]>, double[], double[], int, CancellationToken> tuple = (Tuple<List<double[]>, double[], double[], int, CancellationToken>)userData;
             List<double[]> points = tuple.Item1;

@@ -446,7 +446,7 @@ namespace BravaFen
         /// <summary>
         /// Computes the arc angle, start angle and sweep of the fitted circle.
         /// </summary>
-        static Tuple<double, double, double> cf3(double Radius, double[] Centre, List<double[]> Pts)
+        static Tuple<double, double, double> ComputeArcAngles(double Radius, double[] Centre, List<double[]> Pts)
         {
             // Sweepangle in radians
             double theta = 0.0;

@@ -379,7 +379,7 @@ namespace BravaFen
 
         internal void SetOrbitAndElevation(double orbit, double elevation) => Projector.SetAngles(orbit, elevation);
 
-        internal void Upd8Projection() => GroundPlane = null;
+        internal void ClearGroundPlane() => GroundPlane = null;
 
         public void ResetAutoIgnore()
         {

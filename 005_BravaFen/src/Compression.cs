@@ -531,11 +531,11 @@ internal sealed class Compression {
         }
 
         public void AppendWindow(byte[] data, int offset, int count) {
-            if (window.Position2 + count > window.Size) {
+            if (window.Position + count > window.Size) {
                 // Keeps the newest 32768 bytes as history. This needs count to be at most 32768,
                 // otherwise the shift is negative or the write still overflows the 65536-byte
-                // window. For example, Position2 60000 with count 8192 shifts by 27232.
-                int shift = window.Position2 - 32768;
+                // window. For example, Position 60000 with count 8192 shifts by 27232.
+                int shift = window.Position - 32768;
                 window.Shift(shift);
                 // Bytes dropped before they were hashed are skipped in the chain, so its counter
                 // stays aligned with window indices.
@@ -546,12 +546,12 @@ internal sealed class Compression {
                     hashedPosition -= shift;
                 }
             }
-            window.Write2(data, offset, count);
+            window.Write(data, offset, count);
         }
 
         public BlockBuffer FindMatches(byte[] data, int offset, int count) {
-            if (window.Position2 + count > window.Size) {
-                int shift = window.Position2 - 32768;
+            if (window.Position + count > window.Size) {
+                int shift = window.Position - 32768;
                 window.Shift(shift);
                 if (hashedPosition < shift) {
                     hashChain.Skip(shift - hashedPosition);
@@ -560,8 +560,8 @@ internal sealed class Compression {
                     hashedPosition -= shift;
                 }
             }
-            int start = window.Position2;
-            window.Write2(data, offset, count);
+            int start = window.Position;
+            window.Write(data, offset, count);
             // Hashes the tail left unhashed by the previous block, now that the bytes after it are
             // present.
             if (hashedPosition < start) {
@@ -835,7 +835,7 @@ internal sealed class Compression {
             }
         }
 
-        public int Position2 {
+        public int Position {
             get {
                 return position;
             }
@@ -847,15 +847,15 @@ internal sealed class Compression {
             position = 0;
         }
 
-        public void Write2(byte[] source, int offset, int count) {
+        public void Write(byte[] source, int offset, int count) {
             Array.Copy(source, offset, data, position, count);
             position += count;
         }
 
         public void Shift(int amount) {
-            // Moves the retained tail to the front. Callers must shift before Write2 overflows
+            // Moves the retained tail to the front. Callers must shift before Write overflows
             // data.
-            Array.Copy(data, amount, data, 0, Position2 - amount);
+            Array.Copy(data, amount, data, 0, Position - amount);
             position -= amount;
         }
 

@@ -423,7 +423,7 @@ internal sealed class DeflateTables
             }
             else
             {
-                list3 =  RotationCody(ints2, rotationcount);
+                list3 =  PackageMerge(ints2, rotationcount);
             }
 
             var ints4 = new int[list.Length];
@@ -440,7 +440,7 @@ internal sealed class DeflateTables
         /// packages with the original frequencies. The last pass walks the rounds back and adds one
         /// bit to each original symbol that a round selects.
         /// </summary>
-        static int[] RotationCody(int[] list, int rotationcount)
+        static int[] PackageMerge(int[] list, int rotationcount)
         {
             var roundlist = new int[rotationcount][];
 

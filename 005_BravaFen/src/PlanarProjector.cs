@@ -562,7 +562,7 @@ namespace BravaFen
             }
 
             // Called outside the lock, after all projected coordinates are written.
-            Result.Upd8Projection();
+            Result.ClearGroundPlane();
         }
 
         /**
