@@ -163,7 +163,7 @@ namespace BravaFen
                 }
             }
 
-            int collidy = 0;
+            int gridPointIndex = 0;
             // 横线
             for (int i = 0; i < NumGridLines; i++)
             {
@@ -179,8 +179,8 @@ namespace BravaFen
                     xCoordinates[this.NumGridLines - 1], yCoordinates[i], 0
                 });
 
-                gridPoints[collidy++] = bravodexLine.P1;
-                gridPoints[collidy++] = bravodexLine.P2;
+                gridPoints[gridPointIndex++] = bravodexLine.P1;
+                gridPoints[gridPointIndex++] = bravodexLine.P2;
                 HorizontalLines[i] = bravodexLine;
             }
 
@@ -200,8 +200,8 @@ namespace BravaFen
                         xCoordinates[i], yCoordinates[NumGridLines - 1],0
                     });
 
-                    gridPoints[collidy++] = bravodexLine.P1;
-                    gridPoints[collidy++] = bravodexLine.P2;
+                    gridPoints[gridPointIndex++] = bravodexLine.P1;
+                    gridPoints[gridPointIndex++] = bravodexLine.P2;
                 }
                 else if (i == 0)
                 {
@@ -225,19 +225,19 @@ namespace BravaFen
             AxesLines[0].P1 = BravodexPoint.MakeCentrePoint(new double[] { 0, 0, 0 });
             AxesLines[0].P2 = BravodexPoint.MakeCentrePoint(new double[] { this.gridSpacing / 2, 0, 0 });
 
-            gridPoints[collidy++] = AxesLines[0].P1;
-            gridPoints[collidy++] = AxesLines[0].P2;
+            gridPoints[gridPointIndex++] = AxesLines[0].P1;
+            gridPoints[gridPointIndex++] = AxesLines[0].P2;
             AxesLines[1] = new BravodexLine();
             AxesLines[1].P1 = AxesLines[0].P1;
             AxesLines[1].P2 = BravodexPoint.MakeCentrePoint(new double[] { 0, this.gridSpacing / 2, 0 });
 
-            gridPoints[collidy++] = AxesLines[1].P2;
+            gridPoints[gridPointIndex++] = AxesLines[1].P2;
 
             AxesLines[2] = new BravodexLine();
             AxesLines[2].P1 = AxesLines[0].P1;
             AxesLines[2].P2 = BravodexPoint.MakeCentrePoint(new double[] { 0, 0, this.gridSpacing / 2 });
 
-            gridPoints[collidy++] = AxesLines[2].P2;
+            gridPoints[gridPointIndex++] = AxesLines[2].P2;
         }
 
         /// <summary>

@@ -422,12 +422,12 @@ namespace BravaFen
                     result.ModuleAtPoint1.TransformPoints(alignQuat, false);
                     result.ModuleAtPoint2.TransformPoints(alignQuat, false);
                 }
-                double ggf = result.Point1.XYZ[1];
+                double swap = result.Point1.XYZ[1];
                 result.Point1.XYZ[1] = result.Point1.XYZ[2];
-                result.Point1.XYZ[2] = ggf;
-                ggf = result.Point2.XYZ[1];
+                result.Point1.XYZ[2] = swap;
+                swap = result.Point2.XYZ[1];
                 result.Point2.XYZ[1] = result.Point2.XYZ[2];
-                result.Point2.XYZ[2] = ggf;
+                result.Point2.XYZ[2] = swap;
                 for (int i = 0; i < 8; i++)
                 {
                     result.ModuleAtPoint1.Points2D.Add(new double[] { result.ModuleAtPoint1.PointsXYZ[i][0], result.ModuleAtPoint1.PointsXYZ[i][2] });

@@ -325,9 +325,9 @@ namespace BravaFen
             {
                 sOmega = Math.Sqrt(1 - dot * dot);
                 double omega0 = Math.Atan2(sOmega, dot);
-                double senologicalDevice = 1 / sOmega;
-                omega = Math.Sin((1 - f) * omega0) * senologicalDevice;
-                sOmega = Math.Sin(f * omega0) * senologicalDevice;
+                double inverseSinOmega = 1 / sOmega;
+                omega = Math.Sin((1 - f) * omega0) * inverseSinOmega;
+                sOmega = Math.Sin(f * omega0) * inverseSinOmega;
             }
             double[] result = { omega * q1Unit[0] + sOmega * q2Unit[0],
                                         omega * q1Unit[1] + sOmega * q2Unit[1],
