@@ -272,8 +272,8 @@ namespace BravaFen
             {
                 positiveCount++;
             }
-            double negativeGap = Math.Abs((double)negativeCount * spacing - Math.Abs(min));
-            double positiveGap = Math.Abs((double)positiveCount * spacing - Math.Abs(max));
+            double negativeGap = Math.Abs(negativeCount * spacing - Math.Abs(min));
+            double positiveGap = Math.Abs(positiveCount * spacing - Math.Abs(max));
             // Extra steps alternate sides, starting with the side left with less slack.
             bool flag = negativeGap < positiveGap;
             while (negativeCount + positiveCount < lineCount - 1)
@@ -311,7 +311,7 @@ namespace BravaFen
             {
                 min = 0.0;
             }
-            double spacing = Math.Abs(max - min) * padding / (double)(lineCount - 2);
+            double spacing = Math.Abs(max - min) * padding / (lineCount - 2);
             int negativeCount = (int)Math.Ceiling(Math.Abs(min) / spacing);
             if (Math.Abs(min) % spacing == 0.0)
             {

@@ -587,7 +587,7 @@ namespace BravaFen
 					maximum = DFTOutput[i];
 				}
 
-				average += DFTOutput[i] / (double)(length - 1);
+				average += DFTOutput[i] / (length - 1);
 			}
 
 			if (average > c.Avg)
@@ -629,7 +629,7 @@ namespace BravaFen
 					maximum = DFTOutput[i];
 				}
 
-				average += DFTOutput[i] / (double)(length - 1);
+				average += DFTOutput[i] / (length - 1);
 			}
 
 			if (average > scaled.Avg)
@@ -869,7 +869,7 @@ namespace BravaFen
 						int span = next - anchor;
 						for (int l = j; l < next; l++)
 						{
-							Points[l].Current[axis] = Points[anchor].Current[axis] + delta * (double)(l - anchor) / (double)span;
+							Points[l].Current[axis] = Points[anchor].Current[axis] + delta * (l - anchor) / span;
 							Discontinuities.Add((Points[l].Timestamp, axis));
 						}
 					}
@@ -1416,7 +1416,7 @@ namespace BravaFen
 			{
 				// The offset is the negative mean of the acceleration over the pause, so after
 				// correction the acceleration there averages to zero.
-				accelOffset[axis] = (0.0 - sum[axis]) / (double)segmentLength;
+				accelOffset[axis] = (0.0 - sum[axis]) / segmentLength;
 			}
 
 			int warnStartIndex = CurrentMovement.Column + (int)(engine.options.MinDurationFL / samplePeriod);
@@ -1531,7 +1531,7 @@ namespace BravaFen
 			double[] levelOffset = new double[3];
 			for (int axis = 0; axis < 3; axis++)
 			{
-				levelOffset[axis] = (0.0 - sum[axis]) / (double)segmentLength;
+				levelOffset[axis] = (0.0 - sum[axis]) / segmentLength;
 			}
 
 			bool hasJerk = false;
@@ -1611,7 +1611,7 @@ namespace BravaFen
 
 				for (int axis = 0; axis < 3; axis++)
 				{
-					velocityOffset[axis] = (0.0 - sum[axis]) / (double)deadBandCount;
+					velocityOffset[axis] = (0.0 - sum[axis]) / deadBandCount;
 				}
 			}
 			else
@@ -1629,7 +1629,7 @@ namespace BravaFen
 
 				for (int axis = 0; axis < 3; axis++)
 				{
-					velocityOffset[axis] = (0.0 - sum[axis]) / (double)segmentLength;
+					velocityOffset[axis] = (0.0 - sum[axis]) / segmentLength;
 				}
 			}
 
@@ -2044,7 +2044,7 @@ namespace BravaFen
 
 			// Mean velocity over the last DitheringThresholdTime seconds. sampleCount 0 gives NaN,
 			// and a NaN never passes the comparison below.
-			double meanSpeed = QuaternionMath.Norm(velocitySum) / (double)sampleCount;
+			double meanSpeed = QuaternionMath.Norm(velocitySum) / sampleCount;
 			if (point.MovementTime > engine.options.DitheringThresholdTime && displacement > engine.options.DitheringThresholdTime * engine.options.DitheringThresholdSpeed && meanSpeed < engine.options.DitheringThresholdSpeed)
 			{
 				double tiltAngle = Math.Acos(QuaternionMath.Dot(QuaternionMath.Normalize(QuaternionMath.RotateVector(verticalAxis, point.Quat, false)), verticalAxis)) * 180.0 / Math.PI;
@@ -2452,7 +2452,7 @@ namespace BravaFen
 				// Assumes a roughly even sample rate to guess an index from the time, then walks
 				// to the exact one. A single sample gives span 0 and a NaN fraction.
 				double fraction = (Input - Points[0].Timestamp) / span;
-				int index = (int)Math.Round((double)(Points.Count - 1) * fraction);
+				int index = (int)Math.Round((Points.Count - 1) * fraction);
 				if (index < 0)
 				{
 					index = 0;
@@ -2490,7 +2490,7 @@ namespace BravaFen
 			{
 				double span = Points.Last().Timestamp - Points[0].Timestamp;
 				double fraction = (Input - Points[0].Timestamp) / span;
-				int index = (int)Math.Round((double)(Points.Count - 1) * fraction);
+				int index = (int)Math.Round((Points.Count - 1) * fraction);
 				if (index < 0)
 				{
 					index = 0;

@@ -112,7 +112,7 @@ internal class SnapXyTool : ToolBase, ITool
         else if (edge.Previous != null)
         {
             // With no stored start point the edge runs from the end of the previous edge.
-            referenceVector = VectorExtensions2.ToVector2(edge.EndXyz - (Vector3)edge.Previous.EndXyz);
+            referenceVector = VectorExtensions2.ToVector2(edge.EndXyz - edge.Previous.EndXyz);
         }
         else
         {

@@ -61,7 +61,7 @@ namespace BravaFen.BentleyOttmann
         if (this.sweepLine.Count > 0)
         {
           Tuple<Segment, Segment> neighbours = sweepLine.GetClosestNeighbours(segment);
-          if ((Object)neighbours.Item1 == (Object)segment || (Object)neighbours.Item2 == (Object)segment)
+          if (neighbours.Item1 == segment || neighbours.Item2 == segment)
           {
             continue;
           }
@@ -89,7 +89,7 @@ namespace BravaFen.BentleyOttmann
       {
         this.sweepLine.Insert(segment);
         Tuple<Segment, Segment> neighbours = this.sweepLine.GetClosestNeighbours(segment);
-        if ((Object)neighbours.Item1 != (Object)segment)
+        if (neighbours.Item1 != segment)
         {
           double[] crossing = neighbours.Item1.IntersectWith(segment);
           if (crossing != null)
@@ -110,7 +110,7 @@ namespace BravaFen.BentleyOttmann
             }
           }
         }
-        if ((Object)neighbours.Item2 != (Object)segment)
+        if (neighbours.Item2 != segment)
         {
           double[] crossing = neighbours.Item2.IntersectWith(segment);
           if (crossing != null)

@@ -816,9 +816,9 @@ namespace BravaFen.Delaunay
             // Running mean that folds in only the last vertex. For example, a mean of 2 over 3
             // points plus a new value of 6 gives (2 * 3 + 6) / 4 = 3.
             Vector3 m = _boundsCentroid;
-            m *= (float)(vertices.Count - 1);
+            m *= vertices.Count - 1;
             m += vertices.Last().XYZ;
-            m /= (float)vertices.Count;
+            m /= vertices.Count;
             _boundsCentroid = m;
           }
 

@@ -30,7 +30,7 @@ namespace BravaFen.Delaunay
                     cv += e.SecondVertex.Flat;
                 }
 
-                return cv / (float)edges.Count;
+                return cv / edges.Count;
             }
         }
 

@@ -609,7 +609,7 @@ namespace BravaFen.Utils
             result.InternalPoints = new List<BravodexInternalPoint>();
             int pointCount = (int)json[StringTable.Lookup(11354)];
             double timestamp = 0.0;
-            double segmentTime = result.TotalTime / (double)pointCount;
+            double segmentTime = result.TotalTime / pointCount;
             JsonConvert.DeserializeObject<double[]>(json[StringTable.Lookup(11331)].ToString());
             JsonConvert.DeserializeObject<double[]>(json[StringTable.Lookup(11339)].ToString());
             JsonConvert.DeserializeObject<List<double[]>>(json[StringTable.Lookup(11315)].ToString());

@@ -241,7 +241,7 @@ public class MeasurementLayer
         // The base-class Measurement is set through a cast because this command also has its own
         // Measurement member, which receives the warning.
         AddWarning command = new AddWarning();
-        ((LayerOperation)command).Measurement = Measurement;
+        command.Measurement = Measurement;
         command.Layer = this;
         command.Warning = warning;
         command.Point = corePoint;

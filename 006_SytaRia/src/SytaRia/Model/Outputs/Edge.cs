@@ -170,14 +170,13 @@ namespace SytaRia.Model.Outputs
         }
 
         /// <summary>
-        /// The cast to EdgeType only holds if the core edge kinds use the same numbering as
-        /// EdgeType. Link ids are -1 when there is no previous or next core edge.
+        /// Link ids are -1 when there is no previous or next core edge.
         /// </summary>
         internal void LoadFrom(CoreEdge edgeNS)
         {
             // Set values from input Edge
             Id = edgeNS.Id;
-            Type = (EdgeType)edgeNS.EdgeKind;
+            Type = edgeNS.EdgeKind;
             startCoreId = edgeNS.Previous?.Id ?? -1;
             endCoreId = edgeNS.Next?.Id ?? -1;
             Timestamp = edgeNS.EndPoint.Timestamp;
