@@ -202,8 +202,7 @@ public class DraviTra<T>
             }
         }
         
-        Tuple<T, T> returnTuple = new Tuple<T, T>(tupleLeft, tupleRight);
-        return returnTuple;
+        return new Tuple<T, T>(tupleLeft, tupleRight);
     }
     
     

@@ -59,8 +59,7 @@ namespace BravaFen
                     completeMode = (CompleteModeEnum)completeModeInt;
                 }
             }
-            BravodexCompleteTool t = new BravodexCompleteTool(completeMode);
-            return t;
+            return new BravodexCompleteTool(completeMode);
         }
 
         /// <summary>

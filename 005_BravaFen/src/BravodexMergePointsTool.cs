@@ -39,8 +39,7 @@ namespace BravaFen
 
         internal static BravodexMergePointsTool CreateMergePointsToolFromArgs(string[] variables, BravodexResult r)
         {
-            BravodexMergePointsTool t = new BravodexMergePointsTool();
-            return t;
+            return new BravodexMergePointsTool();
         }
 
         /// <summary>

@@ -439,8 +439,7 @@ namespace BravaFen
             // p.Normal must already be set, for example by UpdateNormalWithinSlope, because the
             // constructors leave it null.
             var rotated = QuaternionMath.RotateVector(p.Normal, orientedPoint, true);
-            var res = QuaternionMath.RotationBetween(n, rotated, false);
-            return res;
+            return QuaternionMath.RotationBetween(n, rotated, false);
         }
 
         internal static double[] ToWorldPosition(BravodexPoint p, double[] src, double[] centre)

@@ -258,8 +258,7 @@ internal static class WallUtilities
 	{
 		// Walls without a CenterFunction are dropped, and grouping uses key equality on
 		// LinearFunction, so only equal centre lines share a group.
-		List<IGrouping<LinearFunction, CoreWall>> g = [.. walls.Where(w => w.CenterFunction != null).GroupBy(w => w.CenterFunction!)];
-		return g;
+		return [.. walls.Where(w => w.CenterFunction != null).GroupBy(w => w.CenterFunction!)];
 	}
 
 	public static void LogWallGroups(this List<IGrouping<LinearFunction, CoreWall>> groupings)

@@ -124,10 +124,9 @@ namespace SytaRia.Model.Tools.Alignment
             }
             else
             {
-                var targetEdgeNotNull = (Edge)targetEdge;
-                Diagnostics.LogDetailed($"Target edge: {targetEdgeNotNull.Id} {targetEdgeNotNull.StartXyz:0.000} to {targetEdgeNotNull.EndXyz:0.000} requested type {targetEdgeNotNull.WallFeature}");
-                var snapPoint = CreateAnchorPoint(targetEdgeNotNull, anchor);
-                return ((Edge)targetEdge, snapPoint);
+                Diagnostics.LogDetailed($"Target edge: {targetEdge.Id} {targetEdge.StartXyz:0.000} to {targetEdge.EndXyz:0.000} requested type {targetEdge.WallFeature}");
+                var snapPoint = CreateAnchorPoint(targetEdge, anchor);
+                return (targetEdge, snapPoint);
             }
         }
         /// <summary>
