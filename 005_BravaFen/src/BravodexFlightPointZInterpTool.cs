@@ -11,7 +11,7 @@ namespace BravaFen
         internal const int MaxSpan = 1400;
         internal override int Limit()
         {
-            return 1400;
+            return MaxSpan;
         }
         internal override bool ModifiesPoints()
         {
@@ -45,9 +45,9 @@ namespace BravaFen
                 int start = 0;
                 for (int i = 1; i < points.Count; i++)
                 {
-                    // Point type 0 marks an anchor. Each anchor closes a span that starts at the
+                    // A Default point marks an anchor. Each anchor closes a span that starts at the
                     // previous anchor.
-                    if ((int)points[i].BravodexPointType == 0)
+                    if (points[i].BravodexPointType == BravodexPoint.BravodexPointTypeEnum.Default)
                     {
                         int end = i;
                         this.InterpolateZBetween(points, start, end);

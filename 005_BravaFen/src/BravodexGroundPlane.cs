@@ -76,7 +76,7 @@ namespace BravaFen
             if (x_Extent >= y_Extent)
             {
                 origin = x_Extent;
-                var tuple = ComputeGridSpacing(bounds.MinMax[0, 0], bounds.MinMax[0, 1], this.NumGridLines, 1.1);
+                var tuple = ComputeGridSpacing(bounds.MinMax[0, 0], bounds.MinMax[0, 1], this.NumGridLines, GridPadding);
 
                 gridSpacing = tuple.Item1;
                 xCoordinates = new double[this.NumGridLines];
@@ -122,7 +122,7 @@ namespace BravaFen
             else
             {
                 origin = y_Extent;
-                var tuple = ComputeGridSpacing(bounds.MinMax[1, 0], bounds.MinMax[1, 1], this.NumGridLines, 1.1);
+                var tuple = ComputeGridSpacing(bounds.MinMax[1, 0], bounds.MinMax[1, 1], this.NumGridLines, GridPadding);
 
                 gridSpacing = tuple.Item1;
                 yCoordinates = new double[this.NumGridLines];

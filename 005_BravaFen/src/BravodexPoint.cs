@@ -118,10 +118,10 @@ namespace BravaFen
                     ypr = QuaternionMath.QuaternionToEuler(Quat);
                     for (int i = 0; i < 3; i++)
                     {
-                        // 57.29577951308232 is 180/π, so each Euler angle goes from radians to
+                        // RadToDeg is 180/π, so each Euler angle goes from radians to
                         // degrees. With no Quat the result stays { 0, 0, 0 }, so a missing
                         // orientation looks the same as a level one.
-                        ypr[i] *= 57.29577951308232;
+                        ypr[i] *= QuaternionMath.RadToDeg;
                     }
                 }
                 return ypr;

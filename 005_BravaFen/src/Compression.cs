@@ -86,9 +86,9 @@ internal sealed class Compression {
             // bytes are split as 32768, 32768 and 4464.
             if (count >= 8192) {
                 int written = 0;
-                while (count - written > 32768) {
-                    deflater.WriteBlock(data, offset + written, 32768, false);
-                    written += 32768;
+                while (count - written > Deflater.WindowSize) {
+                    deflater.WriteBlock(data, offset + written, Deflater.WindowSize, false);
+                    written += Deflater.WindowSize;
                 }
                 deflater.WriteBlock(data, offset + written, count - written, false);
                 return;
@@ -526,7 +526,7 @@ internal sealed class Compression {
         internal MatchFinder(MatchConfig config) {
             this.config = config;
             window = new SlidingWindow(65536);
-            hashChain = new HashChain(32768);
+            hashChain = new HashChain(Deflater.WindowSize);
             hashedPosition = 0;
         }
 
@@ -535,7 +535,7 @@ internal sealed class Compression {
                 // Keeps the newest 32768 bytes as history. This needs count to be at most 32768,
                 // otherwise the shift is negative or the write still overflows the 65536-byte
                 // window. For example, Position 60000 with count 8192 shifts by 27232.
-                int shift = window.Position - 32768;
+                int shift = window.Position - Deflater.WindowSize;
                 window.Shift(shift);
                 // Bytes dropped before they were hashed are skipped in the chain, so its counter
                 // stays aligned with window indices.
@@ -551,7 +551,7 @@ internal sealed class Compression {
 
         public BlockBuffer FindMatches(byte[] data, int offset, int count) {
             if (window.Position + count > window.Size) {
-                int shift = window.Position - 32768;
+                int shift = window.Position - Deflater.WindowSize;
                 window.Shift(shift);
                 if (hashedPosition < shift) {
                     hashChain.Skip(shift - hashedPosition);

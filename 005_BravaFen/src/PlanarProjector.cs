@@ -21,7 +21,7 @@ namespace BravaFen
         /// <summary>
         /// The initializer is overwritten by the constructor, which defaults the altitude to 0.
         /// </summary>
-        private double m_View_Altitude = 0.5235987755982988;        // 30 degrees
+        private double m_View_Altitude = QuaternionMath.ThirtyDegreesRad;        // 30 degrees
         private double m_View_Altitude_Mod;
         private float m_FOV_Deg = 10f;
         private List<BravodexPoint> m_pointsToProject;
