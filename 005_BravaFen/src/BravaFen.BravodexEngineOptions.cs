@@ -210,8 +210,7 @@ namespace BravaFen
             {
                 this.DitheringThresholdSpeed = 0.01;
                 this.AverageSpeedLowThreshold1 = 0.4;
-                // With the stick on, DitheringThresholdTime and AverageSpeedLowThreshold1 are left
-                // as they were.
+                // With the stick on, DitheringThresholdTime is left as it was.
                 return;
             }
             // Switching the stick off restores the time and speed defaults, including
