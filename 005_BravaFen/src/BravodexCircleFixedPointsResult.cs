@@ -281,7 +281,7 @@ namespace BravaFen
             double SectArea = Area * ArcAngle / 360.0;
             // For a minor arc the triangle part is half the chord times the distance from centre
             // to chord.
-            SegmentArea = SectArea - 0.5 * ChordLength * radius * Math.Cos(ArcAngle * Math.PI / 360.0); ;
+            SegmentArea = SectArea - 0.5 * ChordLength * radius * Math.Cos(ArcAngle * Math.PI / 360.0);
             double rad2 = Radius * Radius - (ChordLength * ChordLength / 4.0);
 
             // A chord as long as the diameter leaves nothing under the root; the sagitta is then

@@ -138,7 +138,7 @@ namespace BravaFen.DraviTra {
                 min = item;
             }
             else {
-                min = zz.Value; ;
+                min = zz.Value;
             }
             T max;
             var p = z.Item2;
@@ -146,7 +146,7 @@ namespace BravaFen.DraviTra {
                 max = item;
             }
             else {
-                max = p.Value; ;
+                max = p.Value;
             }
             return new Tuple<T, T>(min, max);
         }
