@@ -233,27 +233,27 @@ namespace BravaFen
             }
             // Walks the short way from start to finish in 3 degree steps, removing inner points
             // met on the way.
-            double tgrOut = 3;
+            double scanStep = 3;
             double currentAngle = ArcAngleStart;
-            bool CoretOut = false;
+            bool passedSagitta = false;
             if (ArcAngleStart < ArcAngleFinish)
             {
                 while (currentAngle < ArcAngleFinish)
                 {
-                    currentAngle += tgrOut;
-                    CalcPoints.RemoveAll(X => Math.Abs(X - currentAngle) <= tgrOut);
-                    if (Math.Abs(ArcAngleSagitta - currentAngle) <= tgrOut)
-                        CoretOut = true;
+                    currentAngle += scanStep;
+                    CalcPoints.RemoveAll(X => Math.Abs(X - currentAngle) <= scanStep);
+                    if (Math.Abs(ArcAngleSagitta - currentAngle) <= scanStep)
+                        passedSagitta = true;
                 }
             }
             else
             {
                 while (currentAngle > ArcAngleFinish)
                 {
-                    currentAngle -= tgrOut;
-                    CalcPoints.RemoveAll(X => Math.Abs(X - currentAngle) <= tgrOut);
-                    if (Math.Abs(ArcAngleSagitta - currentAngle) <= tgrOut)
-                        CoretOut = true;
+                    currentAngle -= scanStep;
+                    CalcPoints.RemoveAll(X => Math.Abs(X - currentAngle) <= scanStep);
+                    if (Math.Abs(ArcAngleSagitta - currentAngle) <= scanStep)
+                        passedSagitta = true;
                 }
             }
             // Too many inner points left over means they lie on the other side, so the arc takes
@@ -261,11 +261,11 @@ namespace BravaFen
             if (CalcPoints.Count > num_of_blinds)
             {
                 ArcAngleSweep -= 360 * Math.Sign(ArcAngleSweep);
-                CoretOut = !CoretOut; // reverse direction!
+                passedSagitta = !passedSagitta; // reverse direction!
             }
             // The sagitta angle lies on the arc only if the walk passed it; otherwise it points to
             // the opposite side.
-            if (!CoretOut)
+            if (!passedSagitta)
             {
                 ArcAngleSagitta += 180;
                 if (ArcAngleSagitta > 180)
