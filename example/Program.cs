@@ -1,4 +1,4 @@
-// Plays Android and the screen for the app in 003: creates its Application as Android does, runs the app start (and the start
+// Plays Android and the screen for the app in SolsaVel.Droid: creates its Application as Android does, runs the app start (and the start
 // screen's startup command, as its view does on create), then reads typed lines from stdin or a script file and acts on the
 // screen on top: show [NAME], do NAME [ARG], set NAME VALUE, press BUTTON, back, draw FILE.png [W H], wait SECONDS, pick FILE (the file the next file or photo
 // picker returns), intent ACTION [KEY=VALUE ...] (another app's intent to the app, data=PATH the file it opens; its answer is shown when the app gives it),
@@ -113,7 +113,7 @@ namespace SolsaVel.Example
                 await Task.Delay(20);
             }
             await Task.Delay(100);
-            // As Android does when a screen opens, its view is made (the one 003 view played here: the logo editor's); it is drawn as the phone settles.
+            // As Android does when a screen opens, its view is made (the one SolsaVel.Droid view played here: the logo editor's); it is drawn as the phone settles.
             if (Screen != _shownScreen) _canvas = Screen is ImageEditViewModel editor ? ((ViewGroup)new ImageEditFragment { ViewModel = editor }.OnCreateView(LayoutInflater.From(Application.Context), null, null)).GetChildAt(0) as SKCanvasView : null;
             if (_canvas != null) { var size = new SKImageInfo(1080, 1920); using var frame = SKSurface.Create(size); Paint(frame, size); }
             if (Screen != _shownScreen) _out.WriteLine("screen: " + (_shownScreen = Screen)?.GetType().Name + (Screen?.InitializeTask?.Exception is { } failed ? " (error: " + failed.GetBaseException().Message + ")" : ""));

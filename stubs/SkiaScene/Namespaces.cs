@@ -1,3 +1,3 @@
-// Stands in for the SkiaScene.Tools and SkiaScene.Extensions namespaces, which 002 imports without using a member.
+// Stands in for the SkiaScene.Tools and SkiaScene.Extensions namespaces, which SolsaVel.Core imports without using a member.
 namespace SkiaScene.Tools { internal static class Namespace { } }
 namespace SkiaScene.Extensions { internal static class Namespace { } }

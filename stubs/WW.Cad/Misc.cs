@@ -1,4 +1,4 @@
-// Stands in for the WW.Cad library's licence call, its exception and namespaces 002 imports without using a member.
+// Stands in for the WW.Cad library's licence call, its exception and namespaces SolsaVel.Core imports without using a member.
 using System;
 using System.Collections.Generic;
 

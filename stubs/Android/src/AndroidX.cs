@@ -1,4 +1,4 @@
-// Stand-in for the AndroidX, Google Material and Plugin.CurrentActivity bindings 003 calls: compat helpers answer
+// Stand-in for the AndroidX, Google Material and Plugin.CurrentActivity bindings SolsaVel.Droid calls: compat helpers answer
 // from the stand-in host (every permission granted, colours and drawables blank), layouts and recycler views hold state.
 using System;
 using System.Collections.Generic;
@@ -116,7 +116,7 @@ namespace AndroidX.AppCompat.Widget
     }
 }
 
-// Present so 003's `using AndroidX.AppCompat.View;` resolves; 003 calls nothing in it.
+// Present so SolsaVel.Droid's `using AndroidX.AppCompat.View;` resolves; SolsaVel.Droid calls nothing in it.
 namespace AndroidX.AppCompat.View { public class ContextThemeWrapper : ContextWrapper { public ContextThemeWrapper(Context baseContext) : base(baseContext) { } } }
 
 namespace AndroidX.ConstraintLayout.Widget

@@ -26,6 +26,6 @@ namespace Java.Lang
     public class Exception : System.Exception { }
 }
 
-// Present so 003's `using Java.Util;` / `using Java.Interop;` lines resolve; 003 calls nothing in them.
+// Present so SolsaVel.Droid's `using Java.Util;` / `using Java.Interop;` lines resolve; SolsaVel.Droid calls nothing in them.
 namespace Java.Util { public class Locale : Java.Lang.Object { } }
 namespace Java.Interop { [AttributeUsage(AttributeTargets.Method)] public class ExportAttribute : Attribute { } }

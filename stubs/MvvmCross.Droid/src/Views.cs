@@ -123,7 +123,7 @@ namespace MvvmCross.Platforms.Android.Presenters.Attributes
     }
 }
 
-// The older home of the Android presentation attributes; 003 still has a `using` of it.
+// The older home of the Android presentation attributes; SolsaVel.Droid still has a `using` of it.
 namespace MvvmCross.Droid.Views.Attributes
 {
     [AttributeUsage(AttributeTargets.Class)]

@@ -1,4 +1,4 @@
-// Base of 003's activities: the activity becomes the current one and shows its ActivityLayoutId.
+// Base of SolsaVel.Droid's activities: the activity becomes the current one and shows its ActivityLayoutId.
 using Android.OS;
 using MvvmCross.DroidX.AppCompat;
 using MvvmCross.ViewModels;

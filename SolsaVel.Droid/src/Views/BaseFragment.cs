@@ -1,4 +1,4 @@
-// Base of 003's fragments: inflates FragmentLayoutId through the binding context, gives the nav bar its custom left
+// Base of SolsaVel.Droid's fragments: inflates FragmentLayoutId through the binding context, gives the nav bar its custom left
 // button, lets the screen find its views (CreateView) and bind them (BindView), and passes on keyboard changes while resumed.
 using Android.Graphics.Drawables;
 using Android.OS;

@@ -1,4 +1,4 @@
-// How 003's screens are presented: on the back stack unless they say otherwise, optionally modal (the host dims behind
+// How SolsaVel.Droid's screens are presented: on the back stack unless they say otherwise, optionally modal (the host dims behind
 // them) or clearing what was shown before; the kinds differ in their default animations.
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 
