@@ -98,13 +98,13 @@ namespace SolsaVel.Core.Logging
 
             try
             {
-            lock (FileLock)
-            {
-                var file = Path.Combine(GetLogPath(), FileName);
-                // Dump(false) leaves out the device header, so the file holds log lines only. The
-                // header appears only when Dump is called with true.
-                File.WriteAllText(file, Dump(false).ToString(), Encoding.UTF8);
-            }
+                lock (FileLock)
+                {
+                    var file = Path.Combine(GetLogPath(), FileName);
+                    // Dump(false) leaves out the device header, so the file holds log lines only. The
+                    // header appears only when Dump is called with true.
+                    File.WriteAllText(file, Dump(false).ToString(), Encoding.UTF8);
+                }
             }
             catch (IOException)
             {
