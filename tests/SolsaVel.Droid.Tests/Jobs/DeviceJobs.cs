@@ -145,6 +145,8 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(("2.21", 3.95, Serial), (details.FirmwareVersion, Math.Round(details.BatteryVoltage, 2), details.SerialNumber));
             Assert.Equal("Verify_Bravodex_Device_Status_Connected", details.StatusText);
 
+            // The level can be changed once the device has answered with its own, which a loaded machine may still be reading.
+            await Until(() => details.CanChangeDoubleTap);
             await Type("do SetDoubleTapCommand High");
             Assert.Equal(DoubleTapLevel.High, details.DoubleTapSensitivity);
             Assert.Equal(new byte[] { 0xC5, 0x04 }, SimulatedDevice.Current.Writes.Last(w => w.Characteristic == "Command" && w.Data[0] == 0xC5).Data);
