@@ -109,11 +109,16 @@ namespace SolsaVel.Droid.Tests.Jobs
             await Type("do ItemMovedCommand Measurement_Layer_Sub_Layer_Name_Default");
             Assert.Equal(0.0, calculator.TotalAreaSum, 1);
 
-            await Type("back", "back", "do Ribbon.ShowRibbonCommand Edit", "do Ribbon.SelectRibbonItemCommand Edit_CutAndFill", "do SetCutLevelCommand", "set Text 0.2", "press Ok");
+            // Each surface screen is busy building its surface, which a loaded machine may still be doing, before its level can be set.
+            await Type("back", "back", "do Ribbon.ShowRibbonCommand Edit", "do Ribbon.SelectRibbonItemCommand Edit_CutAndFill");
+            await Until(() => _phone.Screen is MeasurementCutAndFillViewModel { IsBusy: false });
+            await Type("do SetCutLevelCommand", "set Text 0.2", "press Ok");
             var cutAndFill = Assert.IsType<MeasurementCutAndFillViewModel>(_phone.Screen).SurfaceModelControl;
             Assert.Equal(0.4, cutAndFill.FillVolume, 1); // two surfaces of 1 m², 0.2 m below the level
             Assert.Equal(0.0, cutAndFill.CutVolume, 2);
-            await Type("back", "do Ribbon.ShowRibbonCommand Edit", "do Ribbon.SelectRibbonItemCommand Edit_Depth", "do SetDepthLevelCommand", "set Text 0.3", "press Ok");
+            await Type("back", "do Ribbon.ShowRibbonCommand Edit", "do Ribbon.SelectRibbonItemCommand Edit_Depth");
+            await Until(() => _phone.Screen is MeasurementDepthViewModel { IsBusy: false });
+            await Type("do SetDepthLevelCommand", "set Text 0.3", "press Ok");
             Assert.Equal(0.6, Assert.IsType<MeasurementDepthViewModel>(_phone.Screen).SurfaceModelControl.DepthVolume, 1);
 
             await Type("back", "set SelectedPoint 0", "do Ribbon.ShowRibbonCommand View", "do Ribbon.SelectRibbonItemCommand View_CrossSection", "set SelectedPoint 22", "do EditModeConfirmCommand");
@@ -127,7 +132,7 @@ namespace SolsaVel.Droid.Tests.Jobs
             await StartMeasuring("StartCloseShapeMeasurementCommand");
             await Taken(5);
             await Type("wait 1", "do FinishMeasurementCommand", "do Ribbon.ShowRibbonCommand Edit", "do Ribbon.SelectRibbonItemCommand Edit_CutAndFill");
-            Assert.Contains("dialog: Dialog_Surface_Error_Title | Dialog_Surface_Error_Body_No_Perimeter", _out.ToString());
+            await Until(() => Said("dialog: Dialog_Surface_Error_Title | Dialog_Surface_Error_Body_No_Perimeter"));
             await Type("press Ok");
             await Until(() => _phone.Screen is MeasurementModeViewModel);
         }
