@@ -109,6 +109,11 @@ namespace SolsaVel.Droid.Views.Home
                 _subtitleTextView.Visibility = string.IsNullOrEmpty(item.Hint) ? ViewStates.Gone : ViewStates.Visible;
                 _subtitleTextView.SetTextColor(item.Enabled ? textColor : Color.Gray);
 
+                // A recycled holder is still subscribed from its last bind. The handler comes off
+                // before the seekbar Max and Progress are set below, so those sets neither run the
+                // old item's command nor write back into the new item, and goes on again after.
+                _seekbar.ProgressChanged -= OnProgressChanged;
+
                 // Order matters here. Labels set the seekbar Max first so the Progress set from
                 // SelectedIndex is not clamped to the old range. Enabled runs after the labels are
                 // rebuilt so the new labels get the right colour.
@@ -117,9 +122,6 @@ namespace SolsaVel.Droid.Views.Home
                 SelectedIndex = item.SelectedPosition;
                 OnSetProgress = item.OnValueChanged;
 
-                // Removing the handler before adding it keeps one subscription when a recycled
-                // holder is bound again.
-                _seekbar.ProgressChanged -= OnProgressChanged;
                 _seekbar.ProgressChanged += OnProgressChanged;
             }
         }
