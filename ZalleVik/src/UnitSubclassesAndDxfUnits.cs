@@ -39,13 +39,13 @@ namespace ZalleVik
 		}
 
 		/// <summary>
-		/// Converts the numerical value given to a numerically-formatted string, using System.Math rounding and the unit's Digits
+		/// Converts the numerical value given to a numerically-formatted string, using System.Math rounding and showWithDigits decimals
 		/// </summary>
 		/// <param name="value">Value to convert</param>
 		/// <param name="appendUnit">If true, appends the "Display" string after the value</param>
 		public string ConvertDigits(double value, bool appendUnit = false, int showWithDigits = 0, bool useInvariantCulture = false)
 		{
-			return _Convert(value, appendUnit, false, useInvariantCulture);
+			return _Convert(value, appendUnit, false, showWithDigits, useInvariantCulture);
 		}
 
 		/// <summary>

@@ -9,6 +9,7 @@ public class UnitsTests
     public void LengthsFormatInMetricImperialAndFeetInches()
     {
         Assert.Equal("1.00m", Units.FindLinearWithID(1002).ConvertPlainText(1.0, true, true));
+        Assert.Equal("1.250m", Units.FindLinearWithID(1002).ConvertDigits(1.25, true, 3, true));
         Assert.Equal("3.28ft", Units.FindLinearWithID(3000).ConvertPlainText(1.0, true, true));
         Assert.Equal("3' 3 3/8\"", Units.FindLinearWithID(5000).ConvertPlainText(1.0, true, true));
         Assert.Equal("- 1' 0\"", Units.FindLinearWithID(5000).ConvertPlainText(-0.3048, true, true));
