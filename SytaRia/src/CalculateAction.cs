@@ -105,6 +105,13 @@ class CalculateAction : LayerOperation
                 // normal to pick the rotation.
                 ApplyBoundingBox(this.Measurement, allShapeEdges);
 
+                // Guides are cleared before projection, so the guide points it adds to the layers
+                // are kept when ready is raised.
+                foreach (var item in this.Measurement.Layers)
+                {
+                    item.ClearGuides();
+                }
+
                 if (this.Measurement.ProjectionMode == Model.Measurement.ProjectionModeEnum.PlanView)
                 {
                     ApplyPlanView(allShapeEdges);
@@ -112,13 +119,6 @@ class CalculateAction : LayerOperation
                 else if (this.Measurement.ProjectionMode == Model.Measurement.ProjectionModeEnum.BestFit)
                 {
                     ApplyBestFit(allShapeEdges, this.Measurement.BoundingBox);
-                }
-
-                // Guides are cleared after projection has added guide points to the layers and
-                // before ready is raised.
-                foreach (var item in this.Measurement.Layers)
-                {
-                    item.ClearGuides();
                 }
 
                 Diagnostics.LogCompleted(_functionName, null);

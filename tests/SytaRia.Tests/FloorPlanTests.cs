@@ -87,6 +87,21 @@ public class FloorPlanTests
         Assert.Equal(FloorPlanFailureReason.OpenShape, result.FailureReason);
     }
 
+    [Theory]
+    [InlineData(Measurement.ProjectionModeEnum.PlanView)]
+    [InlineData(Measurement.ProjectionModeEnum.BestFit)]
+    public async Task ProjectedCalculationKeepsTheLayersGuidePoints(Measurement.ProjectionModeEnum mode)
+    {
+        var measurement = new Measurement(new List<InputLayer> { new(0, "Base", false, [Reading(1, 0.5f, 0, 0, 1), Reading(2, 4, 0.5f, -1, 0), Reading(3, 3.5f, 3, 0, -1)]) });
+        var ready = new TaskCompletionSource<CalculationEventArgs>();
+        measurement.CalculationReady += (_, e) => ready.TrySetResult(e);
+        measurement.ChangeProjection(mode);
+        measurement.Calculate();
+
+        Assert.True((await ready.Task.WaitAsync(TimeSpan.FromSeconds(30))).Success);
+        Assert.NotEmpty(measurement.Layers[0].GuidePoints);
+    }
+
     [Fact]
     public void BranchingWallsFailTheFloorPlan()
     {
