@@ -103,6 +103,18 @@ public class FloorPlanTests
     }
 
     [Fact]
+    public void TransposedCurveKeepsItsShapeAndLength()
+    {
+        var curve = new Edge(1, new Vector2(0, 0), new Vector2(2, 0), Edge.EdgeType.Curve) { CurvePoints_XYZ = [new(1, 1, 0)], CurvePoints_XY = [new(1, 1)], SourcePoints = [new() { XYZ = new(1, 0, 0) }] };
+        curve.Transpose(Vector2.Zero, new Vector2(5, 0), Quaternion.Identity);
+
+        Assert.Equal(new Vector2(6, 1), curve.CurvePoints_XY[0]);
+        Assert.Equal(new Vector3(6, 0, 0), curve.SourcePoints[0].XYZ);
+        Assert.Equal(2 * MathF.Sqrt(2), curve.CalculateEdgeLength(), 4);
+        Assert.Equal(2 * MathF.Sqrt(2), curve.CalculateEdgeLength(false), 4);
+    }
+
+    [Fact]
     public void BranchingWallsFailTheFloorPlan()
     {
         var (result, log) = Plan([.. UnitSquare(1, 2, 3, 4), new Edge(5, new Vector2(1, 0), new Vector2(2, 0))]);

@@ -415,7 +415,8 @@ namespace SytaRia.Model.Outputs
 
         /// <summary>
         /// Rotates first, then translates. Swapping the order would rotate the translation as well.
-        /// Translation adds no Z, so heights are kept. An edge without a start moves only its end.
+        /// Translation adds no Z, so heights are kept. An edge without a start moves only its end
+        /// and its curve and source points.
         /// </summary>
         public void Transpose(Vector2 origin, Vector2 translation, Quaternion rotation)
         {
@@ -431,6 +432,16 @@ namespace SytaRia.Model.Outputs
             // Apply the translation vector to both EndXyz and EndXy
             EndXyz += VectorExtensions2.ToVector3(translation, 0f);
             EndXy += translation;
+
+            // Curve and source points move with the edge, as they were rotated with it.
+            CurvePoints_XYZ = CurvePoints_XYZ?.Select(p => p + VectorExtensions2.ToVector3(translation, 0f)).ToArray();
+            CurvePoints_XY = CurvePoints_XY?.Select(p => p + translation).ToArray();
+            for (var i = 0; i < SourcePoints?.Count; i++)
+            {
+                var point = SourcePoints[i];
+                point.Translate(VectorExtensions2.ToVector3(translation, 0f));
+                SourcePoints[i] = point;
+            }
         }
 
         /// <summary>
