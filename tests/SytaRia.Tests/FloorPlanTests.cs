@@ -87,6 +87,33 @@ public class FloorPlanTests
         Assert.Equal(FloorPlanFailureReason.OpenShape, result.FailureReason);
     }
 
+    [Theory]
+    [InlineData(Measurement.ProjectionModeEnum.PlanView)]
+    [InlineData(Measurement.ProjectionModeEnum.BestFit)]
+    public async Task ProjectedCalculationKeepsTheLayersGuidePoints(Measurement.ProjectionModeEnum mode)
+    {
+        var measurement = new Measurement(new List<InputLayer> { new(0, "Base", false, [Reading(1, 0.5f, 0, 0, 1), Reading(2, 4, 0.5f, -1, 0), Reading(3, 3.5f, 3, 0, -1)]) });
+        var ready = new TaskCompletionSource<CalculationEventArgs>();
+        measurement.CalculationReady += (_, e) => ready.TrySetResult(e);
+        measurement.ChangeProjection(mode);
+        measurement.Calculate();
+
+        Assert.True((await ready.Task.WaitAsync(TimeSpan.FromSeconds(30))).Success);
+        Assert.NotEmpty(measurement.Layers[0].GuidePoints);
+    }
+
+    [Fact]
+    public void TransposedCurveKeepsItsShapeAndLength()
+    {
+        var curve = new Edge(1, new Vector2(0, 0), new Vector2(2, 0), Edge.EdgeType.Curve) { CurvePoints_XYZ = [new(1, 1, 0)], CurvePoints_XY = [new(1, 1)], SourcePoints = [new() { XYZ = new(1, 0, 0) }] };
+        curve.Transpose(Vector2.Zero, new Vector2(5, 0), Quaternion.Identity);
+
+        Assert.Equal(new Vector2(6, 1), curve.CurvePoints_XY[0]);
+        Assert.Equal(new Vector3(6, 0, 0), curve.SourcePoints[0].XYZ);
+        Assert.Equal(2 * MathF.Sqrt(2), curve.CalculateEdgeLength(), 4);
+        Assert.Equal(2 * MathF.Sqrt(2), curve.CalculateEdgeLength(false), 4);
+    }
+
     [Fact]
     public void BranchingWallsFailTheFloorPlan()
     {
