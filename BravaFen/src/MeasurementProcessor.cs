@@ -1183,12 +1183,14 @@ namespace BravaFen
 					}
 
 					// Samples after the location are flagged for orientation processing again
-					// under the new status.
+					// under the new status, and processing resumes from the first of them.
 					for (int i = segments[0].Column + 1; i < Points.Count; i++)
 					{
 						Points[i].HasAccel = true;
 						Points[i].Status = status;
 					}
+
+					resumeIndex = segments[0].Column + 1;
 				}
 
 				break;

@@ -48,6 +48,14 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void SamplesFlaggedWhenMovementStartsAreProcessedAgain()
+    {
+        // Only the last pause's tail, not yet reached by processing, may still wait.
+        var points = MeasureSquare().accelProcessor.Points;
+        Assert.DoesNotContain(points.SkipLast(300), s => s.HasAccel);
+    }
+
+    [Fact]
     public void SnapXYTurnsTheRoomSoTheDatumLiesOnTheXAxis()
     {
         var r = Shape(P(0, 0), P(Math.Sqrt(3), 1), P(1, 3));
