@@ -130,7 +130,7 @@ internal sealed class Compression {
             deflater.FinishBlock(false, true);
         }
 
-        void IDisposable.Dispose() {
+        protected override void Dispose(bool disposing) {
             // Only the first call finishes the stream; isOpen makes later calls skip straight to
             // base disposal.
             if (isOpen) {
@@ -143,7 +143,7 @@ internal sealed class Compression {
                 }
                 isOpen = false;
             }
-            Dispose();
+            base.Dispose(disposing);
         }
     }
 

@@ -56,6 +56,16 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void CompressStreamWritesItsBlocksWhenClosed()
+    {
+        var output = new System.IO.MemoryStream();
+        System.IO.Stream stream = new Compression.CompressStream(output);
+        stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+        stream.Dispose();
+        Assert.NotEmpty(output.ToArray());
+    }
+
+    [Fact]
     public void SnapXYTurnsTheRoomSoTheDatumLiesOnTheXAxis()
     {
         var r = Shape(P(0, 0), P(Math.Sqrt(3), 1), P(1, 3));
