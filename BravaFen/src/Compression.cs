@@ -267,7 +267,7 @@ internal sealed class Compression {
                 bitWriter.WriteBits(StoredHeaderCode, HeaderBitCount);
                 // Stored blocks start on a byte boundary.
                 bitWriter.FlushBits();
-                bitWriter.WriteBits(0, 16);
+                bitWriter.WriteBits((ushort)(0 ^ LengthXorKey), 16);
             } else {
                 bitWriter.WriteBits(DynamicHeaderCode, HeaderBitCount);
                 // An empty block under the header that WriteBlock pairs with the fixed tables,

@@ -66,6 +66,16 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void CompressStreamFlushWritesAnEmptyStoredBlockLikeTheDeflater()
+    {
+        var flushed = new System.IO.MemoryStream();
+        new Compression.CompressStream(flushed).Flush();
+        var stored = new System.IO.MemoryStream();
+        new Compression.Deflater(stored).WriteStoredBlock(new byte[0], 0, 0, false);
+        Assert.Equal(stored.ToArray(), flushed.ToArray());
+    }
+
+    [Fact]
     public void SnapXYTurnsTheRoomSoTheDatumLiesOnTheXAxis()
     {
         var r = Shape(P(0, 0), P(Math.Sqrt(3), 1), P(1, 3));
