@@ -48,6 +48,34 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void SamplesFlaggedWhenMovementStartsAreProcessedAgain()
+    {
+        // Only the last pause's tail, not yet reached by processing, may still wait.
+        var points = MeasureSquare().accelProcessor.Points;
+        Assert.DoesNotContain(points.SkipLast(300), s => s.HasAccel);
+    }
+
+    [Fact]
+    public void CompressStreamWritesItsBlocksWhenClosed()
+    {
+        var output = new System.IO.MemoryStream();
+        System.IO.Stream stream = new Compression.CompressStream(output);
+        stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+        stream.Dispose();
+        Assert.NotEmpty(output.ToArray());
+    }
+
+    [Fact]
+    public void CompressStreamFlushWritesAnEmptyStoredBlockLikeTheDeflater()
+    {
+        var flushed = new System.IO.MemoryStream();
+        new Compression.CompressStream(flushed).Flush();
+        var stored = new System.IO.MemoryStream();
+        new Compression.Deflater(stored).WriteStoredBlock(new byte[0], 0, 0, false);
+        Assert.Equal(stored.ToArray(), flushed.ToArray());
+    }
+
+    [Fact]
     public void SnapXYTurnsTheRoomSoTheDatumLiesOnTheXAxis()
     {
         var r = Shape(P(0, 0), P(Math.Sqrt(3), 1), P(1, 3));
