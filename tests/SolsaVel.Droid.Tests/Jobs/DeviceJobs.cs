@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Networking;
 using MvvmCross;
 using Plugin.BLE;
+using Plugin.BLE.Abstractions.Contracts;
 using SolsaVel.Core.Bluetooth.Models;
 using SolsaVel.Core.Bluetooth.Services;
 using SolsaVel.Core.Controllers;
@@ -94,6 +95,35 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal((Serial, Device), (module.SerialNumber, module.Name));
             await Until(() => module.LastKnownFirmwareVersion?.Name == "2.21");
             Assert.Equal(new[] { Serial }, await SerialsOnAccount());
+        }
+
+        // A search left after it found Bluetooth off no longer refreshes its list, on the onboarding page and where settings add a device.
+        [Fact]
+        public async Task LeavingADeviceSearchWithBluetoothOffStopsItsListRefresh()
+        {
+            var bluetooth = (BluetoothLE)CrossBluetoothLE.Current;
+            var refreshed = 0;
+            try
+            {
+                await StartSignedIn();
+                bluetooth.State = BluetoothState.Off;
+                await Type("do NoModuleCommand", "do OnFinishCommand");
+                await Until(() => Said("dialog: Add_Bravodex_Device_No_Bluetooth_Dialog_Title"));
+                var onboarding = Screen<OnBoardingConnectDeviceViewModel>();
+                await Type("press Ok", "do BackCommand");
+                onboarding.PropertyChanged += (_, e) => refreshed += e.PropertyName == nameof(onboarding.HasDevices) ? 1 : 0;
+
+                await Type("do NotNewCommand");
+                await FinishOnboarding();
+                await Type("do ShowSettingsCommand", "do AccountDeviceManagementCommand", "do RegisterBravodexCommand");
+                await Until(() => _phone.Screen is RegisterBravodexDeviceViewModel && _out.ToString().Split("dialog: Add_Bravodex_Device_No_Bluetooth_Dialog_Title").Length == 3);
+                var settings = Screen<RegisterBravodexDeviceViewModel>();
+                await Type("press Ok", "back");
+                settings.PropertyChanged += (_, e) => refreshed += e.PropertyName == nameof(settings.HasFoundDevice) ? 1 : 0;
+                await Type("wait 2");
+                Assert.Equal(0, refreshed);
+            }
+            finally { bluetooth.State = BluetoothState.On; }
         }
 
         [Fact]

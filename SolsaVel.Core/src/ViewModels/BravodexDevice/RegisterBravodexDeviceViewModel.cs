@@ -374,9 +374,9 @@ public class RegisterBravodexDeviceViewModel : BaseViewModel
 
     private async Task StopScan()
     {
-        // Does nothing when no scan is running.
-        if (!IsScanning) return;
+        // Only the list timer is stopped when no scan is running.
         StopDeviceListTimer();
+        if (!IsScanning) return;
         IsScanning = false;
         Logger.Singleton.Info("RegisterBravodexDeviceViewModel", "Stopping scan");
         await _bluetoothScanService.StopScanningAsync();

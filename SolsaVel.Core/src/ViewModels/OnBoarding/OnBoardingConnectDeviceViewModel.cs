@@ -158,7 +158,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             if (_cancellationTokenSource?.IsCancellationRequested == false)
                 _cancellationTokenSource?.Cancel();
             
-            // StopScan returns at once when no scan is running.
+            // StopScan stops the list timer, then returns at once when no scan is running.
             await StopScan();
             await _dialogService.RemoveConstantMessageAsync(bluetoothMessageId);
         }
@@ -231,9 +231,9 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         
         private async Task StopScan()
         { 
-            if(!_isScanning) return;
-            
             StopDeviceListTimer();
+            
+            if(!_isScanning) return;
             
             _isScanning = false;
             
