@@ -230,11 +230,11 @@ public class RegisterBravodexDeviceViewModel : BaseViewModel
             {
                 _rawDevices.Add((timestamp, device));
             }
+            // This logs the displayed list, which can trail the raw list by up to one refresh
+            // interval.
+            Logger.Singleton.Trace("RegisterBravodexDeviceViewModel.AddOrUpdateDevice",
+                string.Join(", ", Devices?.Select(x => string.Join(":", x?.Name, x?.Rssi)) ?? Array.Empty<string>()));
         }
-        // This logs the displayed list, which can trail the raw list by up to one refresh
-        // interval.
-        Logger.Singleton.Trace("RegisterBravodexDeviceViewModel.AddOrUpdateDevice",
-            string.Join(", ", Devices?.Select(x => string.Join(":", x?.Name, x?.Rssi)) ?? Array.Empty<string>()));
     }
 
     /// <summary>

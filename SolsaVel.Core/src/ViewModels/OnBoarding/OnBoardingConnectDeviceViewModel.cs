@@ -296,11 +296,11 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 {
                     _rawDevices.Add((t, device));
                 }
-            }
             
-            // This logs the published Devices collection, not _rawDevices, and runs outside the
-            // lock.
-            Logger.Singleton.Trace($"{nameof(OnBoardingConnectDeviceViewModel)}.{nameof(AddOrUpdateDevice)}", string.Join(", ",Devices?.Select(x=> string.Join(":",x?.Name,x?.Rssi))??Array.Empty<string>()));
+                // This logs the published Devices collection, not _rawDevices, and runs inside the
+                // lock, as the timer replaces that collection under it.
+                Logger.Singleton.Trace($"{nameof(OnBoardingConnectDeviceViewModel)}.{nameof(AddOrUpdateDevice)}", string.Join(", ",Devices?.Select(x=> string.Join(":",x?.Name,x?.Rssi))??Array.Empty<string>()));
+            }
         }
         
         /// <summary>
