@@ -29,6 +29,8 @@ namespace Plugin.BLE
         public string SerialNumber => "M2A1002D93";
         public string FirmwareVersion { get; set; } = Setting("SOLSAVEL_DEVICE_FIRMWARE") ?? "2.21";
         public bool UsbConnected { get; set; } = Setting("SOLSAVEL_DEVICE_USB") == "1";
+        /// <summary>The stored turn-on command the config reply carries: C5 and a double-tap level, or FF FF for rotate.</summary>
+        public byte[] TurnOnMethod { get => _turnOnMethod; set => _turnOnMethod = value; }
         public int Rssi { get; internal set; } = -62;
         public DeviceState State { get; internal set; }
         public IReadOnlyList<AdvertisementRecord> AdvertisementRecords { get; }

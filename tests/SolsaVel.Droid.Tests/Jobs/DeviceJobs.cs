@@ -14,6 +14,7 @@ using Plugin.BLE.Abstractions.Contracts;
 using SolsaVel.Core.Bluetooth.Models;
 using SolsaVel.Core.Bluetooth.Services;
 using SolsaVel.Core.Controllers;
+using SolsaVel.Core.Settings;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.BravodexDevice;
 using SolsaVel.Core.ViewModels.BravodexDevice.Models;
@@ -36,7 +37,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         public override void Dispose()
         {
             CloseLink();
-            (SimulatedDevice.Current.FirmwareVersion, SimulatedDevice.Current.UsbConnected) = ("2.21", false);
+            (SimulatedDevice.Current.FirmwareVersion, SimulatedDevice.Current.UsbConnected, SimulatedDevice.Current.TurnOnMethod) = ("2.21", false, new byte[] { 0xC5, 0x06 });
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             base.Dispose();
         }
@@ -90,11 +91,14 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task OnboardingFindsConnectsAndReadsTheDevice()
         {
+            SimulatedDevice.Current.TurnOnMethod = new byte[] { 0xFF, 0xFF };
             await OnboardWithDevice();
             var module = Mvx.IoCProvider.Resolve<ICalnoFen>().CurrentModule();
             Assert.Equal((Serial, Device), (module.SerialNumber, module.Name));
             await Until(() => module.LastKnownFirmwareVersion?.Name == "2.21");
             Assert.Equal(new[] { Serial }, await SerialsOnAccount());
+            // The turn-on method is read from the device before the link closes for the account call.
+            Assert.Equal(TurnOnMethod.Rotate, AppDeviceSettings.LastConnectedTurnOnMethod);
         }
 
         // A search left after it found Bluetooth off no longer refreshes its list, on the onboarding page and where settings add a device.

@@ -439,14 +439,21 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                         return;
                     }
                     
+                    DoubleTapLevel doubleTapLevel =
+                        await _bluetoothFirmwareStatusService.GetCurrentDoubleTapLevelAsync(_cancellationTokenSource.Token);
+                    // Rotate maps to Rotate; every other level maps to DoubleTap.
+                    AppDeviceSettings.LastConnectedTurnOnMethod =
+                        doubleTapLevel == DoubleTapLevel.Rotate
+                            ? TurnOnMethod.Rotate
+                            : TurnOnMethod.DoubleTap;
+                    
                     // The link is closed before the account call.
                     await _bluetoothService.Cancel();
                     
                     // A new random pincode is generated for each registration attempt.
                     var result = await _deviceController.RegisterModule(_currentDevice.Id, serialNumber, _encryptionService.GenerateRandomPincode(),  _currentDevice.Name,_cancellationTokenSource.Token);
                     Logger.Singleton.Info(nameof(OnBoardingConnectDeviceViewModel), $"Registration Status: {result.Status}");
-                    // Only Success and AlreadyRegistered run Cleanup. Any other status goes
-                    // straight on to the turn-on method read.
+                    // Only Success and AlreadyRegistered run Cleanup.
                     switch (result.Status)
                     {
                         case ModuleRegistrationStatus.Success:
@@ -457,14 +464,6 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                             await Cleanup();
                             break;
                     }
-                    
-                    DoubleTapLevel doubleTapLevel =
-                        await _bluetoothFirmwareStatusService.GetCurrentDoubleTapLevelAsync(_cancellationTokenSource.Token);
-                    // Rotate maps to Rotate; every other level maps to DoubleTap.
-                    AppDeviceSettings.LastConnectedTurnOnMethod =
-                        doubleTapLevel == DoubleTapLevel.Rotate
-                            ? TurnOnMethod.Rotate
-                            : TurnOnMethod.DoubleTap;
                 }
                 catch (Exception ex)
                 {
