@@ -158,7 +158,7 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
             if (_cancellationTokenSource?.IsCancellationRequested == false)
                 _cancellationTokenSource?.Cancel();
             
-            // StopScan returns at once when no scan is running.
+            // StopScan stops the list timer, then returns at once when no scan is running.
             await StopScan();
             await _dialogService.RemoveConstantMessageAsync(bluetoothMessageId);
         }
@@ -231,9 +231,9 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
         
         private async Task StopScan()
         { 
-            if(!_isScanning) return;
-            
             StopDeviceListTimer();
+            
+            if(!_isScanning) return;
             
             _isScanning = false;
             
@@ -296,11 +296,11 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 {
                     _rawDevices.Add((t, device));
                 }
-            }
             
-            // This logs the published Devices collection, not _rawDevices, and runs outside the
-            // lock.
-            Logger.Singleton.Trace($"{nameof(OnBoardingConnectDeviceViewModel)}.{nameof(AddOrUpdateDevice)}", string.Join(", ",Devices?.Select(x=> string.Join(":",x?.Name,x?.Rssi))??Array.Empty<string>()));
+                // This logs the published Devices collection, not _rawDevices, and runs inside the
+                // lock, as the timer replaces that collection under it.
+                Logger.Singleton.Trace($"{nameof(OnBoardingConnectDeviceViewModel)}.{nameof(AddOrUpdateDevice)}", string.Join(", ",Devices?.Select(x=> string.Join(":",x?.Name,x?.Rssi))??Array.Empty<string>()));
+            }
         }
         
         /// <summary>
@@ -439,14 +439,21 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                         return;
                     }
                     
+                    DoubleTapLevel doubleTapLevel =
+                        await _bluetoothFirmwareStatusService.GetCurrentDoubleTapLevelAsync(_cancellationTokenSource.Token);
+                    // Rotate maps to Rotate; every other level maps to DoubleTap.
+                    AppDeviceSettings.LastConnectedTurnOnMethod =
+                        doubleTapLevel == DoubleTapLevel.Rotate
+                            ? TurnOnMethod.Rotate
+                            : TurnOnMethod.DoubleTap;
+                    
                     // The link is closed before the account call.
                     await _bluetoothService.Cancel();
                     
                     // A new random pincode is generated for each registration attempt.
                     var result = await _deviceController.RegisterModule(_currentDevice.Id, serialNumber, _encryptionService.GenerateRandomPincode(),  _currentDevice.Name,_cancellationTokenSource.Token);
                     Logger.Singleton.Info(nameof(OnBoardingConnectDeviceViewModel), $"Registration Status: {result.Status}");
-                    // Only Success and AlreadyRegistered run Cleanup. Any other status goes
-                    // straight on to the turn-on method read.
+                    // Only Success and AlreadyRegistered run Cleanup.
                     switch (result.Status)
                     {
                         case ModuleRegistrationStatus.Success:
@@ -457,14 +464,6 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                             await Cleanup();
                             break;
                     }
-                    
-                    DoubleTapLevel doubleTapLevel =
-                        await _bluetoothFirmwareStatusService.GetCurrentDoubleTapLevelAsync(_cancellationTokenSource.Token);
-                    // Rotate maps to Rotate; every other level maps to DoubleTap.
-                    AppDeviceSettings.LastConnectedTurnOnMethod =
-                        doubleTapLevel == DoubleTapLevel.Rotate
-                            ? TurnOnMethod.Rotate
-                            : TurnOnMethod.DoubleTap;
                 }
                 catch (Exception ex)
                 {
