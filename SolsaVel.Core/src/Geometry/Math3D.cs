@@ -88,7 +88,7 @@ public static class Math3D
     }
     // copying from here:
     // https://github.com/dotnet/runtime/blob/48410a5d4aeb3c4a2c5ed1f9a476bf0e673733c0/src/libraries/System.Private.CoreLib/src/System/Numerics/Matrix4x4.cs#L1288
-    public static void CopyInto(this Matrix4x4 matrix, Matrix4x4 target)
+    public static void CopyInto(this Matrix4x4 matrix, ref Matrix4x4 target)
     {
         target.M11 = matrix.M11;
         target.M12 = matrix.M12;
