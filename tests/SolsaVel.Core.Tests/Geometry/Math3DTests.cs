@@ -1,6 +1,7 @@
 // Geometry: the matrix helpers the 3D views use.
 using System.Numerics;
 using SolsaVel.Core.Geometry;
+using SolsaVel.Core.SurfaceMesh.Utils;
 using Xunit;
 
 namespace SolsaVel.Core.Tests.Geometry;
@@ -14,5 +15,9 @@ public class Math3DTests
         var target = Matrix4x4.Identity;
         Math3D.CopyInto(source, ref target);
         Assert.Equal(source, target);
+
+        var surfaceTarget = Matrix4x4.Identity;
+        Math3DUtils.CopyInto(source, ref surfaceTarget);
+        Assert.Equal(source, surfaceTarget);
     }
 }

@@ -12,7 +12,7 @@ namespace SolsaVel.Core.SurfaceMesh.Utils
 
         public static void CopyInto(
                         this Matrix4x4 matrix,
-                        Matrix4x4 target)
+                        ref Matrix4x4 target)
         {
             target.M11 = matrix.M11;
             target.M12 = matrix.M12;
