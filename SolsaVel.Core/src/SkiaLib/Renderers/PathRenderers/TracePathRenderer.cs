@@ -182,7 +182,7 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
 
                 // Restart Edge
                 startID = point.ID;
-                prevPosition = null;
+                prevPosition = position3D;
                 // The closing point is added again so the next segment starts from it.
                 _edgePath.AddPointToBezierCache(point, projection);
 

@@ -1,0 +1,61 @@
+// Drawing: trace paths, drawn through their flight points and split into segments at each default point.
+using System;
+using System.Linq;
+using System.Numerics;
+using System.Threading.Tasks;
+using BravaFen;
+using MvvmCross;
+using SkiaSharp;
+using SolsaVel.Core.Services;
+using SolsaVel.Core.SkiaLib;
+using SolsaVel.Core.SkiaLib.Camera;
+using SolsaVel.Core.SkiaLib.Renderers.PathRenderers;
+using SolsaVel.Core.SkiaLib.Renderers.State;
+using Xunit;
+using static BravaFen.BravodexPoint.BravodexPointTypeEnum;
+
+namespace SolsaVel.Core.Tests.SkiaLib;
+
+public class TracePathRendererTests
+{
+    // Every setting at its default.
+    class Defaults : IPreferencesService
+    {
+        public Task Save(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
+        public Task Save(string filename, string path, bool includeProtectedProperties = true) => Task.CompletedTask;
+        public Task Load(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
+        public T Get<T>(string key, T def) => def;
+        public void Set<T>(string key, T data) { }
+        public void Remove(string key) { }
+    }
+
+    public TracePathRendererTests() => Mvx.IoCProvider.RegisterSingleton<IPreferencesService>(new Defaults());
+
+    // Projects each point onto its own X and Y.
+    class Flat : IProjectionController
+    {
+        public int CurrentLayer { get; set; }
+        public void PrerenderSetup() { }
+        public Vector2 GetProjection(BravodexPoint point, SkiaCamera camera, bool groundPoint = false, int layerIndex = -1) =>
+            new((float)point.XYZ[0], (float)point.XYZ[1]);
+    }
+
+    // A trace along y = 10 through the given X, numbered from 1.
+    static BravodexPath Trace(params (double X, BravodexPoint.BravodexPointTypeEnum Type)[] points)
+    {
+        var path = (BravodexPath)Activator.CreateInstance(typeof(BravodexPath), true)!;
+        path.m_Points.AddRange(points.Select((p, i) => new BravodexPoint(new[] { p.X, 10, 0 }, p.Type, i + 1)));
+        return path;
+    }
+
+    [Fact]
+    public void EachSegmentIsLabelledWithItsWholeLength()
+    {
+        var labels = new EdgeLabelController();
+        labels.Invalidate();
+        using var skPath = new SKPath();
+        new TracePathRenderer(new Flat(), null, labels, null).AppendEdges(skPath, new SkiaCamera(), new SkiaLayerData(),
+            Trace((0, Default), (1, FlightPoint), (2, Default), (3, FlightPoint), (4, Default)), null);
+        Assert.Equal(new[] { SkiaLibUtils.GetLengthText(2.0), SkiaLibUtils.GetLengthText(2.0) }, labels.ReadOnlyEdgeLabels.Select(l => l.Text));
+    }
+}
