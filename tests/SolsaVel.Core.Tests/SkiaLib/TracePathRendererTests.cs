@@ -11,6 +11,7 @@ using SolsaVel.Core.SkiaLib;
 using SolsaVel.Core.SkiaLib.Camera;
 using SolsaVel.Core.SkiaLib.Renderers.PathRenderers;
 using SolsaVel.Core.SkiaLib.Renderers.State;
+using SolsaVel.Core.SkiaLib.Themeing;
 using Xunit;
 using static BravaFen.BravodexPoint.BravodexPointTypeEnum;
 
@@ -57,5 +58,18 @@ public class TracePathRendererTests
         new TracePathRenderer(new Flat(), null, labels, null).AppendEdges(skPath, new SkiaCamera(), new SkiaLayerData(),
             Trace((0, Default), (1, FlightPoint), (2, Default), (3, FlightPoint), (4, Default)), null);
         Assert.Equal(new[] { SkiaLibUtils.GetLengthText(2.0), SkiaLibUtils.GetLengthText(2.0) }, labels.ReadOnlyEdgeLabels.Select(l => l.Text));
+    }
+
+    [Fact]
+    public void ASingleEdgeIsDrawnUpToItsEndPoint()
+    {
+        var path = Trace((10, Default), (50, FlightPoint), (90, Default));
+        using var theme = new AppSkiaTheme();
+        using var bitmap = new SKBitmap(100, 20);
+        using var canvas = new SKCanvas(bitmap);
+        canvas.Clear(SKColors.Transparent);
+        new TracePathRenderer(new Flat(), null, null, null).RenderSingleEdge(theme, new SkiaCamera(), canvas,
+            new BravodexEdge { Path = path, Start = path.m_Points[0], End = path.m_Points[2] });
+        Assert.NotEqual(0, bitmap.GetPixel(85, 10).Alpha);
     }
 }

@@ -126,15 +126,15 @@ namespace SolsaVel.Core.SkiaLib.Renderers.PathRenderers
 
             foreach (var point in edge.Path.m_Points.Where(point => point == null || point.IsFlightOrDefaultPoint()))
             {
-                // Points before the edge's start are skipped, and the walk stops on reaching the
-                // end point.
+                // Points before the edge's start are skipped, and the walk stops once the end
+                // point is cached.
                 found |= point.ID == edge.Start.ID;
                 if (!found) continue;
-                if (point.ID == edge.End.ID) break;
 
                 Vector2 projection = ProjectionController.GetProjection(point, camera, layerIndex: edge.Layer);
 
                 _edgePath.AddPointToBezierCache(point, projection);
+                if (point.ID == edge.End.ID) break;
             }
 
             _edgePath.BuildBezier(smooth);
