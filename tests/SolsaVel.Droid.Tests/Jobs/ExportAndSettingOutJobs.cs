@@ -128,6 +128,16 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(new[] { (0f, 0f), (3f, 4f), (1f, 2f) }, screen.Targets.Select(t => (t.X, t.Y)));
         }
 
+        // A point typed on the add screen after picking feet keeps what the screen showed: 10 ft is 3.048 m.
+        [Fact]
+        public async Task SettingOutAddsAPointTypedInFeetAsShown()
+        {
+            await PickForSettingOut("points.csv", "0.5,0.5\n", "CSV");
+            await Type("do ContinueCommand", "do AddCommand", "do LegacyUnitSelectionCommand", "press Feet", "set XString 10", "set YString 20", "do AddCommand");
+            var added = Screen<SettingOutCreateFileViewModel>().Targets.Last();
+            Assert.Equal((3.048f, 6.096f), (MathF.Round(added.X, 3), MathF.Round(added.Y, 3)));
+        }
+
         // With decimal commas, a list split by pipes is read on the last delimiter tried, after the comma split it in three.
         [Fact]
         public async Task SettingOutImportsAPipeDelimitedCsvWithDecimalCommas()

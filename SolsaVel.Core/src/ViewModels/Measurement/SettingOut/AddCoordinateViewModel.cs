@@ -236,6 +236,7 @@ public class AddCoordinateViewModel : BaseViewModelReturn<AddCoordinateParameter
         targetToAdd.X = XMetricValue;
         targetToAdd.Y = YMetricValue;
         targetToAdd.RadiusSize = RadiusSize;
+        targetToAdd.Unit = CurrentUnit;
         return CloseWithResult(new AddCoordinateReturn
         {
             Target = targetToAdd,
