@@ -268,7 +268,7 @@ namespace SolsaVel.Core.Exporters.DXF
 
             int adjustedColor = point.IsIgnorePoint() ? IgnorePointColor :
                 (!string.IsNullOrEmpty(point.UserTag) && ConfigureCADSettings.CadLabelPoints == CadLabelPoints.On) ? POIColor :
-                path.PathType == BravodexPath.BravodexPathType.Wall && !point.IsWallPoint() ? IgnorePointColor :
+                path?.PathType == BravodexPath.BravodexPathType.Wall && !point.IsWallPoint() ? IgnorePointColor :
                 colour;
             
                 

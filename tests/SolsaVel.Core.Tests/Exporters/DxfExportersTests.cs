@@ -1,0 +1,62 @@
+// Legacy DXF exports of a measurement: the file they write and the measurement they hand back.
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using BravaFen;
+using MvvmCross;
+using SolsaVel.Core.Exporters.DXF;
+using SolsaVel.Core.GarneRio.Models;
+using SolsaVel.Core.Services;
+using SolsaVel.Core.Services.Models.Export;
+using Xunit;
+using ZalleVik;
+
+namespace SolsaVel.Core.Tests.Exporters;
+
+public class DxfExportersTests
+{
+    // The export folder, the clock and preferences that keep their defaults.
+    class Files(string export) : IFileSystem, IDateTimeService, IPreferencesService
+    {
+        public string StoragePath => export;
+        public string DatabasePath => export;
+        public string ExportPath => export;
+        public string DebugDataPath => export;
+        public string CachePath => export;
+        public string ZIPCachePath => export;
+        public DateTime UtcNow => DateTime.UtcNow;
+        public Task Save(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
+        public Task Save(string filename, string path, bool includeProtectedProperties = true) => Task.CompletedTask;
+        public Task Load(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
+        public T Get<T>(string key, T def) => def;
+        public void Set<T>(string key, T data) { }
+        public void Remove(string key) { }
+    }
+
+    public DxfExportersTests()
+    {
+        Units.Setup();
+        Mvx.IoCProvider.RegisterSingleton<IPreferencesService>(new Files(""));
+    }
+
+    // A measured point to point: two points 1 m apart.
+    static MeasurementResult PointToPoint(string name)
+    {
+        var r = new BravodexResult { Points = { new BravodexPoint(new double[] { 0, 0, 0 }, id: 1), new BravodexPoint(new double[] { 1, 0, 0 }, id: 2) } };
+        r.StartPoint = r.Points[0];
+        r.FinishPoint = r.Points[1];
+        return new MeasurementResult { Result = r, Name = name, Mode = MeasurementMode.Object };
+    }
+
+    static ExportSettings Settings(MeasurementResult measurement, ExportFormat format) => new() { Measurement = measurement, MeasurementName = "Run", Format = format };
+
+    [Fact]
+    public async Task PointToPointWritesItsLineOnTheMeasurementsLayer()
+    {
+        var files = new Files(Directory.CreateTempSubdirectory().FullName);
+        var file = await new DxfP2PExporter(files, files, false).ExportAsync(Settings(PointToPoint("Run"), ExportFormat.DXF_OLD | ExportFormat.P2P | ExportFormat._2D));
+        var dxf = File.ReadAllText(file.Path);
+        Assert.Contains("LINE", dxf);
+        Assert.Contains("\nRun\n", dxf.Replace("\r", ""));
+    }
+}
