@@ -58,5 +58,8 @@ public class DxfExportersTests
         var dxf = File.ReadAllText(file.Path);
         Assert.Contains("LINE", dxf);
         Assert.Contains("\nRun\n", dxf.Replace("\r", ""));
+        // A name with characters layer names may not hold is written without them.
+        file = await new DxfP2PExporter(files, files, false).ExportAsync(Settings(PointToPoint("Run=1: A"), ExportFormat.DXF_OLD | ExportFormat.P2P | ExportFormat._2D));
+        Assert.Contains("\nRun1 A\n", File.ReadAllText(file.Path).Replace("\r", ""));
     }
 }

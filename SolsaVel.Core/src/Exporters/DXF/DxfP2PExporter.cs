@@ -101,7 +101,7 @@ namespace SolsaVel.Core.Exporters.DXF
             var unitLinear = ZalleVik.Units.FindLinearWithID(Settings.MeasuringUnitsSettings.ExportId) ?? ZalleVik.Units.ListLinearUnits.FirstOrDefault();
             var dxfFile = GenerateDxfFile(unitLinear, result.Result, flag3D);
 
-            var layerName = string.IsNullOrEmpty(result.Name) ? Strings.Localisation.Measurement_Layer_Base_Layer_Name_Default : result.Name;
+            var layerName = (string.IsNullOrEmpty(result.Name) ? Strings.Localisation.Measurement_Layer_Base_Layer_Name_Default : result.Name).SanitiseLayerName();
             var layer = dxfFile.EnsureLayerExists(layerName, LineWeight);
 
             // Only the start and finish points are exported. Any points between them are ignored.
