@@ -62,4 +62,15 @@ public class DxfExportersTests
         file = await new DxfP2PExporter(files, files, false).ExportAsync(Settings(PointToPoint("Run=1: A"), ExportFormat.DXF_OLD | ExportFormat.P2P | ExportFormat._2D));
         Assert.Contains("\nRun1 A\n", File.ReadAllText(file.Path).Replace("\r", ""));
     }
+
+    // An export that fails (here: its folder is gone) still gives the measurement back in the projection it had.
+    [Fact]
+    public async Task AFailedExportLeavesTheMeasurementInItsProjection()
+    {
+        var files = new Files(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+        var measurement = PointToPoint("Run");
+        measurement.Result.ProjectionMode = ProjectionModeEnum.Free3D;
+        await Assert.ThrowsAsync<ArgumentException>(() => new DxfP2PExporter(files, files, false).ExportAsync(Settings(measurement, ExportFormat.DXF_OLD | ExportFormat.P2P | ExportFormat._2D)));
+        Assert.Equal(ProjectionModeEnum.Free3D, measurement.Result.ProjectionMode);
+    }
 }

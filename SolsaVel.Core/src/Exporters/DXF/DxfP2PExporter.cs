@@ -47,24 +47,18 @@ namespace SolsaVel.Core.Exporters.DXF
 
             await Task.Run(() =>
             {
+                // A Free3D projection is switched to PlanView on the shared measurement during
+                // generation and set back in finally, also when GenerateDXF throws. Other modes
+                // are left untouched.
+                var oldProjectionMode = measurement.Result.ProjectionMode;
                 try
                 {
-                    // A SourcePoints projection is switched to None on the shared measurement
-                    // during generation and set back once GenerateDXF returns. Other modes are
-                    // left untouched.
-                    var oldProjectionMode = measurement.Result.ProjectionMode;
-
                     if (oldProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
                     {
                         measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.PlanView;
                     }
 
                     outputFile = GenerateDXF(measurement, !Is2D, file);
-
-                    if (oldProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
-                    {
-                        measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Free3D;
-                    }
                 }
                 catch (Exception ex)
                 {
@@ -73,6 +67,11 @@ namespace SolsaVel.Core.Exporters.DXF
                 }
                 finally
                 {
+                    if (oldProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
+                    {
+                        measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Free3D;
+                    }
+
                     completionSource.SetResult(true);
                 }
             });
