@@ -46,19 +46,17 @@ namespace SolsaVel.Core.Exporters
           
             await Task.Run(() => 
             {
+                // Free3D is switched to PlanView for the export and restored in finally, also
+                // when generation throws. This changes the shared measurement while the export
+                // runs.
+                var projectionMode = measurement.Result.ProjectionMode;
                 try { 
                    
                     try {
-                        // Projected mode is switched to Level for the export and restored
-                        // afterwards. This changes the shared measurement while the export runs.
-                        var projectionMode = measurement.Result.ProjectionMode;
                         if (projectionMode == ProjectionModeEnum.Free3D)
                             measurement.Result.ProjectionMode = ProjectionModeEnum.PlanView;
                         
                         outputFile = GenerateDXF(measurement, false, names.fileName);
-
-                        if (projectionMode == ProjectionModeEnum.Free3D)
-                            measurement.Result.ProjectionMode = ProjectionModeEnum.Free3D;
                     }
                     catch (Exception ex)
                     {
@@ -68,6 +66,8 @@ namespace SolsaVel.Core.Exporters
                 }
                 finally
                 {
+                    if (projectionMode == ProjectionModeEnum.Free3D)
+                        measurement.Result.ProjectionMode = ProjectionModeEnum.Free3D;
                     tcs.SetResult(true);
                 }
             });

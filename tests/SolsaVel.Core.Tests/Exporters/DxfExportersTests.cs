@@ -4,6 +4,8 @@ using System.IO;
 using System.Threading.Tasks;
 using BravaFen;
 using MvvmCross;
+using SolsaVel.Core.Exporters;
+using SolsaVel.Core.Exporters.CAD;
 using SolsaVel.Core.Exporters.DXF;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Services;
@@ -71,6 +73,10 @@ public class DxfExportersTests
         var measurement = PointToPoint("Run");
         measurement.Result.ProjectionMode = ProjectionModeEnum.Free3D;
         await Assert.ThrowsAsync<ArgumentException>(() => new DxfP2PExporter(files, files, false).ExportAsync(Settings(measurement, ExportFormat.DXF_OLD | ExportFormat.P2P | ExportFormat._2D)));
+        Assert.Equal(ProjectionModeEnum.Free3D, measurement.Result.ProjectionMode);
+        await Assert.ThrowsAsync<ArgumentException>(() => new Dxf2dExporter(files, files).ExportAsync(Settings(measurement, ExportFormat.DXF_OLD | ExportFormat._2D)));
+        Assert.Equal(ProjectionModeEnum.Free3D, measurement.Result.ProjectionMode);
+        await Assert.ThrowsAsync<ArgumentException>(() => new Cad2dExporter(files, files) { ExportDXF = true }.ExportAsync(Settings(measurement, ExportFormat.DXF_NEW | ExportFormat._2D)));
         Assert.Equal(ProjectionModeEnum.Free3D, measurement.Result.ProjectionMode);
     }
 }

@@ -41,20 +41,18 @@ namespace SolsaVel.Core.Exporters.CAD
 
             await Task.Run(() =>
             {
+                // Free3D projection is switched to PlanView only while the drawing is generated,
+                // then set back to Free3D in finally, also when generation throws. Any other mode
+                // is left as it is.
+                var originalProjectionMode = measurement.Result.ProjectionMode;
                 try
                 {
                     try
                     {
-                        // Cross projection is switched to Off only while the drawing is generated,
-                        // then set back to Cross. Any other mode is left as it is.
-                        var originalProjectionMode = measurement.Result.ProjectionMode;
                         if (originalProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
                             measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.PlanView;
 
                         outputFile = GenerateCAD(measurement, false, fileName);
-
-                        if (originalProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
-                            measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Free3D;
                     }
                     catch (DxfException dx)
                     {
@@ -88,6 +86,8 @@ namespace SolsaVel.Core.Exporters.CAD
                 }
                 finally
                 {
+                    if (originalProjectionMode == BravaFen.ProjectionModeEnum.Free3D)
+                        measurement.Result.ProjectionMode = BravaFen.ProjectionModeEnum.Free3D;
                     // Set in finally, so the await below always finishes, whether generation
                     // succeeded or threw.
                     completionSource.SetResult(true);
