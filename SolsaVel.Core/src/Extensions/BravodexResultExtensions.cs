@@ -20,9 +20,9 @@ namespace SolsaVel.Core.Extensions
         public static bool DisplayArea(this BravodexResult result) => result?.ProjectionMode != ProjectionModeEnum.Free3D && ( result.HasArea || ( result.IsClosedShape ));
 
         /// <summary>
-        /// Returns null, not an empty list, when the result or its Paths is null.
+        /// Returns an empty list when the result or its Paths is null.
         /// </summary>
-        public static List<BravodexPoint> GetAllPoints(this BravodexResult result) => result?.Paths?.SelectMany(x => x.m_Points)?.ToList();
+        public static List<BravodexPoint> GetAllPoints(this BravodexResult result) => result?.Paths?.SelectMany(x => x.m_Points)?.ToList() ?? new();
 
         /// <summary>
         /// Without a camera, the stored display projection X is used. With one, each point is

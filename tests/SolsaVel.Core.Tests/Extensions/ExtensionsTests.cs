@@ -1,0 +1,24 @@
+// Extensions on results and floor plans.
+using System.Collections.Generic;
+using BravaFen;
+using SolsaVel.Core.GarneRio.Models;
+using SolsaVel.Core.Extensions;
+using Xunit;
+
+namespace SolsaVel.Core.Tests.Extensions;
+
+public class ExtensionsTests
+{
+    // A result or layer without paths has no points to measure.
+    [Fact]
+    public void AResultWithoutPathsAddsNoPointsToTheWidth()
+    {
+        var main = new BravodexResult { Points = { new BravodexPoint(new double[] { 0.5, 0, 0 }, id: 1), new BravodexPoint(new double[] { 2, 0, 0 }, id: 2) } };
+        main.ResetPaths(BravodexPath.BravodexPathType.Dot2Dot);
+        var measurement = new MeasurementResult { Result = main, Layers = { new MeasurementResultLayer { Result = new BravodexResult { Paths = null } } } };
+        Assert.Equal((0.5, 2), measurement.GetPhysicalWidth());
+        Assert.Equal((0.5, 2), measurement.GetPhysicalWidth(0));
+        measurement.Result.Paths = null;
+        Assert.Equal((double.MaxValue, double.MinValue), measurement.GetPhysicalWidth(0));
+    }
+}
