@@ -17,7 +17,7 @@ namespace SolsaVel.Core.Extensions
         /// The area is shown only when projection is not off and the shape either has an area or is
         /// closed.
         /// </summary>
-        public static bool DisplayArea(this BravodexResult result) => result?.ProjectionMode != ProjectionModeEnum.Free3D && ( result.HasArea || ( result.IsClosedShape ));
+        public static bool DisplayArea(this BravodexResult result) => result != null && result.ProjectionMode != ProjectionModeEnum.Free3D && ( result.HasArea || ( result.IsClosedShape ));
 
         /// <summary>
         /// Returns an empty list when the result or its Paths is null.

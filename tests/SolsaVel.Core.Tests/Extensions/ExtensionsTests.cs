@@ -21,4 +21,7 @@ public class ExtensionsTests
         measurement.Result.Paths = null;
         Assert.Equal((double.MaxValue, double.MinValue), measurement.GetPhysicalWidth(0));
     }
+
+    [Fact]
+    public void NoResultShowsNoArea() => Assert.False(((BravodexResult)null).DisplayArea());
 }
