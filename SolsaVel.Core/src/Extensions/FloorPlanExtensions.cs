@@ -372,9 +372,8 @@ public static class FloorPlanExtensions
         // so (2,3) maps to (2,-3).
         var d = (xLine * xLine - yLine * yLine) / (xLine * xLine + yLine * yLine);
         var d1 = 2 * xLine * yLine / (xLine * xLine + yLine * yLine);
-        // Each mirrored coordinate is rounded to a whole unit, so fractional positions are lost.
-        var reflectX = MathF.Round(d * (p.X - start.X) + d1 * (p.Y - start.Y) + start.X);
-        var reflectY = MathF.Round(d1 * (p.X - start.X) - d * (p.Y - start.Y) + start.Y);
+        var reflectX = d * (p.X - start.X) + d1 * (p.Y - start.Y) + start.X;
+        var reflectY = d1 * (p.X - start.X) - d * (p.Y - start.Y) + start.Y;
 
         return new Vector2(reflectX, reflectY);
     }

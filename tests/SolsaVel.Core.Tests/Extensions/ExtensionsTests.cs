@@ -1,5 +1,6 @@
 // Extensions on results and floor plans.
 using System.Collections.Generic;
+using System.Numerics;
 using BravaFen;
 using SolsaVel.Core.GarneRio.Models;
 using SolsaVel.Core.Extensions;
@@ -24,4 +25,11 @@ public class ExtensionsTests
 
     [Fact]
     public void NoResultShowsNoArea() => Assert.False(((BravodexResult)null).DisplayArea());
+
+    [Fact]
+    public void AnOutlineMirroredAboutALineKeepsItsFractions()
+    {
+        var mirrored = new List<Vector2> { new(0.3f, 0.4f), new(1.25f, -0.6f) }.Mirror(Vector2.Zero, Vector2.UnitX);
+        Assert.Equal(new List<Vector2> { new(0.3f, -0.4f), new(1.25f, 0.6f) }, mirrored);
+    }
 }
