@@ -17,12 +17,12 @@ namespace SolsaVel.Core.Extensions
         /// The area is shown only when projection is not off and the shape either has an area or is
         /// closed.
         /// </summary>
-        public static bool DisplayArea(this BravodexResult result) => result?.ProjectionMode != ProjectionModeEnum.Free3D && ( result.HasArea || ( result.IsClosedShape ));
+        public static bool DisplayArea(this BravodexResult result) => result != null && result.ProjectionMode != ProjectionModeEnum.Free3D && ( result.HasArea || ( result.IsClosedShape ));
 
         /// <summary>
-        /// Returns null, not an empty list, when the result or its Paths is null.
+        /// Returns an empty list when the result or its Paths is null.
         /// </summary>
-        public static List<BravodexPoint> GetAllPoints(this BravodexResult result) => result?.Paths?.SelectMany(x => x.m_Points)?.ToList();
+        public static List<BravodexPoint> GetAllPoints(this BravodexResult result) => result?.Paths?.SelectMany(x => x.m_Points)?.ToList() ?? new();
 
         /// <summary>
         /// Without a camera, the stored display projection X is used. With one, each point is
