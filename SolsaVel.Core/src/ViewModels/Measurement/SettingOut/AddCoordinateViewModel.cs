@@ -26,8 +26,8 @@ public class AddCoordinateReturn
 }
 
 /// <summary>
-/// X and Y are held as metre-based floats and only shown in CurrentUnit, so a unit switch changes
-/// the display, not the stored meaning.
+/// X and Y are held as metre-based floats and shown in CurrentUnit. A unit switch keeps the shown
+/// numbers and reads them in the new unit, as Target.SetUnit does.
 /// </summary>
 public class AddCoordinateViewModel : BaseViewModelReturn<AddCoordinateParameter, AddCoordinateReturn>
 {
