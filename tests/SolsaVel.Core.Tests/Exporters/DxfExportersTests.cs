@@ -17,8 +17,8 @@ namespace SolsaVel.Core.Tests.Exporters;
 
 public class DxfExportersTests
 {
-    // The export folder, the clock and preferences that keep their defaults.
-    class Files(string export) : IFileSystem, IDateTimeService, IPreferencesService
+    // The export folder and the clock.
+    class Files(string export) : IFileSystem, IDateTimeService
     {
         public string StoragePath => export;
         public string DatabasePath => export;
@@ -27,18 +27,12 @@ public class DxfExportersTests
         public string CachePath => export;
         public string ZIPCachePath => export;
         public DateTime UtcNow => DateTime.UtcNow;
-        public Task Save(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
-        public Task Save(string filename, string path, bool includeProtectedProperties = true) => Task.CompletedTask;
-        public Task Load(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
-        public T Get<T>(string key, T def) => def;
-        public void Set<T>(string key, T data) { }
-        public void Remove(string key) { }
     }
 
     public DxfExportersTests()
     {
         Units.Setup();
-        Mvx.IoCProvider.RegisterSingleton<IPreferencesService>(new Files(""));
+        Mvx.IoCProvider.RegisterSingleton<IPreferencesService>(new DefaultPreferences());
     }
 
     // A measured point to point: two points 1 m apart.

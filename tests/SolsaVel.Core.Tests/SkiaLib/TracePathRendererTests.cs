@@ -2,7 +2,6 @@
 using System;
 using System.Linq;
 using System.Numerics;
-using System.Threading.Tasks;
 using BravaFen;
 using MvvmCross;
 using SkiaSharp;
@@ -19,18 +18,7 @@ namespace SolsaVel.Core.Tests.SkiaLib;
 
 public class TracePathRendererTests
 {
-    // Every setting at its default.
-    class Defaults : IPreferencesService
-    {
-        public Task Save(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
-        public Task Save(string filename, string path, bool includeProtectedProperties = true) => Task.CompletedTask;
-        public Task Load(string filename, bool includeProtectedProperties = true) => Task.CompletedTask;
-        public T Get<T>(string key, T def) => def;
-        public void Set<T>(string key, T data) { }
-        public void Remove(string key) { }
-    }
-
-    public TracePathRendererTests() => Mvx.IoCProvider.RegisterSingleton<IPreferencesService>(new Defaults());
+    public TracePathRendererTests() => Mvx.IoCProvider.RegisterSingleton<IPreferencesService>(new DefaultPreferences());
 
     // Projects each point onto its own X and Y.
     class Flat : IProjectionController
