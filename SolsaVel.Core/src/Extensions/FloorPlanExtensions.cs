@@ -206,6 +206,9 @@ public static class FloorPlanExtensions
             if (vertex.Y > maxY) maxY = vertex.Y;
         }
 
+        // With no vertex at all the bounds are those of the origin.
+        if (minX > maxX) minX = minY = maxX = maxY = 0;
+
         var bounds = new RectangleF(
             minX, minY, maxX - minX, maxY - minY);
         return MinFloorplanSize(bounds, minSize);
@@ -286,6 +289,9 @@ public static class FloorPlanExtensions
             if (vertex.Y < minY) minY = vertex.Y;
             if (vertex.Y > maxY) maxY = vertex.Y;
         }
+
+        // With no vertex at all the bounds are those of the origin.
+        if (minX > maxX) minX = minY = maxX = maxY = 0;
 
         var bounds = new RectangleF(
             minX, minY, maxX - minX, maxY - minY);

@@ -32,4 +32,12 @@ public class ExtensionsTests
         var mirrored = new List<Vector2> { new(0.3f, 0.4f), new(1.25f, -0.6f) }.Mirror(Vector2.Zero, Vector2.UnitX);
         Assert.Equal(new List<Vector2> { new(0.3f, -0.4f), new(1.25f, 0.6f) }, mirrored);
     }
+
+    // An empty outline (as the mirrored room is when no room holds the door) is framed at the origin.
+    [Fact]
+    public void AnEmptyOutlineIsBoundedAtTheOrigin()
+    {
+        var bounds = new List<Vector2>().Bounds(2);
+        Assert.Equal(new System.Drawing.RectangleF(-2, -2, 4, 4), bounds);
+    }
 }
