@@ -35,7 +35,7 @@ public class NewLayerDecoration : RendererDecoration
             return;
         }
 
-        // A missing state callback counts as None, so the base highlight is still drawn.
+        // A missing state callback counts as SetOrigin, so the base highlight is still drawn.
         var state = this._getNewLayerState?.Invoke() ?? NewLayerState.SetOrigin;
         if (state == NewLayerState.Done)
         {
