@@ -162,6 +162,13 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void VerticesAtTheSamePointAreOneInAHashSet()
+    {
+        var set = new HashSet<BravaFen.Delaunay.Vertex> { new(new System.Numerics.Vector3(1, 2, 3)), new(new System.Numerics.Vector3(1, 2, 3)) };
+        Assert.Single(set);
+    }
+
+    [Fact]
     public void LevelSurfaceHasNoContourLines()
     {
         var level = new BravaFen.Delaunay.BravodexSurface(new List<BravodexPoint> { new(new[] { 0.0, 0, 0 }), new(new[] { 1.0, 0, 0 }), new(new[] { 1.0, 1, 0 }), new(new[] { 0.0, 1, 0 }) });

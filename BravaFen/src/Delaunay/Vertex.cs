@@ -217,9 +217,8 @@ namespace BravaFen.Delaunay
         }
 
         /// <summary>
-        /// Hashing is by reference, so HashSet and Dictionary treat each instance as distinct
-        /// whatever Equals says.
+        /// Hashes the same coordinates Equals compares, so equal vertices hash alike.
         /// </summary>
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => IsFlat ? Flat.GetHashCode() : XYZ.GetHashCode();
     }
 }
