@@ -2552,6 +2552,17 @@ namespace BravaFen
 				};
 			}
 
+			// An axis beyond the device maximum is saturated: the sample is kept, but flagged.
+			if (Math.Abs(Accel[0]) > MaxAccelThreshold || Math.Abs(Accel[1]) > MaxAccelThreshold || Math.Abs(Accel[2]) > MaxAccelThreshold)
+			{
+				return new BravodexWarning
+				{
+					WarningType = BravodexWarning.BravodexWarningType.CrashImpact,
+					LevelDetail = 10,
+					Level = BravodexWarning.WarningLevel.Error
+				};
+			}
+
 			return null;
 		}
 

@@ -48,6 +48,18 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void AccelerationBeyondTheDeviceMaximumRaisesASaturationError()
+    {
+        var model = DeviceModel.CreateBravodexONE();
+        model.MaxAccelMS2 = 20;
+        var engine = new BravodexEngine(new BravodexEngineOptions(model));
+        var errors = new List<BravodexErrorArgs.BravodexErrorType>();
+        engine.Error += (s, e) => errors.Add(e.ErrorType);
+        Assert.True(engine.AddSensorSample(SensorType.ACCEL, new double[] { 30, 0, 9.81 }, 0));
+        Assert.Equal(new[] { BravodexErrorArgs.BravodexErrorType.SaturationAccel }, errors);
+    }
+
+    [Fact]
     public void SamplesFlaggedWhenMovementStartsAreProcessedAgain()
     {
         // Only the last pause's tail, not yet reached by processing, may still wait.
