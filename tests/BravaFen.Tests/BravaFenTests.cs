@@ -24,6 +24,24 @@ public class BravaFenTests
         return engine;
     }
 
+    // Still, a 1 m push along x with a 25 m/s² knock then a 45 m/s² knock late in it, still; yawing at `yaw` while moving.
+    static BravodexResult MeasureKnockedMove(double yaw)
+    {
+        var engine = new BravodexEngine(new BravodexEngineOptions(DeviceModel.CreateBravodexONE()) { MeasurementType = BravodexModes.Points3D });
+        double t = 0, dt = 0.01;
+        int k = 0;
+        void Sample(double ax, double wz)
+        {
+            engine.AddSensorSample(SensorType.GYRO, new double[] { 0, 0, wz }, t);
+            engine.AddSensorSample(SensorType.ACCEL, new double[] { ax + 1e-4 * Math.Sin(k), 1e-4 * Math.Cos(k), 9.81 }, t);
+            t += dt; k++;
+        }
+        for (int i = 0; i < 300; i++) Sample(0, 0);
+        for (int i = 0; i < 200; i++) Sample(i == 120 ? 25 : i == 160 ? 45 : 2 * Math.PI / 4 * Math.Sin(2 * Math.PI * i * dt / 2), yaw);
+        for (int i = 0; i < 300; i++) Sample(0, 0);
+        return engine.GetResult();
+    }
+
     // A result built from measured points at the given plan positions, one Dot2Dot path.
     static BravodexResult Shape(params double[][] xy)
     {
@@ -45,6 +63,14 @@ public class BravaFenTests
         Assert.True(result.IsClosedShape || result.ErrorPercentage < 1);
         var area = (BravodexPolygonAreaResult)result.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.PolygonArea);
         Assert.Equal(1.0, area.Area, 1);
+    }
+
+    [Theory]
+    [InlineData(0.0)] // no turn: the constant-rate correction ramp
+    public void HarderKnockLaterInAMoveTurnsTheCrashWarningIntoAnError(double yaw)
+    {
+        var crash = MeasureKnockedMove(yaw).InternalPoints.SelectMany(p => p.Warnings).Single(w => w.WarningType == BravodexWarning.BravodexWarningType.CrashImpact);
+        Assert.Equal((8, BravodexWarning.WarningLevel.Error), (crash.LevelDetail, crash.Level));
     }
 
     [Fact]
