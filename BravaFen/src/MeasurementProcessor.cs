@@ -1493,7 +1493,7 @@ namespace BravaFen
 						};
 					}
 
-					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 3))
+					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 8))
 					{
 						pendingWarning = new BravodexWarning
 						{

@@ -67,6 +67,7 @@ public class BravaFenTests
 
     [Theory]
     [InlineData(0.0)] // no turn: the constant-rate correction ramp
+    [InlineData(5.0)] // turning: the rotation-weighted ramp
     public void HarderKnockLaterInAMoveTurnsTheCrashWarningIntoAnError(double yaw)
     {
         var crash = MeasureKnockedMove(yaw).InternalPoints.SelectMany(p => p.Warnings).Single(w => w.WarningType == BravodexWarning.BravodexWarningType.CrashImpact);
