@@ -635,8 +635,8 @@ namespace BravaFen
 
             // The cross product of the two normals is perpendicular to both. Turning it onto +Z
             // puts both normals in the XY plane. If the normals are parallel, the cross product is
-            // zero and there is no such plane.
-            double[] alignQuat = QuaternionMath.RotationBetween(QuaternionMath.Normalize(QuaternionMath.Cross(normal1, normal2)), new double[] { 0, 0, 1 }, false);
+            // zero and there is no such plane, so RotationBetween gives the identity.
+            double[] alignQuat = QuaternionMath.RotationBetween(QuaternionMath.Cross(normal1, normal2), new double[] { 0, 0, 1 }, false);
 
             double[] rotated1 = QuaternionMath.RotateVector(X11, alignQuat, false);
             double[] rotated2 = QuaternionMath.RotateVector(X22, alignQuat, false);

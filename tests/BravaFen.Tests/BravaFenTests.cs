@@ -208,6 +208,16 @@ public class BravaFenTests
     }
 
     [Fact]
+    public void AngleBetweenSurfacesFacingTheSameWayKeepsThePointsWhereTheyAre()
+    {
+        // Both modules lie flat, the second turned a quarter about its normal, so the normals are parallel.
+        var r = Shape(P(0, 0), P(1, 0));
+        r.Points[1].Quat = new[] { Math.Cos(Math.PI / 4), 0, 0, Math.Sin(Math.PI / 4) };
+        var o = r.GetBravodexOrientation(r.Points[0], r.Points[1], BravodexOrientationView.AngleBetweenSurfaces);
+        Assert.Equal(new[] { 1.0, 0, 0 }, o.Point2.XYZ);
+    }
+
+    [Fact]
     public void LevelSurfaceHasNoContourLines()
     {
         var level = new BravaFen.Delaunay.BravodexSurface(new List<BravodexPoint> { new(new[] { 0.0, 0, 0 }), new(new[] { 1.0, 0, 0 }), new(new[] { 1.0, 1, 0 }), new(new[] { 0.0, 1, 0 }) });
