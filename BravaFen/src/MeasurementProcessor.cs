@@ -1456,7 +1456,7 @@ namespace BravaFen
 						};
 					}
 
-					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 3))
+					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 8))
 					{
 						pendingWarning = new BravodexWarning
 						{
@@ -1493,7 +1493,7 @@ namespace BravaFen
 						};
 					}
 
-					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 3))
+					if (QuaternionMath.Norm(Points[i].MagBuffers.Offset) > engine.options.CrashImpactHighThreshold && i >= warnStartIndex && (pendingWarning == null || pendingWarning.LevelDetail < 8))
 					{
 						pendingWarning = new BravodexWarning
 						{
@@ -2547,6 +2547,17 @@ namespace BravaFen
 				return new BravodexWarning
 				{
 					WarningType = BravodexWarning.BravodexWarningType.CorruptDataAcc,
+					LevelDetail = 10,
+					Level = BravodexWarning.WarningLevel.Error
+				};
+			}
+
+			// An axis beyond the device maximum is saturated: the sample is kept, but flagged.
+			if (Math.Abs(Accel[0]) > MaxAccelThreshold || Math.Abs(Accel[1]) > MaxAccelThreshold || Math.Abs(Accel[2]) > MaxAccelThreshold)
+			{
+				return new BravodexWarning
+				{
+					WarningType = BravodexWarning.BravodexWarningType.CrashImpact,
 					LevelDetail = 10,
 					Level = BravodexWarning.WarningLevel.Error
 				};

@@ -24,6 +24,24 @@ public class BravaFenTests
         return engine;
     }
 
+    // Still, a 1 m push along x with a 25 m/s² knock then a 45 m/s² knock late in it, still; yawing at `yaw` while moving.
+    static BravodexResult MeasureKnockedMove(double yaw)
+    {
+        var engine = new BravodexEngine(new BravodexEngineOptions(DeviceModel.CreateBravodexONE()) { MeasurementType = BravodexModes.Points3D });
+        double t = 0, dt = 0.01;
+        int k = 0;
+        void Sample(double ax, double wz)
+        {
+            engine.AddSensorSample(SensorType.GYRO, new double[] { 0, 0, wz }, t);
+            engine.AddSensorSample(SensorType.ACCEL, new double[] { ax + 1e-4 * Math.Sin(k), 1e-4 * Math.Cos(k), 9.81 }, t);
+            t += dt; k++;
+        }
+        for (int i = 0; i < 300; i++) Sample(0, 0);
+        for (int i = 0; i < 200; i++) Sample(i == 120 ? 25 : i == 160 ? 45 : 2 * Math.PI / 4 * Math.Sin(2 * Math.PI * i * dt / 2), yaw);
+        for (int i = 0; i < 300; i++) Sample(0, 0);
+        return engine.GetResult();
+    }
+
     // A result built from measured points at the given plan positions, one Dot2Dot path.
     static BravodexResult Shape(params double[][] xy)
     {
@@ -45,6 +63,27 @@ public class BravaFenTests
         Assert.True(result.IsClosedShape || result.ErrorPercentage < 1);
         var area = (BravodexPolygonAreaResult)result.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.PolygonArea);
         Assert.Equal(1.0, area.Area, 1);
+    }
+
+    [Theory]
+    [InlineData(0.0)] // no turn: the constant-rate correction ramp
+    [InlineData(5.0)] // turning: the rotation-weighted ramp
+    public void HarderKnockLaterInAMoveTurnsTheCrashWarningIntoAnError(double yaw)
+    {
+        var crash = MeasureKnockedMove(yaw).InternalPoints.SelectMany(p => p.Warnings).Single(w => w.WarningType == BravodexWarning.BravodexWarningType.CrashImpact);
+        Assert.Equal((8, BravodexWarning.WarningLevel.Error), (crash.LevelDetail, crash.Level));
+    }
+
+    [Fact]
+    public void AccelerationBeyondTheDeviceMaximumRaisesASaturationError()
+    {
+        var model = DeviceModel.CreateBravodexONE();
+        model.MaxAccelMS2 = 20;
+        var engine = new BravodexEngine(new BravodexEngineOptions(model));
+        var errors = new List<BravodexErrorArgs.BravodexErrorType>();
+        engine.Error += (s, e) => errors.Add(e.ErrorType);
+        Assert.True(engine.AddSensorSample(SensorType.ACCEL, new double[] { 30, 0, 9.81 }, 0));
+        Assert.Equal(new[] { BravodexErrorArgs.BravodexErrorType.SaturationAccel }, errors);
     }
 
     [Fact]
@@ -159,6 +198,23 @@ public class BravaFenTests
         // Rising 1 m over 1 m from a 4 m wide foot to a 2 m wide top: the integral of y (4 - 2y) is 4/3 m³.
         var ramp = new BravaFen.Delaunay.BravodexSurface(new List<BravodexPoint> { new(new[] { 0.0, 0, 0 }), new(new[] { 4.0, 0, 0 }), new(new[] { 3.0, 1, 1 }), new(new[] { 1.0, 1, 1 }) });
         Assert.Equal(4.0 / 3, ramp.CalculateVolume(0f, null).CutVolume, 4);
+    }
+
+    [Fact]
+    public void VerticesAtTheSamePointAreOneInAHashSet()
+    {
+        var set = new HashSet<BravaFen.Delaunay.Vertex> { new(new System.Numerics.Vector3(1, 2, 3)), new(new System.Numerics.Vector3(1, 2, 3)) };
+        Assert.Single(set);
+    }
+
+    [Fact]
+    public void AngleBetweenSurfacesFacingTheSameWayKeepsThePointsWhereTheyAre()
+    {
+        // Both modules lie flat, the second turned a quarter about its normal, so the normals are parallel.
+        var r = Shape(P(0, 0), P(1, 0));
+        r.Points[1].Quat = new[] { Math.Cos(Math.PI / 4), 0, 0, Math.Sin(Math.PI / 4) };
+        var o = r.GetBravodexOrientation(r.Points[0], r.Points[1], BravodexOrientationView.AngleBetweenSurfaces);
+        Assert.Equal(new[] { 1.0, 0, 0 }, o.Point2.XYZ);
     }
 
     [Fact]
