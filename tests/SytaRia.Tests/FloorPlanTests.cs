@@ -115,6 +115,17 @@ public class FloorPlanTests
     }
 
     [Fact]
+    public void ReversedCurveRunsThroughItsPointsBackwards()
+    {
+        var curve = new Edge(1, new Vector2(0, 0), new Vector2(3, 0), Edge.EdgeType.Curve) { CurvePoints_XYZ = [new(1, 1, 0), new(2, 1, 0)], CurvePoints_XY = [new(1, 1), new(2, 1)] };
+        curve.Reverse();
+
+        Assert.Equal(new Vector2(2, 1), curve.CurvePoints_XY[0]);
+        Assert.Equal(2 * MathF.Sqrt(2) + 1, curve.CalculateEdgeLength(), 4);
+        Assert.Equal(2 * MathF.Sqrt(2) + 1, curve.CalculateEdgeLength(false), 4);
+    }
+
+    [Fact]
     public void BranchingWallsFailTheFloorPlan()
     {
         var (result, log) = Plan([.. UnitSquare(1, 2, 3, 4), new Edge(5, new Vector2(1, 0), new Vector2(2, 0))]);

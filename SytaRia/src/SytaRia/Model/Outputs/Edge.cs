@@ -393,7 +393,7 @@ namespace SytaRia.Model.Outputs
 
         /// <summary>
         /// Does nothing unless both forms of the start exist. The normal is negated so it stays on
-        /// the same side of the now-reversed edge. Curve points are not reordered.
+        /// the same side of the now-reversed edge, and the curve points run from the new start.
         /// </summary>
         public void Reverse()
         {
@@ -410,6 +410,8 @@ namespace SytaRia.Model.Outputs
                 this.EndXy = tempXY!.Value;
 
                 this.EdgeNormal = -this.EdgeNormal;
+                if (CurvePoints_XYZ != null) Array.Reverse(CurvePoints_XYZ);
+                if (CurvePoints_XY != null) Array.Reverse(CurvePoints_XY);
             }
         }
 
