@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using SytaRia.Exceptions;
 using SytaRia.Logging;
 using SytaRia.Model;
+using SytaRia.Model.Core;
 using SytaRia.Model.EventArgs;
 using SytaRia.Model.Inputs;
 using SytaRia.Model.Outputs;
@@ -123,6 +124,16 @@ public class FloorPlanTests
         Assert.Equal(new Vector2(2, 1), curve.CurvePoints_XY[0]);
         Assert.Equal(2 * MathF.Sqrt(2) + 1, curve.CalculateEdgeLength(), 4);
         Assert.Equal(2 * MathF.Sqrt(2) + 1, curve.CalculateEdgeLength(false), 4);
+    }
+
+    [Fact]
+    public void ReusedEdgeLoadedFromCurveWithoutPointsDropsTheOldPoints()
+    {
+        var edge = new Edge(1, new Vector2(0, 0), new Vector2(2, 0), Edge.EdgeType.Curve) { CurvePoints_XYZ = [new(1, 1, 0)] };
+        edge.Reset();
+        edge.LoadFrom(new CoreEdge(new CorePoint { XYZ = new(3, 0, 0) }, new CorePoint(), Edge.EdgeType.Curve));
+
+        Assert.Equal(3f, edge.CalculateEdgeLength(), 4);
     }
 
     [Fact]

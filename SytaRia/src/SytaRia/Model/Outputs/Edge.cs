@@ -198,8 +198,9 @@ namespace SytaRia.Model.Outputs
             }
 
             EndXyz = edgeNS.EndPoint.XYZ;
-            // Only curved types keep intermediate points. Only the 3D array is filled here;
-            // CurvePoints_XY stays unset until something else fills it.
+            // Only curved types keep intermediate points; any earlier 3D curve points are dropped.
+            // Only the 3D array is filled here; CurvePoints_XY stays unset until something else
+            // fills it.
             if (IsCurved(Type) && edgeNS.IntermediatePoints.Count > 0)
             {
                 CurvePoints_XYZ = new Vector3[edgeNS.IntermediatePoints.Count];
@@ -207,6 +208,10 @@ namespace SytaRia.Model.Outputs
                 {
                     CurvePoints_XYZ[i] = edgeNS.IntermediatePoints[i].XYZ;
                 }
+            }
+            else
+            {
+                CurvePoints_XYZ = null;
             }
             SegmentId = edgeNS.Segment;
         }
