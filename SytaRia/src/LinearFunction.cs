@@ -339,6 +339,7 @@ internal class LinearFunction : IHasKind
             Quaternion.CreateFromAxisAngle(new Vector3(0, 0, 1), angle);
         end = Vector2.Transform(end, rotation);
         EndPoint = end + StartPoint;
+        MidPoint = (StartPoint + EndPoint) / 2;
 
         Recalculate();
     }

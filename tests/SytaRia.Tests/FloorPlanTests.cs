@@ -137,6 +137,16 @@ public class FloorPlanTests
     }
 
     [Fact]
+    public void LineRotatedAroundItsStartMovesItsMidpoint()
+    {
+        var line = new LinearFunction(new Vector2(0, 0), new Vector2(2, 0));
+        line.RotateAroundStart(MathF.PI / 2);
+
+        Assert.Equal(0f, line.MidPoint.X, 4);
+        Assert.Equal(1f, line.MidPoint.Y, 4);
+    }
+
+    [Fact]
     public void BranchingWallsFailTheFloorPlan()
     {
         var (result, log) = Plan([.. UnitSquare(1, 2, 3, 4), new Edge(5, new Vector2(1, 0), new Vector2(2, 0))]);
