@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using SytaRia.Exceptions;
 using SytaRia.Logging;
 using SytaRia.Model;
+using SytaRia.Model.Core;
 using SytaRia.Model.EventArgs;
 using SytaRia.Model.Inputs;
 using SytaRia.Model.Outputs;
@@ -112,6 +113,37 @@ public class FloorPlanTests
         Assert.Equal(new Vector3(6, 0, 0), curve.SourcePoints[0].XYZ);
         Assert.Equal(2 * MathF.Sqrt(2), curve.CalculateEdgeLength(), 4);
         Assert.Equal(2 * MathF.Sqrt(2), curve.CalculateEdgeLength(false), 4);
+    }
+
+    [Fact]
+    public void ReversedCurveRunsThroughItsPointsBackwards()
+    {
+        var curve = new Edge(1, new Vector2(0, 0), new Vector2(3, 0), Edge.EdgeType.Curve) { CurvePoints_XYZ = [new(1, 1, 0), new(2, 1, 0)], CurvePoints_XY = [new(1, 1), new(2, 1)] };
+        curve.Reverse();
+
+        Assert.Equal(new Vector2(2, 1), curve.CurvePoints_XY[0]);
+        Assert.Equal(2 * MathF.Sqrt(2) + 1, curve.CalculateEdgeLength(), 4);
+        Assert.Equal(2 * MathF.Sqrt(2) + 1, curve.CalculateEdgeLength(false), 4);
+    }
+
+    [Fact]
+    public void ReusedEdgeLoadedFromCurveWithoutPointsDropsTheOldPoints()
+    {
+        var edge = new Edge(1, new Vector2(0, 0), new Vector2(2, 0), Edge.EdgeType.Curve) { CurvePoints_XYZ = [new(1, 1, 0)] };
+        edge.Reset();
+        edge.LoadFrom(new CoreEdge(new CorePoint { XYZ = new(3, 0, 0) }, new CorePoint(), Edge.EdgeType.Curve));
+
+        Assert.Equal(3f, edge.CalculateEdgeLength(), 4);
+    }
+
+    [Fact]
+    public void LineRotatedAroundItsStartMovesItsMidpoint()
+    {
+        var line = new LinearFunction(new Vector2(0, 0), new Vector2(2, 0));
+        line.RotateAroundStart(MathF.PI / 2);
+
+        Assert.Equal(0f, line.MidPoint.X, 4);
+        Assert.Equal(1f, line.MidPoint.Y, 4);
     }
 
     [Fact]

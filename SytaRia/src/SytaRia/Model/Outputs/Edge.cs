@@ -198,8 +198,9 @@ namespace SytaRia.Model.Outputs
             }
 
             EndXyz = edgeNS.EndPoint.XYZ;
-            // Only curved types keep intermediate points. Only the 3D array is filled here;
-            // CurvePoints_XY stays unset until something else fills it.
+            // Only curved types keep intermediate points; any earlier 3D curve points are dropped.
+            // Only the 3D array is filled here; CurvePoints_XY stays unset until something else
+            // fills it.
             if (IsCurved(Type) && edgeNS.IntermediatePoints.Count > 0)
             {
                 CurvePoints_XYZ = new Vector3[edgeNS.IntermediatePoints.Count];
@@ -207,6 +208,10 @@ namespace SytaRia.Model.Outputs
                 {
                     CurvePoints_XYZ[i] = edgeNS.IntermediatePoints[i].XYZ;
                 }
+            }
+            else
+            {
+                CurvePoints_XYZ = null;
             }
             SegmentId = edgeNS.Segment;
         }
@@ -393,7 +398,7 @@ namespace SytaRia.Model.Outputs
 
         /// <summary>
         /// Does nothing unless both forms of the start exist. The normal is negated so it stays on
-        /// the same side of the now-reversed edge. Curve points are not reordered.
+        /// the same side of the now-reversed edge, and the curve points run from the new start.
         /// </summary>
         public void Reverse()
         {
@@ -410,6 +415,8 @@ namespace SytaRia.Model.Outputs
                 this.EndXy = tempXY!.Value;
 
                 this.EdgeNormal = -this.EdgeNormal;
+                if (CurvePoints_XYZ != null) Array.Reverse(CurvePoints_XYZ);
+                if (CurvePoints_XY != null) Array.Reverse(CurvePoints_XY);
             }
         }
 
