@@ -14,6 +14,7 @@ using Plugin.BLE.Abstractions.Contracts;
 using SolsaVel.Core.Bluetooth.Models;
 using SolsaVel.Core.Bluetooth.Services;
 using SolsaVel.Core.Controllers;
+using SolsaVel.Core.Services;
 using SolsaVel.Core.Settings;
 using SolsaVel.Core.Tests.Data;
 using SolsaVel.Core.ViewModels.BravodexDevice;
@@ -22,6 +23,7 @@ using SolsaVel.Core.ViewModels.Common;
 using SolsaVel.Core.ViewModels.Measurement;
 using SolsaVel.Core.ViewModels.OnBoarding;
 using SolsaVel.Core.ViewModels.Settings;
+using SolsaVel.Droid.Services;
 using Xunit;
 
 namespace SolsaVel.Droid.Tests.Jobs
@@ -47,6 +49,8 @@ namespace SolsaVel.Droid.Tests.Jobs
             if (Mvx.IoCProvider?.CanResolve<IBluetoothConnectionService>() == true) Mvx.IoCProvider.Resolve<IBluetoothConnectionService>().Disconnect().Wait();
             SimulatedDevice.Current.Drop(null);
         }
+
+        static DialogService Dialogs => (DialogService)Mvx.IoCProvider.Resolve<IDialogService>();
 
         Task<JsonNode> Post(string route, object body) => new HttpClient().PostAsJsonAsync(_server.BaseUrl + route, body)
             .ContinueWith(r => JsonNode.Parse(r.Result.Content.ReadAsStringAsync().Result));
@@ -99,6 +103,27 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(new[] { Serial }, await SerialsOnAccount());
             // The turn-on method is read from the device before the link closes for the account call.
             Assert.Equal(TurnOnMethod.Rotate, AppDeviceSettings.LastConnectedTurnOnMethod);
+        }
+
+        // A device on another account is refused in onboarding: the user is told, the connecting message goes and the search goes on.
+        [Fact]
+        public async Task OnboardingWithADeviceOnAnotherAccountTellsAndSearchesOn()
+        {
+            var other = await Post("Users", new { email = $"{Guid.NewGuid():N}@example.com", password = "secret2", name = "Bob" });
+            await Post("app/register_module_for_user", new { user_id = (int)other["userId"], serial_no = Serial, module_name = Device, password = "123456" });
+            try
+            {
+                await StartSignedIn();
+                await Type("do NoModuleCommand", "do OnFinishCommand");
+                await Until(() => _phone.Screen is OnBoardingConnectDeviceViewModel { HasDevices: true });
+                await Type($"do RegisterDeviceCommand {Device}");
+                await Until(() => Said("dialog: Verify_Bravodex_Device_Dialog_Registration_Fail_Title"));
+                await Type("press Ok");
+                await Until(() => Dialogs.ConstantMessages.Count == 0 && CrossBluetoothLE.Current.Adapter.IsScanning);
+                Screen<OnBoardingConnectDeviceViewModel>();
+                Assert.Null(Mvx.IoCProvider.Resolve<ICalnoFen>().CurrentModule());
+            }
+            finally { await Post("app/delete_end_user", new { email = (string)other["email"], password = "secret2" }); }
         }
 
         // A search left after it found Bluetooth off no longer refreshes its list, on the onboarding page and where settings add a device.

@@ -453,7 +453,9 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     // A new random pincode is generated for each registration attempt.
                     var result = await _deviceController.RegisterModule(_currentDevice.Id, serialNumber, _encryptionService.GenerateRandomPincode(),  _currentDevice.Name,_cancellationTokenSource.Token);
                     Logger.Singleton.Info(nameof(OnBoardingConnectDeviceViewModel), $"Registration Status: {result.Status}");
-                    // Only Success and AlreadyRegistered run Cleanup.
+                    // Only Success runs Cleanup. AlreadyRegistered (the device is on another
+                    // account) and every other status leave it off the account: the user is told,
+                    // and the list and scan, stopped with the link above, start again.
                     switch (result.Status)
                     {
                         case ModuleRegistrationStatus.Success:
@@ -461,7 +463,13 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                             await Cleanup();
                             break;
                         case ModuleRegistrationStatus.AlreadyRegistered:
-                            await Cleanup();
+                        default:
+                            _currentDevice = null;
+                            await _dialogService.ShowOkAsync(Localisation.Verify_Bravodex_Device_Dialog_Registration_Fail_Title,
+                                Localisation.Verify_Bravodex_Device_Dialog_Registration_Fail_Subtitle);
+                            await StopScan();
+                            await StartScan();
+                            await _dialogService.RemoveConstantMessageAsync(connectingMessageId);
                             break;
                     }
                 }
