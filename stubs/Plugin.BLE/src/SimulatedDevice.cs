@@ -31,6 +31,8 @@ namespace Plugin.BLE
         public bool UsbConnected { get; set; } = Setting("SOLSAVEL_DEVICE_USB") == "1";
         /// <summary>The stored turn-on command the config reply carries: C5 and a double-tap level, or FF FF for rotate.</summary>
         public byte[] TurnOnMethod { get => _turnOnMethod; set => _turnOnMethod = value; }
+        /// <summary>False: the config request (CF) goes unanswered, as from a device that does not reply.</summary>
+        public bool AnswersConfig { get; set; } = true;
         public int Rssi { get; internal set; } = -62;
         public DeviceState State { get; internal set; }
         public IReadOnlyList<AdvertisementRecord> AdvertisementRecords { get; }
@@ -137,7 +139,7 @@ namespace Plugin.BLE
                     Array.Fill(config, (byte)0xCF, 0, 6);
                     Array.Fill(config, (byte)0xCF, 16, 4);
                     _turnOnMethod.CopyTo(config, 8);
-                    Later(30, () => _data.Notify(config));
+                    if (AnswersConfig) Later(30, () => _data.Notify(config));
                     break;
             }
         }

@@ -39,7 +39,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         public override void Dispose()
         {
             CloseLink();
-            (SimulatedDevice.Current.FirmwareVersion, SimulatedDevice.Current.UsbConnected, SimulatedDevice.Current.TurnOnMethod) = ("2.21", false, new byte[] { 0xC5, 0x06 });
+            (SimulatedDevice.Current.FirmwareVersion, SimulatedDevice.Current.UsbConnected, SimulatedDevice.Current.TurnOnMethod, SimulatedDevice.Current.AnswersConfig) = ("2.21", false, new byte[] { 0xC5, 0x06 }, true);
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             base.Dispose();
         }
@@ -124,6 +124,23 @@ namespace SolsaVel.Droid.Tests.Jobs
                 Assert.Null(Mvx.IoCProvider.Resolve<ICalnoFen>().CurrentModule());
             }
             finally { await Post("app/delete_end_user", new { email = (string)other["email"], password = "secret2" }); }
+        }
+
+        // Leaving the onboarding page while the device is read for registration ends it; the connecting message goes with it.
+        [Fact]
+        public async Task LeavingOnboardingDuringRegistrationRemovesTheConnectingMessage()
+        {
+            SimulatedDevice.Current.AnswersConfig = false;
+            await StartSignedIn();
+            await Type("do NoModuleCommand", "do OnFinishCommand");
+            await Until(() => _phone.Screen is OnBoardingConnectDeviceViewModel { HasDevices: true });
+            var requests = SimulatedDevice.Current.Writes.Count(w => w.Data[0] == 0xCF);
+            await Type($"do RegisterDeviceCommand {Device}");
+            await Until(() => SimulatedDevice.Current.Writes.Count(w => w.Data[0] == 0xCF) > requests);
+            await Type("back");
+            await Until(() => Said("dialog: Take_Measurement_Dialog_Bluetooth_Connection_Failed_Title"));
+            await Type("press Ok");
+            await Until(() => Dialogs.ConstantMessages.Count == 0);
         }
 
         // A search left after it found Bluetooth off no longer refreshes its list, on the onboarding page and where settings add a device.

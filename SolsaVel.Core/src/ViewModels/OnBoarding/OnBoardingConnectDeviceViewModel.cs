@@ -476,10 +476,17 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                 catch (Exception ex)
                 {
                     // Any exception, including cancellation from leaving the page or losing
-                    // internet, shows the connection-lost dialog.
+                    // internet, is logged and shows the connection-lost dialog. As on the other
+                    // failure paths the device is cleared, the connecting message removed and the
+                    // scan started again, unless the page has left or internet is gone.
+                    Logger.Singleton.LogException(ex);
+                    _currentDevice = null;
                     await _dialogService.ShowOkAsync(Localisation.Take_Measurement_Dialog_Bluetooth_Connection_Failed_Title,
                         Localisation.Take_Measurement_Dialog_Bluetooth_Connection_Lost_Body);
-                        
+                    await StopScan();
+                    if (_connectivityService.IsConnected())
+                        await StartScan();
+                    await _dialogService.RemoveConstantMessageAsync(connectingMessageId);
                 }
                         
             });
