@@ -251,6 +251,28 @@ namespace SolsaVel.Droid.Tests.Jobs
             Assert.Equal(new byte[] { 0xFF, 0xFF }, SimulatedDevice.Current.Writes.Last(w => w.Characteristic == "Command" && w.Data.Length == 2).Data);
         }
 
+        // With Bluetooth gone before Apply the device keeps its method, and the screen does not report Rotate as set.
+        [Fact]
+        public async Task TurnOnPromptWithBluetoothOffDoesNotReportRotate()
+        {
+            var bluetooth = (BluetoothLE)CrossBluetoothLE.Current;
+            try
+            {
+                await OnboardWithDevice();
+                await Type("do MetricSelectedCommand", "do OnFinishCommand", "do StartMeasurementCommand", "do NoSelectedCommand", "back",
+                    "do StartMeasurementCommand", "do ReturnMeasurementType OpenShape", "wait 5", "do FinishMeasurementCommand");
+                await Until(() => Said("dialog: Turn_On_Method_Prompt_Dialog_Title"));
+                await Type("press Turn_On_Method_Prompt_Dialog_Option_Change", "do RotateSelectedCommand");
+                var change = Screen<ChangeTurnOnMethodViewModel>();
+                bluetooth.State = BluetoothState.Off;
+                await Type("do ApplyCommand");
+                await Until(() => change.HasReturned);
+                Assert.NotEqual(DoubleTapLevel.Rotate, change.Result);
+                Assert.Equal(new byte[] { 0xC5, 0x06 }, SimulatedDevice.Current.TurnOnMethod);
+            }
+            finally { bluetooth.State = BluetoothState.On; }
+        }
+
         [Fact]
         public async Task FirmwareUpdateRunsToTheDeviceAndAppliesTheCalibration()
         {

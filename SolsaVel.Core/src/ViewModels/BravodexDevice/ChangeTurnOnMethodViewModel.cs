@@ -216,8 +216,8 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
                 // before each one.
                 if (_cancellationTokenSource?.IsCancellationRequested ?? false) return;
 
-                // Without a command handler or a device, this returns with no dialog, but the
-                // read-back and the navigation below still run.
+                // Without a command handler or a device, this returns with no dialog; the
+                // read-back below then sets Result to what the device reports.
                 if (await _bluetoothCharacteristicService.GetBravodexCharacteristic(_bluetoothService.Device, BravodexCharacteristic.Command, _cancellationTokenSource?.Token ?? default) is not CommandCharacteristicHandler commandHandler || _cancellationTokenSource?.IsCancellationRequested == true || _bluetoothService.Device == null) return;
                 IsBusy = true;
 
@@ -259,9 +259,14 @@ namespace SolsaVel.Core.ViewModels.BravodexDevice
 
             // Get the double tap level the device is set to, and make sure it is 'Result'
             var doubleTapLevel = await _bluetoothFirmwareStatusService.GetCurrentDoubleTapLevelAsync(_cancellationTokenSource.Token);
-            // A mismatch is only logged and navigation still goes ahead. The read-back also runs
-            // after a skipped or failed write, so those cases are logged here too.
-            if (Result != doubleTapLevel) Logger.Singleton.Error(nameof(ChangeTurnOnMethodViewModel), $"Turn on Method requested was {Result} but device (still) set to {doubleTapLevel}");
+            // The read-back also runs after a skipped or failed write. A mismatch is logged and
+            // Result becomes the level read (Unknown if the read fails), so a caller does not take
+            // the change as made. Navigation still goes ahead.
+            if (Result != doubleTapLevel)
+            {
+                Logger.Singleton.Error(nameof(ChangeTurnOnMethodViewModel), $"Turn on Method requested was {Result} but device (still) set to {doubleTapLevel}");
+                Result = doubleTapLevel;
+            }
 
             // OnBoarding moves to the next startup stage, NewDevice goes on to the instructions,
             // and any other context closes.
