@@ -453,7 +453,9 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                     // A new random pincode is generated for each registration attempt.
                     var result = await _deviceController.RegisterModule(_currentDevice.Id, serialNumber, _encryptionService.GenerateRandomPincode(),  _currentDevice.Name,_cancellationTokenSource.Token);
                     Logger.Singleton.Info(nameof(OnBoardingConnectDeviceViewModel), $"Registration Status: {result.Status}");
-                    // Only Success and AlreadyRegistered run Cleanup.
+                    // Only Success runs Cleanup. AlreadyRegistered (the device is on another
+                    // account) and every other status leave it off the account: the user is told,
+                    // and the list and scan, stopped with the link above, start again.
                     switch (result.Status)
                     {
                         case ModuleRegistrationStatus.Success:
@@ -461,17 +463,30 @@ namespace SolsaVel.Core.ViewModels.OnBoarding
                             await Cleanup();
                             break;
                         case ModuleRegistrationStatus.AlreadyRegistered:
-                            await Cleanup();
+                        default:
+                            _currentDevice = null;
+                            await _dialogService.ShowOkAsync(Localisation.Verify_Bravodex_Device_Dialog_Registration_Fail_Title,
+                                Localisation.Verify_Bravodex_Device_Dialog_Registration_Fail_Subtitle);
+                            await StopScan();
+                            await StartScan();
+                            await _dialogService.RemoveConstantMessageAsync(connectingMessageId);
                             break;
                     }
                 }
                 catch (Exception ex)
                 {
                     // Any exception, including cancellation from leaving the page or losing
-                    // internet, shows the connection-lost dialog.
+                    // internet, is logged and shows the connection-lost dialog. As on the other
+                    // failure paths the device is cleared, the connecting message removed and the
+                    // scan started again, unless the page has left or internet is gone.
+                    Logger.Singleton.LogException(ex);
+                    _currentDevice = null;
                     await _dialogService.ShowOkAsync(Localisation.Take_Measurement_Dialog_Bluetooth_Connection_Failed_Title,
                         Localisation.Take_Measurement_Dialog_Bluetooth_Connection_Lost_Body);
-                        
+                    await StopScan();
+                    if (_connectivityService.IsConnected())
+                        await StartScan();
+                    await _dialogService.RemoveConstantMessageAsync(connectingMessageId);
                 }
                         
             });
