@@ -64,12 +64,30 @@ namespace SolsaVel.Droid.Tests.Jobs
             await SignUpAndIn();
         }
 
-        // Onboarding without a device yet: the connect screen scans, lists the simulated device, and a tap connects and registers it.
-        async Task OnboardWithDevice()
+        // Runs the steps while the simulated device is registered to another user's account.
+        async Task OnAnotherAccount(Func<Task> steps)
+        {
+            var other = await Post("Users", new { email = $"{Guid.NewGuid():N}@example.com", password = "secret2", name = "Bob" });
+            await Post("app/register_module_for_user", new { user_id = (int)other["userId"], serial_no = Serial, module_name = Device, password = "123456" });
+            try
+            {
+                await steps();
+            }
+            finally { await Post("app/delete_end_user", new { email = (string)other["email"], password = "secret2" }); }
+        }
+
+        // Onboarding without a device yet: the connect screen scans and lists the simulated device.
+        async Task OpenOnboardingSearch()
         {
             await StartSignedIn();
             await Type("do NoModuleCommand", "do OnFinishCommand");
             await Until(() => _phone.Screen is OnBoardingConnectDeviceViewModel { HasDevices: true });
+        }
+
+        // Then a tap connects and registers it.
+        async Task OnboardWithDevice()
+        {
+            await OpenOnboardingSearch();
             await Type($"do RegisterDeviceCommand {Device}");
             await Until(() => _phone.Screen is OnBoardingUnitsViewModel);
         }
@@ -109,21 +127,16 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task OnboardingWithADeviceOnAnotherAccountTellsAndSearchesOn()
         {
-            var other = await Post("Users", new { email = $"{Guid.NewGuid():N}@example.com", password = "secret2", name = "Bob" });
-            await Post("app/register_module_for_user", new { user_id = (int)other["userId"], serial_no = Serial, module_name = Device, password = "123456" });
-            try
+            await OnAnotherAccount(async () =>
             {
-                await StartSignedIn();
-                await Type("do NoModuleCommand", "do OnFinishCommand");
-                await Until(() => _phone.Screen is OnBoardingConnectDeviceViewModel { HasDevices: true });
+                await OpenOnboardingSearch();
                 await Type($"do RegisterDeviceCommand {Device}");
                 await Until(() => Said("dialog: Verify_Bravodex_Device_Dialog_Registration_Fail_Title"));
                 await Type("press Ok");
                 await Until(() => Dialogs.ConstantMessages.Count == 0 && CrossBluetoothLE.Current.Adapter.IsScanning);
                 Screen<OnBoardingConnectDeviceViewModel>();
                 Assert.Null(Mvx.IoCProvider.Resolve<ICalnoFen>().CurrentModule());
-            }
-            finally { await Post("app/delete_end_user", new { email = (string)other["email"], password = "secret2" }); }
+            });
         }
 
         // Leaving the onboarding page while the device is read for registration ends it; the connecting message goes with it.
@@ -131,9 +144,7 @@ namespace SolsaVel.Droid.Tests.Jobs
         public async Task LeavingOnboardingDuringRegistrationRemovesTheConnectingMessage()
         {
             SimulatedDevice.Current.AnswersConfig = false;
-            await StartSignedIn();
-            await Type("do NoModuleCommand", "do OnFinishCommand");
-            await Until(() => _phone.Screen is OnBoardingConnectDeviceViewModel { HasDevices: true });
+            await OpenOnboardingSearch();
             var requests = SimulatedDevice.Current.Writes.Count(w => w.Data[0] == 0xCF);
             await Type($"do RegisterDeviceCommand {Device}");
             await Until(() => SimulatedDevice.Current.Writes.Count(w => w.Data[0] == 0xCF) > requests);
@@ -202,15 +213,12 @@ namespace SolsaVel.Droid.Tests.Jobs
         [Fact]
         public async Task ADeviceOnAnotherAccountIsRefused()
         {
-            var other = await Post("Users", new { email = $"{Guid.NewGuid():N}@example.com", password = "secret2", name = "Bob" });
-            await Post("app/register_module_for_user", new { user_id = (int)other["userId"], serial_no = Serial, module_name = Device, password = "123456" });
-            try
+            await OnAnotherAccount(async () =>
             {
                 await PickDeviceInSettings();
                 await Until(() => Said("dialog: Verify_Bravodex_Device_Dialog_Failed_Title"));
                 Assert.Null(Mvx.IoCProvider.Resolve<ICalnoFen>().CurrentModule());
-            }
-            finally { await Post("app/delete_end_user", new { email = (string)other["email"], password = "secret2" }); }
+            });
         }
 
         [Fact]
